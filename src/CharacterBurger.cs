@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Uses CharacterBanana's behaviour unchanged.
+/// </summary>
+public class CharacterBurger : CharacterBanana
+{
+}

@@ -1,0 +1,273 @@
+using System.Collections;
+using System.Collections.Generic;
+using FMODUnity;
+using UnityEngine;
+
+// Token: 0x02000461 RID: 1121
+public class Switch : MonoBehaviour
+{
+	// Token: 0x06001483 RID: 5251 RVA: 0x00084908 File Offset: 0x00082B08
+	private void Start()
+	{
+		// The animator and lever renderer can be set in the Inspector. When flashRenderer is left
+		// empty, the child path "LeverSwitch/Lever" must exist.
+		if (this.anim == null)
+		{
+			this.anim = base.GetComponent<Animator>();
+		}
+		this.anim.SetBool("Activated", false);
+		if (this.flashRenderer == null)
+		{
+			this.flashRenderer = base.transform.Find("LeverSwitch/Lever").GetComponent<Renderer>();
+		}
+		// This is the resting glow that flashes fade back to.
+		this.initColor = this.flashRenderer.material.GetColor("_IllumColor");
+		// Only obstacles and floors that also carry an ExpressiveObstacle smile on activation.
+		// Doors never do.
+		this.expressiveObstacles = new List<ExpressiveObstacle>(this.movingObstacles.Length);
+		for (int i = 0; i < this.movingObstacles.Length; i++)
+		{
+			ExpressiveObstacle component = this.movingObstacles[i].GetComponent<ExpressiveObstacle>();
+			if (component != null)
+			{
+				this.expressiveObstacles.Add(component);
+			}
+		}
+		for (int j = 0; j < this.movingFloors.Length; j++)
+		{
+			ExpressiveObstacle component2 = this.movingFloors[j].GetComponent<ExpressiveObstacle>();
+			if (component2 != null)
+			{
+				this.expressiveObstacles.Add(component2);
+			}
+		}
+	}
+
+	// Token: 0x06001484 RID: 5252 RVA: 0x00084A2C File Offset: 0x00082C2C
+	private void Update()
+	{
+		if (this.cooldownTimer > 0f)
+		{
+			this.cooldownTimer -= Time.deltaTime;
+			// When the cooldown runs out, the lever goes back to its off pose and the glow fades
+			// from the last activator colour.
+			if (this.cooldownTimer <= 0f)
+			{
+				this.anim.SetBool("Activated", false);
+				if (this.flashRoutine != null)
+				{
+					base.StopCoroutine(this.flashRoutine);
+				}
+				this.flashRoutine = this.FlashColor();
+				base.StartCoroutine(this.flashRoutine);
+			}
+		}
+		// In a tutorial level, an active tutorial-completing switch first waits tutorialPromptTime
+		// (8 s by default). It then pulses white and spawns a particle beside the lever once per
+		// second.
+		if (Singleton<GameManager>.Instance.gameState == GameManager.GameState.Playing && this.willCompleteTutorial && Singleton<LevelManager>.Instance.level.isTutorialLevel && this.isActive)
+		{
+			this.tutorialPromptTime -= Time.deltaTime;
+			if (this.tutorialPromptTime <= 0f)
+			{
+				this.activatorColor = Color.white * 0.9f;
+				if (this.flashRoutine != null)
+				{
+					base.StopCoroutine(this.flashRoutine);
+				}
+				this.flashRoutine = this.FlashColor();
+				base.StartCoroutine(this.flashRoutine);
+				this.tutorialPromptTime = 1f;
+				Singleton<ParticleManager>.Instance.PlayPFX(PFXType.DiscSpawn, base.transform.TransformPoint(new Vector2(0.4f, 1.65f)), null);
+			}
+		}
+	}
+
+	// Token: 0x06001485 RID: 5253 RVA: 0x00084B74 File Offset: 0x00082D74
+	private void Activate(Actor activator = null)
+	{
+		// A one-shot switch disables itself first, so later triggers and pending delayed
+		// activations are ignored.
+		if (this.oneShotOnly)
+		{
+			this.isActive = false;
+			Singleton<Camera3D>.Instance.RemoveCameraTarget(base.transform, 2f);
+		}
+		// With an activator, the glow is held at that actor's colour, and any running flash is
+		// stopped so it cannot overwrite it. With no activator, the glow is left as it is.
+		if (activator != null)
+		{
+			this.activatorColor = activator.character.Color;
+			if (this.flashRoutine != null)
+			{
+				base.StopCoroutine(this.flashRoutine);
+			}
+			this.flashRenderer.material.SetColor("_IllumColor", this.activatorColor);
+		}
+		this.anim.SetBool("Activated", true);
+		for (int i = 0; i < this.movingObstacles.Length; i++)
+		{
+			this.movingObstacles[i].Toggle(activator);
+		}
+		for (int j = 0; j < this.movingFloors.Length; j++)
+		{
+			this.movingFloors[j].Toggle(activator);
+		}
+		for (int k = 0; k < this.movingDoors.Length; k++)
+		{
+			this.movingDoors[k].ToggleTargetPosition(activator);
+		}
+		for (int l = 0; l < this.expressiveObstacles.Count; l++)
+		{
+			this.expressiveObstacles[l].SetFacialExpression(FacialExpression.happy, 0.5f);
+		}
+		// Only players count flipped switches and can complete the tutorial. Other actors and
+		// delayed activations (null activator) just toggle.
+		Player player = activator as Player;
+		if (player != null)
+		{
+			player.metadata.FlippedSwitches++;
+			if (this.willCompleteTutorial)
+			{
+				player.hasCompletedTutorial = true;
+				Singleton<LevelManager>.Instance.OnTutorialSwitchFlipped();
+			}
+		}
+		// Blocks triggers for cooldownDur (0.5 s by default). Update plays the fade-out when this
+		// runs out.
+		this.cooldownTimer = this.cooldownDur;
+		Singleton<AudioManager>.Instance.PlayOneShotAt("event:/environment/switch", base.transform.position, default(Transform));
+		Singleton<Camera3D>.Instance.Shake(0.2f, 0.1f);
+	}
+
+	// Token: 0x06001486 RID: 5254 RVA: 0x00084D21 File Offset: 0x00082F21
+	public void ActivateAfterDelay(float delay)
+	{
+		base.StartCoroutine(this.ActivateAfterDelayRoutine(delay));
+	}
+
+	// Token: 0x06001487 RID: 5255 RVA: 0x00084D31 File Offset: 0x00082F31
+	private IEnumerator ActivateAfterDelayRoutine(float delay)
+	{
+		yield return new WaitForSeconds(delay);
+		// Re-checked after the wait, since a one-shot switch may have been used in the meantime.
+		if (!this.isActive)
+		{
+			yield break;
+		}
+		this.Activate(null);
+		yield break;
+	}
+
+	// Token: 0x06001488 RID: 5256 RVA: 0x00084D40 File Offset: 0x00082F40
+	private void OnTriggerEnter2D(Collider2D col)
+	{
+		if (this.cooldownTimer > 0f || !this.isActive)
+		{
+			return;
+		}
+		// The contact is ignored if an Obstacle-layer collider lies on the line from the switch
+		// centre to the other collider.
+		if (Physics2D.Raycast(base.transform.position, (col.transform.position - base.transform.position).normalized, (col.transform.position - base.transform.position).magnitude, 1 << LayerMask.NameToLayer("Obstacle")))
+		{
+			return;
+		}
+		if (col.gameObject.layer == LayerMask.NameToLayer("Projectile"))
+		{
+			Projectile component = col.GetComponent<Projectile>();
+			// A projectile counts if its stored direction has a dot product below 0.1 with the
+			// switch's up axis. An air projectile also counts while it is within three collider
+			// radii of its owner.
+			if (Vector2.Dot(component.velocityStored.normalized, base.transform.up) < 0.1f || (component.movement == Projectile.MovementType.Air && component.owner != null && (component.transform.position - component.owner.transform.position).magnitude < Projectile.projectileColliderRadius * 3f))
+			{
+				this.Activate(component.owner);
+				Color projectileColor = component.projectileColor;
+				Singleton<GameManager>.Instance.newVFXRico = Singleton<GameManager>.Instance.VFXRico.Spawn(base.transform.position, Quaternion.LookRotation(Vector3.forward, (col.transform.position - base.transform.position).normalized));
+				Singleton<GameManager>.Instance.newVFXRico.Emit(projectileColor, 100f);
+			}
+		}
+		else
+		{
+			// Non-projectile colliders must sit under a parent transform, which is checked for an
+			// Actor.
+			Actor component2 = col.transform.parent.GetComponent<Actor>();
+			if (component2 != null)
+			{
+				this.Activate(component2);
+				Color color = component2.character.Color;
+				Singleton<GameManager>.Instance.newVFXRico = Singleton<GameManager>.Instance.VFXRico.Spawn(base.transform.position, Quaternion.LookRotation(Vector3.forward, (col.transform.position - base.transform.position).normalized));
+				Singleton<GameManager>.Instance.newVFXRico.Emit(color, 100f);
+			}
+		}
+	}
+
+	// Token: 0x06001489 RID: 5257 RVA: 0x00084F73 File Offset: 0x00083173
+	private IEnumerator FlashColor()
+	{
+		// For one-shot switches the resting colour is re-read here, so the flash ends on the glow
+		// the lever has when the flash starts.
+		if (this.oneShotOnly)
+		{
+			this.initColor = this.flashRenderer.material.GetColor("_IllumColor");
+		}
+		this.flashRenderer.material.SetColor("_IllumColor", this.activatorColor);
+		float t = 0f;
+		while (t < this.flashDuration)
+		{
+			t += Time.deltaTime;
+			this.flashRenderer.material.SetColor("_IllumColor", Color.Lerp(this.activatorColor, this.initColor, Easing.EaseOut(t / this.flashDuration)));
+			yield return null;
+		}
+		// t can overshoot flashDuration (0.75 s), so the exact resting colour is set at the end.
+		this.flashRenderer.material.SetColor("_IllumColor", this.initColor);
+		yield break;
+	}
+
+	// Token: 0x04001730 RID: 5936
+	public Animator anim;
+
+	// Token: 0x04001731 RID: 5937
+	public Renderer flashRenderer;
+
+	// Token: 0x04001732 RID: 5938
+	public MovingObstacle[] movingObstacles;
+
+	// Token: 0x04001733 RID: 5939
+	public MovingDoor[] movingDoors;
+
+	// Token: 0x04001734 RID: 5940
+	public MovingFloorReactive[] movingFloors;
+
+	// Token: 0x04001735 RID: 5941
+	private List<ExpressiveObstacle> expressiveObstacles;
+
+	// Token: 0x04001736 RID: 5942
+	public float tutorialPromptTime = 8f;
+
+	// Token: 0x04001737 RID: 5943
+	public float cooldownTimer;
+
+	// Token: 0x04001738 RID: 5944
+	public float cooldownDur = 0.5f;
+
+	// Token: 0x04001739 RID: 5945
+	private Color initColor;
+
+	// Token: 0x0400173A RID: 5946
+	private Color activatorColor;
+
+	// Token: 0x0400173B RID: 5947
+	private IEnumerator flashRoutine;
+
+	// Token: 0x0400173C RID: 5948
+	private float flashDuration = 0.75f;
+
+	// Token: 0x0400173D RID: 5949
+	public bool isActive = true;
+
+	// Token: 0x0400173E RID: 5950
+	public bool oneShotOnly;
+
+	// Token: 0x0400173F RID: 5951
+	public bool willCompleteTutorial;
+}

@@ -1,0 +1,333 @@
+using System;
+using FMOD;
+using FMOD.Studio;
+using UnityEngine;
+
+// Token: 0x0200046E RID: 1134
+public class TrapFloor : MonoBehaviour
+{
+	// Token: 0x0600155D RID: 5469 RVA: 0x0008710C File Offset: 0x0008530C
+	private void Start()
+	{
+		// The start position and flash colour are captured once, and every cycle returns to them.
+		this.floorStartPos = this.floor.transform.position;
+		this.floorTargetPos = this.floorStartPos;
+		if (this.floorRenderer == null)
+		{
+			this.floorRenderer = this.floor.GetComponent<MeshRenderer>();
+		}
+		this.floorStartColor = this.floorRenderer.material.GetColor("_FlashColor");
+		this.floorEndColor = this.floorStartColor;
+		// The end colour is the start flash colour with alpha set to flashOpacity (0.5).
+		this.floorEndColor.a = this.flashOpacity;
+		this.floorCollider = base.GetComponent<Collider2D>();
+	}
+
+	// Token: 0x0600155E RID: 5470 RVA: 0x00087194 File Offset: 0x00085394
+	private void Update()
+	{
+		// The cycle runs Warning (2.5 s), Falling (1 s), Respawning (4 s), Rising (0.5 s), then
+		// Idle. Only StartFalling and ForceRising leave Idle.
+		if (this.fallState == TrapFloor.FallState.Warning)
+		{
+			this.warningTimer += Time.deltaTime;
+			if (this.shakeTimer < this.shakeDuration)
+			{
+				this.shakeTimer += Time.deltaTime;
+			}
+			else
+			{
+				// Each new shake target scales a random ±0.25 offset by 0.25 at the start of the
+				// warning, rising to 1.0 at its end. Halfway through, for example, the scale is
+				// 0.25 + 0.75 × 0.5 = 0.625.
+				this.shakeTimer = 0f;
+				float d = 0.25f + 0.75f * (this.warningTimer / TrapFloor.warningDuration);
+				this.floorTargetPos = this.floorStartPos + new Vector3(UnityEngine.Random.Range(-0.25f, 0.25f), UnityEngine.Random.Range(-0.25f, 0.25f), 0f) * d;
+			}
+			// Lerp clamps its weight to 1, so at normal frame rates the tile snaps almost straight
+			// to the shake target.
+			this.floor.transform.position = Vector3.Lerp(this.floor.transform.position, this.floorTargetPos, Time.deltaTime * 100f);
+			this.floorRenderer.material.SetColor("_FlashColor", Color.Lerp(this.floorStartColor, this.floorEndColor, Easing.CubicIn(this.warningTimer / TrapFloor.warningDuration)));
+			if (this.warningTimer >= TrapFloor.warningDuration)
+			{
+				this.warningTimer = 0f;
+				this.fallState = TrapFloor.FallState.Falling;
+				// The tile leaves its layer and navigation is rescanned as soon as the fall
+				// begins, so it stops counting as ground before it visibly sinks.
+				base.gameObject.layer = LayerMask.NameToLayer("Default");
+				Singleton<LevelManager>.Instance.RescanGraphArea(this.floorCollider.bounds, true, false);
+				Singleton<AudioManager>.Instance.PlayOneShotAt("event:/environment/floor_sink", base.transform.position, default(Transform));
+				if (this.floorCrackingLoop.isValid())
+				{
+					Singleton<AudioManager>.Instance.StopLooping(this.floorCrackingLoop, true);
+				}
+				// Powerups and 3D debris inside the tile's rotated box are told to fall into the
+				// hazard.
+				Collider2D[] array = Physics2D.OverlapBoxAll(base.transform.position, base.GetComponent<BoxCollider2D>().size, base.transform.rotation.eulerAngles.z, 1 << LayerMask.NameToLayer("Collectables"));
+				for (int i = 0; i < array.Length; i++)
+				{
+					if (array[i].CompareTag("Powerup"))
+					{
+						array[i].GetComponent<Powerup>().FallInHazard();
+					}
+				}
+				foreach (Collider2D collider2D in Physics2D.OverlapBoxAll(base.transform.position, base.GetComponent<BoxCollider2D>().size, base.transform.rotation.eulerAngles.z, 1 << LayerMask.NameToLayer("Particle3D")))
+				{
+					Debris3D component = collider2D.GetComponent<Debris3D>();
+					if (component != null)
+					{
+						component.CheckForHazards();
+					}
+				}
+				Singleton<CellManager>.Instance.ExtinguishCellsTouchingCollider2D(this.floorCollider, false);
+				Singleton<DecalManager>.Instance.RemoveDecalsTouchingCollider(this.floorCollider);
+				return;
+			}
+		}
+		else if (this.fallState == TrapFloor.FallState.Falling)
+		{
+			this.fallTimer += Time.deltaTime;
+			// The previous depth is kept so the single frame where the tile crosses z = 1 plays
+			// one splash, sized by tileSize.
+			float z = this.floor.transform.position.z;
+			float num = 1f;
+			// x and y are pinned to the start position, which discards any leftover shake offset.
+			// Depth eases over fallDistance (5).
+			this.floor.transform.position = new Vector3(this.floorStartPos.x, this.floorStartPos.y, Mathf.Lerp(this.floorStartPos.z, this.floorStartPos.z + TrapFloor.fallDistance, Easing.EaseOut(this.fallTimer / TrapFloor.fallDuration)));
+			if (this.floor.transform.position.z > num && z < num)
+			{
+				switch (this.tileSize)
+				{
+				case TrapFloor.TileSize.Small:
+					Singleton<ParticleManager>.Instance.PlayPFX(PFXType.TileSplash, base.transform.position, null);
+					break;
+				case TrapFloor.TileSize.Medium:
+					Singleton<ParticleManager>.Instance.PlayPFX(PFXType.TileSplashMedium, base.transform.position, null);
+					break;
+				case TrapFloor.TileSize.Large:
+					Singleton<ParticleManager>.Instance.PlayPFX(PFXType.TileSplashLarge, base.transform.position, null);
+					break;
+				}
+			}
+			if (this.fallTimer >= TrapFloor.fallDuration)
+			{
+				// Snaps to exactly 5 units down, since the eased value can stop short.
+				this.floor.transform.position = this.floorStartPos + Vector3.forward * TrapFloor.fallDistance;
+				this.fallTimer = 0f;
+				this.fallState = TrapFloor.FallState.Respawning;
+				// Projectiles resting on the tile are detached in world space so they are not
+				// carried down. Their interpolation history is reparented with them.
+				Transform[] componentsInChildren = this.floor.transform.GetComponentsInChildren<Transform>();
+				for (int i = 0; i < componentsInChildren.Length; i++)
+				{
+					Projectile component2 = componentsInChildren[i].GetComponent<Projectile>();
+					if (component2 != null)
+					{
+						Transform parent = component2.transform.parent;
+						component2.transform.SetParent(null, true);
+						component2.interpolatedTransform.ReparentPreviousTransforms(parent, null);
+					}
+					DestructableObstacle[] componentsInChildren2 = this.floor.GetComponentsInChildren<DestructableObstacle>();
+					for (int j = 0; j < componentsInChildren2.Length; j++)
+					{
+						componentsInChildren2[j].TakeSinkDamage();
+					}
+				}
+				return;
+			}
+		}
+		else if (this.fallState == TrapFloor.FallState.Respawning)
+		{
+			this.respawnTimer += Time.deltaTime;
+			// While the tile is submerged, its flash colour returns linearly to the start colour
+			// over 4 s.
+			this.floorRenderer.material.SetColor("_FlashColor", Color.Lerp(this.floorEndColor, this.floorStartColor, this.respawnTimer / TrapFloor.respawnDuration));
+			if (this.respawnTimer >= TrapFloor.respawnDuration)
+			{
+				this.respawnTimer = 0f;
+				this.fallState = TrapFloor.FallState.Rising;
+				this.risingSolidThresholdReached = false;
+				Singleton<AudioManager>.Instance.PlayOneShotAt("event:/environment/floor_rise", base.transform.position, default(Transform));
+				return;
+			}
+		}
+		else if (this.fallState == TrapFloor.FallState.Rising)
+		{
+			this.risingTimer += Time.deltaTime;
+			this.floor.transform.position = new Vector3(this.floorStartPos.x, this.floorStartPos.y, Mathf.Lerp(this.floorStartPos.z + TrapFloor.fallDistance, this.floorStartPos.z, Easing.EaseOut(this.risingTimer / TrapFloor.risingDuration)));
+			if (this.risingTimer >= TrapFloor.risingDuration)
+			{
+				this.floor.transform.position = this.floorStartPos;
+				this.risingTimer = 0f;
+				this.fallState = TrapFloor.FallState.Idle;
+				// Navigation is rescanned only once the tile is fully up.
+				Singleton<LevelManager>.Instance.RescanGraphArea(base.GetComponent<Collider2D>().bounds, true, false);
+				return;
+			}
+			// The tile becomes solid 0.2 s into the 0.5 s rise, before it is fully up. The flag
+			// makes this happen once per rise.
+			if (this.risingTimer >= TrapFloor.risingSolidThreshold && !this.risingSolidThresholdReached)
+			{
+				this.risingSolidThresholdReached = true;
+				base.gameObject.layer = LayerMask.NameToLayer("Floor");
+			}
+		}
+	}
+
+	// Token: 0x0600155F RID: 5471 RVA: 0x000876F0 File Offset: 0x000858F0
+	public void ForceIdle()
+	{
+		// Puts the tile at rest immediately, from any state.
+		this.warningTimer = 0f;
+		this.fallState = TrapFloor.FallState.Idle;
+		this.floor.transform.position = this.floorStartPos;
+		this.floorRenderer.material.SetColor("_FlashColor", this.floorStartColor);
+		if (this.floorCrackingLoop.isValid())
+		{
+			Singleton<AudioManager>.Instance.StopLooping(this.floorCrackingLoop, true);
+		}
+		Singleton<LevelManager>.Instance.RescanGraphArea(this.floorCollider.bounds, true, false);
+	}
+
+	// Token: 0x06001560 RID: 5472 RVA: 0x00087784 File Offset: 0x00085984
+	public void ForceRising()
+	{
+		// Enters Rising from any state and makes the tile solid at once. The rise lerp sets the
+		// depth from the next frame.
+		this.warningTimer = 0f;
+		this.fallTimer = 0f;
+		this.respawnTimer = 0f;
+		this.risingTimer = 0f;
+		this.risingSolidThresholdReached = true;
+		base.gameObject.layer = LayerMask.NameToLayer("Floor");
+		if (this.floorCrackingLoop.isValid())
+		{
+			Singleton<AudioManager>.Instance.StopLooping(this.floorCrackingLoop, true);
+		}
+		Singleton<AudioManager>.Instance.PlayOneShotAt("event:/environment/floor_rise", base.transform.position, default(Transform));
+		this.fallState = TrapFloor.FallState.Rising;
+	}
+
+	// Token: 0x06001561 RID: 5473 RVA: 0x00087828 File Offset: 0x00085A28
+	public void StartFalling()
+	{
+		// Ignored unless the tile is idle and the game is playing, so repeated triggers during a
+		// cycle do nothing.
+		if (this.fallState == TrapFloor.FallState.Idle && Singleton<GameManager>.Instance.gameState == GameManager.GameState.Playing)
+		{
+			this.fallState = TrapFloor.FallState.Warning;
+			this.floorCrackingLoop = Singleton<AudioManager>.Instance.PlayLooping("event:/environment/floor_cracking", base.transform);
+			// Passes half the collider size, along with the tile's position and rotation.
+			Singleton<LevelManager>.Instance.TagAreaAsOutOfBounds(base.transform.position, base.GetComponent<BoxCollider2D>().size * 0.5f, base.transform.rotation);
+		}
+	}
+
+	// Token: 0x06001562 RID: 5474 RVA: 0x000878C0 File Offset: 0x00085AC0
+	private void OnDisable()
+	{
+		// The audio manager may already be gone when this object is disabled, so its existence is
+		// checked first.
+		if (Singleton<AudioManager>.InstanceExists && this.floorCrackingLoop.isValid())
+		{
+			Singleton<AudioManager>.Instance.StopLooping(this.floorCrackingLoop, true);
+		}
+	}
+
+	// Token: 0x040017A7 RID: 6055
+	private float shakeDuration = 0.01f;
+
+	// Token: 0x040017A8 RID: 6056
+	public TrapFloor.FallState fallState;
+
+	// Token: 0x040017A9 RID: 6057
+	private static float fallDuration = 1f;
+
+	// Token: 0x040017AA RID: 6058
+	private static float fallDistance = 5f;
+
+	// Token: 0x040017AB RID: 6059
+	private float fallTimer;
+
+	// Token: 0x040017AC RID: 6060
+	private static float respawnDuration = 4f;
+
+	// Token: 0x040017AD RID: 6061
+	private float respawnTimer;
+
+	// Token: 0x040017AE RID: 6062
+	private static float risingDuration = 0.5f;
+
+	// Token: 0x040017AF RID: 6063
+	private static float risingSolidThreshold = 0.2f;
+
+	// Token: 0x040017B0 RID: 6064
+	private float risingTimer;
+
+	// Token: 0x040017B1 RID: 6065
+	private bool risingSolidThresholdReached;
+
+	// Token: 0x040017B2 RID: 6066
+	private static float warningDuration = 2.5f;
+
+	// Token: 0x040017B3 RID: 6067
+	private float warningTimer;
+
+	// Token: 0x040017B4 RID: 6068
+	private float flashOpacity = 0.5f;
+
+	// Token: 0x040017B5 RID: 6069
+	private float shakeTimer;
+
+	// Token: 0x040017B6 RID: 6070
+	public GameObject floor;
+
+	// Token: 0x040017B7 RID: 6071
+	public MeshRenderer floorRenderer;
+
+	// Token: 0x040017B8 RID: 6072
+	public TrapFloor.TileSize tileSize;
+
+	// Token: 0x040017B9 RID: 6073
+	private Vector3 floorStartPos;
+
+	// Token: 0x040017BA RID: 6074
+	private Vector3 floorTargetPos;
+
+	// Token: 0x040017BB RID: 6075
+	private Color floorStartColor;
+
+	// Token: 0x040017BC RID: 6076
+	private Color floorEndColor;
+
+	// Token: 0x040017BD RID: 6077
+	private EventInstance floorCrackingLoop;
+
+	// Token: 0x040017BE RID: 6078
+	private Collider2D floorCollider;
+
+	// Token: 0x0200046F RID: 1135
+	public enum FallState
+	{
+		// Token: 0x040017C0 RID: 6080
+		Idle,
+		// Token: 0x040017C1 RID: 6081
+		Warning,
+		// Token: 0x040017C2 RID: 6082
+		Falling,
+		// Token: 0x040017C3 RID: 6083
+		Respawning,
+		// Token: 0x040017C4 RID: 6084
+		Rising
+	}
+
+	// Token: 0x02000470 RID: 1136
+	public enum TileSize
+	{
+		// Token: 0x040017C6 RID: 6086
+		Small,
+		// Token: 0x040017C7 RID: 6087
+		Medium,
+		// Token: 0x040017C8 RID: 6088
+		Large
+	}
+}
