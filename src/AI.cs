@@ -579,7 +579,7 @@ public class AI : MonoBehaviour
 
     protected bool IsHeadingToManhole {
         get {
-            if (manholeDestination == null || actor.actorState != Actor.ActorState.Active) return false;
+            if (manholeDestination == null || actor.actorState != Actor.ActorState.Alive) return false;
             Vector2 testDest = manholeDestination.transform.position;
             // A looser radius of 3 units, twice the waypoint distance, counts as already at the
             // manhole.

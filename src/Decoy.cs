@@ -236,7 +236,7 @@ public class Decoy : Actor {
             }
         }
 
-        if (actorState == ActorState.Normal && activePowerup.HasPowerup(PowerupType.MoveFaster)) {
+        if (actorState == ActorState.Alive && activePowerup.HasPowerup(PowerupType.MoveFaster)) {
             moveFasterPFX.gameObject.SetActive(true);
         }
         else {
@@ -336,7 +336,7 @@ public class Decoy : Actor {
     }
 
     protected override void PenetrateActors () {
-        if (actorState != ActorState.Normal) return;
+        if (actorState != ActorState.Alive) return;
         if (IsDashing) return;
         // For the first 0.4 seconds after spawning, overlaps are ignored so the decoy is not
         // killed at once by whoever it spawned beside.
@@ -433,7 +433,7 @@ public class Decoy : Actor {
 
         // Process bounds state
         if (isOutOfBounds) {
-            if (outOfBoundsTimer > 0.0f && actorState == ActorState.Normal) {
+            if (outOfBoundsTimer > 0.0f && actorState == ActorState.Alive) {
                 // Show out of bounds arrow
                 float t = Easing.EaseIn(1f - outOfBoundsTimer / outOfBoundsDuration);
                 outOfBoundsTimer -= Time.deltaTime;
@@ -629,7 +629,7 @@ public class Decoy : Actor {
         while (invulnTimer < duration) {
             // Leaving the normal state ends the flicker early, leaves the decoy visible, and
             // leaves IsInvulnerable set.
-            if (actorState != ActorState.Normal) {
+            if (actorState != ActorState.Alive) {
                 character.IsVisible = true;
                 character.SetMeleeDiscs(HasDiscs);
                 yield break;

@@ -52,18 +52,18 @@ public class DecoyInput : MonoBehaviour {
             inputWave = false;
         }
 
-        if (decoy.actorState == ActorState.Normal && inputIsEnabled) {
+        if (decoy.actorState == Actor.ActorState.Alive && inputIsEnabled) {
             if (inputDash || inputMove.magnitude > 0.1f) {
                 roundsSinceLastInputReceived = 0;
                 timeSinceLastInputReceived = 0f;
             }
         }
-        else if (!inputIsEnabled || decoy.actorState == ActorState.Dead) {
+        else if (!inputIsEnabled || decoy.actorState == Actor.ActorState.Dead) {
             inputMove = Vector2.zero;
         }
 
         // Dash input
-        if (decoy.actorState != ActorState.Dead && inputIsEnabled) {
+        if (decoy.actorState != Actor.ActorState.Dead && inputIsEnabled) {
             if (inputDash) {
                 if (decoy.Dash()) {
                     inputBuffer.Clear();
@@ -75,7 +75,7 @@ public class DecoyInput : MonoBehaviour {
         }
 
         // Release input buffer dashes as they are available
-        if (!inputDash && Singleton<GameManager>.Instance.gameState == GameManager.GameState.Playing && decoy.actorState == ActorState.Normal) {
+        if (!inputDash && Singleton<GameManager>.Instance.gameState == GameManager.GameState.Playing && decoy.actorState == Actor.ActorState.Alive) {
             if (inputBuffer.Count > 0) {
                 for (int i = 0; i < inputBuffer.Count; i++) {
                     // Only dashes that failed within the last 0.25 seconds are retried. The first

@@ -305,7 +305,7 @@ public class Disc : Projectile
         base.Update();
         // A disc returning to a dead owner is thrown off freeform, slowed by 10, with drilling
         // disabled.
-        if (movement == Movement.Returning && DiscOwner != null && DiscOwner.actorState == ActorState.Dead)
+        if (movement == Movement.Returning && DiscOwner != null && DiscOwner.actorState == Actor.ActorState.Dead)
         {
             StartFreeform(-10f, false, true);
             canBeControlled = false;
@@ -1062,7 +1062,7 @@ public class Disc : Projectile
             for (int i = 0; i < numTargets; i++)
             {
                 possibleTarget = possibleTargets[i].GetComponent<Actor>();
-                if (possibleTarget != DiscOwner && possibleTarget.actorState != ActorState.Dead && !possibleTarget.IsDashing)
+                if (possibleTarget != DiscOwner && possibleTarget.actorState != Actor.ActorState.Dead && !possibleTarget.IsDashing)
                 {
                     // Only targets within about 41 degrees ahead of the current flight direction
                     // count (dot above 0.75). The nearest one in homingRadius wins.
@@ -1183,7 +1183,7 @@ public class Disc : Projectile
 
     private Vector2 CalculateControlled()
     {
-        if (DiscOwner.actorState == ActorState.Dead || DiscOwner.retrieveCharge == 0f)
+        if (DiscOwner.actorState == Actor.ActorState.Dead || DiscOwner.retrieveCharge == 0f)
         {
             if (velocity.magnitude > 1f)
             {

@@ -522,7 +522,7 @@ public class Level : MonoBehaviour
         {
             if (allInteractiveObstacles[i] is ExpressiveObstacle)
             {
-                (allInteractiveObstacles[i] as ExpressiveObstacle).ReactToKill(reaction);
+                (allInteractiveObstacles[i] as ExpressiveObstacle).ReactToKill(reaction == FacialExpression.happy ? ExpressiveObstacle.FacialExpression.content : ExpressiveObstacle.FacialExpression.aggressive);
             }
         }
     }

@@ -1313,7 +1313,7 @@ public class LevelManager : Singleton<LevelManager>
                 // Points are rotated by the level's rotation about the origin first, then moved to
                 // the level's position.
                 outOfBoundsPositions[shapeIndex][pointIndex] = VectorExt.RotatePointAroundPivot(outOfBoundsPositions[shapeIndex][pointIndex], Vector3.zero, level.transform.eulerAngles) + recenteredLevelBoxPosition;
-                outOfBoundsPositions[shapeIndex][pointIndex] = outOfBoundsPositions[shapeIndex][pointIndex].FlipYAndZ();
+                outOfBoundsPositions[shapeIndex][pointIndex] = VectorExt.FlipYAndZ(outOfBoundsPositions[shapeIndex][pointIndex]);
             }
 
             GraphUpdateShape shape = new GraphUpdateShape(outOfBoundsPositions[shapeIndex], true, transform.localToWorldMatrix, 1f);
@@ -1349,7 +1349,7 @@ public class LevelManager : Singleton<LevelManager>
         for (int pointIndex = 0; pointIndex < outOfBoundsPositions.Length; pointIndex++)
         {
             outOfBoundsPositions[pointIndex] = (Vector2)VectorExt.RotatePointAroundPivot(outOfBoundsPositions[pointIndex], Vector3.zero, rotation.eulerAngles) + worldPosition;
-            outOfBoundsPositions[pointIndex] = outOfBoundsPositions[pointIndex].FlipYAndZ();
+            outOfBoundsPositions[pointIndex] = VectorExt.FlipYAndZ(outOfBoundsPositions[pointIndex]);
         }
 
         GraphUpdateShape shape = new GraphUpdateShape(outOfBoundsPositions, true, transform.localToWorldMatrix, 1f);
@@ -1828,7 +1828,7 @@ public class LevelManager : Singleton<LevelManager>
     /// </summary>
     bool IsShrinkingBoundsPowerupAllowed(Powerup collectedPowerup)
     {
-        if (SettingsManager.Instance.matchType != SettingsManager.MatchType.Default)
+        if (SettingsManager.Instance.matchType != SettingsManager.MatchType.DeathMatch)
         {
             return false;
         }

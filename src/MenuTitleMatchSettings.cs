@@ -19,7 +19,7 @@ public class MenuTitleMatchSettings : MonoBehaviour
 		{
 			text.text = "TEAM MATCH";
 		}
-		else if (SettingsManager.Instance.matchType == SettingsManager.MatchType.Deathmatch)
+		else if (SettingsManager.Instance.matchType == SettingsManager.MatchType.DeathMatch)
 		{
 			text.text = "DEATH MATCH";
 		}

@@ -881,13 +881,13 @@ public class Player : Actor
 		// Assists
 		switch (Singleton<SettingsManager>.Instance.MatchSettings.edgeProtection)
 		{
-			case SettingsManager.MatchSettings.EdgeProtection.Off:
+			case 0:
 				edgeAssist = 0f;
 				break;
-			case SettingsManager.MatchSettings.EdgeProtection.On:
+			case 1:
 				edgeAssist = 0.5f;
 				break;
-			case SettingsManager.MatchSettings.EdgeProtection.Max:
+			case 2:
 				edgeAssist = 1f;
 				break;
 		}
@@ -984,9 +984,9 @@ public class Player : Actor
 		}
 
 		// DEBUG
-		if (Singleton<SettingsManager>.Instance.debugMode && Singleton<SettingsManager>.Instance.currentPlatform != SettingsManager.Platform.Mobile && Singleton<SettingsManager>.Instance.MatchSettings.availablePowerups != Powerup.AllPowerups())
+		if (Singleton<SettingsManager>.Instance.debugMode && Singleton<SettingsManager>.Instance.currentPlatform != SettingsManager.Platform.Switch && Singleton<SettingsManager>.Instance.MatchSettings.availablePowerups != Powerup.AllPowerups())
 		{
-			PowerupType[] possiblePowerups = Singleton<LevelManager>.Instance.possiblePowerups;
+			PowerupType[] possiblePowerups = Singleton<LevelManager>.Instance.possiblePowerups.ToArray();
 			foreach (PowerupType p in possiblePowerups)
 				StartPowerup(p);
 		}
@@ -3235,7 +3235,7 @@ public class Player : Actor
 						// The same falloff as above applies with a strength of 100. A player at
 						// distance 4 is pushed at 80 and stunned for 0.4 s.
 						Singleton<GameManager>.Instance.players[i].StartPushback(pullVector.normalized * Mathf.Clamp01((goldenDiscPushbackRadius - pullVector.magnitude * 0.5f) / goldenDiscPushbackRadius) * 100, 0.4f, 0.4f);
-						Singleton<GameManager>.Instance.players[i].SetKiller(this, HasGoldenDisc == HoldingGoldenDisc.IsHolding ? KillerType.GoldenDisc : KillerType.Exploding, timeImmuneDuration);
+						Singleton<GameManager>.Instance.players[i].SetKiller(this, HasGoldenDisc == HoldingGoldenDisc.IsHolding ? KillerType.GoldenDisc : KillerType.Explosion, timeImmuneDuration);
 					}
 				}
 			}
@@ -3360,7 +3360,7 @@ public class Player : Actor
 
 	private void CollectPowerup(Powerup powerup)
 	{
-		if (alertBar != null && alertBar.currentAlert != AlertBar.AlertType.NONE)
+		if (alertBar != null && alertBar.currentAlert != AlertBar.AlertType.None)
 			alertBar.HideAlert(0f);
 		
 		PowerupType collectedPowerup = powerup.GetCollected(this);
@@ -4274,7 +4274,7 @@ public class Player : Actor
 
 		if (!Singleton<LevelManager>.Instance.level.isTutorialLevel || hasCompletedTutorial)
 		{
-			if (Singleton<SettingsManager>.Instance.matchType == SettingsManager.MatchType.GoldenDisc || (Singleton<SettingsManager>.Instance.matchType == SettingsManager.MatchType.Survival && Singleton<GameManager>.Instance.OpponentsLeftStandingNow() > 1))
+			if (Singleton<SettingsManager>.Instance.matchType == SettingsManager.MatchType.GoldenDisc || (Singleton<SettingsManager>.Instance.matchType == SettingsManager.MatchType.DeathMatch && Singleton<GameManager>.Instance.OpponentsLeftStandingNow() > 1))
 				Singleton<Camera3D>.Instance.RemoveCameraTarget(transform, timeImmuneDuration);
 			else if (Singleton<GameManager>.Instance.OpponentsLeftStandingNow(true) == 1)
 				Singleton<Camera3D>.Instance.ZoomInOnKill(transform);
@@ -4405,7 +4405,7 @@ public class Player : Actor
 
 	private void InitLeaderIcon()
 	{
-		if (Singleton<SettingsManager>.Instance.matchType == SettingsManager.MatchType.Survival && (Singleton<SettingsManager>.Instance.numBots + Singleton<SettingsManager>.Instance.numPlayers > 2))
+		if (Singleton<SettingsManager>.Instance.matchType == SettingsManager.MatchType.DeathMatch && (Singleton<SettingsManager>.Instance.numBots + Singleton<SettingsManager>.Instance.numPlayers > 2))
 			isInTheLead = Singleton<GameManager>.Instance.IsLeadingPlayer(this);
 		else
 			isInTheLead = false;

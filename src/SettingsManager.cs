@@ -390,7 +390,7 @@ public class SettingsManager : Singleton<SettingsManager>
 
             // Every Rewired player gets the same custom keys; players without a keyboard map of
             // this category are skipped inside the replace call.
-            foreach( Player rwPlayer in ReInput.players.Players )
+            foreach( Rewired.Player rwPlayer in ReInput.players.Players )
             {
                 ReplaceKeyboardMapWithCustomBindings( rwPlayer, Rewired_MapID_Keyboard_One, GameOptions.keyboardOneBindings );
             }
@@ -413,7 +413,7 @@ public class SettingsManager : Singleton<SettingsManager>
                 SaveRewiredKeyBindingsToSettingsManager( Rewired_MapID_Keyboard_Two, GameOptions.keyboardTwoBindings );
             }
 
-            foreach( Player rwPlayer in ReInput.players.Players )
+            foreach( Rewired.Player rwPlayer in ReInput.players.Players )
             {
                 ReplaceKeyboardMapWithCustomBindings( rwPlayer, Rewired_MapID_Keyboard_Two, GameOptions.keyboardTwoBindings );
             }
@@ -427,7 +427,7 @@ public class SettingsManager : Singleton<SettingsManager>
 
     public void LoadDefaultKeyBindings()
     {
-        foreach( Player rwPlayer in ReInput.players.Players )
+        foreach( Rewired.Player rwPlayer in ReInput.players.Players )
         {
             RestoreDefaultKeyboardMaps( rwPlayer );
         }
@@ -445,7 +445,7 @@ public class SettingsManager : Singleton<SettingsManager>
     {
         // Only the first matching player is read, which assumes all players share identical
         // bindings for a given category.
-        Player firstPlayerWithMap = GetFirstPlayerWithKeyboardMap( mapID );
+        Rewired.Player firstPlayerWithMap = GetFirstPlayerWithKeyboardMap( mapID );
         if( firstPlayerWithMap == null )
         {
             Debug.LogError( "No Rewired Players have a keyboard map for mapID " + mapID + " for some reason..." );
@@ -531,7 +531,7 @@ public class SettingsManager : Singleton<SettingsManager>
 
     private KeyboardKeyCode GetDefaultKeyBindingForAction( int mapID, int actionID )
     {
-        Player firstPlayerWithMap = GetFirstPlayerWithKeyboardMap( mapID );
+        Rewired.Player firstPlayerWithMap = GetFirstPlayerWithKeyboardMap( mapID );
         if( firstPlayerWithMap == null )
         {
             Debug.LogError( "No Rewired Players have a keyboard map for mapID " + mapID + " for some reason..." );
@@ -561,7 +561,7 @@ public class SettingsManager : Singleton<SettingsManager>
     /// Writes keyBindings into this player's keyboard map in place, then re-adds the map so Rewired
     /// picks up the changed keys.
     /// </summary>
-    private void ReplaceKeyboardMapWithCustomBindings( Player rwPlayer, int mapID, KeyBindings keyBindings )
+    private void ReplaceKeyboardMapWithCustomBindings( Rewired.Player rwPlayer, int mapID, KeyBindings keyBindings )
     {
         ControllerMap rwKeyboardMap = GetKeyboardMap( rwPlayer, mapID );
         if( rwKeyboardMap == null )
@@ -651,7 +651,7 @@ public class SettingsManager : Singleton<SettingsManager>
         rwPlayer.controllers.maps.AddMap( ControllerType.Keyboard, 0, rwKeyboardMap );
     }
 
-    private void RestoreDefaultKeyboardMaps( Player rwPlayer )
+    private void RestoreDefaultKeyboardMaps( Rewired.Player rwPlayer )
     {
         // Loading defaults replaces every keyboard map, so the UI keyboard category is enabled
         // again afterwards.
@@ -659,9 +659,9 @@ public class SettingsManager : Singleton<SettingsManager>
         rwPlayer.controllers.maps.SetMapsEnabled( true, Rewired_MapID_Keyboard_UI );
     }
 
-    public Player GetFirstPlayerWithKeyboardMap( int mapID )
+    public Rewired.Player GetFirstPlayerWithKeyboardMap( int mapID )
     {
-        foreach( Player rwPlayer in ReInput.players.Players )
+        foreach( Rewired.Player rwPlayer in ReInput.players.Players )
         {
             if( GetKeyboardMap( rwPlayer, mapID ) != null )
             {
@@ -676,7 +676,7 @@ public class SettingsManager : Singleton<SettingsManager>
     /// The category id doubles as the map id: 2 is keyboard one and 4 is keyboard two. Returns the
     /// first keyboard map in that category, or null.
     /// </summary>
-    public ControllerMap GetKeyboardMap( Player rwPlayer, int mapID )
+    public ControllerMap GetKeyboardMap( Rewired.Player rwPlayer, int mapID )
     {
         // -- Note that the Settings screen assumes that each player has 2 mapCategories, which are mapID 2 and 4
         // alternatively if we replace these mapID parts with string names that would make extending the settings better as that would be agnostic to the amount of players

@@ -178,7 +178,7 @@ public class Switch : MonoBehaviour
 			// A projectile counts if its stored direction has a dot product below 0.1 with the
 			// switch's up axis. An air projectile also counts while it is within three collider
 			// radii of its owner.
-			if (Vector2.Dot(component.velocityStored.normalized, base.transform.up) < 0.1f || (component.movement == Projectile.MovementType.Air && component.owner != null && (component.transform.position - component.owner.transform.position).magnitude < Projectile.projectileColliderRadius * 3f))
+			if (Vector2.Dot(component.velocityStored.normalized, base.transform.up) < 0.1f || (component.movement == Projectile.Movement.Throwing && component.owner != null && (component.transform.position - component.owner.transform.position).magnitude < Projectile.projectileColliderRadius * 3f))
 			{
 				this.Activate(component.owner);
 				Color projectileColor = component.projectileColor;

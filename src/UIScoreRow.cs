@@ -175,7 +175,7 @@ public class UIScoreRow : MonoBehaviour
             yield return StartCoroutine(AddPoint());
         }
 
-        if (SettingsManager.Instance.matchType == SettingsManager.MatchType.Normal && SettingsManager.Instance.GetVictoryCondition == SettingsManager.VictoryCondition.MostPoints)
+        if (SettingsManager.Instance.matchType == SettingsManager.MatchType.DeathMatch && SettingsManager.Instance.GetVictoryCondition == VictoryCondition.Kills)
         {
             // Penalties are only shown in normal most-points matches; the extra pause runs only
             // when there is at least one to remove.

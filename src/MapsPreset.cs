@@ -1,0 +1,8 @@
+public enum MapsPreset
+{
+    AllMaps,
+    Custom,
+    OriginalOnly,
+    DLCTwoOnly,
+    DLCThreeOnly,
+}

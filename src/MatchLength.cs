@@ -1,0 +1,6 @@
+public enum MatchLength
+{
+    Short,
+    Medium,
+    Long,
+}

@@ -1,0 +1,35 @@
+/// <summary>
+/// The particle effects ParticleManager plays.
+/// </summary>
+public enum PFXType
+{
+    None,
+    CloudPuff,
+    Debris,
+    DecoyPuff,
+    Disarm,
+    DiscFloatingOnClouds,
+    DiscFloatingOnWater,
+    DiscSpawn,
+    DiscTrail,
+    ExitManhole,
+    FireBurst,
+    GroundSlam,
+    HighFive,
+    HitByObstacle,
+    OOBBurst,
+    RevealHider,
+    ShieldPop,
+    Sink,
+    SparkleBurst,
+    SpawnBurst,
+    Splash,
+    Splatter,
+    SteamBurst,
+    Teleport,
+    TeleportExit,
+    TileSplash,
+    TileSplashLarge,
+    TileSplashMedium,
+    WaterBubbles,
+}

@@ -1,0 +1,6 @@
+public enum PowerupSpawnFrequency
+{
+    Slow,
+    Normal,
+    Fast,
+}

@@ -1,0 +1,103 @@
+// Stands in for the Unity engine's UnityEngine.UI.ScrollRect: it keeps its content and viewport and
+// reads and sets the normalized scroll position by moving the content; there is no dragging or
+// inertia. Written for this project.
+using System;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public class ScrollRect : UIBehaviour
+    {
+        [Serializable]
+        public class ScrollRectEvent : UnityEvent<Vector2> { }
+
+        [SerializeField] RectTransform m_Content;
+        [SerializeField] RectTransform m_Viewport;
+        [SerializeField] bool m_Horizontal = true;
+        [SerializeField] bool m_Vertical = true;
+        [SerializeField] ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
+
+        [NonSerialized] Vector2 m_Velocity;
+
+        protected ScrollRect() { }
+
+        public RectTransform content { get { return m_Content; } set { m_Content = value; } }
+        public RectTransform viewport { get { return m_Viewport; } set { m_Viewport = value; } }
+        public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
+        public bool vertical { get { return m_Vertical; } set { m_Vertical = value; } }
+        public ScrollRectEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+        public Vector2 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
+
+        public void StopMovement() => m_Velocity = Vector2.zero;
+
+        RectTransform viewRect => m_Viewport != null ? m_Viewport : transform as RectTransform;
+
+        public Vector2 normalizedPosition
+        {
+            get { return new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition); }
+            set
+            {
+                SetNormalizedPosition(value.x, 0);
+                SetNormalizedPosition(value.y, 1);
+            }
+        }
+
+        public float horizontalNormalizedPosition
+        {
+            get { return GetNormalizedPosition(0); }
+            set { SetNormalizedPosition(value, 0); }
+        }
+
+        public float verticalNormalizedPosition
+        {
+            get { return GetNormalizedPosition(1); }
+            set { SetNormalizedPosition(value, 1); }
+        }
+
+        // The content's and the view's extents along the axis, in the view's local space.
+        bool GetExtents(int axis, out float contentMin, out float contentSize, out float viewMin, out float viewSize)
+        {
+            contentMin = contentSize = viewMin = viewSize = 0f;
+            var view = viewRect;
+            if (m_Content == null || view == null) return false;
+            var vr = view.rect;
+            viewMin = vr.min[axis];
+            viewSize = vr.size[axis];
+            var corners = new Vector3[4];
+            m_Content.GetWorldCorners(corners);
+            float min = float.PositiveInfinity, max = float.NegativeInfinity;
+            foreach (var c in corners)
+            {
+                float v = view.InverseTransformPoint(c)[axis];
+                min = Math.Min(min, v);
+                max = Math.Max(max, v);
+            }
+            contentMin = min;
+            contentSize = max - min;
+            return true;
+        }
+
+        /// <summary>0 when the content's start (left or bottom) is at the view's, 1 when its end is.</summary>
+        float GetNormalizedPosition(int axis)
+        {
+            if (!GetExtents(axis, out float contentMin, out float contentSize, out float viewMin, out float viewSize)) return 0f;
+            float hidden = contentSize - viewSize;
+            if (hidden <= 0f) return viewMin > contentMin ? 1f : 0f;
+            return (viewMin - contentMin) / hidden;
+        }
+
+        void SetNormalizedPosition(float value, int axis)
+        {
+            if (!GetExtents(axis, out float contentMin, out float contentSize, out float viewMin, out float viewSize)) return;
+            float hidden = contentSize - viewSize;
+            float target = viewMin - value * Math.Max(hidden, 0f);
+            float delta = target - contentMin;
+            if (Math.Abs(delta) < 1e-5f) return;
+            var local = Vector3.zero;
+            local[axis] = delta;
+            m_Content.position += viewRect.TransformVector(local);
+            m_OnValueChanged.Invoke(normalizedPosition);
+        }
+    }
+}
