@@ -567,7 +567,7 @@ public class AI : MonoBehaviour
             // Rotates the obstacle point 40 to 70 degrees around the bot, then pushes 3 to 6 units
             // further out; for example, an obstacle 2 units ahead gives a target roughly 5 to 8
             // units away.
-            targetPosition = avoidPosition.RotatePointAroundPivot(transform.position, new Vector3(0, 0, dir.z < 0 ? -deflect : deflect));
+            targetPosition = VectorExt.RotatePointAroundPivot(avoidPosition, transform.position, new Vector3(0, 0, dir.z < 0 ? -deflect : deflect));
             targetPosition += (targetPosition - transform.position).normalized * UnityEngine.Random.Range(3, 6f);
             fsm.ChangeState(AIState.Diverting);
         }
@@ -654,7 +654,7 @@ public class AI : MonoBehaviour
             // the level.
             newTargetPos = new Vector2(UnityEngine.Random.Range(-Singleton<LevelManager>.Instance.levelBoundary.size.x * .5f + 2, Singleton<LevelManager>.Instance.levelBoundary.size.x * .5f - 2),
                 UnityEngine.Random.Range(-Singleton<LevelManager>.Instance.levelBoundary.size.y * .5f + 2, Singleton<LevelManager>.Instance.levelBoundary.size.y * .5f - 2));
-            newTargetPos = ((Vector3)newTargetPos).RotatePointAroundPivot(Vector3.zero, Singleton<LevelManager>.Instance.level.transform.eulerAngles);
+            newTargetPos = VectorExt.RotatePointAroundPivot((Vector3)newTargetPos, Vector3.zero, Singleton<LevelManager>.Instance.level.transform.eulerAngles);
             pointDot = Vector2.Dot((newTargetPos - (Vector2)transform.position).normalized, transform.up);
             if (pointDot > bestPointDot) {
                 targetPosition = newTargetPos;

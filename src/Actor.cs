@@ -535,7 +535,7 @@ public class Actor : CollisionBehaviour
         // Dead actors only receive pushback and movement. Walking, dash, fire and ice are not
         // applied.
         if (actorState == ActorState.Dead && physicsCollider.enabled) {
-            velocity += CalculatePushback().AddForce(ForceMode2D.Force, 1) * slideFactor;
+            velocity += VectorExt.AddForce(CalculatePushback(), ForceMode2D.Force, 1) * slideFactor;
             MoveActor();
             return;
         }
@@ -548,7 +548,7 @@ public class Actor : CollisionBehaviour
             isWading = false;
         }
 
-        velocity += CalculatePushback().AddForce(ForceMode2D.Force, 1) * slideFactor;
+        velocity += VectorExt.AddForce(CalculatePushback(), ForceMode2D.Force, 1) * slideFactor;
 
         // Fire cells
         Actor fireCellOwner = null;
@@ -683,11 +683,11 @@ public class Actor : CollisionBehaviour
         if (actorState == ActorState.Dead) {
             return;
         }
-        velocity += CalculateWalk().AddForce(ForceMode2D.Force, 1) * timeScaler * slideFactor;
-        velocity += CalculateDash().AddForce(ForceMode2D.Force, 1) * timeScaler * slideFactor;
+        velocity += VectorExt.AddForce(CalculateWalk(), ForceMode2D.Force, 1) * timeScaler * slideFactor;
+        velocity += VectorExt.AddForce(CalculateDash(), ForceMode2D.Force, 1) * timeScaler * slideFactor;
         StopDashOnHazards();
         CooldownDash();
-        velocity += CalculateLunge().AddForce(ForceMode2D.Force, 1) * timeScaler * slideFactor;
+        velocity += VectorExt.AddForce(CalculateLunge(), ForceMode2D.Force, 1) * timeScaler * slideFactor;
         StopLungeOnHazards();
 
         if (canRotate && !isLunging && !IsFrozen && actorState == ActorState.Alive) {
@@ -1289,7 +1289,7 @@ public class Actor : CollisionBehaviour
         }
         // The impulse is 2.5 × direction, added immediately. The rest of the push is applied over
         // time through CalculatePushback.
-        velocity += (direction * 2.5f * timeScaler).AddForce() * slideFactor;
+        velocity += VectorExt.AddForce(direction * 2.5f * timeScaler) * slideFactor;
 
         // Move
         pushDuration = duration;

@@ -113,7 +113,7 @@ public class DecoyAI : AI {
     }
 
     public void ForceDash (Vector2 dashDirection, bool avoidObstacles = true, bool allowOutOfBounds = true, bool allowHazardInFrontOfEndPoint = true, bool trackFailedAttempts = true) {
-        FindSafePlaceToDash(dashDirection.AngleFromVector());
+        FindSafePlaceToDash(VectorExt.AngleFromVector(dashDirection));
     }
 
     protected override bool Dash (Vector2 dashDirection, bool avoidObstacles = true, bool allowOutOfBounds = true, bool allowHazardInFrontOfEndPoint = true, bool trackFailedAttempts = true) {
@@ -129,7 +129,7 @@ public class DecoyAI : AI {
             // After more than 7 failed dashes, the AI searches for a safe direction to break the
             // stalemate.
             if (trackFailedAttempts && unsafeDashAttempts > 7) {
-                FindSafePlaceToDash(((Vector2)transform.up).AngleFromVector());
+                FindSafePlaceToDash(VectorExt.AngleFromVector((Vector2)transform.up));
             }
         }
         return false;

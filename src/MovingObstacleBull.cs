@@ -205,7 +205,7 @@ public class MovingObstacleBull : MovingObstacle
 			jiggleCoroutine = StartCoroutine(JiggleCoroutine());
 		}
 		if (expressiveObstacle != null)
-			expressiveObstacle.SetFacialExpression(FacialExpression.blink, .2f);
+			expressiveObstacle.SetFacialExpression(ExpressiveObstacle.FacialExpression.blink, .2f);
 	}
 
 	public IEnumerator JiggleCoroutine()

@@ -130,10 +130,10 @@ public class Projectile : CollisionBehaviour
         {
             case Movement.Throwing:
                 // The throw force is scaled by timeScaler in addition to the mass.
-                this.velocity += this.CalculateThrow().AddForce(ForceMode2D.Force, mass) * this.timeScaler;
+                this.velocity += VectorExt.AddForce(this.CalculateThrow(), ForceMode2D.Force, mass) * this.timeScaler;
                 break;
             case Movement.Free:
-                this.velocity += this.CalculateFreeform().AddForce(ForceMode2D.Force, mass);
+                this.velocity += VectorExt.AddForce(this.CalculateFreeform(), ForceMode2D.Force, mass);
                 // A free disc below speed 10 that is not drilling settles as a pickup on the
                 // Collectables layer.
                 if (this.velocity.magnitude < 10 && !this.isDrilling)
@@ -384,7 +384,7 @@ public class Projectile : CollisionBehaviour
         }
         // Launch velocity is throwDirection times throwSpeed, run through AddForce with the disc
         // mass and scaled by 9 and timeScaler.
-        this.velocity = (throwDirection * throwStrength).AddForce(ForceMode2D.Force, mass) * 9f * this.timeScaler;
+        this.velocity = VectorExt.AddForce(throwDirection * throwStrength, ForceMode2D.Force, mass) * 9f * this.timeScaler;
         this.velocityStored = this.velocity;
 
         if (inheritOwnerVelocity)
@@ -444,7 +444,7 @@ public class Projectile : CollisionBehaviour
 
         if (speedBoost > 0)
         {
-            this.velocity += (freeDirection * speedBoost).AddForce(ForceMode2D.Impulse, mass) * timeScaler;
+            this.velocity += VectorExt.AddForce(freeDirection * speedBoost, ForceMode2D.Impulse, mass) * timeScaler;
         }
     }
 

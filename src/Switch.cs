@@ -119,7 +119,7 @@ public class Switch : MonoBehaviour
 		}
 		for (int l = 0; l < this.expressiveObstacles.Count; l++)
 		{
-			this.expressiveObstacles[l].SetFacialExpression(FacialExpression.happy, 0.5f);
+			this.expressiveObstacles[l].SetFacialExpression(ExpressiveObstacle.FacialExpression.content, 0.5f);
 		}
 		// Only players count flipped switches and can complete the tutorial. Other actors and
 		// delayed activations (null activator) just toggle.

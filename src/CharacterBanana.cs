@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Uses CharacterPlayer's behaviour unchanged.
+/// </summary>
+public class CharacterBanana : CharacterPlayer
+{
+}
