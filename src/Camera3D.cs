@@ -54,7 +54,7 @@ public class Camera3D : Singleton<Camera3D>
             gameCamera = GetComponentInChildren<Camera>();
         }
         distance = minDistance;
-        lookPoint = transform.position + transform.forward * distance;
+        lookPoint = gameCamera.transform.position + gameCamera.transform.forward * distance;
     }
 
     /// <summary>
@@ -176,7 +176,9 @@ public class Camera3D : Singleton<Camera3D>
             shakeTimer -= Time.unscaledDeltaTime;
             shakeOffset = Random.insideUnitSphere * shakeAmount * Mathf.Clamp01(shakeTimer / shakeDuration);
         }
-        transform.position = lookPoint - transform.forward * distance + shakeOffset;
+        // The rig moves so that the camera (itself or a child) lands on the framing.
+        Vector3 cameraPosition = lookPoint - gameCamera.transform.forward * distance + shakeOffset;
+        transform.position += cameraPosition - gameCamera.transform.position;
     }
 
     private void UpdateInfluences()

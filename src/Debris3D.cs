@@ -7,9 +7,9 @@ using UnityEngine;
 /// </summary>
 public class Debris3D : CollisionBehaviour
 {
-    public float launchSpeed = 14f;
-    public float hopSpeed = 8f;
-    public float drag = 4f;
+    public float launchSpeed = 6f;
+    public float hopSpeed = 6f;
+    public float drag = 6f;
     public float floorZ = -0.1f;
     public LayerMask obstacleLayers;
 
