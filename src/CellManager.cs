@@ -59,7 +59,8 @@ public class CellManager : Singleton<CellManager>
             return;
         }
         MovingFloor floor = GetMovingFloorAt(position);
-        Cell cell = GetCell(floor, ToCoords(floor, position), true);
+        Vector2Int coords = ToCoords(floor, position);
+        Cell cell = GetCell(floor, coords, true);
         if (cell == null)
         {
             return;
@@ -69,6 +70,7 @@ public class CellManager : Singleton<CellManager>
             if (cell.type != CellType.None)
             {
                 Extinguish(cell, false);
+                cell = GetCell(floor, coords, true);
             }
             cell.type = type;
             GameObject prefab = type == CellType.Fire ? fireCellPrefab : iceCellPrefab;

@@ -931,14 +931,13 @@ public class GameManager : Singleton<GameManager>
     /// </summary>
     public void UpdateGoldenDiscScore(Player player, float score, bool isHolding)
     {
-        if (isHolding && goldenTotem != null)
-        {
-            goldenTotem.SetPlayerTime(player.characterID, Mathf.Max(0f, score), goldenGoalScore);
-        }
-
         if (goldenWinner == null && score >= goldenGoalScore)
         {
             WinGoldenRound(player);
+        }
+        else if (isHolding && goldenTotem != null)
+        {
+            goldenTotem.SetPlayerTime(player.characterID, Mathf.Max(0f, score), goldenGoalScore);
         }
     }
 

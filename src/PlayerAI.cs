@@ -43,6 +43,13 @@ public class PlayerAI : AI
     private Vector2 aimDirection;
 
     private float retrieveTimer;
+
+    // A disc coming at the bot
+    private enum IncomingReaction { None, Dodge, Block }
+    private Disc incomingDisc;
+    private float incomingNoticedTime;
+    private IncomingReaction incomingReaction;
+    private static float blockLeadTime = 0.12f;
     private int unsafeDashAttempts = 0;
 
     #region Init
@@ -96,6 +103,7 @@ public class PlayerAI : AI
             fsm.ChangeState(AIState.Wandering);
 
         dashDistance = actor.dashDistance;
+        WatchIncomingDiscs();
         if (isAiming)
             UpdateAiming();
 
@@ -317,9 +325,6 @@ public class PlayerAI : AI
             return;
         }
 
-        if (DefendAgainstIncomingDiscs())
-            return;
-
         Player victim = victimTarget;
         if (victim != null && victim.actorState == Actor.ActorState.Alive && CanISeeTarget(victim) && actor.IsInLineOfSight(victim.transform.position))
         {
@@ -355,40 +360,68 @@ public class PlayerAI : AI
     }
 
     /// <summary>
-    /// An opponent's disc heading this way: deflect it with a swipe when armed and facing it,
-    /// otherwise dash out of its line. Slower bots often notice too late.
+    /// Watches for an opponent's disc on course to hit the bot. Once per disc it decides (by
+    /// difficulty) whether it noticed; after its reaction time it dashes out of the line, or, when
+    /// armed, may wait for the disc and deflect it with a swipe just before impact.
     /// </summary>
-    private bool DefendAgainstIncomingDiscs()
+    private void WatchIncomingDiscs()
     {
+        float timeToImpact;
+        Disc disc = FindIncomingDisc(out timeToImpact);
+        if (disc != incomingDisc)
+        {
+            incomingDisc = disc;
+            incomingNoticedTime = Time.time + reactionTimes[0];
+            incomingReaction = disc == null || !Chance.PercentageTrue(blockChanceByDifficulty[difficulty]) ? IncomingReaction.None
+                : (player.attacksLeft > 0 && Chance.PercentageTrue(50f) ? IncomingReaction.Block : IncomingReaction.Dodge);
+        }
+        if (incomingReaction == IncomingReaction.None || Time.time < incomingNoticedTime)
+            return;
+
+        Vector2 toDisc = disc.transform.position - transform.position;
+        if (incomingReaction == IncomingReaction.Block)
+        {
+            if (timeToImpact > blockLeadTime)
+                return;
+            StopAimingThrow();
+            Block(disc.gameObject);
+        }
+        else
+        {
+            // Sideways: a side with a clear run first, else one where a wall cuts the dash short.
+            Vector2 side = Vector2.Perpendicular(toDisc.normalized);
+            if (Dash(side, true, false, false, false) || Dash(-side, true, false, false, false)
+                || Dash(side, false, false, false, false) || Dash(-side, false, false, false, false))
+                reasonForLastDash = "dodged an incoming disc";
+        }
+        incomingReaction = IncomingReaction.None;
+    }
+
+    /// <summary>
+    /// The opponent disc in flight that will pass closest to the bot within the next second, if
+    /// it will hit.
+    /// </summary>
+    private Disc FindIncomingDisc(out float timeToImpact)
+    {
+        Disc incoming = null;
+        timeToImpact = float.MaxValue;
         foreach (Disc disc in Singleton<GameManager>.Instance.activeDiscs)
         {
             if (disc == null || disc.owner == actor || !Singleton<GameManager>.Instance.AreOpponents(actor, disc))
                 continue;
             if (disc.movement != Projectile.Movement.Throwing && disc.movement != Projectile.Movement.Returning && disc.movement != Projectile.Movement.Controlled)
                 continue;
+            Vector2 velocity = disc.velocityStored;
             Vector2 toMe = transform.position - disc.transform.position;
-            if (toMe.magnitude > blockRadiusDiscs || Vector2.Dot(disc.velocityStored.normalized, toMe.normalized) < throwMinDotProduct)
+            if (velocity.sqrMagnitude < 1f)
                 continue;
-            if (!Chance.PercentageTrue(blockChanceByDifficulty[difficulty]))
-                return false;
-
-            if (player.attacksLeft > 0 && !actor.IsAiming && Chance.PercentageTrue(50f))
-            {
-                Block(disc.gameObject);
-                return true;
-            }
-            // Sideways, to the side the disc is not curving to.
-            Vector2 side = Vector2.Perpendicular(disc.velocityStored.normalized);
-            if (Vector2.Dot(side, toMe) < 0f)
-                side = -side;
-            if (Dash(side, true, false, false) || Dash(-side, true, false, false))
-            {
-                reasonForLastDash = "dodged an incoming disc";
-                return true;
-            }
-            return false;
+            float t = Vector2.Dot(toMe, velocity) / velocity.sqrMagnitude;
+            if (t < 0f || t > 1f || t > timeToImpact || (toMe - velocity * t).magnitude > actor.physicsColliderRadius * 2f)
+                continue;
+            incoming = disc;
+            timeToImpact = t;
         }
-        return false;
+        return incoming;
     }
 
     private bool CanRetrieveDiscs()

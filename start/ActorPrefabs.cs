@@ -434,13 +434,13 @@ namespace Start
             milk.milkDecalPositions = DecalPoints(root, 3);
         }
 
-        /// <summary>Death pieces: hidden slices with a trigger on "Particle3D" that debris code kicks about.</summary>
+        /// <summary>Death pieces: inactive slices with a trigger on "Particle3D" that debris code kicks about.</summary>
         static DeathSlice[] Slices(Transform model, int count)
         {
             var slices = new DeathSlice[count];
             for (int i = 0; i < count; i++)
             {
-                var piece = Mesh("Slice" + i, model, "m_char", new Vector3((i - (count - 1) * 0.5f) * 0.4f, 0f, -0.6f - i * 0.3f));
+                var piece = Mesh("Slice" + i, model, "m_char", new Vector3((i - (count - 1) * 0.5f) * 0.4f, 0f, -0.6f - i * 0.3f), false);
                 piece.Layer("Particle3D");
                 B.Circle(piece, 0.3f, true);
                 slices[i] = piece.AddComponent<DeathSlice>();
@@ -504,7 +504,9 @@ namespace Start
         /// <summary>The grenade's blast: a short-lived trigger circle tagged "Explosion".</summary>
         static GameObject ExplosionPrefab()
         {
-            var go = B.Obj("Explosion").Tag("Explosion");
+            // Not on "Default": the blast is a root collider, and level switches (which meet the
+            // actors' child triggers on "Default") expect every non-projectile toucher to have a parent.
+            var go = B.Obj("Explosion").Tag("Explosion").Layer("Hazard");
             B.Circle(go, BlastRadius, true);
             PS("BlastPFX", go.transform, false, 1f);
             go.AddComponent<Explosion>();

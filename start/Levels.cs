@@ -169,7 +169,7 @@ namespace Start
 
         static Switch SwitchFor(Transform parent, Vector2 position, MovingDoor door)
         {
-            var go = Build.Obj("Switch", parent, position).Tag("Switch").Layer("Default");
+            var go = Build.Obj("Switch", parent, position).Tag("Switch").Layer("Switch");
             Build.Circle(go, 0.75f, true);
             go.AddComponent<Animator>();
             var lever = Build.Obj("Lever", Build.Obj("LeverSwitch", go.transform).transform);
@@ -232,6 +232,7 @@ namespace Start
             Build.Box(go, new Vector2(2f, 0.5f), true);
             var wall = Build.Obj("Teleport_Wall_Exit", go.transform);
             Build.Renderer<MeshRenderer>(wall, "m_teleportal").sharedMaterial.SetColor("_Color", new Color(0.3f, 0.8f, 1f));
+            wall.AddComponent<ScrollingUV>().scrollSpeed = new Vector2(0f, 0.5f);
             Build.Renderer<MeshRenderer>(Build.Obj("GroundGlow", wall.transform), "m_glow");
             return go.AddComponent<Teleportal>();
         }
@@ -249,18 +250,29 @@ namespace Start
             }
         }
 
+        /// <summary>A 2x2 floor tile whose collider is on the root and whose visual is the "Floor" child.</summary>
+        static GameObject Tile(string name, Transform parent, Vector2 position, out GameObject floor, out MeshRenderer renderer)
+        {
+            var go = Build.Obj(name, parent, position).Layer("Floor");
+            Build.Box(go, new Vector2(2f, 2f), true);
+            floor = Build.Obj("Floor", go.transform);
+            floor.AddComponent<MeshFilter>();
+            renderer = Build.Renderer<MeshRenderer>(floor, "m_floor");
+            return go;
+        }
+
         static void TrapFloor(Transform parent, Vector2 position)
         {
-            var trap = Build.Add<TrapFloor>("TrapFloor", parent, position);
-            trap.floor = Floor(trap.transform, Vector2.zero, new Vector2(2f, 2f)).Tag("TrapFloor");
-            trap.floorRenderer = trap.floor.GetComponent<MeshRenderer>();
+            var trap = Tile("TrapFloor", parent, position, out var floor, out var renderer).Tag("TrapFloor").AddComponent<TrapFloor>();
+            trap.floor = floor;
+            trap.floorRenderer = renderer;
         }
 
         static void FallingFloor(Transform parent, Vector2 position)
         {
-            var falling = Build.Add<FallingFloor>("FallingFloor", parent, position);
-            falling.floor = Floor(falling.transform, Vector2.zero, new Vector2(2f, 2f));
-            falling.floorRenderer = falling.floor.GetComponent<MeshRenderer>();
+            var falling = Tile("FallingFloor", parent, position, out var floor, out var renderer).AddComponent<FallingFloor>();
+            falling.floor = floor;
+            falling.floorRenderer = renderer;
         }
     }
 }

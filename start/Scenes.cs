@@ -60,8 +60,14 @@ namespace Start
 
         public static void BuildGameScene()
         {
-            // Layers that never meet anything by trigger or collision.
-            Physics2D.IgnoreLayerCollision(LayerMask.NameToLayer("Boundary"), LayerMask.NameToLayer("Boundary"));
+            // The layer collision matrix: the boundary meets nothing, and a switch meets only
+            // projectiles and the actors' child colliders (on "Default").
+            for (int layer = 0; layer < 32; layer++)
+            {
+                Physics2D.IgnoreLayerCollision(LayerMask.NameToLayer("Boundary"), layer);
+                if (layer != LayerMask.NameToLayer("Projectile") && layer != LayerMask.NameToLayer("Default"))
+                    Physics2D.IgnoreLayerCollision(LayerMask.NameToLayer("Switch"), layer);
+            }
 
             var refs = new GameSceneRefs { root = Build.Obj("GameScene").transform };
             var managers = Build.Obj("Managers", refs.root);
@@ -95,7 +101,7 @@ namespace Start
             refs.camera3D = cameraRig.AddComponent<Camera3D>();
             cameraRig.AddComponent<CameraFX>().vignetteMaterial = Build.Material("m_vignette");
             cameraRig.AddComponent<Moments.Recorder>();
-            var gameCamera = Build.Obj("GameCamera", cameraRig.transform, new Vector3(0f, 0f, -30f)).Tag("MainCamera");
+            var gameCamera = Build.Obj("GameCamera", cameraRig.transform).Tag("MainCamera");
             refs.camera3D.gameCamera = gameCamera.AddComponent<Camera>();
             refs.camera3D.rain = Build.Particles("Rain", cameraRig.transform, true).gameObject;
             refs.camera3D.rain.SetActive(false);

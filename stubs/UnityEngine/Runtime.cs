@@ -270,7 +270,7 @@ namespace UnityEngine
             "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "",
             "Player", "Obstacle", "Projectile", "Floor", "MovingFloor", "WetFloor", "Hazard", "Collectables",
             "Teleportal", "Plant", "Particle3D", "PlayerDeath", "PlayerInsides", "Fire", "Boundary", "Cloud",
-            "Enemy", "Decal", "Props", "", "", "", "", "",
+            "Enemy", "Decal", "Props", "Switch", "", "", "", "",
         };
 
         int m_Mask;

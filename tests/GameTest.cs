@@ -1,0 +1,58 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Start;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Each test boots the game through the host's own code, with its saved files in a fresh
+/// folder, and runs frames as fast as it can. Errors the game logs are collected.
+/// </summary>
+public abstract class GameTest : IDisposable
+{
+    protected readonly string dataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+    protected readonly List<string> errors = new List<string>();
+    protected readonly List<string> logs = new List<string>();
+
+    protected GameTest()
+    {
+        Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH", dataPath);
+        Debug.unityLogger.logEnabled = false;
+        Application.logMessageReceived += OnLog;
+    }
+
+    void OnLog(string message, string stackTrace, LogType type)
+    {
+        logs.Add(message);
+        if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
+            errors.Add(message);
+    }
+
+    public virtual void Dispose()
+    {
+        Application.logMessageReceived -= OnLog;
+        EngineHost.Reset();
+        if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
+    }
+
+    protected static UIMenuBase Menu(UIMenuBase.MenuType type) => UIManager.Instance.GetMenu(type);
+
+    protected static bool Showing(UIMenuBase.MenuType type) => Menu(type) != null && Menu(type).gameObject.activeInHierarchy;
+
+    /// <summary>Boots (or boots again, keeping the saved files) and runs until the lobby shows.</summary>
+    protected void BootToLobby()
+    {
+        GameHost.Boot();
+        Assert.True(EngineHost.RunUntil(() => UIManager.InstanceExists && Showing(UIMenuBase.MenuType.Lobby), 60 * 20), "the lobby never showed");
+    }
+
+    protected static void RunSeconds(float seconds) => EngineHost.RunSeconds(seconds);
+
+    protected static void Until(Func<bool> condition, float seconds, string what) =>
+        Assert.True(EngineHost.RunUntil(condition, (int)(seconds * 60f)), what);
+
+    protected bool Logged(string text) => logs.Exists(l => l.Contains(text));
+
+    protected void AssertNoErrors() => Assert.True(errors.Count == 0, string.Join("\n", errors));
+}
