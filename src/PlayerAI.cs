@@ -341,6 +341,15 @@ public class PlayerAI : AI
                 Throw(victim.gameObject);
                 return;
             }
+            // Close in with a dash: armed to swipe next, empty-handed to knock the victim's disc
+            // loose when dashes disarm.
+            bool dashDisarms = Singleton<SettingsManager>.Instance.MatchSettings.dashDisarmsOpponents && victim.HasDiscs > 0;
+            if (toVictim.magnitude < dashDistance && (player.HasDiscs > 0 || dashDisarms) && Chance.PercentageTrue(dashChanceByDifficulty[difficulty] * 0.5f)
+                && Dash(toVictim.normalized, true, false, false, false))
+            {
+                reasonForLastDash = "dashed at a victim";
+                return;
+            }
         }
 
         // Get away from what is closing in.

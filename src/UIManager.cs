@@ -77,6 +77,9 @@ public class UIManager : Singleton<UIManager>
         }
         menuStack.Clear();
 
+        // A button hidden while waiting out its submit delay never turns navigation back on.
+        eventSystem.sendNavigationEvents = true;
+
         if (menu != null) PushMenu(menu, false);
     }
 

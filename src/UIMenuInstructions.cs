@@ -33,11 +33,15 @@ public class UIMenuInstructions : UIMenuBase
         Back();
     }
 
+    /// <summary>
+    /// Hides the panels shown. A menu never shown yet is left alone: its panels hide themselves
+    /// when they first wake up.
+    /// </summary>
     public override void Hide()
     {
         for (int i = 0; i < instructionPanels.Length; i++)
         {
-            instructionPanels[i].Hide();
+            if (instructionPanels[i].gameObject.activeInHierarchy) instructionPanels[i].Hide();
         }
         base.Hide();
     }

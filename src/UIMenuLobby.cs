@@ -103,8 +103,29 @@ public class UIMenuLobby : UIMenuBase
             announcements[i].gameObject.SetActive(IsAnnounced(i));
         }
 
+        AssignSecondKeyboard();
         LoadSettingValues();
         OnSeatsChanged();
+    }
+
+    /// <summary>
+    /// With a second keyboard allowed, the keyboard's second layout (the arrow keys) belongs to a
+    /// player of its own, the last one, so two people can join on one keyboard; otherwise player 0
+    /// has the whole keyboard.
+    /// </summary>
+    private void AssignSecondKeyboard()
+    {
+        bool allowed = Singleton<SettingsManager>.Instance.GameOptions.secondKeyboardAllowed;
+        IList<Rewired.Player> players = ReInput.players.Players;
+        Rewired.Player first = players[0];
+        Rewired.Player second = players[players.Count - 1];
+
+        first.controllers.maps.SetMapsEnabled(!allowed, SettingsManager.Rewired_MapID_Keyboard_Two);
+        first.controllers.maps.SetMapsEnabled(!allowed, SettingsManager.Rewired_MapID_Keyboard_UI);
+
+        second.controllers.hasKeyboard = allowed;
+        second.controllers.maps.SetMapsEnabled(false, SettingsManager.Rewired_MapID_Keyboard_One);
+        second.controllers.maps.SetMapsEnabled(false, SettingsManager.Rewired_MapID_Keyboard_UI);
     }
 
     /// <summary>

@@ -231,8 +231,7 @@ namespace Start
             player.goldenWinPFX = PS("GoldenWinPFX", t, false, 1f, false).gameObject;
             player.timeImmunePFX = PS("TimeImmunePFX", t, true);
             player.illuminatePFX = PS("IlluminatePFX", t);
-            player.skullPFX = PS("SkullPFX", null, false, 1f);
-            player.skullPFX.transform.SetParent(t, false);
+            player.skullPFX = PS("SkullPFX", t, false, 1f);
             player.moveFasterPFX = PS("MoveFasterPFX", t, true, 0.5f, false);
 
             player.alertBar = MakeAlertBar(t);
@@ -569,7 +568,12 @@ namespace Start
         {
             var go = B.Obj(name).Layer(fire ? "Fire" : "Default");
             Mesh("Tile", go.transform, material).transform.localScale = Vector3.one * CellManager.cellSize;
-            if (fire) PS("Flames", go.transform, true);
+            if (fire)
+            {
+                // Plants look for fire already burning at a point on the "Fire" layer.
+                B.Box(go, Vector2.one * CellManager.cellSize, true);
+                PS("Flames", go.transform, true);
+            }
             return go;
         }
 

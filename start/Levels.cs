@@ -112,7 +112,7 @@ namespace Start
             var spawns = Build.Obj("PlayerSpawnPoints", root.transform);
             for (int i = 0; i < 8; i++)
             {
-                float angle = i * Mathf.PI / 4f;
+                float angle = (i + 0.5f) * Mathf.PI / 4f;
                 level.playerSpawnPoints.Add(Build.Obj("Spawn" + i, spawns.transform,
                     new Vector3(Mathf.Cos(angle) * size.x * 0.3f, Mathf.Sin(angle) * size.y * 0.3f, 0f)).transform);
             }
@@ -203,8 +203,11 @@ namespace Start
         static void GoldenTotem(Transform parent, Vector2 position)
         {
             var totem = Build.Add<GoldenTotem>("GoldenTotem", parent, position);
-            totem.fillTransform = Build.Obj("Fill", totem.transform).transform;
+            var fill = Build.Obj("Fill", totem.transform);
+            Build.Renderer<MeshRenderer>(fill, "m_totemfill");
+            totem.fillTransform = fill.transform;
             totem.winPFX = Build.Particles("WinPFX", totem.transform).gameObject;
+            Build.Particles("WinDebris", totem.winPFX.transform);
             totem.fillPFX = Build.Particles("FillPFX", totem.transform, true);
         }
 

@@ -50,8 +50,10 @@ namespace Start
                 RoundEnd(menus),
                 MatchEnd(menus),
             };
-            // Hidden until UIManager.Init shows the lobby, once the start-up logos are done.
-            foreach (var menu in ui.menus) menu.gameObject.SetActive(false);
+            // Hidden until UIManager.Init shows the lobby, once the start-up logos are done. The
+            // instructions menu loads active: its panels hide themselves in their Awake.
+            foreach (var menu in ui.menus)
+                if (menu.menuType != UIMenuBase.MenuType.Instructions) menu.gameObject.SetActive(false);
         }
 
         // ---------------------------------------------------------------- lobby

@@ -81,6 +81,7 @@ namespace Rewired
         internal void EndFrame()
         {
             foreach (var a in InputTable.Actions) m_Prev[a.m_Index] = Value(a);
+            m_Device.EndFrame();
         }
 
         static InputAction Action(string actionName) => ReInput.ActionForGame(actionName);
