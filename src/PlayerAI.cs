@@ -476,10 +476,22 @@ public class PlayerAI : AI
         {
             GoFor(AIState.Attacking, victimTarget.gameObject);
         }
-        else if (fsm.State == AIState.Idle)
+        else if (fsm.State == AIState.Idle || IsTargetGone())
         {
             fsm.ChangeState(AIState.Wandering);
         }
+    }
+
+    /// <summary>
+    /// The chased, collected or fled thing is gone, or is an actor that died (a dead teammate
+    /// still counts while being collected for a revive).
+    /// </summary>
+    private bool IsTargetGone()
+    {
+        if (!IsObjectStillThere(targetObject))
+            return true;
+        Actor targetActor = targetObject.GetComponent<Actor>();
+        return targetActor != null && targetActor.actorState == Actor.ActorState.Dead && fsm.State != AIState.Collecting;
     }
 
     /// <summary>

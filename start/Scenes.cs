@@ -29,7 +29,8 @@ namespace Start
 
         public static void BuildBoot()
         {
-            Build.Obj("SettingsManager").AddComponent<SettingsManager>();
+            // The second pack is the one announced in the lobby.
+            Build.Obj("SettingsManager").AddComponent<SettingsManager>().announceDLCTwo = true;
             Build.Obj("DataManager").AddComponent<DataManager>();
             Build.Obj("AudioManager").AddComponent<AudioManager>();
 
