@@ -47,6 +47,46 @@ public abstract class GameTest : IDisposable
         Assert.True(EngineHost.RunUntil(() => UIManager.InstanceExists && Showing(UIMenuBase.MenuType.Lobby), 60 * 20), "the lobby never showed");
     }
 
+    protected static Rewired.Player P0 => Rewired.ReInput.players.GetPlayer(0);
+
+    /// <summary>Player 0 taps a button and the game runs on long enough to act on it.</summary>
+    protected static void Tap(string action, int frames = 20)
+    {
+        P0.TapButton(action);
+        EngineHost.RunFrames(frames);
+    }
+
+    /// <summary>Submits a button as the event system does (a button waits a few frames before it acts).</summary>
+    protected static void Submit(Component button, int frames = 20)
+    {
+        UnityEngine.EventSystems.ExecuteEvents.Execute(button.gameObject,
+            new UnityEngine.EventSystems.BaseEventData(UnityEngine.EventSystems.EventSystem.current),
+            UnityEngine.EventSystems.ExecuteEvents.submitHandler);
+        EngineHost.RunFrames(frames);
+    }
+
+    protected static UIMenuLobby Lobby => (UIMenuLobby)Menu(UIMenuBase.MenuType.Lobby);
+
+    /// <summary>Player 0 takes a seat in the lobby and readies up.</summary>
+    protected static void JoinAndReady()
+    {
+        Tap("UISubmit");
+        Tap("UISubmit");
+    }
+
+    /// <summary>
+    /// From the lobby: player 0 joins, the bots are chosen, and the start button is pressed. No
+    /// tutorial is played unless asked, since only humans can finish it.
+    /// </summary>
+    protected static void StartMatchFromLobby(int bots, bool tutorial = false)
+    {
+        SettingsManager.Instance.MatchSettings.includeTutorial = tutorial;
+        JoinAndReady();
+        Lobby.numberOfBots.SetValue(bots);
+        Submit(Lobby.startButton, 30);
+        Assert.True(GameManager.Instance.players.Count == bots + 1, "the match did not start");
+    }
+
     protected static void RunSeconds(float seconds) => EngineHost.RunSeconds(seconds);
 
     protected static void Until(Func<bool> condition, float seconds, string what) =>

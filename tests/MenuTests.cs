@@ -11,26 +11,10 @@ using Xunit;
 /// </summary>
 public class MenuTests : GameTest
 {
-    static Rewired.Player P0 => ReInput.players.GetPlayer(0);
-
-    static void Tap(string action, int frames = 20)
-    {
-        P0.TapButton(action);
-        EngineHost.RunFrames(frames);
-    }
-
-    static void Submit(Component button, int frames = 20)
-    {
-        ExecuteEvents.Execute(button.gameObject, new BaseEventData(EventSystem.current), ExecuteEvents.submitHandler);
-        EngineHost.RunFrames(frames);
-    }
-
     UIMenuOptions OpenOptions()
     {
-        var lobby = (UIMenuLobby)Menu(UIMenuBase.MenuType.Lobby);
-        Tap("UISubmit");
-        Tap("UISubmit");
-        Submit(lobby.optionsButton);
+        JoinAndReady();
+        Submit(Lobby.optionsButton);
         Assert.True(Showing(UIMenuBase.MenuType.Options), "the options menu did not open");
         return (UIMenuOptions)Menu(UIMenuBase.MenuType.Options);
     }
@@ -127,18 +111,16 @@ public class MenuTests : GameTest
     public void HidingTheDlcAnnouncementIsSaved()
     {
         BootToLobby();
-        var lobby = (UIMenuLobby)Menu(UIMenuBase.MenuType.Lobby);
-        var announcement = lobby.announcements[1];
+        var announcement = Lobby.announcements[1];
         Assert.True(announcement.gameObject.activeInHierarchy, "the boot scene announces the second pack");
-        Tap("UISubmit");
-        Tap("UISubmit");
+        JoinAndReady();
         EventSystem.current.SetSelectedGameObject(announcement.gameObject);
         Tap("UIRestore");
         Assert.False(announcement.gameObject.activeSelf);
 
         BootToLobby();
         Assert.True(SettingsManager.Instance.GameOptions.hideDLCTwoAnnouncement);
-        Assert.False(lobby.announcements[1] != null && lobby.announcements[1].gameObject.activeInHierarchy);
+        Assert.False(Lobby.announcements[1].gameObject.activeInHierarchy);
         AssertNoErrors();
     }
 }
