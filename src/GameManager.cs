@@ -452,9 +452,15 @@ public class GameManager : Singleton<GameManager>
 
         for (int i = 0; i < players.Count; i++)
         {
-            Player player = players[i];
             Vector3 spawn = level.playerSpawnPoints[i % level.playerSpawnPoints.Count].position;
-            player.transform.SetPositionAndRotation(new Vector3(spawn.x, spawn.y, Actor.zPos), Quaternion.identity);
+            players[i].transform.SetPositionAndRotation(new Vector3(spawn.x, spawn.y, Actor.zPos), Quaternion.identity);
+            players[i].gameObject.SetActive(true);
+        }
+
+        // A frame for players that never ran yet to Start (find their parts) before Init.
+        yield return null;
+        foreach (Player player in players)
+        {
             player.Init(hideAndSeek ? 0 : level.playerStartingDiscs, roundNumber == 1);
             PlayerAI ai = player.GetComponent<PlayerAI>();
             if (ai != null)
@@ -473,7 +479,6 @@ public class GameManager : Singleton<GameManager>
             Debug.Log(string.Format("Seeker: {0} with {1} attempts", seeker.name, seeker.seekAttemptsRemaining));
         }
 
-        yield return null;
         foreach (Player player in players)
         {
             player.GetReady();
@@ -658,10 +663,12 @@ public class GameManager : Singleton<GameManager>
             Destroy(powerup);
         }
         spawnedPowerups.Clear();
+        // Players wait out of play until they are placed on the next level: one riding a moving
+        // floor is its child and would be unloaded with it.
         foreach (Player player in players)
         {
-            // Out of the level before it unloads: a player riding a moving floor is its child.
             player.transform.SetParent(null, true);
+            player.gameObject.SetActive(false);
             player.decoy = null;
             Singleton<Camera3D>.Instance.RemoveCameraTarget(player.transform);
         }

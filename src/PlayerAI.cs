@@ -207,13 +207,13 @@ public class PlayerAI : AI
     {
         if (!IsPlaying)
             return;
-        if (!IsObjectStillThere(targetObject))
+        if (IsTargetGone())
         {
-            // Collected (by anyone) or gone.
+            // Collected (by anyone), revived or gone.
             reachedEndOfPath = true;
             ScanPointsOfInterest();
             ConsiderChangingState();
-            if (fsm.State == AIState.Collecting && !IsObjectStillThere(targetObject))
+            if (fsm.State == AIState.Collecting && IsTargetGone())
                 fsm.ChangeState(AIState.Wandering);
             return;
         }
@@ -407,8 +407,7 @@ public class PlayerAI : AI
     }
 
     /// <summary>
-    /// The opponent disc in flight that will pass closest to the bot within the next second, if
-    /// it will hit.
+    /// The opponent disc in flight that will hit the bot soonest, within the next second.
     /// </summary>
     private Disc FindIncomingDisc(out float timeToImpact)
     {
@@ -483,15 +482,18 @@ public class PlayerAI : AI
     }
 
     /// <summary>
-    /// The chased, collected or fled thing is gone, or is an actor that died (a dead teammate
-    /// still counts while being collected for a revive).
+    /// The chased, collected or fled thing is gone: an actor that died (or, for a teammate being
+    /// revived, one that lives again), a disc that is no longer lying there, anything removed.
     /// </summary>
     private bool IsTargetGone()
     {
         if (!IsObjectStillThere(targetObject))
             return true;
         Actor targetActor = targetObject.GetComponent<Actor>();
-        return targetActor != null && targetActor.actorState == Actor.ActorState.Dead && fsm.State != AIState.Collecting;
+        if (targetActor != null)
+            return (targetActor.actorState == Actor.ActorState.Dead) != (fsm.State == AIState.Collecting);
+        Disc targetDisc = targetObject.GetComponent<Disc>();
+        return targetDisc != null && targetDisc.movement != Projectile.Movement.Dropped;
     }
 
     /// <summary>

@@ -89,7 +89,6 @@ public class PlayerInput : MonoBehaviour
             if (aim.sqrMagnitude > aimDeadZone * aimDeadZone)
                 inputMove = aim.normalized;
             inputThrowHeld = true;
-            player.inputMove = inputMove;
             player.Aim();
         }
         else if (inputThrowHeld)
@@ -204,7 +203,7 @@ public class PlayerInput : MonoBehaviour
     /// </summary>
     public void ConsiderShowingTelekinesisHint(Disc disc)
     {
-        if (Singleton<SettingsManager>.Instance.MatchSettings.canRetrieveDiscs && disc.DiscOwner == player)
+        if (Singleton<SettingsManager>.Instance.MatchSettings.canRetrieveDiscs)
             ShowHint(HintBar.HintType.Telekinesis);
     }
 
@@ -213,8 +212,7 @@ public class PlayerInput : MonoBehaviour
     /// </summary>
     public void ConsiderShowingControlledDiscHint(Disc disc)
     {
-        if (disc.DiscOwner == player)
-            ShowHint(HintBar.HintType.ControlledDisc);
+        ShowHint(HintBar.HintType.ControlledDisc);
     }
 
     public void ConsiderHidingControlledDiscHint()

@@ -39,6 +39,8 @@ public class UIMenuMatchEnd : UIMenuBase
             {
                 Player player = players[i];
                 uiPlayers[i].SetActive(true);
+                // A card reused from the last match end may have hidden its rank for the crown.
+                if (uiPlayers[i].rank != null) uiPlayers[i].rank.SetActive(true);
                 uiPlayers[i].SetupUIPlayer(player.playerID, player.character, player.team, player.playerType, player.character.equippedHat);
                 for (int j = 0; j < player.awards.Count; j++)
                 {

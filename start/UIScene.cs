@@ -123,7 +123,7 @@ namespace Start
             lobby.initialSelection = lobby.startButton.gameObject;
 
             // The settings panels (closed), far to the right so their columns keep to themselves.
-            lobby.rulesModule = RulesModule(root, lobby, selectPrompt);
+            lobby.rulesModule = RulesModule(root, lobby);
             lobby.modifiersModule = ModifiersModule(root, selectPrompt);
             lobby.mapsModule = MapsModule(root, selectPrompt);
             return lobby;
@@ -194,7 +194,7 @@ namespace Start
             return module;
         }
 
-        static UIMatchSettingRulesModule RulesModule(Transform parent, UIMenuLobby lobby, GameObject selectPrompt)
+        static UIMatchSettingRulesModule RulesModule(Transform parent, UIMenuLobby lobby)
         {
             var m = Module<UIMatchSettingRulesModule>("RulesModule", parent, UIMatchSettingModule.MatchSetting.Rules);
             lobby.modifiersButton = Button<UIButton>("ModifiersButton", m.transform, "Modifiers", new Vector2(0f, 600f));
@@ -302,10 +302,12 @@ namespace Start
             scrollRect.viewport = scroll;
             scrollRect.content = Rect("Content", scroll, 0f, 0f, 800f, 1000f);
             scrollRect.horizontal = false;
-            // Below the lobby's column, so stepping down from the last map finds nothing.
+            // Below the lobby's column (stepping down from the last map finds nothing), with room
+            // for a pack's toggles stacked by a layout group. The content keeps the view's size, so
+            // the scroller never moves it.
             m.originalMapsRoot = MapsRoot("OriginalMaps", scrollRect.content, -300f);
-            m.dlcTwoMapsRoot = MapsRoot("DLCTwoMaps", scrollRect.content, -400f);
-            m.dlcThreeMapsRoot = MapsRoot("DLCThreeMaps", scrollRect.content, -500f);
+            m.dlcTwoMapsRoot = MapsRoot("DLCTwoMaps", scrollRect.content, -1300f);
+            m.dlcThreeMapsRoot = MapsRoot("DLCThreeMaps", scrollRect.content, -2300f);
             m.autoScroller = scroll.gameObject.AddComponent<UIAutoScroller>();
             m.autoScroller.scrollRect = scrollRect;
 
@@ -330,9 +332,14 @@ namespace Start
         static Transform MapsRoot(string name, Transform parent, float y)
         {
             var rt = Rect(name, parent, 0f, y, 800f, 100f);
-            var layout = typeof(Image).Assembly.GetType("UnityEngine.UI.VerticalLayoutGroup");
-            if (layout != null) rt.gameObject.AddComponent(layout);
+            StackChildren(rt);
             return rt;
+        }
+
+        static void StackChildren(Transform root)
+        {
+            var layout = typeof(Image).Assembly.GetType("UnityEngine.UI.VerticalLayoutGroup");
+            if (layout != null) root.gameObject.AddComponent(layout);
         }
 
         static UIMapToggle MapToggle()
@@ -483,8 +490,7 @@ namespace Start
             var menu = root.gameObject.AddComponent<UIMenuRoundEnd>();
             menu.menuType = UIMenuBase.MenuType.RoundEnd;
             menu.rowsRoot = Rect("Rows", root, -300f, 0f, 900f, 800f);
-            var layout = typeof(Image).Assembly.GetType("UnityEngine.UI.VerticalLayoutGroup");
-            if (layout != null) menu.rowsRoot.gameObject.AddComponent(layout);
+            StackChildren(menu.rowsRoot);
             menu.teamFlags = new[] { null, B.Sprite("flag_team1"), B.Sprite("flag_team2") };
             menu.scorePointPrefab = B.Prefab(ScorePoint);
             menu.scoreRowPrefab = B.Prefab(ScoreRow);
