@@ -87,6 +87,48 @@ public abstract class GameTest : IDisposable
         Assert.True(GameManager.Instance.players.Count == bots + 1, "the match did not start");
     }
 
+    protected static GameManager GM => GameManager.Instance;
+
+    protected static Player Human => GM.players.Find(p => p.playerType == PlayerType.Human);
+
+    protected static Player Bot(int i) => GM.players.FindAll(p => p.playerType == PlayerType.Bot)[i];
+
+    /// <summary>
+    /// A match in one level (the level asset's own solo flag), with the given powerups on offer,
+    /// run until its first round is under way. Bots stand still unless they are to play.
+    /// </summary>
+    protected void StartInLevel(string level, int bots, bool botsPlay = false, PowerupType powerups = PowerupType.None)
+    {
+        BootToLobby();
+        foreach (var asset in LevelManager.Instance.levelAssets) asset.soloInPlaylist = asset.path == level;
+        SettingsManager.Instance.MatchSettings.availablePowerups = powerups;
+        StartMatchFromLobby(bots);
+        Until(() => GM.gameState == GameManager.GameState.Playing, 10, "the round never started");
+        if (!botsPlay)
+            foreach (var p in GM.players)
+                if (p.playerType == PlayerType.Bot) p.GetComponent<PlayerAI>().enabled = false;
+        RunSeconds(1.5f);
+    }
+
+    protected static void Place(Actor actor, Vector2 at)
+    {
+        actor.transform.position = new Vector3(at.x, at.y, actor.transform.position.z);
+        actor.interpolatedTransform.ForgetPreviousTransforms();
+        Physics2D.SyncTransforms();
+    }
+
+    /// <summary>Player 0 aims along the direction while holding throw, then lets go.</summary>
+    protected static void Throw(Vector2 direction, float hold = 0.5f)
+    {
+        P0.SetAxis("MoveHorizontal", direction.x);
+        P0.SetAxis("MoveVertical", direction.y);
+        P0.SetButton("Throw", true);
+        RunSeconds(hold);
+        P0.SetButton("Throw", false);
+        P0.SetAxis("MoveHorizontal", 0f);
+        P0.SetAxis("MoveVertical", 0f);
+    }
+
     protected static void RunSeconds(float seconds) => EngineHost.RunSeconds(seconds);
 
     protected static void Until(Func<bool> condition, float seconds, string what) =>

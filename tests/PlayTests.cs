@@ -1,0 +1,185 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Playing a round: moving, dashing, throwing and catching discs, melee, powerups, decoys, bots,
+/// the level's props and the death effects.
+/// </summary>
+public class PlayTests : GameTest
+{
+    [Fact]
+    public void AHumanHeldRightWalksToTheWallAndADashGoesFurtherThanAWalk()
+    {
+        StartInLevel("Level_Arena", 1);
+        var human = Human;
+        Place(human, new Vector2(10f, -4f));
+        P0.SetAxis("MoveHorizontal", 1f);
+        RunSeconds(3f);
+        float wallX = human.transform.position.x;
+        Assert.InRange(wallX, 16.5f, 17.5f);
+        RunSeconds(0.5f);
+        Assert.Equal(wallX, human.transform.position.x, 1);
+
+        P0.SetAxis("MoveHorizontal", -1f);
+        RunSeconds(0.5f);
+        float x0 = human.transform.position.x;
+        RunSeconds(0.4f);
+        float walked = x0 - human.transform.position.x;
+        x0 = human.transform.position.x;
+        P0.TapButton("Dash");
+        RunSeconds(0.4f);
+        float dashed = x0 - human.transform.position.x;
+        P0.SetAxis("MoveHorizontal", 0f);
+        Assert.True(dashed > walked * 1.5f, $"dashed {dashed}, walked {walked}");
+        Assert.Equal(1, human.metadata.Dashes);
+        AssertNoErrors();
+    }
+
+    [Fact]
+    public void AThrownDiscKillsTheBotInItsPathAndComesBack()
+    {
+        StartInLevel("Level_Arena", 1);
+        var human = Human;
+        var bot = Bot(0);
+        Place(human, new Vector2(14f, -4f));
+        Place(bot, new Vector2(14f, 6f));
+        int discs = human.HasDiscs;
+        Throw(Vector2.up);
+        Until(() => bot.actorState == Actor.ActorState.Dead, 3, "the bot was not hit");
+        Assert.Equal(1, human.metadata.ThrowKills);
+        Assert.True(Logged("Kill scored by " + human.name));
+        Until(() => human.HasDiscs == discs && human.thrownDiscs.Count == 0, 6, "the disc did not come back");
+        AssertNoErrors();
+    }
+
+    [Fact]
+    public void ASwipeKillsAnOpponentInReachAndAWaveShows()
+    {
+        StartInLevel("Level_Arena", 1);
+        var human = Human;
+        var bot = Bot(0);
+        Place(human, new Vector2(10f, -4f));
+        Place(bot, new Vector2(11.6f, -4f));
+        P0.SetAxis("MoveHorizontal", 1f);
+        EngineHost.RunFrames(3);
+        P0.SetAxis("MoveHorizontal", 0f);
+        P0.TapButton("Swipe");
+        Until(() => bot.actorState == Actor.ActorState.Dead, 2, "the swipe did not kill");
+        Assert.Equal(1, human.metadata.MeleeKills);
+
+        RunSeconds(1f);
+        P0.TapButton("Wave");
+        RunSeconds(0.1f);
+        Assert.True(human.character.anim.GetBool("Wave") || human.isShowingOff, "no wave");
+    }
+
+    [Fact]
+    public void BotsLeftAloneMoveThrowAndKill()
+    {
+        StartInLevel("Level_Arena", 3, botsPlay: true);
+        Until(() => GM.players.Any(p => p.metadata.TotalKills > 0), 60, "no bot killed anyone");
+        var bots = GM.players.Where(p => p.playerType == PlayerType.Bot).ToList();
+        Assert.All(bots, b => Assert.True(b.metadata.MoveDistance > 1f, b.name + " did not move"));
+        Assert.True(bots.Sum(b => b.metadata.Throws + b.metadata.Attacks) > 0, "no bot attacked");
+        AssertNoErrors();
+    }
+
+    [Fact]
+    public void WalkingOntoAPowerupGivesItAndAFireDiscLeavesFire()
+    {
+        StartInLevel("Level_Arena", 1, powerups: PowerupType.FireDisc);
+        var human = Human;
+        Place(human, new Vector2(10f, -4f));
+        var pickup = Object.Instantiate(LevelManager.Instance.powerupPrefab, new Vector3(12f, -4f, 0f), Quaternion.identity);
+        P0.SetAxis("MoveHorizontal", 1f);
+        Until(() => human.activePowerup.HasPowerup(PowerupType.FireDisc), 3, "the powerup was not collected");
+        P0.SetAxis("MoveHorizontal", 0f);
+        Assert.Equal(1, human.metadata.PowerupsCollected);
+
+        Throw(Vector2.left);
+        Until(() => GM.activeFires.Count > 0, 3, "the fire disc left no fire");
+        Assert.True(CellManager.Instance.IsPositionTouchingCellType(GM.activeFires[0].transform.position, CellManager.CellType.Fire));
+        AssertNoErrors();
+    }
+
+    [Fact]
+    public void EachPowerupTakesEffect()
+    {
+        StartInLevel("Level_Arena", 1);
+        var human = Human;
+        Place(human, new Vector2(10f, -4f));
+
+        human.StartPowerup(PowerupType.ExtraDisc);
+        Until(() => human.HasDiscs == 2, 3, "no extra disc");
+
+        human.StartPowerup(PowerupType.Shield);
+        Assert.True(human.IsShielded);
+
+        human.StartPowerup(PowerupType.ShrinkingBounds);
+        Until(() => LevelManager.Instance.isLevelBoundaryShrinking, 2, "the bounds did not shrink");
+
+        foreach (var type in new[] { PowerupType.ExplosiveDisc, PowerupType.MultiDisc, PowerupType.TeleportDisc, PowerupType.FireDisc,
+                     PowerupType.SlimeDisc, PowerupType.MoveFaster, PowerupType.DashThroughWalls, PowerupType.ControlledDisc,
+                     PowerupType.Decoy, PowerupType.DrillDisc, PowerupType.TimeImmune })
+        {
+            human.StartPowerup(type);
+            Assert.True(human.activePowerup.HasPowerup(type), type + " is not active");
+        }
+        AssertNoErrors();
+    }
+
+    [Fact]
+    public void ADecoyPowerupMakesADecoyThatDiesWhenHit()
+    {
+        StartInLevel("Level_Arena", 1);
+        var human = Human;
+        Place(human, new Vector2(10f, -4f));
+        human.StartPowerup(PowerupType.Decoy);
+        P0.SetAxis("MoveHorizontal", -1f);
+        EngineHost.RunFrames(3);
+        P0.TapButton("Dash");
+        Until(() => GM.activeDecoys.Count == 1, 3, "no decoy appeared");
+        P0.SetAxis("MoveHorizontal", 0f);
+        Assert.Equal(1, human.metadata.DecoysSpawned);
+
+        var decoy = GM.activeDecoys[0];
+        decoy.Die(Actor.DeathType.disc);
+        Until(() => GM.activeDecoys.Count == 0, 3, "the decoy did not go");
+        AssertNoErrors();
+    }
+
+    [Fact]
+    public void ASwitchHitByADiscOpensItsDoor()
+    {
+        StartInLevel("Level_Arena", 1);
+        var human = Human;
+        var door = Object.FindObjectOfType<MovingDoor>();
+        Assert.True(door.isClosed);
+        Place(human, new Vector2(0f, -6f));
+        Throw(Vector2.down);
+        Until(() => !door.isClosed, 3, "the switch did not open the door");
+        Until(() => !door.doorCollider.enabled, 2, "the door did not move out of the way");
+        Assert.Equal(1, human.metadata.FlippedSwitches);
+        AssertNoErrors();
+    }
+
+    [Fact]
+    public void ASlicedCharacterFallsInPiecesAndLeavesSplats()
+    {
+        StartInLevel("Level_Arena", 1);
+        var human = Human;
+        var bot = Bot(0);
+        Place(human, new Vector2(10f, -4f));
+        Place(bot, new Vector2(11.6f, -4f));
+        P0.SetAxis("MoveHorizontal", 1f);
+        EngineHost.RunFrames(3);
+        P0.SetAxis("MoveHorizontal", 0f);
+        P0.TapButton("Swipe");
+        Until(() => bot.actorState == Actor.ActorState.Dead, 2, "the swipe did not kill");
+        RunSeconds(1f);
+        Assert.True(bot.character.IsSliced || bot.character.IsSquished || bot.character.IsBurnt);
+        Assert.NotEmpty(Object.FindObjectsOfType<SplatDecal>());
+        AssertNoErrors();
+    }
+}
