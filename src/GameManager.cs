@@ -63,6 +63,11 @@ public class GameManager : Singleton<GameManager>
     public float getReadyDuration = 1.5f;
     public float roundEndDelay = 1.5f;
     public float revealDuration = 3f;
+    /// <summary>
+    /// How fast (per second) the golden goal falls toward SettingsManager.goalTimeMin in sudden
+    /// death.
+    /// </summary>
+    public float goldenGoalFallRate = 0.25f;
 
     [Header("Unlocks")]
     public int matchesPerCharacterUnlock = 3;
@@ -515,13 +520,20 @@ public class GameManager : Singleton<GameManager>
                 continue;
             }
 
+            // Sudden death: deathmatch bounds shrink to the middle, and the golden goal falls.
             roundTime += Time.deltaTime;
-            if (!suddenDeathStarted && settings.matchType == SettingsManager.MatchType.DeathMatch
-                && settings.MatchSettings.suddenDeathTime >= 0f && roundTime >= settings.MatchSettings.suddenDeathTime)
+            if (!suddenDeathStarted && !hideAndSeek && settings.MatchSettings.suddenDeathTime >= 0f && roundTime >= settings.MatchSettings.suddenDeathTime)
             {
                 suddenDeathStarted = true;
-                levelManager.StartShrinkingLevelBoundary(level.box.transform.position, true);
+                if (settings.matchType == SettingsManager.MatchType.DeathMatch)
+                {
+                    levelManager.StartShrinkingLevelBoundary(level.box.transform.position, true);
+                }
                 Debug.Log("Sudden death");
+            }
+            if (suddenDeathStarted && settings.matchType == SettingsManager.MatchType.GoldenDisc)
+            {
+                goldenGoalScore = Mathf.Max(SettingsManager.goalTimeMin, goldenGoalScore - goldenGoalFallRate * Time.deltaTime);
             }
             if (hideAndSeek)
             {

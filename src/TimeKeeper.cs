@@ -17,6 +17,7 @@ public class TimeKeeper : Singleton<TimeKeeper>
     /// </summary>
     [HideInInspector] public bool slowMo;
 
+    bool warping;
     float slowScale;
     float easeInDuration;
     float holdDuration;
@@ -36,11 +37,12 @@ public class TimeKeeper : Singleton<TimeKeeper>
 
     /// <summary>
     /// Drops time to scale at once, holds it for duration and eases back over easeOut (real
-    /// seconds). With overrideCurrent false a running slow motion is left alone.
+    /// seconds). With overrideCurrent false a running slow motion is left alone; a time warp
+    /// always is.
     /// </summary>
     public void SlowMoEffect(float scale, float duration, float easeOut, bool overrideCurrent = true)
     {
-        if (!Singleton<SettingsManager>.Instance.GameOptions.enableSlowMo || (slowMo && !overrideCurrent))
+        if (!Singleton<SettingsManager>.Instance.GameOptions.enableSlowMo || warping || (slowMo && !overrideCurrent))
         {
             return;
         }
@@ -56,6 +58,7 @@ public class TimeKeeper : Singleton<TimeKeeper>
     public void SlowMoTimeWarp(float duration, float scale, float easeIn, float easeOut)
     {
         StartSlowMo(scale, easeIn, Mathf.Max(0f, duration - easeIn), easeOut);
+        warping = true;
     }
 
     void StartSlowMo(float scale, float easeIn, float hold, float easeOut)
@@ -93,6 +96,7 @@ public class TimeKeeper : Singleton<TimeKeeper>
     public void ResetTimeScale()
     {
         slowMo = false;
+        warping = false;
         freezeTimer = 0f;
         Time.timeScale = targetScale;
     }

@@ -71,19 +71,23 @@ namespace Start
         {
             var level = NewLevel("Level_Workshop", new Vector2(40f, 26f));
             var t = level.transform;
-            // Two halves with a chasm between them; a moving floor, teleportals and manholes cross it.
-            Floor(t, new Vector2(-11f, 0f), new Vector2(18f, 26f));
-            Floor(t, new Vector2(11f, 0f), new Vector2(18f, 26f));
+            // Two halves with a chasm of water between them; a moving floor, teleportals and
+            // manholes cross it. The left half has a pit bridged by trap floors, the right half's
+            // top rows are floors that fall when the level falls apart.
+            Floor(t, new Vector2(-11f, 2.5f), new Vector2(18f, 21f));
+            Floor(t, new Vector2(11f, -3f), new Vector2(18f, 20f));
             Walls(t, new Vector2(40f, 26f));
-            var water = Build.Obj("Water", t, new Vector3(0f, 0f, 0f)).Layer("Water");
+            var water = Build.Obj("Water", t).Layer("Water");
             Build.Box(water, new Vector2(4f, 26f), true);
             MovingFloor(t, new Vector2(0f, 8f), new Vector2(4f, 4f));
-            Teleportals(t, new Vector2(-6f, -8f), new Vector2(6f, -8f));
+            Teleportals(t, new Vector2(-6f, -6f), new Vector2(6f, -6f));
             Manholes(t, new Vector2(-14f, 8f), new Vector2(14f, -8f));
-            for (int i = 0; i < 3; i++)
-                TrapFloor(t, new Vector2(-16f + i * 2f, -10f));
-            for (int i = 0; i < 4; i++)
-                FallingFloor(t, new Vector2(16f, 10f - i * 2f));
+            for (int x = -18; x < -2; x += 2)
+                for (int y = -11; y <= -9; y += 2)
+                    TrapFloor(t, new Vector2(x, y));
+            for (int x = 3; x < 20; x += 2)
+                for (int y = 8; y <= 12; y += 2)
+                    FallingFloor(t, new Vector2(x, y));
             level.isFallingApart = true;
             Plant(t, new Vector2(-8f, 4f));
             GoldenTotem(t, new Vector2(-11f, 0f));

@@ -165,6 +165,24 @@ public class PlayTests : GameTest
     }
 
     [Fact]
+    public void ATeleportalCarriesAPlayerAcrossAndATrapFloorGivesWay()
+    {
+        StartInLevel("Level_Workshop", 1);
+        var human = Human;
+        Place(human, new Vector2(-6f, -3f));
+        P0.SetAxis("MoveVertical", -1f);
+        Until(() => human.transform.position.x > 2f, 3, "the teleportal did not carry the player");
+        P0.SetAxis("MoveVertical", 0f);
+
+        // At the corner of four tiles, all four give way under the bot.
+        var trap = Object.FindObjectsOfType<TrapFloor>().OrderBy(t => t.transform.position.y).ThenBy(t => t.transform.position.x).First();
+        Place(Bot(0), (Vector2)trap.transform.position + Vector2.one);
+        Until(() => trap.fallState != TrapFloor.FallState.Idle, 3, "the trap floor did not give way");
+        Until(() => Bot(0).actorState != Actor.ActorState.Alive, 5, "the bot did not fall");
+        AssertNoErrors();
+    }
+
+    [Fact]
     public void ASlicedCharacterFallsInPiecesAndLeavesSplats()
     {
         StartInLevel("Level_Arena", 1);
