@@ -34,10 +34,12 @@ namespace Start
             public Animator frozenBlock;
         }
 
+        static ActorEffects s_Effects;
+
         public static void Build(Scenes.GameSceneRefs refs)
         {
             var gm = refs.gameManager;
-            var fx = B.Prefab(() => new ActorEffects
+            var fx = s_Effects = B.Prefab(() => new ActorEffects
             {
                 onFire = PS("OnFirePFX", null, true),
                 frozenParticles = PS("FrozenParticlesPFX"),
@@ -301,6 +303,35 @@ namespace Start
 
             go.AddComponent<InterpolatedTransformUpdater>();
             return decoy;
+        }
+
+        /// <summary>
+        /// A charger enemy placed live in the current level: Charger with ChargerAI, wearing a
+        /// character model. Nothing in the match flow spawns one; whoever places it starts its
+        /// pathfinding, which ChargerAI's own start leaves to its owner.
+        /// </summary>
+        public static Charger PlaceCharger(Vector2 position, CharacterType look = CharacterType.Bacon)
+        {
+            var go = B.Obj("Charger", null, position);
+            go.SetActive(false);
+            var interpolated = go.AddComponent<InterpolatedTransform>();
+            var charger = go.AddComponent<Charger>();
+            charger.interpolatedTransform = interpolated;
+            ActorBody(charger, s_Effects);
+            go.Layer("Enemy").Tag("Enemy");
+            charger.meleeTrail = PS("MeleeTrail", charger.appearance, false, 0.25f);
+            charger.exclamPFX = PS("ExclamPFX", go.transform);
+            charger.questionPFX = PS("QuestionPFX", go.transform);
+            charger.stunnedPFX = PS("StunnedPFX", go.transform, true, 1f, false);
+            charger.character = UnityEngine.Object.Instantiate(GameManager.Instance.GetCharacterPrefab(look), charger.appearance);
+            charger.character.actor = charger;
+            var ai = go.AddComponent<ChargerAI>();
+            go.AddComponent<InterpolatedTransformUpdater>();
+            go.SetActive(true);
+            charger.character.InitCharacter(Character.CharacterMode.Gameplay);
+            ai.InitPathSettings();
+            ai.Init();
+            return charger;
         }
 
         // ---------------------------------------------------------------- characters

@@ -183,6 +183,21 @@ public class PlayTests : GameTest
     }
 
     [Fact]
+    public void AChargerPlacedInALevelGoesForTheNearestPlayer()
+    {
+        StartInLevel("Level_Arena", 1);
+        var human = Human;
+        Place(human, new Vector2(-12f, -6f));
+        Place(Bot(0), new Vector2(12f, 6f));
+        var charger = Start.ActorPrefabs.PlaceCharger(new Vector2(-4f, -2f));
+        float start = Vector2.Distance(charger.transform.position, human.transform.position);
+        Until(() => human.actorState == Actor.ActorState.Dead, 10, "the charger never got the player");
+        Assert.True(Vector2.Distance(charger.transform.position, human.transform.position) < start);
+        Assert.Equal(Actor.ActorState.Alive, Bot(0).actorState);
+        AssertNoErrors();
+    }
+
+    [Fact]
     public void ASlicedCharacterFallsInPiecesAndLeavesSplats()
     {
         StartInLevel("Level_Arena", 1);
