@@ -95,11 +95,12 @@ public abstract class GameTest : IDisposable
 
     /// <summary>
     /// A match in one level (the level asset's own solo flag), with the given powerups on offer,
-    /// run until its first round is under way. Bots stand still unless they are to play.
+    /// run until its first round is under way (booting first unless the test has). Bots stand
+    /// still unless they are to play.
     /// </summary>
     protected void StartInLevel(string level, int bots, bool botsPlay = false, PowerupType powerups = PowerupType.None)
     {
-        BootToLobby();
+        if (!UIManager.InstanceExists) BootToLobby();
         foreach (var asset in LevelManager.Instance.levelAssets) asset.soloInPlaylist = asset.path == level;
         SettingsManager.Instance.MatchSettings.availablePowerups = powerups;
         StartMatchFromLobby(bots);

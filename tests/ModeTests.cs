@@ -1,0 +1,141 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Lives, teams and revives, sudden death and collapsing levels, the tutorial, Golden Disc and
+/// Hide and Seek.
+/// </summary>
+public class ModeTests : GameTest
+{
+    /// <summary>The attacker turns to the victim standing beside it and swipes.</summary>
+    static void SwipeKill(Player attacker, Player victim)
+    {
+        Place(victim, (Vector2)attacker.transform.position + Vector2.right * 1.6f);
+        attacker.RotateSnapTo(Vector2.right);
+        attacker.Attack();
+        Until(() => victim.actorState == Actor.ActorState.Dead, 2, victim.name + " was not killed");
+    }
+
+    [Fact]
+    public void WithLivesADeadPlayerRespawnsUntilItsLivesRunOut()
+    {
+        BootToLobby();
+        SettingsManager.Instance.MatchSettings.playersHaveLives = 3;
+        StartInLevel("Level_Arena", 1);
+        var human = Human;
+        var bot = Bot(0);
+        Assert.Equal(3, bot.numLivesLeft);
+        Place(human, new Vector2(-4f, -4f));
+
+        SwipeKill(human, bot);
+        Assert.True(Logged("Kill scored by " + human.name));
+        Until(() => bot.actorState == Actor.ActorState.Alive, 5, "the bot did not respawn");
+        Assert.Equal(2, bot.numLivesLeft);
+
+        Until(() => !bot.IsInvulnerable, 6, "the respawned bot stayed invulnerable");
+        SwipeKill(human, bot);
+        Until(() => bot.actorState == Actor.ActorState.Alive, 5, "the bot did not respawn again");
+        Until(() => !bot.IsInvulnerable, 6, "the respawned bot stayed invulnerable");
+        SwipeKill(human, bot);
+        Until(() => Logged("Round 1 winner: " + human.name), 10, "the round did not end with the last life");
+        Assert.Equal(3, human.metadata.MeleeKills);
+        AssertNoErrors();
+    }
+
+    [Fact]
+    public void TeammatesAreNotOpponentsFriendlyFireIsOffAndADeadTeammateIsRevived()
+    {
+        BootToLobby();
+        Lobby.matchType.SetValue(1);
+        StartInLevel("Level_Arena", 3);
+        var human = Human;
+        var mate = GM.players.First(p => p != human && p.team == human.team);
+        var foe = GM.players.First(p => p.team != human.team);
+        Assert.False(GM.AreOpponents(human, mate));
+        Assert.True(GM.AreOpponents(human, foe));
+
+        Place(human, new Vector2(10f, -6f));
+        Place(mate, new Vector2(10f, 0f));
+        Place(foe, new Vector2(-10f, 6f));
+        Throw(Vector2.up);
+        RunSeconds(1.5f);
+        Assert.Equal(Actor.ActorState.Alive, mate.actorState);
+
+        Place(foe, new Vector2(-10f, -6f));
+        SwipeKill(foe, mate);
+        Place(human, mate.transform.position);
+        Until(() => mate.actorState == Actor.ActorState.Alive, 5, "the teammate was not revived");
+        AssertNoErrors();
+    }
+
+    [Fact]
+    public void SuddenDeathShrinksTheBoundsAndTheWorkshopFallsApart()
+    {
+        BootToLobby();
+        SettingsManager.Instance.MatchSettings.suddenDeathTime = 0f;
+        StartInLevel("Level_Workshop", 1);
+        Assert.True(GM.suddenDeathStarted);
+        Assert.True(Logged("Sudden death"));
+        Until(() => LevelManager.Instance.isLevelBoundaryShrinking, 5, "the bounds did not shrink");
+        Until(() => Object.FindObjectsOfType<FallingFloor>().Any(f => f.fallState != FallingFloor.FallState.Idle), 10, "no floor fell");
+        AssertNoErrors();
+    }
+
+    [Fact]
+    public void TheTutorialRespawnsPlayersUntilItsSwitchIsFlipped()
+    {
+        BootToLobby();
+        StartMatchFromLobby(1, tutorial: true);
+        Until(() => GM.gameState == GameManager.GameState.Playing, 10, "the round never started");
+        Assert.True(LevelManager.Instance.level.isTutorialLevel);
+        Bot(0).GetComponent<PlayerAI>().enabled = false;
+        RunSeconds(1.5f);
+        var human = Human;
+
+        Place(human, new Vector2(0f, -13f));
+        Until(() => human.actorState != Actor.ActorState.Alive, 3, "the player did not fall");
+        Until(() => human.actorState == Actor.ActorState.Alive, 6, "no respawn in the tutorial");
+
+        RunSeconds(1f);
+        Place(human, new Vector2(-8f, 7f));
+        human.RotateSnapTo(Vector2.up);
+        P0.TapButton("Swipe");
+        Until(() => human.hasCompletedTutorial, 2, "the switch was not flipped");
+
+        Bot(0).GetComponent<PlayerAI>().enabled = true;
+        Until(() => Logged("Round 2: level loaded"), 120, "the tutorial never ended");
+        Assert.False(LevelManager.Instance.level.isTutorialLevel);
+        AssertNoErrors();
+    }
+
+    [Fact]
+    public void AGoldenDiscMatchReachesAWinner()
+    {
+        BootToLobby();
+        SettingsManager.Instance.MatchSettings.matchLength = MatchLength.Short;
+        Lobby.matchType.SetValue(2);
+        StartMatchFromLobby(3);
+        Assert.Equal(SettingsManager.MatchType.GoldenDisc, SettingsManager.Instance.matchType);
+        Until(() => Showing(UIMenuBase.MenuType.MatchEnd), 900, "the match never ended");
+        Assert.Single(GM.matchWinners);
+        Assert.True(Logged("reached the golden goal"));
+        AssertNoErrors();
+    }
+
+    [Fact]
+    public void AHideAndSeekMatchReachesAWinner()
+    {
+        BootToLobby();
+        SettingsManager.Instance.MatchSettings.matchLength = MatchLength.Short;
+        SettingsManager.Instance.debugMode = true;
+        Lobby.matchType.SetValue(2);
+        SettingsManager.Instance.debugMode = false;
+        StartMatchFromLobby(3);
+        Assert.Equal(SettingsManager.MatchType.HideAndSeek, SettingsManager.Instance.matchType);
+        Until(() => Logged("Hide and Seek phase: Seeking"), 60, "no seeking phase");
+        Until(() => Showing(UIMenuBase.MenuType.MatchEnd), 1200, "the match never ended");
+        Assert.NotEmpty(GM.matchWinners);
+        AssertNoErrors();
+    }
+}
