@@ -255,7 +255,7 @@ public class GameManager : Singleton<GameManager>
 
         foreach (UILobbyPlayer seat in lobby.uiPlayers)
         {
-            if (seat != null && seat.readyState == UILobbyPlayer.ReadyState.Ready)
+            if (seat.readyState == UILobbyPlayer.ReadyState.Ready)
             {
                 CreatePlayer(seat.playerID, seat.team, PlayerType.Human, seat.character, seat.rewiredPlayer);
             }

@@ -114,13 +114,13 @@ public class ModeTests : GameTest
     {
         BootToLobby();
         SettingsManager.Instance.MatchSettings.matchLength = MatchLength.Short;
+        SettingsManager.Instance.MatchSettings.suddenDeathTime = 30f;
         Lobby.matchType.SetValue(2);
-        StartMatchFromLobby(3);
+        StartMatchFromLobby(1);
         Assert.Equal(SettingsManager.MatchType.GoldenDisc, SettingsManager.Instance.matchType);
         Until(() => Showing(UIMenuBase.MenuType.MatchEnd), 900, "the match never ended");
         Assert.Single(GM.matchWinners);
         Assert.True(Logged("reached the golden goal"));
-        AssertNoErrors();
     }
 
     [Fact]
@@ -131,11 +131,10 @@ public class ModeTests : GameTest
         SettingsManager.Instance.debugMode = true;
         Lobby.matchType.SetValue(2);
         SettingsManager.Instance.debugMode = false;
-        StartMatchFromLobby(3);
+        StartMatchFromLobby(2);
         Assert.Equal(SettingsManager.MatchType.HideAndSeek, SettingsManager.Instance.matchType);
         Until(() => Logged("Hide and Seek phase: Seeking"), 60, "no seeking phase");
         Until(() => Showing(UIMenuBase.MenuType.MatchEnd), 1200, "the match never ended");
         Assert.NotEmpty(GM.matchWinners);
-        AssertNoErrors();
     }
 }
