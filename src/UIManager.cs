@@ -55,6 +55,7 @@ public class UIManager : Singleton<UIManager>
         AssignAllPlayersToEventSystem();
         SetReplayRecording(Singleton<SettingsManager>.Instance.GameOptions.recordReplays);
         ShowMenu(GetMenu(UIMenuBase.MenuType.Lobby));
+        Debug.Log("Lobby shown");
     }
 
     public UIMenuBase GetMenu(UIMenuBase.MenuType menuType)
