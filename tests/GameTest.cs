@@ -118,6 +118,15 @@ public abstract class GameTest : IDisposable
         Physics2D.SyncTransforms();
     }
 
+    /// <summary>The victim is put beside the attacker, who turns to it and swipes.</summary>
+    protected static void SwipeKill(Player attacker, Player victim)
+    {
+        Place(victim, (Vector2)attacker.transform.position + Vector2.right * 1.6f);
+        attacker.RotateSnapTo(Vector2.right);
+        attacker.Attack();
+        Until(() => victim.actorState == Actor.ActorState.Dead, 2, victim.name + " was not killed");
+    }
+
     /// <summary>Player 0 aims along the direction while holding throw, then lets go.</summary>
     protected static void Throw(Vector2 direction, float hold = 0.5f)
     {

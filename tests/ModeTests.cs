@@ -8,15 +8,6 @@ using Xunit;
 /// </summary>
 public class ModeTests : GameTest
 {
-    /// <summary>The attacker turns to the victim standing beside it and swipes.</summary>
-    static void SwipeKill(Player attacker, Player victim)
-    {
-        Place(victim, (Vector2)attacker.transform.position + Vector2.right * 1.6f);
-        attacker.RotateSnapTo(Vector2.right);
-        attacker.Attack();
-        Until(() => victim.actorState == Actor.ActorState.Dead, 2, victim.name + " was not killed");
-    }
-
     [Fact]
     public void WithLivesADeadPlayerRespawnsUntilItsLivesRunOut()
     {

@@ -201,15 +201,9 @@ public class PlayTests : GameTest
     public void ASlicedCharacterFallsInPiecesAndLeavesSplats()
     {
         StartInLevel("Level_Arena", 1);
-        var human = Human;
         var bot = Bot(0);
-        Place(human, new Vector2(10f, -4f));
-        Place(bot, new Vector2(11.6f, -4f));
-        P0.SetAxis("MoveHorizontal", 1f);
-        EngineHost.RunFrames(3);
-        P0.SetAxis("MoveHorizontal", 0f);
-        P0.TapButton("Swipe");
-        Until(() => bot.actorState == Actor.ActorState.Dead, 2, "the swipe did not kill");
+        Place(Human, new Vector2(10f, -4f));
+        SwipeKill(Human, bot);
         RunSeconds(1f);
         Assert.True(bot.character.IsSliced || bot.character.IsSquished || bot.character.IsBurnt);
         Assert.NotEmpty(Object.FindObjectsOfType<SplatDecal>());

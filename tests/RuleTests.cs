@@ -83,9 +83,7 @@ public class RuleTests : GameTest
         bot.GetComponent<PlayerAI>().enabled = false;
         RunSeconds(1.5f);
         Place(human, new Vector2(-1f, -1f));
-        Place(bot, new Vector2(0.6f, -1f));
-        human.RotateSnapTo(Vector2.right);
-        human.Attack();
+        SwipeKill(human, bot);
         Until(() => Logged("Round 2 winner: " + human.name), 10, "the kill did not win the round");
         var score = GM.matchScores[human.playerID];
         Assert.Equal(1, score.Points);

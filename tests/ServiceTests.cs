@@ -55,9 +55,7 @@ public class ServiceTests : GameTest
         Until(() => GM.gameState == GameManager.GameState.Playing, 30, "no second round");
         RunSeconds(1.5f);
         Place(Human, new Vector2(-4f, -4f));
-        Place(Bot(0), new Vector2(-2.4f, -4f));
-        Human.RotateSnapTo(Vector2.right);
-        P0.TapButton("Swipe");
+        SwipeKill(Human, Bot(0));
         Until(() => Showing(UIMenuBase.MenuType.RoundEnd), 10, "the round did not end");
         EngineHost.RunFrames(30);
         Assert.NotNull(UIManager.Instance.replayScreenshot);
