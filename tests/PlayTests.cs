@@ -75,6 +75,23 @@ public class PlayTests : GameTest
     }
 
     [Fact]
+    public void AShieldTakesADiscHitInsteadOfThePlayer()
+    {
+        StartInLevel("Level_Arena", 1);
+        var human = Human;
+        var bot = Bot(0);
+        Place(human, new Vector2(14f, -4f));
+        Place(bot, new Vector2(14f, 6f));
+        bot.StartPowerup(PowerupType.Shield);
+        Assert.True(bot.IsShielded);
+        Throw(Vector2.up);
+        Until(() => !bot.IsShielded, 3, "the shield was not hit");
+        RunSeconds(0.5f);
+        Assert.Equal(Actor.ActorState.Alive, bot.actorState);
+        AssertNoErrors();
+    }
+
+    [Fact]
     public void BotsLeftAloneMoveThrowAndKill()
     {
         StartInLevel("Level_Arena", 3, botsPlay: true);
