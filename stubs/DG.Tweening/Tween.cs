@@ -16,12 +16,9 @@ namespace DG.Tweening
         public object id;
         public object target;
         public bool isRelative;
-        public TweenCallback onPlay;
-        public TweenCallback onPause;
         public TweenCallback onUpdate;
         public TweenCallback onStepComplete;
         public TweenCallback onComplete;
-        public TweenCallback onKill;
 
         internal TweenCallback m_OnStart;
         internal float m_Delay;
@@ -99,7 +96,6 @@ namespace DG.Tweening
                 if (callbacks)
                 {
                     TweenManager.Invoke(m_OnStart);
-                    TweenManager.Invoke(onPlay);
                 }
                 if (!m_Active) return;
             }
@@ -185,14 +181,13 @@ namespace DG.Tweening
 
         internal virtual void OnRewound() { }
 
-        /// <summary>Kills the tween (completing it first if asked); OnKill fires.</summary>
+        /// <summary>Kills the tween (completing it first if asked).</summary>
         internal void DoKill(bool complete)
         {
             if (!m_Active) return;
             if (complete) DoComplete(true);
             if (!m_Active) return;
             KillSilently();
-            TweenManager.Invoke(onKill);
         }
 
         internal virtual void KillSilently()

@@ -127,39 +127,15 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T OnPlay<T>(this T t, TweenCallback action) where T : Tween
-        {
-            if (t != null && t.m_Active) t.onPlay = action;
-            return t;
-        }
-
-        public static T OnPause<T>(this T t, TweenCallback action) where T : Tween
-        {
-            if (t != null && t.m_Active) t.onPause = action;
-            return t;
-        }
-
         public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween
         {
             if (t != null && t.m_Active) t.onUpdate = action;
             return t;
         }
 
-        public static T OnStepComplete<T>(this T t, TweenCallback action) where T : Tween
-        {
-            if (t != null && t.m_Active) t.onStepComplete = action;
-            return t;
-        }
-
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween
         {
             if (t != null && t.m_Active) t.onComplete = action;
-            return t;
-        }
-
-        public static T OnKill<T>(this T t, TweenCallback action) where T : Tween
-        {
-            if (t != null && t.m_Active) t.onKill = action;
             return t;
         }
 
@@ -216,7 +192,6 @@ namespace DG.Tweening
         {
             if (t == null || !t.m_Active || t.m_Parent != null || !t.m_Playing) return t;
             t.m_Playing = false;
-            TweenManager.Invoke(t.onPause);
             return t;
         }
 
@@ -224,7 +199,6 @@ namespace DG.Tweening
         {
             if (t == null || !t.m_Active || t.m_Parent != null || t.m_Playing || t.m_Complete) return t;
             t.m_Playing = true;
-            if (t.m_Started) TweenManager.Invoke(t.onPlay);
             return t;
         }
 
