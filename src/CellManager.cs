@@ -3,7 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// The grid of fire and ice (slime) cells that fire and slime discs, burning actors and burning
-/// plants leave on the floor. The level is cut into squares of cellSize; a moving floor carries
+/// plants leave on the floor. The level is cut into squares of cellSize centred on its multiples
+/// (so a plant standing on the level's grid is in the middle of its cell); a moving floor carries
 /// its own grid (MovingFloor.cellGrid), so cells on it ride along. Each cell remembers who lit it
 /// (for kill credit) and goes out when its lifetime ends, or when something puts it out: a dash,
 /// water, a moving obstacle, a floor sinking. Live fire cells are listed in GameManager.activeFires
@@ -246,7 +247,7 @@ public class CellManager : Singleton<CellManager>
     {
         if (floor == null)
         {
-            return new Vector2Int(Mathf.FloorToInt(position.x / cellSize), Mathf.FloorToInt(position.y / cellSize));
+            return new Vector2Int(Mathf.RoundToInt(position.x / cellSize), Mathf.RoundToInt(position.y / cellSize));
         }
         Vector2 local = Quaternion.Inverse(floor.transform.rotation) * (position - (Vector2)floor.transform.position);
         return new Vector2Int(Mathf.FloorToInt(local.x / cellSize + floor.cellGrid[0].Length * 0.5f), Mathf.FloorToInt(local.y / cellSize + floor.cellGrid.Length * 0.5f));
@@ -278,7 +279,7 @@ public class CellManager : Singleton<CellManager>
     {
         if (ReferenceEquals(cell.floor, null))
         {
-            return new Vector3((cell.coords.x + 0.5f) * cellSize, (cell.coords.y + 0.5f) * cellSize, 0f);
+            return new Vector3(cell.coords.x * cellSize, cell.coords.y * cellSize, 0f);
         }
         Vector3 local = new Vector3((cell.coords.x + 0.5f - cell.floor.cellGrid[0].Length * 0.5f) * cellSize, (cell.coords.y + 0.5f - cell.floor.cellGrid.Length * 0.5f) * cellSize, 0f);
         return cell.floor.transform.position + cell.floor.transform.rotation * local;

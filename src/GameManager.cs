@@ -103,7 +103,7 @@ public class GameManager : Singleton<GameManager>
     float phaseTimer;
     HideAndSeekPhase phase;
     GameState stateBeforePause;
-    float timeScaleBeforePause;
+    float timeScaleBeforePause = 1f;
 
     /// <summary>
     /// Each character's colours by team (0 none, 1 and 2), indexed by Actor.characterID, which is
@@ -189,12 +189,10 @@ public class GameManager : Singleton<GameManager>
 
     public void OnGameOverlayClosed()
     {
-        if (gameState != GameState.Paused)
+        if (gameState == GameState.Paused)
         {
-            return;
+            gameState = stateBeforePause;
         }
-
-        gameState = stateBeforePause;
         Time.timeScale = timeScaleBeforePause;
         Debug.Log("Game resumed");
     }
@@ -436,6 +434,11 @@ public class GameManager : Singleton<GameManager>
         LevelManager levelManager = Singleton<LevelManager>.Instance;
         bool hideAndSeek = settings.matchType == SettingsManager.MatchType.HideAndSeek;
 
+        // The round moves on only once a pause (the overlay) is over, so it never writes over it.
+        while (gameState == GameState.Paused)
+        {
+            yield return null;
+        }
         gameState = GameState.Loading;
         roundNumber++;
         CleanupRound();
@@ -447,6 +450,10 @@ public class GameManager : Singleton<GameManager>
         Level level = levelManager.level;
         Debug.Log(string.Format("Round {0}: level loaded: {1}", roundNumber, levelManager.currentScene));
 
+        while (gameState == GameState.Paused)
+        {
+            yield return null;
+        }
         gameState = GameState.Setup;
         suddenDeathStarted = false;
         goldenWinner = null;
@@ -464,6 +471,10 @@ public class GameManager : Singleton<GameManager>
 
         // A frame for players that never ran yet to Start (find their parts) before Init.
         yield return null;
+        while (gameState == GameState.Paused)
+        {
+            yield return null;
+        }
         foreach (Player player in players)
         {
             player.Init(hideAndSeek ? 0 : level.playerStartingDiscs, roundNumber == 1);
@@ -592,7 +603,12 @@ public class GameManager : Singleton<GameManager>
         List<Player> survivors = players.FindAll(IsInTheFight);
         string roundWinner = "nobody";
 
-        if (settings.matchType == SettingsManager.MatchType.GoldenDisc)
+        // The warm-up (tutorial) round scores nothing.
+        if (Singleton<LevelManager>.Instance.level.isTutorialLevel)
+        {
+            roundWinner = "nobody (warm-up)";
+        }
+        else if (settings.matchType == SettingsManager.MatchType.GoldenDisc)
         {
             matchScores[ScoreIndex(goldenWinner)].Points++;
             goldenWinner.metadata.LastPlayerStanding++;
@@ -714,6 +730,11 @@ public class GameManager : Singleton<GameManager>
         Singleton<LevelManager>.Instance.level.MakeStatuesReactToKill();
         Debug.Log("Kill scored by " + killer.name + (areOpponents ? "" : " (team kill)"));
 
+        // The warm-up (tutorial) round scores nothing.
+        if (Singleton<LevelManager>.Instance.level.isTutorialLevel)
+        {
+            return;
+        }
         if (settings.matchType == SettingsManager.MatchType.HideAndSeek)
         {
             if (killer == seeker && IsInSeekingPhase)

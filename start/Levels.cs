@@ -111,7 +111,6 @@ namespace Start
             var root = Build.Obj(name);
             var level = root.AddComponent<Level>();
             level.box = Build.Box(Build.Obj("Bounds", root.transform).Layer("Boundary"), size, true);
-            level.playerStartingDiscs = 1;
             level.pathfindingGraph = new TextAsset(GraphSettings(size));
             var spawns = Build.Obj("PlayerSpawnPoints", root.transform);
             for (int i = 0; i < 8; i++)

@@ -97,6 +97,7 @@ public class ModeTests : GameTest
         Bot(0).GetComponent<PlayerAI>().enabled = true;
         Until(() => Logged("Round 2: level loaded"), 120, "the tutorial never ended");
         Assert.False(LevelManager.Instance.level.isTutorialLevel);
+        Assert.All(GM.matchScores, s => Assert.Equal(0, s.Points));
         AssertNoErrors();
     }
 

@@ -54,9 +54,9 @@ public class PlayTests : GameTest
     }
 
     [Fact]
-    public void ASwipeKillsAnOpponentInReachAndAWaveShows()
+    public void ASwipeKillsAnOpponentInReachAndAWaveShowsAndWithoutADiscItDisarms()
     {
-        StartInLevel("Level_Arena", 1);
+        StartInLevel("Level_Arena", 2);
         var human = Human;
         var bot = Bot(0);
         Place(human, new Vector2(10f, -4f));
@@ -72,6 +72,20 @@ public class PlayTests : GameTest
         P0.TapButton("Wave");
         RunSeconds(0.1f);
         Assert.True(human.character.anim.GetBool("Wave") || human.isShowingOff, "no wave");
+
+        // Without a disc the swipe disarms; the swinger's own body is no victim.
+        var other = Bot(1);
+        other.StartPowerup(PowerupType.ExtraDisc);
+        Until(() => other.HasDiscs == 2, 3, "no extra disc");
+        Place(human, new Vector2(-10f, -4f));
+        Throw(Vector2.left);
+        Place(other, new Vector2(-8.4f, -4f));
+        human.RotateSnapTo(Vector2.right);
+        P0.TapButton("Swipe");
+        Until(() => other.IsStunned, 1, "the disarm did not stun");
+        Assert.Equal(1, other.HasDiscs);
+        Assert.Equal(1, other.metadata.DisarmedByPlayers);
+        Assert.Equal(1, human.metadata.PlayersDisarmed);
     }
 
     [Fact]
@@ -98,7 +112,7 @@ public class PlayTests : GameTest
         Until(() => GM.players.Any(p => p.metadata.TotalKills > 0), 60, "no bot killed anyone");
         var bots = GM.players.Where(p => p.playerType == PlayerType.Bot).ToList();
         Assert.All(bots, b => Assert.True(b.metadata.MoveDistance > 1f, b.name + " did not move"));
-        Assert.True(bots.Sum(b => b.metadata.Throws + b.metadata.Attacks) > 0, "no bot attacked");
+        Assert.True(bots.Sum(b => b.metadata.Throws + b.metadata.MeleeKills) > 0, "no bot attacked");
         AssertNoErrors();
     }
 
@@ -127,6 +141,7 @@ public class PlayTests : GameTest
         var human = Human;
         Place(human, new Vector2(10f, -4f));
 
+        Assert.Equal(1, human.HasDiscs);
         human.StartPowerup(PowerupType.ExtraDisc);
         Until(() => human.HasDiscs == 2, 3, "no extra disc");
 
@@ -206,7 +221,7 @@ public class PlayTests : GameTest
         var human = Human;
         Place(human, new Vector2(-12f, -6f));
         Place(Bot(0), new Vector2(12f, 6f));
-        var charger = Start.ActorPrefabs.PlaceCharger(new Vector2(-4f, -2f));
+        var charger = Start.ActorPrefabs.PlaceCharger(new Vector2(-12f, -10f));
         float start = Vector2.Distance(charger.transform.position, human.transform.position);
         Until(() => human.actorState == Actor.ActorState.Dead, 10, "the charger never got the player");
         Assert.True(Vector2.Distance(charger.transform.position, human.transform.position) < start);

@@ -3,7 +3,8 @@
 // queries are answered from the enabled colliders on active objects, with their transforms,
 // offsets and layers, as synced at each fixed step and at SyncTransforms (a grid finds the
 // nearby ones); each fixed step moves the Rigidbody2Ds by their velocity and sends
-// OnTriggerEnter2D/Stay2D/Exit2D and OnCollisionEnter2D/Stay2D/Exit2D for the overlapping pairs.
+// OnTriggerEnter2D/Stay2D/Exit2D and OnCollisionEnter2D/Stay2D/Exit2D for the overlapping pairs
+// that have a Rigidbody2D on at least one side.
 // Written for this project.
 using System;
 using System.Collections.Generic;
@@ -903,8 +904,9 @@ namespace UnityEngine
             var b = y.c;
             if (ReferenceEquals(a.m_GameObject, b.m_GameObject)) return;
             if (!(x.body is null) && ReferenceEquals(x.body, y.body)) return;
+            // Contacts, triggers included, need a Rigidbody2D on at least one side.
+            if (x.body is null && y.body is null) return;
             bool trigger = a.m_IsTrigger || b.m_IsTrigger;
-            if (!trigger && x.body is null && y.body is null) return;
             if ((s_LayerMatrix[a.m_GameObject.layer] & (1 << b.m_GameObject.layer)) == 0) return;
             long key = PairKey(a, b);
             if (s_Ignored.Count > 0 && s_Ignored.Contains(key)) return;
