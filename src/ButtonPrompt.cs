@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>
 /// Shows which button does an action for one player: the bound keyboard key when the player plays
 /// on the keyboard, otherwise the gamepad button. Init picks the action (or keeps the one set in
-/// the Inspector) and the player.
+/// the Inspector) and the player; a prompt shown again shows its key again.
 /// </summary>
 public class ButtonPrompt : MonoBehaviour
 {
@@ -14,8 +14,20 @@ public class ButtonPrompt : MonoBehaviour
     public GameObject controllerButton;
     public TMPro.TextMeshProUGUI text;
 
+    private Rewired.Player rewiredPlayer;
+
+    /// <summary>
+    /// Shown, it shows the key again: its player's, or the master player's when nothing chose one.
+    /// </summary>
+    private void OnEnable()
+    {
+        if (Singleton<UIManager>.InstanceExists)
+            Init(rewiredPlayer ?? Singleton<UIManager>.Instance.GetCurrentMasterPlayer());
+    }
+
     public void Init(Rewired.Player rewiredPlayer, string actionName = null)
     {
+        this.rewiredPlayer = rewiredPlayer;
         if (actionName != null)
             this.actionName = actionName;
 

@@ -120,7 +120,11 @@ public class UILobbyPlayer : UIPlayer
     {
         if (readyState == ReadyState.Ready)
         {
-            if (rewiredPlayer.GetButtonDown("UICancel")) SetReady(false);
+            if (rewiredPlayer.GetButtonDown("UICancel"))
+            {
+                SetReady(false);
+                lobby.OnSeatsChanged();
+            }
             return;
         }
 

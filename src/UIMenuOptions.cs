@@ -75,7 +75,12 @@ public class UIMenuOptions : UIMenuBase
         Bind(xinput, () => Convert.ToInt32(Options.xinput), v => Options.xinput = v != 0);
         Bind(secondKeyboard, () => Convert.ToInt32(Options.secondKeyboardAllowed), v => Options.secondKeyboardAllowed = v != 0);
         Bind(botsWearHats, () => Convert.ToInt32(Options.botsWearHats), v => Options.botsWearHats = v != 0);
-        Bind(language, () => Settings.GetCurrentLanguageIndex(), v => Settings.ChangeLanguage(Settings.GetLanguageString(v)));
+        Bind(language, () => Settings.GetCurrentLanguageIndex(), v =>
+        {
+            Settings.ChangeLanguage(Settings.GetLanguageString(v));
+            LoadValues();
+            RefreshAllBindingButtonLabels();
+        });
 
         if (restoreDefaultsButton != null) restoreDefaultsButton.onClick.AddListener(UIResponse_RestoreDefaults);
     }
@@ -145,6 +150,8 @@ public class UIMenuOptions : UIMenuBase
         Settings.LoadDefaultKeyBindings();
         Settings.ApplyLocalizationOption();
         Settings.ApplySoundOptions();
+        // The default options hold no resolution: the current screen size is filled in.
+        Settings.ApplyGraphicsOptions();
 
         LoadValues();
         RefreshAllBindingButtonLabels();

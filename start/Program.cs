@@ -19,6 +19,8 @@ namespace Start
             Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop = true; };
 
             GameHost.Boot();
+            // "debug" ticks the boot scene's SettingsManager.debugMode, as the inspector would.
+            if (Array.IndexOf(args, "debug") >= 0) UnityEngine.Object.FindObjectOfType<SettingsManager>().debugMode = true;
 
             var clock = Stopwatch.StartNew();
             double next = 0;

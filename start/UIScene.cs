@@ -25,6 +25,7 @@ namespace Start
 
         const float PanelX = 2000f;
         static readonly string[] OffOn = { "ui_off", "ui_on" };
+        static readonly string[] VictoryTerms = { "ui_victory_kills", "ui_victory_survival", "ui_victory_killcount", "ui_victory_lasttokill" };
 
         public static void Build(Scenes.GameSceneRefs refs)
         {
@@ -81,20 +82,33 @@ namespace Start
             for (int i = 0; i < Seats; i++)
                 lobby.uiPlayers[i] = Seat(i, seats, -750f + i * 300f);
 
-            // One cell per character, in rows of seven.
-            var grid = Rect("CharacterGrid", root, -500f, 150f, 700f, 300f);
-            lobby.characterGrid = new UICharacterGridCell[characters.Count];
-            for (int i = 0; i < characters.Count; i++)
+            // A character whose class derives from another's is that one's alternate, in its cell
+            // (the first such; the plain CharacterPlayer of the characters without a class of
+            // their own is nobody's).
+            var alts = new Dictionary<Character, Character>();
+            foreach (var c in characters)
             {
-                var c = characters[i];
+                var main = characters.Find(m => m.GetType() == c.GetType().BaseType && m.GetType() != typeof(CharacterPlayer));
+                if (main != null && !alts.ContainsKey(main)) alts[main] = c;
+            }
+
+            // One cell per other character, in rows of seven.
+            var grid = Rect("CharacterGrid", root, -500f, 150f, 700f, 300f);
+            var cells = new List<UICharacterGridCell>();
+            foreach (var c in characters)
+            {
+                if (alts.ContainsValue(c)) continue;
+                int i = cells.Count;
                 var cellRect = Rect(c.characterType.ToString(), grid, -300f + (i % 7) * 100f, 100f - (i / 7) * 100f, 90f, 90f);
                 var cell = cellRect.gameObject.AddComponent<UICharacterGridCell>();
                 cell.character = c;
+                alts.TryGetValue(c, out cell.altCharacter);
                 cell.portrait = cellRect.gameObject.AddComponent<Image>();
                 cell.portrait.sprite = c.lobbySpriteIdle;
                 cell.lockIcon = Img("Lock", cellRect).gameObject;
-                lobby.characterGrid[i] = cell;
+                cells.Add(cell);
             }
+            lobby.characterGrid = cells.ToArray();
 
             lobby.hatPrompt = PromptGroup<MultiButtonPrompt>("HatPrompt", root, -500f, -40f, 2, "UITabRight");
             lobby.altCharacterPrompt = PromptGroup<MultiButtonPromptAltCharacter>("AltCharacterPrompt", root, -200f, -40f, Seats, "UIRestore");
@@ -113,14 +127,19 @@ namespace Start
             lobby.numberOfBots = Numbers("NumberOfBots", root, "Bots", col.Next(), Seats - 1);
             lobby.botDifficulty = Slider<UISliderButton>("BotDifficulty", root, "Bot difficulty", col.Next(), 3,
                 new[] { "ui_easy", "ui_medium", "ui_hard", "ui_impossible" });
-            lobby.victoryCondition = Slider<UISliderButton>("VictoryCondition", root, "Victory", col.Next(), 1,
-                new[] { "ui_victory_kills", "ui_victory_survival" });
+            // The rules panel's range, so either shows what the other set; the lobby picks between
+            // the first two (as SettingsManager.SelectVictoryCondition does).
+            lobby.victoryCondition = Slider<UISliderButton>("VictoryCondition", root, "Victory", col.Next(), 3, VictoryTerms);
+            lobby.victoryCondition.hiddenValues.AddRange(new[] { 2, 3 });
             lobby.stealOpponentDiscs = Slider<UISliderButton>("StealOpponentDiscs", root, "Steal discs", col.Next(), 1, OffOn, UIButtonStyle.Style.LightBoolean);
             lobby.friendlyFire = Slider<UISliderButton>("FriendlyFire", root, "Friendly fire", col.Next(), 1, OffOn, UIButtonStyle.Style.LightBoolean);
             lobby.rulesButton = Button<UIButton>("RulesButton", root, "Rules", col.Next());
             lobby.optionsButton = Button<UIButton>("OptionsButton", root, "Options", col.Next());
             lobby.startButton = Button<UIButton>("StartButton", root, "Start", col.Next());
             lobby.initialSelection = lobby.startButton.gameObject;
+            // One width down the column, as its navigation compares lower-left corners.
+            foreach (RectTransform child in root)
+                if (child.GetComponent<Selectable>() != null) child.sizeDelta = new Vector2(480f, 48f);
 
             // The settings panels (closed), far to the right so their columns keep to themselves.
             lobby.rulesModule = RulesModule(root, lobby);
@@ -219,8 +238,7 @@ namespace Start
             string[] lengths = { "ui_short", "ui_medium", "ui_long" };
 
             m.matchLength = Slider<UISliderButton>("MatchLength", t, "Match length", col.Next(), 2, lengths);
-            m.victoryCondition = Row(rows, Slider<UISliderButton>("VictoryCondition", t, "Victory", col.Next(), 3,
-                new[] { "ui_victory_kills", "ui_victory_survival", "ui_victory_killcount", "ui_victory_lasttokill" }), true, false, dm);
+            m.victoryCondition = Row(rows, Slider<UISliderButton>("VictoryCondition", t, "Victory", col.Next(), 3, VictoryTerms), true, false, dm);
             m.warmupRound = Row(rows, Slider<UISliderButton>("WarmupRound", t, "Warm-up round", col.Next(), 1, OffOn, UIButtonStyle.Style.LightBoolean), true, true, dm, gd);
             m.autoBalance = Row(rows, Slider<UISliderButton>("AutoBalance", t, "Auto balance", col.Next(), 1, OffOn, UIButtonStyle.Style.LightBoolean), true, true, dm, gd, koth);
             m.hideAndSeekAttempts = Row(rows, Slider<UISliderButton>("HideAndSeekAttempts", t, "Seek attempts", col.Next(), 2,
@@ -325,10 +343,7 @@ namespace Start
             return m;
         }
 
-        /// <summary>
-        /// Where a pack's map toggles go. A layout group stacks them when the UI stand-in has one;
-        /// otherwise they share the spot (select them from code).
-        /// </summary>
+        /// <summary>Where a pack's map toggles go, stacked by a layout group.</summary>
         static Transform MapsRoot(string name, Transform parent, float y)
         {
             var rt = Rect(name, parent, 0f, y, 800f, 100f);
@@ -336,11 +351,7 @@ namespace Start
             return rt;
         }
 
-        static void StackChildren(Transform root)
-        {
-            var layout = typeof(Image).Assembly.GetType("UnityEngine.UI.VerticalLayoutGroup");
-            if (layout != null) root.gameObject.AddComponent(layout);
-        }
+        static void StackChildren(Transform root) => root.gameObject.AddComponent<VerticalLayoutGroup>();
 
         static UIMapToggle MapToggle()
         {

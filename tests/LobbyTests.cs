@@ -1,6 +1,7 @@
 using System.Linq;
 using Steamworks;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 /// <summary>
@@ -14,16 +15,21 @@ public class LobbyTests : GameTest
     {
         BootToLobby();
         SettingsManager.Instance.MatchSettings.includeTutorial = false;
+        SettingsManager.Instance.UnlockedItems.unlockedCharacters.Add(CharacterType.HotSauce);
         Tap("UISubmit");
         var seat = Lobby.uiPlayers.First(s => s.rewiredPlayer == P0);
         Assert.Equal(UILobbyPlayer.ReadyState.Selecting, seat.readyState);
-        var first = seat.character.characterType;
-        P0.SetAxis("UIHorizontal", 1f);
-        EngineHost.RunFrames(3);
-        P0.SetAxis("UIHorizontal", 0f);
-        EngineHost.RunFrames(3);
-        Assert.NotEqual(first, seat.character.characterType);
+        for (int i = 0; i < Lobby.characterGrid.Length && seat.character.characterType != CharacterType.Coffee; i++)
+        {
+            P0.SetAxis("UIHorizontal", 1f);
+            EngineHost.RunFrames(3);
+            P0.SetAxis("UIHorizontal", 0f);
+            EngineHost.RunFrames(3);
+        }
+        Assert.True(Lobby.altCharacterPrompt.gameObject.activeSelf, "no alternate character prompt on Coffee");
+        Tap("UIRestore");
         var chosen = seat.character.characterType;
+        Assert.Equal(CharacterType.HotSauce, chosen);
         Tap("UISubmit");
         Assert.Equal(UILobbyPlayer.ReadyState.Ready, seat.readyState);
 
@@ -74,8 +80,19 @@ public class LobbyTests : GameTest
         Submit(Lobby.mapsButton);
         var maps = Lobby.mapsModule;
         Assert.True(maps.mapToggles.Count > 0);
-        foreach (var toggle in maps.mapToggles.Where(t => t.IsUnlocked)) toggle.isOn = false;
+        foreach (var toggle in maps.mapToggles)
+        {
+            P0.SetAxis("UIVertical", -1f);
+            EngineHost.RunFrames(3);
+            P0.SetAxis("UIVertical", 0f);
+            EngineHost.RunFrames(3);
+            Assert.Same(toggle.gameObject, EventSystem.current.currentSelectedGameObject);
+            Tap("UISubmit");
+            Assert.False(toggle.isOn);
+        }
         Assert.False(maps.AreMapsValid());
+        Tap("UICancel");
+        Assert.True(maps.gameObject.activeInHierarchy, "the maps panel closed with every map off");
 
         Lobby.UIResponse_StartMatch();
         EngineHost.RunFrames(10);

@@ -1,7 +1,7 @@
 // Stands in for the Unity engine's UnityEngine.UI layout and canvas-update surface: ICanvasElement
-// and CanvasUpdate, LayoutElement (keeps its sizes), the layout controller interface, and
-// LayoutRebuilder, which runs the layout controllers found under a RectTransform. There are no
-// layout groups here. Written for this project.
+// and CanvasUpdate, LayoutElement (keeps its sizes), the layout controller interface,
+// LayoutRebuilder, which runs the layout controllers found under a RectTransform, and
+// VerticalLayoutGroup in its plainest form. Written for this project.
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
@@ -90,5 +90,32 @@ namespace UnityEngine.UI
                 if (c is ILayoutController lc && (!(c is Behaviour b) || b.isActiveAndEnabled)) into.Add(lc);
             for (int i = 0; i < t.childCount; i++) Collect(t.GetChild(i), into);
         }
+    }
+
+    /// <summary>
+    /// Stacks its active children from the top of its rect down, each as tall as its own rect and
+    /// centred across it, with no spacing or padding. It lays them out at the end of every frame,
+    /// where the engine's canvas update would.
+    /// </summary>
+    public class VerticalLayoutGroup : UIBehaviour, ILayoutController
+    {
+        protected VerticalLayoutGroup() { }
+
+        public virtual void SetLayoutHorizontal() { }
+
+        public virtual void SetLayoutVertical()
+        {
+            var rect = ((RectTransform)transform).rect;
+            float top = rect.yMax;
+            foreach (Transform t in transform)
+            {
+                if (!(t is RectTransform child) || !child.gameObject.activeSelf) continue;
+                var size = child.sizeDelta;
+                child.anchoredPosition = new Vector2(rect.center.x + (child.pivot.x - 0.5f) * size.x, top - (1f - child.pivot.y) * size.y);
+                top -= size.y;
+            }
+        }
+
+        void LateUpdate() => SetLayoutVertical();
     }
 }
