@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Threading;
 using Rewired;
+using Steamworks;
 using UnityEngine;
 
 namespace Start
@@ -9,7 +10,7 @@ namespace Start
     /// <summary>
     /// The host's part: builds the boot scene (which loads the rest as the game asks), then runs
     /// frames at real-time pace until the game quits or the process is stopped. Keys typed in the
-    /// terminal reach the keyboard stand-in.
+    /// terminal reach the keyboard stand-in; Tab opens and closes the Steam overlay stand-in.
     /// </summary>
     public static class Program
     {
@@ -44,6 +45,13 @@ namespace Start
             while (Console.KeyAvailable)
             {
                 var key = Console.ReadKey(true);
+                if (key.Key == ConsoleKey.Tab)
+                {
+                    // The Steam client's overlay key: opens the overlay (no dialog), or closes it.
+                    if (SteamFriends.IsOverlayOpen) SteamFriends.CloseGameOverlay();
+                    else SteamFriends.ActivateGameOverlay("");
+                    continue;
+                }
                 KeyboardKeyCode code = ToKeyCode(key.Key);
                 if (code != KeyboardKeyCode.None)
                     ReInput.controllers.Keyboard.TapKey(code, 6);

@@ -45,7 +45,7 @@ namespace Start
             var menus = Rect("Menus", canvas, 0f, 0f, 1920f, 1080f);
             ui.menus = new UIMenuBase[]
             {
-                Lobby(menus, refs.gameManager.characterPrefabs),
+                Lobby(menus, refs.gameManager.characterPrefabs, refs.gameManager.GetComponent<SteamUpdater>()),
                 Options(menus),
                 Instructions(menus),
                 RoundEnd(menus),
@@ -59,7 +59,7 @@ namespace Start
 
         // ---------------------------------------------------------------- lobby
 
-        static UIMenuLobby Lobby(Transform parent, List<Character> characters)
+        static UIMenuLobby Lobby(Transform parent, List<Character> characters, SteamUpdater steam)
         {
             var root = Rect("LobbyMenu", parent, 0f, 0f, 1920f, 1080f);
             var lobby = root.gameObject.AddComponent<UIMenuLobby>();
@@ -116,7 +116,8 @@ namespace Start
             lobby.altCharacterPrompt.highlight.gameObject.SetActive(false);
             var selectPrompt = Prompt("SelectPrompt", root, "UISubmit", 600f, -440f).gameObject;
 
-            // The match choices, a column at the right of the grid, ending on the start button.
+            // The match choices, a column at the right of the grid, ending on the friends list
+            // (wired to SteamUpdater as the inspector would) and the start button.
             var col = new Column(600f, 300f, 50f);
             lobby.announcements = new UIButtonAnnouncementStyle[3];
             string[] packs = { "New character pack", "Dessert pack", "Street food pack" };
@@ -135,6 +136,8 @@ namespace Start
             lobby.friendlyFire = Slider<UISliderButton>("FriendlyFire", root, "Friendly fire", col.Next(), 1, OffOn, UIButtonStyle.Style.LightBoolean);
             lobby.rulesButton = Button<UIButton>("RulesButton", root, "Rules", col.Next());
             lobby.optionsButton = Button<UIButton>("OptionsButton", root, "Options", col.Next());
+            var friends = Button<UIButton>("FriendsButton", root, "Friends", col.Next());
+            friends.onClick.AddListener(steam.UIResponse_OpenFriends);
             lobby.startButton = Button<UIButton>("StartButton", root, "Start", col.Next());
             lobby.initialSelection = lobby.startButton.gameObject;
             // One width down the column, as its navigation compares lower-left corners.

@@ -11,7 +11,7 @@ using Xunit;
 public class ServiceTests : GameTest
 {
     [Fact]
-    public void SteamStatsArriveAnAwardsAchievementIsStoredAndTheOverlayPausesTheGame()
+    public void SteamStatsArriveAnAwardsAchievementIsStoredAndTheFriendsButtonPausesTheGame()
     {
         BootToLobby();
         Until(() => SteamUpdater.Instance.areLocalStatsValid, 5, "the stats never arrived");
@@ -22,18 +22,18 @@ public class ServiceTests : GameTest
         Assert.Contains("ACH_MELEEMASTER", SteamUserStats.StoredAchievements);
         Assert.True(Logged("Achievement unlocked! MeleeMaster"));
 
-        StartInLevel("Level_Arena", 1);
-        SteamFriends.ActivateGameOverlay("Friends");
-        EngineHost.RunFrames(3);
+        JoinAndReady();
+        var state = GM.gameState;
+        Submit(Lobby.transform.Find("FriendsButton").GetComponent<UIButton>());
+        Assert.Equal(new[] { "Friends" }, SteamFriends.OverlayCalls);
+        Assert.True(Logged("Game paused"));
         Assert.Equal(GameManager.GameState.Paused, GM.gameState);
         Assert.Equal(0f, Time.timeScale);
         SteamFriends.CloseGameOverlay();
         EngineHost.RunFrames(3);
-        Assert.Equal(GameManager.GameState.Playing, GM.gameState);
+        Assert.True(Logged("Game resumed"));
+        Assert.Equal(state, GM.gameState);
         Assert.Equal(1f, Time.timeScale);
-
-        SteamUpdater.Instance.UIResponse_OpenFriends();
-        Assert.Equal(2, SteamFriends.OverlayCalls.Count(c => c == "Friends"));
         AssertNoErrors();
     }
 
