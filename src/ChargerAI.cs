@@ -89,7 +89,12 @@ public class ChargerAI : EnemyAI
 	public void Wandering_Enter()
 	{
 		targetObject = null;
-		SetRandomTargetPos();
+		// A charger standing in a level scene enters this on enable, before its level is loaded;
+		// Wandering_Update picks the target then.
+		if (Singleton<LevelManager>.Instance.level != null)
+		{
+			SetRandomTargetPos();
+		}
 		CreatePath();
 		SetStateChangeReluctance(1.25f, 1.5f);
 	}

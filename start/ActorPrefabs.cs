@@ -306,14 +306,13 @@ namespace Start
         }
 
         /// <summary>
-        /// A charger enemy placed live in the current level: Charger with ChargerAI, wearing a
-        /// character model. Nothing in the match flow spawns one; whoever places it starts its
-        /// pathfinding, which ChargerAI's own start leaves to its owner.
+        /// A charger enemy standing in a level scene: Charger with ChargerAI, wearing a character
+        /// model. The model is set up before the scene wakes its objects, since the charger's
+        /// OnEnable resets it; ChargerAI initialises itself (Init on enable, path settings on Start).
         /// </summary>
-        public static Charger PlaceCharger(Vector2 position, CharacterType look = CharacterType.Bacon)
+        public static Charger Charger(Transform level, Vector2 position, CharacterType look)
         {
-            var go = B.Obj("Charger", null, position);
-            go.SetActive(false);
+            var go = B.Obj("Charger", level, position);
             var interpolated = go.AddComponent<InterpolatedTransform>();
             var charger = go.AddComponent<Charger>();
             charger.interpolatedTransform = interpolated;
@@ -325,12 +324,9 @@ namespace Start
             charger.stunnedPFX = PS("StunnedPFX", go.transform, true, 1f, false);
             charger.character = UnityEngine.Object.Instantiate(GameManager.Instance.GetCharacterPrefab(look), charger.appearance);
             charger.character.actor = charger;
-            var ai = go.AddComponent<ChargerAI>();
-            go.AddComponent<InterpolatedTransformUpdater>();
-            go.SetActive(true);
             charger.character.InitCharacter(Character.CharacterMode.Gameplay);
-            ai.InitPathSettings();
-            ai.Init();
+            go.AddComponent<ChargerAI>();
+            go.AddComponent<InterpolatedTransformUpdater>();
             return charger;
         }
 

@@ -94,6 +94,7 @@ namespace Start
             lm.powerupSpawnAvoidLayersClose = Build.Mask("Obstacle", "Collectables");
             lm.powerupSpawnAvoidLayersFar = Build.Mask("Collectables");
             lm.shrinkCurve = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);
+            lm.levelChunks = Build.Prefab(Levels.Chunks);
             var boundary = Build.Obj("LevelBoundary", refs.root).Layer("Boundary");
             lm.levelBoundary = Build.Box(boundary, new Vector2(40f, 30f), true);
             lm.shrinkingBoundsMarker = Build.Particles("ShrinkingBoundsMarker", refs.root);

@@ -200,17 +200,63 @@ public class PlayTests : GameTest
     }
 
     [Fact]
-    public void AChargerPlacedInALevelGoesForTheNearestPlayer()
+    public void TheKitchenSwitchMovesItsObstaclesAndTheButterSquishesABot()
+    {
+        StartInLevel("Level_Kitchen", 1);
+        var platform = Object.FindObjectOfType<MovingFloorReactive>();
+        float y = platform.transform.position.y;
+        Place(Bot(0), new Vector2(-19.1f, 9f));
+        Place(Human, new Vector2(0f, -10.5f));
+        Until(() => Bot(0).actorState == Actor.ActorState.Dead, 3, "the butter did not squish the bot");
+        Assert.True(Bot(0).character.IsSquished);
+        Until(() => platform.transform.position.y < y - 4f, 2, "the platform did not move");
+        AssertNoErrors();
+    }
+
+    [Fact]
+    public void ASwipeBreaksACrateIntoDebris()
     {
         StartInLevel("Level_Arena", 1);
+        var crate = Object.FindObjectOfType<DestructableObstacle>();
+        Place(Human, new Vector2(-15f, -3f));
+        Human.RotateSnapTo(Vector2.up);
+        Human.Attack();
+        Until(() => !crate.gameObject.activeSelf, 2, "the swipe did not break the crate");
+        RunSeconds(0.5f);
+        var debris = Object.FindObjectsOfType<Debris3D>();
+        Assert.Equal(3, debris.Length);
+        Assert.All(debris, d => Assert.True(Vector2.Distance(d.transform.position, crate.transform.position) > 0.5f, "a piece was not flung"));
+        AssertNoErrors();
+    }
+
+    [Fact]
+    public void APontoonSinksUnderAPlayerAndRisesWhenLeft()
+    {
+        StartInLevel("Level_Workshop", 1);
+        var pontoon = Object.FindObjectOfType<SinkWhenStoodOn>();
+        Place(Human, new Vector2(0f, -11f));
+        RunSeconds(0.5f);
+        Assert.Equal(pontoon.sinkZ, pontoon.transform.localPosition.z, 2);
+        Place(Human, new Vector2(6f, -11f));
+        RunSeconds(1f);
+        Assert.Equal(0f, pontoon.transform.localPosition.z, 2);
+        AssertNoErrors();
+    }
+
+    [Fact]
+    public void TheKitchensChargerHuntsAPlayerAndGoesWithItsLevel()
+    {
+        StartInLevel("Level_Kitchen", 1);
         var human = Human;
-        Place(human, new Vector2(-12f, -6f));
-        Place(Bot(0), new Vector2(12f, 6f));
-        var charger = Start.ActorPrefabs.PlaceCharger(new Vector2(-4f, -2f));
+        var charger = Object.FindObjectOfType<Charger>();
+        Place(charger, new Vector2(12f, -11f));
+        Place(human, new Vector2(6f, -11f));
+        Place(Bot(0), new Vector2(-15f, 6f));
         float start = Vector2.Distance(charger.transform.position, human.transform.position);
         Until(() => human.actorState == Actor.ActorState.Dead, 10, "the charger never got the player");
         Assert.True(Vector2.Distance(charger.transform.position, human.transform.position) < start);
-        Assert.Equal(Actor.ActorState.Alive, Bot(0).actorState);
+        Until(() => Logged("Round 2: level loaded"), 30, "no second round");
+        Assert.True(charger == null, "the charger outlived its level");
         AssertNoErrors();
     }
 
