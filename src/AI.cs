@@ -746,9 +746,9 @@ public class AI : MonoBehaviour
         }
 
         int x = 0;
-        // Samples every Nth fire so at most about 5 are checked; with fewer than 5 fires, N is 0
-        // and no fire is scanned at all.
-        int threatModulo = Singleton<GameManager>.Instance.activeFires.Count / 5; // maximum of 5 fire checks
+        // Samples every Nth fire so at most about 5 are checked; with fewer than 10 fires, every
+        // fire is scanned.
+        int threatModulo = Mathf.Max(1, Singleton<GameManager>.Instance.activeFires.Count / 5); // maximum of 5 fire checks
         if (threatModulo > 0) {
             foreach (var activeFire in Singleton<GameManager>.Instance.activeFires) {
                 if (x % threatModulo == 0)

@@ -419,7 +419,7 @@ public class Actor : CollisionBehaviour
     {
         interpolatedTransform.ForgetPreviousTransforms();
         physicsCollider.enabled = true;
-        // collisionLayer is rebuilt here because CheckForCollisions XORs playerLayer out of it
+        // collisionLayer is rebuilt here because CheckForCollisions clears playerLayer from it
         // while the actor is not alive.
         collisionLayer = playerLayer | obstacleLayer;
         deflectedColliders.Clear();
@@ -731,9 +731,8 @@ public class Actor : CollisionBehaviour
     {
         if (actorState != ActorState.Alive)
         {
-            // XOR toggles the player layer instead of clearing it. It is applied every call while
-            // not alive and is only rebuilt in Init, so it flips on each non-alive call.
-            collisionLayer = collisionLayer ^ playerLayer;
+            // Cleared while not alive; it is only rebuilt in Init.
+            collisionLayer = collisionLayer & ~playerLayer;
         }
 
         if (moveAmount.magnitude > 0)
@@ -2427,7 +2426,7 @@ public class Actor : CollisionBehaviour
                 if (disc.owner != this) {
                     // If attacking, parry with melee
                     if (IsAttacking && Vector3.Dot((disc.transform.position - transform.position).normalized, transform.up) > 0) {
-                        if ((transform.position - disc.transform.position).magnitude < (disc.transform.position - disc.owner.transform.position).magnitude) {
+                        if (disc.owner != null && (transform.position - disc.transform.position).magnitude < (disc.transform.position - disc.owner.transform.position).magnitude) {
                             disc.owner.DeflectColliderImmediately(meleeCollider);
                         }
                         return;
@@ -2791,9 +2790,7 @@ public class Actor : CollisionBehaviour
             }
         } else if (isExitingManhole) {
             exitingManholeTimer += Time.deltaTime;
-            // The exit grow uses the entry timer, which is at least enteringManholeDur by now, so
-            // the actor shows at full size immediately.
-            character.transform.localScale = Vector3.Lerp(new Vector3(0,0,1), Vector3.one, enteringManholeTimer/enteringManholeDur);
+            character.transform.localScale = Vector3.Lerp(new Vector3(0,0,1), Vector3.one, exitingManholeTimer/exitingManholeDur);
             if (exitingManholeTimer >= exitingManholeDur) {
                 character.transform.localScale = Vector3.one;
                 FinishExitingManhole();

@@ -516,9 +516,7 @@ public class ChargerAI : EnemyAI
 			reactionTimes[2] = 0.2f;
 			break;
 		}
-		// memoryDuration is static, so each call adds to the value shared by all enemies; repeated
-		// calls keep adding.
-		EnemyAI.memoryDuration += (float)Singleton<SettingsManager>.Instance.botDifficulty * 0.5f;
+		EnemyAI.memoryDuration = 2.25f + (float)Singleton<SettingsManager>.Instance.botDifficulty * 0.5f;
 		visionDistance += (float)Singleton<SettingsManager>.Instance.botDifficulty * 5f;
 	}
 }

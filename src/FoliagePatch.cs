@@ -65,7 +65,7 @@ public class FoliagePatch : MonoBehaviour
     {
         /// <summary>
         /// Index into activatedClusters; a cell is only updated in frames where its cluster
-        /// contains an influencer.
+        /// contains an influencer, or while it is still settling.
         /// </summary>
         public int cluster;
         public Vector3 center;
@@ -239,9 +239,8 @@ public class FoliagePatch : MonoBehaviour
         for (int c = 0; c < cells.Length; c++)
         {
 
-            // Skipping inactive clusters also skips their decay, so cells there freeze mid-bounce
-            // until an influencer returns.
-            if (!activatedClusters[cells[c].cluster])
+            // Cells of inactive clusters are skipped once they have settled.
+            if (!activatedClusters[cells[c].cluster] && cells[c].activation <= 0f)
                 continue;
 
             if (activePoints[c])

@@ -263,10 +263,8 @@ public class Level : MonoBehaviour
                 isFallingApart && fallingFloorPlaylist.Count > 6 &&
                 GameManager.Instance.OpponentsLeftStandingNow(true) > 1)
             {
-                // This runs in Update but uses fixedDeltaTime, so the fall rate depends on frame
-                // rate rather than real time.
                 if (fallingApartTimer > 0.0f)
-                    fallingApartTimer -= Time.fixedDeltaTime;
+                    fallingApartTimer -= Time.deltaTime;
                 else
                 {
                     // The jitter range is 0.9 to 1.111, roughly ±10% around the set duration.

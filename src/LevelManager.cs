@@ -308,7 +308,7 @@ public class LevelManager : Singleton<LevelManager>
         // opens to all levels. It is 0 for rematches, multi-life matches, trailer mode and debug
         // mode.
         int maxTutorialLevelsPerMatch = rematch
-            || SettingsManager.Instance.numStartingLives > 1
+            || SettingsManager.Instance.PlayersHaveLives
             || SettingsManager.Instance.trailerMode
             || SettingsManager.Instance.debugMode
             ? 0 : 3;
@@ -839,9 +839,8 @@ public class LevelManager : Singleton<LevelManager>
 
     public void StartSpawningPowerups()
     {
-        // Scaling the absolute time puts the stored time well before now. Once the game has run
-        // longer than a few delays, the first attempt happens on the next Playing frame.
-        timeOfLastPowerupSpawnAttempt = GetRandomisedTimeOfLastPowerupSpawnAttempt() * 0.66f;        
+        // The first attempt of a round comes after a shortened wait, 0.66 to 1.16 delays from now.
+        timeOfLastPowerupSpawnAttempt = GetRandomisedTimeOfLastPowerupSpawnAttempt() - powerupSpawnDelay * 0.34f;
     }
 
     /// <summary>

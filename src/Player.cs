@@ -3665,6 +3665,7 @@ public class Player : Actor
 			{
 				character.IsVisible = true;
 				character.SetMeleeDiscs(HasDiscs);
+				IsInvulnerable = false;
 				yield break;
 			}
 			else if (Singleton<GameManager>.Instance.gameState != GameManager.GameState.Paused)

@@ -159,7 +159,6 @@ public class PlayerAI : AI
 
     void Idle_Enter()
     {
-        path = null;
         reachedEndOfPath = true;
         targetObject = null;
         SetStateChangeReluctance(1.25f, 1f);

@@ -383,9 +383,6 @@ public class SettingsManager : Singleton<SettingsManager>
                 GameOptions.keyboardOneBindings.UIRestore = GameOptions.keyboardOneBindings.Throw;
                 GameOptions.keyboardOneBindings.UITabRight = GameOptions.keyboardOneBindings.Swipe;
                 GameOptions.keyboardOneBindings.UITabLeft = 0;
-                // This reads back Rewired's current map for keyboard one, so it records whatever
-                // is live in Rewired, not only the values just assigned above.
-                SaveRewiredKeyBindingsToSettingsManager( Rewired_MapID_Keyboard_One, GameOptions.keyboardOneBindings );
             }
 
             // Every Rewired player gets the same custom keys; players without a keyboard map of
@@ -410,7 +407,6 @@ public class SettingsManager : Singleton<SettingsManager>
                 GameOptions.keyboardTwoBindings.UIRestore = GameOptions.keyboardTwoBindings.Throw;
                 GameOptions.keyboardTwoBindings.UITabRight = GameOptions.keyboardTwoBindings.Swipe;
                 GameOptions.keyboardTwoBindings.UITabLeft = 0;
-                SaveRewiredKeyBindingsToSettingsManager( Rewired_MapID_Keyboard_Two, GameOptions.keyboardTwoBindings );
             }
 
             foreach( Rewired.Player rwPlayer in ReInput.players.Players )
