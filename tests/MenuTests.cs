@@ -81,10 +81,9 @@ public class MenuTests : GameTest
         AssertNoErrors();
     }
 
-    [Fact]
-    public void AKeyReboundThroughItsButtonDrivesTheActionAndIsSaved()
+    /// <summary>Player 0 binds Dash (keyboard one) to the key in the options, then leaves them.</summary>
+    void BindDash(KeyboardKeyCode key)
     {
-        BootToLobby();
         var menu = OpenOptions();
         UIButtonBinding dash = null;
         foreach (var binding in menu.GetComponentsInChildren<UIButtonBinding>(true))
@@ -92,18 +91,36 @@ public class MenuTests : GameTest
         Assert.NotNull(dash);
 
         Submit(dash, 5);
-        ReInput.controllers.Keyboard.TapKey(KeyboardKeyCode.X, 3);
+        ReInput.controllers.Keyboard.TapKey(key, 3);
         EngineHost.RunFrames(30);
         Tap("UICancel");
+    }
 
-        Assert.Equal(KeyboardKeyCode.X, SettingsManager.Instance.GameOptions.keyboardOneBindings.Dash);
-        ReInput.controllers.Keyboard.SetKey(KeyboardKeyCode.X, true);
+    static void AssertKeyDashes(KeyboardKeyCode key)
+    {
+        Assert.Equal(key, SettingsManager.Instance.GameOptions.keyboardOneBindings.Dash);
+        ReInput.controllers.Keyboard.SetKey(key, true);
         EngineHost.Step();
         Assert.True(P0.GetButton("Dash"));
-        ReInput.controllers.Keyboard.SetKey(KeyboardKeyCode.X, false);
+        ReInput.controllers.Keyboard.SetKey(key, false);
+    }
+
+    [Fact]
+    public void AKeyReboundThroughItsButtonDrivesTheActionAndIsSaved()
+    {
+        BootToLobby();
+        BindDash(KeyboardKeyCode.X);
+        AssertKeyDashes(KeyboardKeyCode.X);
 
         BootToLobby();
         Assert.Equal(KeyboardKeyCode.X, SettingsManager.Instance.GameOptions.keyboardOneBindings.Dash);
+
+        // The key Throw uses: Throw is left without one, and Dash keeps it.
+        BindDash(KeyboardKeyCode.J);
+        Assert.Equal(KeyboardKeyCode.None, SettingsManager.Instance.GameOptions.keyboardOneBindings.Throw);
+        AssertKeyDashes(KeyboardKeyCode.J);
+        BootToLobby();
+        AssertKeyDashes(KeyboardKeyCode.J);
         AssertNoErrors();
     }
 

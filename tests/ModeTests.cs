@@ -115,6 +115,37 @@ public class ModeTests : GameTest
     }
 
     [Fact]
+    public void AGoldenDiscSwipedAwayMeetsASwipeWithoutError()
+    {
+        BootToLobby();
+        Lobby.matchType.SetValue(2);
+        StartInLevel("Level_Arena", 1);
+        var human = Human;
+        var bot = Bot(0);
+        Until(() => GM.activeDiscs.Exists(d => d.IsGoldenDisc), 5, "no golden disc");
+        Place(human, GM.activeDiscs.Find(d => d.IsGoldenDisc).transform.position);
+        Until(() => human.HasGoldenDisc == Player.HoldingGoldenDisc.IsHolding, 3, "the golden disc was not picked up");
+        Place(human, new Vector2(14f, -4f));
+        Place(bot, new Vector2(14f, 6f));
+        human.RotateSnapTo(Vector2.up);
+        P0.SetButton("Throw", true);
+        RunSeconds(0.2f);
+        P0.SetButton("Throw", false);
+        Until(() => human.thrownGoldenDisc != null, 1, "the golden disc was not thrown");
+        var golden = human.thrownGoldenDisc;
+        Until(() => Vector2.Distance(golden.transform.position, bot.transform.position) < 4f, 3, "the golden disc missed the bot");
+        bot.RotateSnapTo(Vector2.down);
+        bot.Attack();
+        Until(() => golden.owner == null, 1, "the bot did not swipe the golden disc away");
+        Until(() => Vector2.Distance(golden.transform.position, human.transform.position) < 2f, 3, "the golden disc did not come back");
+        // The human swings as the ownerless disc arrives: a parry with nobody to send it back to.
+        human.RotateSnapTo(golden.transform.position - human.transform.position);
+        human.Attack();
+        RunSeconds(1f);
+        AssertNoErrors();
+    }
+
+    [Fact]
     public void AHideAndSeekMatchReachesAWinner()
     {
         BootToLobby();
