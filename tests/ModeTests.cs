@@ -120,28 +120,31 @@ public class ModeTests : GameTest
     {
         BootToLobby();
         Lobby.matchType.SetValue(2);
-        StartInLevel("Level_Arena", 1);
+        StartInLevel("Level_Arena", 2);
         var human = Human;
-        var bot = Bot(0);
         Until(() => GM.activeDiscs.Exists(d => d.IsGoldenDisc), 5, "no golden disc");
         Place(human, GM.activeDiscs.Find(d => d.IsGoldenDisc).transform.position);
         Until(() => human.HasGoldenDisc == Player.HoldingGoldenDisc.IsHolding, 3, "the golden disc was not picked up");
-        Place(human, new Vector2(14f, -4f));
-        Place(bot, new Vector2(14f, 6f));
+        Place(human, new Vector2(10f, -4f));
+        Place(Bot(0), new Vector2(10f, 6f));
         human.RotateSnapTo(Vector2.up);
         P0.SetButton("Throw", true);
         RunSeconds(0.2f);
         P0.SetButton("Throw", false);
         Until(() => human.thrownGoldenDisc != null, 1, "the golden disc was not thrown");
         var golden = human.thrownGoldenDisc;
-        Until(() => Vector2.Distance(golden.transform.position, bot.transform.position) < 4f, 3, "the golden disc missed the bot");
-        bot.RotateSnapTo(Vector2.down);
-        bot.Attack();
+        Until(() => Vector2.Distance(golden.transform.position, Bot(0).transform.position) < 4f, 3, "the golden disc missed the bot");
+        Bot(0).RotateSnapTo(Vector2.down);
+        Bot(0).Attack();
         Until(() => golden.owner == null, 1, "the bot did not swipe the golden disc away");
-        Until(() => Vector2.Distance(golden.transform.position, human.transform.position) < 2f, 3, "the golden disc did not come back");
-        // The human swings as the ownerless disc arrives: a parry with nobody to send it back to.
-        human.RotateSnapTo(golden.transform.position - human.transform.position);
-        human.Attack();
+        // The other bot stands in the ownerless disc's path and swings as it arrives: a parry
+        // with nobody to send it back to.
+        Vector2 from = golden.transform.position;
+        Until(() => Vector2.Distance(golden.transform.position, from) > 0.3f, 1, "the golden disc did not move off");
+        Place(Bot(1), from + ((Vector2)golden.transform.position - from).normalized * 5f);
+        Bot(1).RotateSnapTo(from - (Vector2)Bot(1).transform.position);
+        Until(() => Vector2.Distance(golden.transform.position, Bot(1).transform.position) < 3f, 3, "the golden disc did not reach the other bot");
+        Bot(1).Attack();
         RunSeconds(1f);
         AssertNoErrors();
     }
