@@ -159,7 +159,7 @@ namespace Start
             var t = go.transform;
             actor.physicsCollider = B.Circle(go, BodyRadius);
             // The actor moves itself; the body makes its colliders one and lets them meet the level's.
-            go.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+            go.AddComponent<Rigidbody2D>();
             actor.damageCollider = Trigger<DamageCollider>(t, "DamageCollider", DamageRadius, true);
             actor.meleeCollider = Trigger<MeleeCollider>(t, "MeleeCollider", MeleeRadius, false, new Vector3(0f, 1f, 0f));
 
@@ -504,7 +504,7 @@ namespace Start
             var disc = go.AddComponent<Disc>();
             disc.interpolatedTransform = interpolated;
             disc.projectileCollider = B.Circle(go, Projectile.projectileColliderRadius, true);
-            go.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+            go.AddComponent<Rigidbody2D>();
             disc.obstacleLayer = B.Mask("Obstacle");
             disc.playerLayer = B.Mask("Player");
             disc.collisionLayers = B.Mask("Default", "Projectile", "Plant", "Particle3D");
@@ -537,7 +537,7 @@ namespace Start
             // actors' child triggers on "Default") expect every non-projectile toucher to have a parent.
             var go = B.Obj("Explosion").Tag("Explosion").Layer("Hazard");
             B.Circle(go, BlastRadius, true);
-            go.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+            go.AddComponent<Rigidbody2D>();
             PS("BlastPFX", go.transform, false, 1f);
             go.AddComponent<Explosion>();
             return go;
@@ -547,7 +547,7 @@ namespace Start
         {
             var go = B.Obj("Powerup").Tag("Powerup").Layer("Collectables");
             B.Circle(go, 1f, true);
-            go.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+            go.AddComponent<Rigidbody2D>();
             Mesh("Box", go.transform, "m_powerup", new Vector3(0f, 0f, -0.5f));
             var interpolated = go.AddComponent<InterpolatedTransform>();
             go.AddComponent<Powerup>().interpolatedTransform = interpolated;

@@ -18,8 +18,6 @@ namespace DG.Tweening
 {
     public delegate void TweenCallback();
 
-    public delegate void TweenCallback<in T>(T value);
-
     public enum Ease
     {
         Unset,
@@ -56,47 +54,11 @@ namespace DG.Tweening
         public static Tweener To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration) =>
             new ValueTweener<float>(getter, setter, endValue, duration, Mathf.LerpUnclamped, (a, b) => a + b);
 
-        public static Tweener To(DOGetter<Vector2> getter, DOSetter<Vector2> setter, Vector2 endValue, float duration) =>
-            new ValueTweener<Vector2>(getter, setter, endValue, duration, Vector2.LerpUnclamped, (a, b) => a + b);
-
         public static Tweener To(DOGetter<Vector3> getter, DOSetter<Vector3> setter, Vector3 endValue, float duration) =>
             new ValueTweener<Vector3>(getter, setter, endValue, duration, Vector3.LerpUnclamped, (a, b) => a + b);
 
         public static Tweener To(DOGetter<Color> getter, DOSetter<Color> setter, Color endValue, float duration) =>
             new ValueTweener<Color>(getter, setter, endValue, duration, Color.LerpUnclamped, (a, b) => a + b);
-
-        /// <summary>Kills the tweens with this target or id; returns how many.</summary>
-        public static int Kill(object targetOrId, bool complete = false) =>
-            TweenManager.ForEach(targetOrId, true, t => t.DoKill(complete));
-
-        public static int KillAll(bool complete = false) => TweenManager.ForEach(null, false, t => t.DoKill(complete));
-
-        /// <summary>Completes the tweens with this target or id; returns how many.</summary>
-        public static int Complete(object targetOrId, bool withCallbacks = false) =>
-            TweenManager.ForEach(targetOrId, true, t => t.DoComplete(withCallbacks));
-
-        public static int CompleteAll(bool withCallbacks = false) =>
-            TweenManager.ForEach(null, false, t => t.DoComplete(withCallbacks));
-
-        public static int Pause(object targetOrId) => TweenManager.ForEach(targetOrId, true, t => t.m_Playing = false);
-
-        public static int Play(object targetOrId) => TweenManager.ForEach(targetOrId, true, t => t.m_Playing = !t.m_Complete);
-
-        public static bool IsTweening(object targetOrId, bool alsoCheckIfIsPlaying = false)
-        {
-            foreach (var t in TweenManager.s_Tweens)
-                if (t.m_Active && TweenManager.Matches(t, targetOrId, true) && (!alsoCheckIfIsPlaying || t.m_Playing))
-                    return true;
-            return false;
-        }
-
-        public static int TotalPlayingTweens()
-        {
-            int n = 0;
-            foreach (var t in TweenManager.s_Tweens)
-                if (t.m_Active && t.m_Playing) n++;
-            return n;
-        }
     }
 
     public static class DOVirtual
@@ -108,17 +70,6 @@ namespace DG.Tweening
             s.m_IndependentUpdate = ignoreTimeScale;
             s.onStepComplete = callback;
             return s;
-        }
-
-        /// <summary>Tweens a virtual float from one value to another and reports each step.</summary>
-        public static Tweener Float(float from, float to, float duration, TweenCallback<float> onVirtualUpdate)
-        {
-            float value = from;
-            return DOTween.To(() => value, v =>
-            {
-                value = v;
-                onVirtualUpdate?.Invoke(v);
-            }, to, duration);
         }
     }
 
@@ -160,7 +111,7 @@ namespace DG.Tweening
             float unscaled = type == UpdateType.Fixed ? Time.fixedUnscaledDeltaTime : Time.unscaledDeltaTime;
             foreach (var t in s_Tweens.ToArray())
             {
-                if (!t.m_Active || t.m_Parent != null || t.m_UpdateType != type) continue;
+                if (!t.m_Active || t.m_UpdateType != type) continue;
                 if (t.TargetDestroyed())
                 {
                     t.KillSilently();
@@ -171,7 +122,7 @@ namespace DG.Tweening
                 t.Advance(dt);
                 t.AfterStep();
             }
-            s_Tweens.RemoveAll(t => !t.m_Active || t.m_Parent != null);
+            s_Tweens.RemoveAll(t => !t.m_Active);
         }
 
         internal static bool Matches(Tween t, object targetOrId, bool alsoId)
@@ -181,27 +132,13 @@ namespace DG.Tweening
             return alsoId && t.id != null && t.id.Equals(targetOrId);
         }
 
-        /// <summary>Runs the action on every live top-level tween that matches (or all of them); returns how many.</summary>
-        internal static int ForEach(object targetOrId, bool filter, Action<Tween> action)
-        {
-            int n = 0;
-            foreach (var t in s_Tweens.ToArray())
-            {
-                if (!t.m_Active || t.m_Parent != null) continue;
-                if (filter && !Matches(t, targetOrId, true)) continue;
-                action(t);
-                n++;
-            }
-            return n;
-        }
-
         /// <summary>Same, matching the target only (the shortcut DOKill / DOComplete on an object).</summary>
         internal static int ForEachWithTarget(object target, Action<Tween> action)
         {
             int n = 0;
             foreach (var t in s_Tweens.ToArray())
             {
-                if (!t.m_Active || t.m_Parent != null || !Matches(t, target, false)) continue;
+                if (!t.m_Active || !Matches(t, target, false)) continue;
                 action(t);
                 n++;
             }

@@ -1,8 +1,7 @@
 // Stands in for DOTween's tween types: Tween (timing, delay, loops, ease, callbacks), Tweener
-// (a value driven from its start to its end value) and Sequence (children and callbacks on its own
-// timeline). Written for this project.
+// (a value driven from its start to its end value) and Sequence (intervals on its own timeline).
+// Written for this project.
 using System;
-using System.Collections.Generic;
 using DG.Tweening.Core;
 using UnityEngine;
 
@@ -20,7 +19,6 @@ namespace DG.Tweening
         public TweenCallback onStepComplete;
         public TweenCallback onComplete;
 
-        internal TweenCallback m_OnStart;
         internal float m_Delay;
         internal float m_Duration;
         internal int m_Loops = 1;
@@ -28,11 +26,9 @@ namespace DG.Tweening
         internal Ease m_Ease;
         internal AnimationCurve m_EaseCurve;
         internal float m_Overshoot = 1.70158f;
-        internal float m_Period;
         internal UpdateType m_UpdateType = UpdateType.Normal;
         internal bool m_IndependentUpdate;
         internal bool m_AutoKill = DOTween.defaultAutoKill;
-        internal Sequence m_Parent;
 
         internal bool m_Active = true;
         internal bool m_Playing = true;
@@ -60,7 +56,7 @@ namespace DG.Tweening
         internal abstract void ApplyAt(float ratio, int loopIndex, bool internalCallbacks);
 
         internal float EasedRatio(float ratio) =>
-            EaseFunctions.Evaluate(m_Ease, m_EaseCurve, ratio, LoopDuration, m_Overshoot, m_Period);
+            EaseFunctions.Evaluate(m_Ease, m_EaseCurve, ratio, LoopDuration, m_Overshoot, 0f);
 
         internal bool TargetDestroyed() => target is UnityEngine.Object o && o == null;
 
@@ -93,11 +89,6 @@ namespace DG.Tweening
             {
                 m_Started = true;
                 Startup();
-                if (callbacks)
-                {
-                    TweenManager.Invoke(m_OnStart);
-                }
-                if (!m_Active) return;
             }
 
             float d = LoopDuration;
@@ -141,45 +132,13 @@ namespace DG.Tweening
             if (complete && !wasComplete && m_Active) TweenManager.Invoke(onComplete);
         }
 
-        /// <summary>Goes to a point of a parent sequence's timeline (seconds, this tween's delay included).</summary>
-        internal void GotoInParent(float time, bool callbacks)
-        {
-            if (!m_Active) return;
-            if (TargetDestroyed())
-            {
-                KillSilently();
-                return;
-            }
-            float position = time - m_Delay;
-            if (position < 0f)
-            {
-                if (!m_Started) return;
-                position = 0f;
-            }
-            Goto(position, callbacks, callbacks);
-        }
-
         internal void DoComplete(bool withCallbacks)
         {
-            if (!m_Active || m_Parent != null || m_Loops < 0) return;
+            if (!m_Active || m_Loops < 0) return;
             m_ElapsedDelay = m_Delay;
             Goto(FullDuration, true, withCallbacks);
             AfterStep();
         }
-
-        /// <summary>Puts the tween back at its start, as a fresh tween (with or without its delay).</summary>
-        internal void DoRewind(bool includeDelay)
-        {
-            if (!m_Active) return;
-            if (m_Started) Goto(0f, false, false);
-            m_Position = 0f;
-            m_CompletedLoops = 0;
-            m_Complete = false;
-            m_ElapsedDelay = includeDelay ? 0f : m_Delay;
-            OnRewound();
-        }
-
-        internal virtual void OnRewound() { }
 
         /// <summary>Kills the tween (completing it first if asked).</summary>
         internal void DoKill(bool complete)
@@ -317,56 +276,7 @@ namespace DG.Tweening
 
     public sealed class Sequence : Tween
     {
-        sealed class Item
-        {
-            public float position;
-            public Tween tween;
-            public TweenCallback callback;
-            public int order;
-        }
-
-        readonly List<Item> m_Items = new List<Item>();
-        float m_LastAppendPosition;
-        float m_LastLocal = -1f;
-        int m_LastLoop = -1;
-        int m_NextOrder;
-
         internal Sequence() : base(Ease.Linear) { }
-
-        internal override float LoopDuration => m_Duration;
-
-        internal override void Startup()
-        {
-            // Children may have had their delay or loops set after they were added.
-            foreach (var item in m_Items)
-                if (item.tween != null) m_Duration = Math.Max(m_Duration, item.position + Span(item.tween));
-        }
-
-        static float Span(Tween t) => t.m_Delay + t.LoopDuration * Math.Max(1, t.m_Loops);
-
-        internal Sequence AddTween(float position, Tween t, bool setAppendPosition)
-        {
-            if (t == null || !t.m_Active || t.m_Parent != null || t == this || m_Started) return this;
-            t.m_Parent = this;
-            t.m_Playing = true;
-            if (t.m_Loops < 0) t.m_Loops = 1;
-            position = Math.Max(0f, position);
-            m_Items.Add(new Item { position = position, tween = t, order = m_NextOrder++ });
-            if (setAppendPosition) m_LastAppendPosition = position;
-            m_Duration = Math.Max(m_Duration, position + Span(t));
-            Sort();
-            return this;
-        }
-
-        internal Sequence AddCallback(float position, TweenCallback callback)
-        {
-            if (m_Started || callback == null) return this;
-            position = Math.Max(0f, position);
-            m_Items.Add(new Item { position = position, callback = callback, order = m_NextOrder++ });
-            m_Duration = Math.Max(m_Duration, position);
-            Sort();
-            return this;
-        }
 
         internal Sequence AddInterval(float interval)
         {
@@ -374,91 +284,6 @@ namespace DG.Tweening
             return this;
         }
 
-        internal Sequence Shift(float interval)
-        {
-            if (m_Started) return this;
-            interval = Math.Max(0f, interval);
-            foreach (var item in m_Items) item.position += interval;
-            m_LastAppendPosition += interval;
-            m_Duration += interval;
-            return this;
-        }
-
-        internal Sequence Prepend(Tween t)
-        {
-            if (t == null || !t.m_Active || t.m_Parent != null || t == this || m_Started) return this;
-            Shift(Span(t));
-            return AddTween(0f, t, false);
-        }
-
-        internal float AppendPosition => m_Duration;
-        internal float LastAppendPosition => m_LastAppendPosition;
-
-        void Sort()
-        {
-            m_Items.Sort((a, b) => a.position != b.position ? a.position.CompareTo(b.position) : a.order.CompareTo(b.order));
-        }
-
-        internal override void ApplyAt(float ratio, int loopIndex, bool internalCallbacks)
-        {
-            float local = EasedRatio(ratio) * m_Duration;
-            if (m_LastLoop >= 0 && loopIndex > m_LastLoop && m_LoopType != LoopType.Yoyo)
-            {
-                // A new loop: finish the old one, then put the children back at their start.
-                RunTo(m_Duration, internalCallbacks);
-                for (int i = m_Items.Count - 1; i >= 0; i--)
-                {
-                    var t = m_Items[i].tween;
-                    if (t != null && t.m_Started) t.DoRewind(false);
-                }
-                m_LastLocal = -1f;
-            }
-            m_LastLoop = loopIndex;
-            RunTo(local, internalCallbacks);
-        }
-
-        void RunTo(float local, bool callbacks)
-        {
-            bool forward = local >= m_LastLocal;
-            if (forward)
-            {
-                for (int i = 0; i < m_Items.Count && m_Active; i++)
-                {
-                    var item = m_Items[i];
-                    if (item.callback != null)
-                    {
-                        if (callbacks && item.position > m_LastLocal && item.position <= local)
-                            TweenManager.Invoke(item.callback);
-                        continue;
-                    }
-                    var t = item.tween;
-                    if (local < item.position && !t.m_Started) continue;
-                    t.GotoInParent(Math.Min(local - item.position, Span(t)), callbacks);
-                }
-            }
-            else
-            {
-                for (int i = m_Items.Count - 1; i >= 0 && m_Active; i--)
-                {
-                    var t = m_Items[i].tween;
-                    if (t == null || !t.m_Started) continue;
-                    t.GotoInParent(Mathf.Clamp(local - m_Items[i].position, 0f, Span(t)), callbacks);
-                }
-            }
-            m_LastLocal = local;
-        }
-
-        internal override void OnRewound()
-        {
-            m_LastLocal = -1f;
-            m_LastLoop = -1;
-        }
-
-        internal override void KillSilently()
-        {
-            base.KillSilently();
-            foreach (var item in m_Items)
-                if (item.tween != null && item.tween.m_Active) item.tween.KillSilently();
-        }
+        internal override void ApplyAt(float ratio, int loopIndex, bool internalCallbacks) { }
     }
 }

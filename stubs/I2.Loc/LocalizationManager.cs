@@ -62,12 +62,6 @@ namespace I2.Loc
             }
         }
 
-        public static string CurrentLanguageCode
-        {
-            get { return GetLanguageCode(CurrentLanguage); }
-            set { CurrentLanguage = value; }
-        }
-
         /// <summary>
         /// Matches a language name or code: exactly, then ignoring case, then (when allowed) with the
         /// region dropped ("Spanish (Mexico)" finds "Spanish", "pt" finds "pt-BR"). No language here
@@ -85,19 +79,7 @@ namespace I2.Loc
             return list;
         }
 
-        public static string GetLanguageCode(string Language)
-        {
-            var found = Find(Language, false);
-            return found != null ? found.code : string.Empty;
-        }
-
         // ---------------------------------------------------------------- terms
-
-        public static List<string> GetTermsList()
-        {
-            Load();
-            return new List<string>(s_Terms.Keys);
-        }
 
         /// <summary>
         /// The term's text in overrideLanguage (when given and known) or the current language;

@@ -1,7 +1,7 @@
 // Stands in for I2 Localization's Localize component and LocalizedString (namespace I2.Loc):
 // Localize writes its term's translation into the text component on its object (any component with
 // a writable string "text", such as TMPro's TMP_Text or UI.Text) when enabled and when the language
-// changes; LocalizedString is a term that converts to its translation. Written for this project.
+// changes; LocalizedString is a term whose ToString is its translation. Written for this project.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -81,10 +81,6 @@ namespace I2.Loc
         {
             mTerm = term;
         }
-
-        public static implicit operator string(LocalizedString s) => s.ToString();
-
-        public static implicit operator LocalizedString(string term) => new LocalizedString(term);
 
         /// <summary>The translation in the current language (empty for an unknown term).</summary>
         public override string ToString() => LocalizationManager.GetTranslation(mTerm);

@@ -24,7 +24,6 @@ namespace Moments
         public int m_Height = 200;
         public int m_FramePerSecond = 15;
         public int m_Repeat = 0;
-        public int m_Quality = 15;
         public float m_BufferSize = 3f;
 
         /// <summary>Called once the frames are ready to be written.</summary>
@@ -53,10 +52,6 @@ namespace Moments
             public int step;
         }
 
-        public RecorderState State => m_State;
-
-        public bool IsSaving => m_Jobs.Count > 0;
-
         /// <summary>Where Save writes; Application.persistentDataPath unless set.</summary>
         public string SaveFolder
         {
@@ -80,23 +75,6 @@ namespace Moments
         public int FrameCount => m_Frames;
 
         int MaxFrames => Mathf.Max(1, Mathf.RoundToInt(m_BufferSize * m_FramePerSecond));
-
-        public void Setup(bool autoAspect, int width, int height, int fps, float bufferSize, int repeat, int quality)
-        {
-            if (m_State == RecorderState.PreProcessing)
-            {
-                Debug.LogWarning("Attempting to setup the component during the pre-processing step.");
-                return;
-            }
-            FlushMemory();
-            m_AutoAspect = autoAspect;
-            m_Width = width;
-            m_Height = height;
-            m_FramePerSecond = fps;
-            m_BufferSize = bufferSize;
-            m_Repeat = repeat;
-            m_Quality = quality;
-        }
 
         public void Record()
         {

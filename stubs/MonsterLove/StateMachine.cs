@@ -20,12 +20,6 @@ namespace MonsterLove.StateMachine
         Safe,
     }
 
-    public interface IStateMachine
-    {
-        MonoBehaviour Component { get; }
-        bool IsInTransition { get; }
-    }
-
     /// <summary>The machines alive, driven from the engine loop.</summary>
     static class StateMachineRunner
     {
@@ -64,7 +58,7 @@ namespace MonsterLove.StateMachine
         }
     }
 
-    public class StateMachine<T> : IStateMachine, StateMachineRunner.IDriven where T : struct, IConvertible, IComparable
+    public class StateMachine<T> : StateMachineRunner.IDriven where T : struct, IConvertible, IComparable
     {
         sealed class StateMapping
         {
@@ -86,7 +80,6 @@ namespace MonsterLove.StateMachine
         StateMapping m_Last;
         Coroutine m_EnterRoutine;
         Coroutine m_ExitRoutine;
-        bool m_InTransition;
 
         StateMachine(MonoBehaviour component)
         {
@@ -143,10 +136,6 @@ namespace MonsterLove.StateMachine
             return () => m.Invoke(component, null);
         }
 
-        public MonoBehaviour Component => m_Component;
-
-        public bool IsInTransition => m_InTransition;
-
         /// <summary>The current state (the enum's default before the first change).</summary>
         public T State => m_Current != null ? m_Current.state : default(T);
 
@@ -164,23 +153,15 @@ namespace MonsterLove.StateMachine
 
             StopRoutine(ref m_EnterRoutine);
             StopRoutine(ref m_ExitRoutine);
-            m_InTransition = true;
-            try
+            if (m_Current != null)
             {
-                if (m_Current != null)
-                {
-                    m_ExitRoutine = Call(m_Current.exit);
-                    m_Current.finallyAction?.Invoke();
-                }
-                m_Last = m_Current;
-                m_Current = next;
-                Changed?.Invoke(next.state);
-                m_EnterRoutine = Call(next.enter);
+                m_ExitRoutine = Call(m_Current.exit);
+                m_Current.finallyAction?.Invoke();
             }
-            finally
-            {
-                m_InTransition = false;
-            }
+            m_Last = m_Current;
+            m_Current = next;
+            Changed?.Invoke(next.state);
+            m_EnterRoutine = Call(next.enter);
         }
 
         Coroutine Call(MethodInfo m)

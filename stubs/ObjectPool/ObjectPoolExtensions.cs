@@ -33,19 +33,9 @@ public static class ObjectPoolExtensions
         return go != null ? go.GetComponent<T>() : null;
     }
 
-    public static T Spawn<T>(this T prefab, Vector3 position) where T : Component
-    {
-        return Spawn(prefab, null, position, prefab.transform.rotation);
-    }
-
     public static GameObject Spawn(this GameObject prefab, Vector3 position, Quaternion rotation)
     {
         return Spawn(prefab, null, position, rotation);
-    }
-
-    public static GameObject Spawn(this GameObject prefab, Vector3 position)
-    {
-        return Spawn(prefab, null, position, prefab.transform.rotation);
     }
 
     public static GameObject Spawn(this GameObject prefab, Transform parent, Vector3 position, Quaternion rotation)
@@ -101,27 +91,6 @@ public static class ObjectPoolExtensions
         obj.SetActive(false);
         obj.transform.SetParent(Holder().transform, false);
         pooled.Add(obj);
-    }
-
-    /// <summary>How many recycled copies of the prefab wait in the pool.</summary>
-    public static int CountPooled<T>(this T prefab) where T : Component => CountPooled(prefab.gameObject);
-
-    public static int CountPooled(this GameObject prefab)
-    {
-        if (prefab == null || !s_Pooled.TryGetValue(prefab, out var pooled)) return 0;
-        pooled.RemoveAll(o => o == null);
-        return pooled.Count;
-    }
-
-    /// <summary>How many copies of the prefab are out (spawned and not recycled).</summary>
-    public static int CountSpawned<T>(this T prefab) where T : Component => CountSpawned(prefab.gameObject);
-
-    public static int CountSpawned(this GameObject prefab)
-    {
-        int n = 0;
-        foreach (var pair in s_Spawned)
-            if (pair.Value == prefab && pair.Key != null) n++;
-        return n;
     }
 
     // Forgets spawned copies that were destroyed instead of recycled.

@@ -50,16 +50,6 @@ namespace Pathfinding
             }
         }
 
-        /// <summary>Adds a new, empty graph of the given type (GridGraph).</summary>
-        public NavGraph AddGraph(Type type)
-        {
-            if (type == null || !typeof(NavGraph).IsAssignableFrom(type) || type.IsAbstract)
-                throw new ArgumentException("Not a graph type: " + type);
-            var g = (NavGraph)Activator.CreateInstance(type);
-            AddGraph(g);
-            return g;
-        }
-
         internal void AddGraph(NavGraph g)
         {
             var list = new List<NavGraph>(graphs) { g };
@@ -67,17 +57,6 @@ namespace Pathfinding
             g.graphIndex = (uint)(graphs.Length - 1);
             g.m_Data = this;
             m_AreasDirty = true;
-        }
-
-        public bool RemoveGraph(NavGraph graph)
-        {
-            var list = new List<NavGraph>(graphs);
-            if (!list.Remove(graph)) return false;
-            graph.m_Data = null;
-            graphs = list.ToArray();
-            for (int i = 0; i < graphs.Length; i++) graphs[i].graphIndex = (uint)i;
-            m_AreasDirty = true;
-            return true;
         }
 
         /// <summary>Replaces the graphs with those in the settings text (see the file header) and scans them.</summary>
@@ -118,26 +97,6 @@ namespace Pathfinding
             }
             g.ReadSettings(e);
             AddGraph(g);
-        }
-
-        /// <summary>Writes the graphs' settings in the text form that DeserializeGraphs reads.</summary>
-        public byte[] SerializeGraphs()
-        {
-            var stream = new System.IO.MemoryStream();
-            using (var w = new System.Text.Json.Utf8JsonWriter(stream, new System.Text.Json.JsonWriterOptions { Indented = true }))
-            {
-                w.WriteStartObject();
-                w.WriteStartArray("graphs");
-                foreach (var g in graphs)
-                {
-                    w.WriteStartObject();
-                    g.WriteSettings(w);
-                    w.WriteEndObject();
-                }
-                w.WriteEndArray();
-                w.WriteEndObject();
-            }
-            return stream.ToArray();
         }
 
         /// <summary>The nearest suitable node over the graphs the constraint allows.</summary>
@@ -221,7 +180,6 @@ namespace Pathfinding
         readonly AstarData m_Data;
         public WorkItemContext(AstarData data) { m_Data = data; }
         public void QueueFloodFill() => m_Data.m_AreasDirty = true;
-        public void EnsureValidFloodFill() => m_Data.EnsureAreas();
     }
 
     /// <summary>Runs the pathfinder's queued work each frame (after Update) and resets with the engine.</summary>
@@ -283,8 +241,6 @@ public class AstarPath : VersionedMonoBehaviour
         }
     }
 
-    public bool IsAnyWorkItemInProgress => m_Flushing;
-
     void Awake()
     {
         active = this;
@@ -322,8 +278,6 @@ public class AstarPath : VersionedMonoBehaviour
         m_Queue.Add(new KeyValuePair<Action<IWorkItemContext>, bool>(ctx => ApplyGraphUpdate(ob), true));
     }
 
-    public void UpdateGraphs(Bounds bounds) => UpdateGraphs(new GraphUpdateObject(bounds));
-
     void ApplyGraphUpdate(GraphUpdateObject ob)
     {
         var graphsNow = data.graphs;
@@ -344,15 +298,6 @@ public class AstarPath : VersionedMonoBehaviour
         PathfindingLoop.Ensure();
         m_Queue.Add(new KeyValuePair<Action<IWorkItemContext>, bool>(callback, false));
     }
-
-    public void AddWorkItem(Action callback)
-    {
-        if (callback == null) return;
-        AddWorkItem(ctx => callback());
-    }
-
-    /// <summary>Applies the queued graph updates and work items now.</summary>
-    public void FlushGraphUpdates() => FlushWorkItems();
 
     public void FlushWorkItems()
     {
@@ -379,6 +324,4 @@ public class AstarPath : VersionedMonoBehaviour
     public NNInfo GetNearest(Vector3 position) => GetNearest(position, NNConstraint.None);
 
     public NNInfo GetNearest(Vector3 position, NNConstraint constraint) => new NNInfo(data.GetNearest(position, constraint));
-
-    public NNInfo GetNearest(Vector3 position, NNConstraint constraint, GraphNode hint) => GetNearest(position, constraint);
 }

@@ -9,8 +9,6 @@ namespace Pathfinding.Util
         public readonly Matrix4x4 matrix;
         public readonly Matrix4x4 inverseMatrix;
 
-        public static readonly GraphTransform identityTransform = new GraphTransform(Matrix4x4.identity);
-
         public GraphTransform(Matrix4x4 matrix)
         {
             this.matrix = matrix;
@@ -22,9 +20,5 @@ namespace Pathfinding.Util
 
         /// <summary>World space to graph space.</summary>
         public Vector3 InverseTransform(Vector3 point) => inverseMatrix.MultiplyPoint3x4(point);
-
-        public Vector3 TransformVector(Vector3 vector) => matrix.MultiplyVector(vector);
-
-        public Vector3 InverseTransformVector(Vector3 vector) => inverseMatrix.MultiplyVector(vector);
     }
 }

@@ -12,7 +12,6 @@ namespace Pathfinding
     [Serializable]
     public struct Int3 : IEquatable<Int3>
     {
-        public const int Precision = 1000;
         public const float FloatPrecision = 1000f;
         public const float PrecisionFactor = 0.001f;
 
@@ -27,19 +26,11 @@ namespace Pathfinding
             this.z = z;
         }
 
-        public static Int3 zero => new Int3();
-
-        public float magnitude => (float)Math.Sqrt((double)x * x + (double)y * y + (double)z * z);
-
-        public long sqrMagnitudeLong => (long)x * x + (long)y * y + (long)z * z;
-
         public static explicit operator Int3(Vector3 v) =>
             new Int3((int)Math.Round(v.x * FloatPrecision), (int)Math.Round(v.y * FloatPrecision), (int)Math.Round(v.z * FloatPrecision));
 
         public static implicit operator Vector3(Int3 i) => new Vector3(i.x * PrecisionFactor, i.y * PrecisionFactor, i.z * PrecisionFactor);
 
-        public static Int3 operator +(Int3 a, Int3 b) => new Int3(a.x + b.x, a.y + b.y, a.z + b.z);
-        public static Int3 operator -(Int3 a, Int3 b) => new Int3(a.x - b.x, a.y - b.y, a.z - b.z);
         public static bool operator ==(Int3 a, Int3 b) => a.x == b.x && a.y == b.y && a.z == b.z;
         public static bool operator !=(Int3 a, Int3 b) => !(a == b);
 
@@ -69,7 +60,6 @@ namespace Pathfinding
         public bool Contains(NavGraph graph) => graph != null && Contains((int)graph.graphIndex);
 
         public static GraphMask operator |(GraphMask a, GraphMask b) => new GraphMask(a.value | b.value);
-        public static GraphMask operator &(GraphMask a, GraphMask b) => new GraphMask(a.value & b.value);
         public static bool operator ==(GraphMask a, GraphMask b) => a.value == b.value;
         public static bool operator !=(GraphMask a, GraphMask b) => a.value != b.value;
 
@@ -106,7 +96,6 @@ namespace Pathfinding
         public bool walkable = true;
         public bool constrainTags = true;
         public int tags = -1;
-        public bool distanceXZ;
 
         /// <summary>Walkable nodes with any tag on any graph (a new object each time).</summary>
         public static NNConstraint Default => new NNConstraint();
@@ -145,9 +134,6 @@ namespace Pathfinding
 
         public WalkabilityConstraint walkable = WalkabilityConstraint.Walkable;
         public int tags = -1;
-        public GraphMask graphMask = GraphMask.everything;
-
-        public static NearestNodeConstraint Default => new NearestNodeConstraint();
 
         public static NearestNodeConstraint None => new NearestNodeConstraint { walkable = WalkabilityConstraint.Any };
 
@@ -171,9 +157,6 @@ namespace Pathfinding
             node = internalInfo.node;
             position = internalInfo.clampedPosition;
         }
-
-        public static explicit operator Vector3(NNInfo ob) => ob.position;
-        public static explicit operator GraphNode(NNInfo ob) => ob.node;
     }
 
     /// <summary>Result of a graph's GetNearest.</summary>
@@ -209,12 +192,6 @@ namespace Pathfinding
 
         public uint Penalty { get; set; }
 
-        public NavGraph Graph => m_Graph;
-
-        public uint GraphIndex => m_Graph != null ? m_Graph.graphIndex : 0u;
-
-        public bool Destroyed => m_Graph == null;
-
         public bool Walkable
         {
             get { return m_Walkable; }
@@ -249,22 +226,12 @@ namespace Pathfinding
             if (data != null) data.m_AreasDirty = true;
         }
 
-        /// <summary>Calls the action for every node this node connects to.</summary>
-        public void GetConnections(Action<GraphNode> action)
-        {
-            var list = new List<KeyValuePair<GraphNode, uint>>();
-            AppendConnections(list);
-            foreach (var c in list) action(c.Key);
-        }
-
         /// <summary>The outgoing connections with their costs (world units times 1000).</summary>
         internal abstract void AppendConnections(List<KeyValuePair<GraphNode, uint>> into);
 
         public abstract void AddConnection(GraphNode node, uint cost);
 
         public abstract void RemoveConnection(GraphNode node);
-
-        public abstract void ClearConnections(bool alsoReverse);
 
         public abstract bool ContainsConnection(GraphNode node);
 
@@ -319,8 +286,6 @@ namespace Pathfinding
             m_Custom.Clear();
         }
 
-        public override void ClearConnections(bool alsoReverse) => ClearCustomConnections(alsoReverse);
-
         public override bool ContainsConnection(GraphNode node)
         {
             if (node == null) return false;
@@ -345,8 +310,6 @@ namespace Pathfinding
         public bool HasConnectionsToAllEightNeighbours => (m_GridConnections & 0xFF) == 0xFF;
 
         public bool HasConnectionInDirection(int dir) => dir >= 0 && dir < 8 && ((m_GridConnections >> dir) & 1) != 0;
-
-        public bool HasAnyGridConnections => m_GridConnections != 0;
 
         public GridNode GetNeighbourAlongDirection(int direction)
         {

@@ -63,8 +63,6 @@ namespace Pathfinding
 
         public string errorLog { get; private set; } = "";
 
-        int m_Claims;
-
         public bool IsDone() => PipelineState == PathState.Returned;
 
         /// <summary>Length of vectorPath in world units.</summary>
@@ -75,12 +73,6 @@ namespace Pathfinding
             for (int i = 0; i < vectorPath.Count - 1; i++) total += Vector3.Distance(vectorPath[i], vectorPath[i + 1]);
             return total;
         }
-
-        public void Claim(object o) => m_Claims++;
-
-        public void Release(object o) => m_Claims = Math.Max(0, m_Claims - 1);
-
-        public void Release(object o, bool silent) => Release(o);
 
         public void FailWithError(string msg)
         {
@@ -262,14 +254,6 @@ namespace Pathfinding
         protected override bool hasEndPoint => false;
 
         public RandomPath() { }
-
-        public static RandomPath Construct(Vector3 start, int length, OnPathDelegate callback = null)
-        {
-            var p = new RandomPath();
-            p.Setup(start, start, callback);
-            p.searchLength = length;
-            return p;
-        }
 
         /// <summary>Higher is better: how well a candidate end node fits (0..1).</summary>
         protected virtual float Fitness(Vector3 nodePosition, float maxDistance)

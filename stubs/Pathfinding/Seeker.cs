@@ -28,11 +28,6 @@ namespace Pathfinding
         [NonSerialized]
         Path m_Path;
 
-        public Path StartPath(Vector3 start, Vector3 end) => StartPath(start, end, null);
-
-        public Path StartPath(Vector3 start, Vector3 end, OnPathDelegate callback) =>
-            StartPath(ABPath.Construct(start, end, null), callback);
-
         public Path StartPath(Path p) => StartPath(p, null);
 
         /// <summary>
@@ -55,19 +50,6 @@ namespace Pathfinding
             PathQueue.Add(new PathQueue.Request { seeker = this, path = p, callback = callback, fromSeeker = true });
             return p;
         }
-
-        /// <summary>Whether the last requested path has been computed (or there is none).</summary>
-        public bool IsDone() => m_Path == null || m_Path.IsDone();
-
-        public void CancelCurrentPathRequest()
-        {
-            if (m_Path == null || m_Path.IsDone()) return;
-            PathQueue.Cancel(m_Path);
-            m_Path.FailWithError("Canceled by script (Seeker.CancelCurrentPathRequest)");
-            m_Path.PipelineState = PathState.Returned;
-        }
-
-        public Path GetCurrentPath() => m_Path;
 
         /// <summary>Runs the modifiers on p (lowest Order first).</summary>
         public void RunModifiers(Path p)
@@ -104,9 +86,6 @@ namespace Pathfinding
     /// <summary>A component beside a Seeker that post-processes its paths.</summary>
     public abstract class MonoModifier : VersionedMonoBehaviour
     {
-        /// <summary>The seeker on the same object.</summary>
-        public Seeker seeker => GetComponent<Seeker>();
-
         /// <summary>Modifiers run from the lowest Order to the highest.</summary>
         public abstract int Order { get; }
 
@@ -116,12 +95,6 @@ namespace Pathfinding
     /// <summary>Smooths vectorPath: splits segments to at most maxSegmentLength, then pulls each inner point toward its neighbours' midpoint.</summary>
     public class SimpleSmoothModifier : MonoModifier
     {
-        public enum SmoothType
-        {
-            Simple,
-        }
-
-        public SmoothType smoothType = SmoothType.Simple;
         public bool uniformLength = true;
         public float maxSegmentLength = 2f;
         public int iterations = 2;

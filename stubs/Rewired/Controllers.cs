@@ -1,10 +1,7 @@
 // Stands in for Rewired (the input library): the controllers. One Keyboard whose key states the
-// host and the tests set (SetKey / TapKey), and virtual joysticks that they connect
-// (ReInput.controllers.AddVirtualJoystick) and press by action name; a joystick records the
-// vibration calls made on it. Written for this project.
+// host and the tests set (SetKey / TapKey); no joystick is ever connected. Written for this project.
 using System;
 using System.Collections.Generic;
-using System.Security.Cryptography;
 using System.Text;
 using UnityEngine;
 
@@ -117,39 +114,14 @@ namespace Rewired
         }
     }
 
-    public sealed class ControllerStatusChangedEventArgs : EventArgs
-    {
-        public string name { get; }
-        public int controllerId { get; }
-        public ControllerType controllerType { get; }
-        public Controller controller { get; }
-
-        internal ControllerStatusChangedEventArgs(Controller controller)
-        {
-            this.controller = controller;
-            name = controller.name;
-            controllerId = controller.id;
-            controllerType = controller.type;
-        }
-    }
-
     public abstract class Controller
     {
-        internal int m_LastActiveSeq;
-
         public int id { get; internal set; }
         public string name { get; set; }
         public string hardwareName { get; internal set; }
         public ControllerType type { get; internal set; }
-        public bool isConnected { get; internal set; } = true;
         /// <summary>A disabled controller gives no input.</summary>
         public bool enabled { get; set; } = true;
-
-        public abstract bool GetAnyButton();
-        public abstract bool GetAnyButtonDown();
-        public abstract bool GetAnyButtonUp();
-
-        internal abstract void EndFrame();
 
         public override string ToString() => name;
     }
@@ -171,32 +143,6 @@ namespace Rewired
 
         public bool GetKey(KeyboardKeyCode key) => enabled && m_Held.Contains(key);
         public bool GetKeyDown(KeyboardKeyCode key) => GetKey(key) && !m_Prev.Contains(key);
-        public bool GetKeyUp(KeyboardKeyCode key) => enabled && !m_Held.Contains(key) && m_Prev.Contains(key);
-
-        public override bool GetAnyButton() => enabled && m_Held.Count > 0;
-
-        public override bool GetAnyButtonDown()
-        {
-            if (!enabled) return false;
-            foreach (var k in m_Held)
-                if (!m_Prev.Contains(k)) return true;
-            return false;
-        }
-
-        public override bool GetAnyButtonUp()
-        {
-            if (!enabled) return false;
-            foreach (var k in m_Prev)
-                if (!m_Held.Contains(k)) return true;
-            return false;
-        }
-
-        /// <summary>The first held key (in the order they went down).</summary>
-        public ControllerPollingInfo PollForFirstKey()
-        {
-            if (enabled && m_Held.Count > 0) return new ControllerPollingInfo(this, m_Held[0]);
-            return default;
-        }
 
         /// <summary>The first key that went down this frame.</summary>
         public ControllerPollingInfo PollForFirstKeyDown()
@@ -231,7 +177,6 @@ namespace Rewired
             if (down)
             {
                 if (!m_Held.Contains(key)) m_Held.Add(key);
-                ReInput.NoteActive(this);
             }
             else m_Held.Remove(key);
         }
@@ -243,14 +188,7 @@ namespace Rewired
             if (key != KeyboardKeyCode.None) m_Taps[key] = Math.Max(1, frames);
         }
 
-        /// <summary>Lets every key go.</summary>
-        public void ReleaseAllKeys()
-        {
-            m_Held.Clear();
-            m_Taps.Clear();
-        }
-
-        internal override void EndFrame()
+        internal void EndFrame()
         {
             m_Prev.Clear();
             foreach (var k in m_Held) m_Prev.Add(k);
@@ -264,113 +202,10 @@ namespace Rewired
         }
     }
 
-    /// <summary>One vibration call made on a joystick (motorIndex -1 with level 0: StopVibration).</summary>
-    public struct VibrationCall
-    {
-        public int motorIndex;
-        public float motorLevel;
-        public float duration;
-        public float time;
-    }
-
-    /// <summary>
-    /// A virtual gamepad. It has no elements: the host and the tests press its buttons and move its
-    /// axes by action name (SetButton / SetAxis / TapButton), and those values reach whichever
-    /// players the joystick is assigned to.
-    /// </summary>
+    /// <summary>A gamepad. None is connected here, so no player has one.</summary>
     public sealed class Joystick : Controller
     {
-        internal readonly ActionSource m_Source = new ActionSource();
-        readonly float[] m_MotorLevel = new float[2];
-        readonly float[] m_MotorEnd = new float[2];
-        readonly List<VibrationCall> m_VibrationCalls = new List<VibrationCall>();
-
-        internal Joystick(int id, string hardwareName)
-        {
-            this.id = id;
-            this.hardwareName = hardwareName;
-            name = hardwareName;
-            type = ControllerType.Joystick;
-            using (var md5 = MD5.Create())
-                hardwareTypeGuid = new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes(hardwareName)));
-        }
-
-        /// <summary>The same for every joystick of one hardware name.</summary>
         public Guid hardwareTypeGuid { get; set; }
-        public bool supportsVibration { get; set; } = true;
-        public int vibrationMotorCount => m_MotorLevel.Length;
-
-        public override bool GetAnyButton() => enabled && m_Source.AnyButton();
-        public override bool GetAnyButtonDown() => enabled && m_Source.AnyButtonDown();
-        public override bool GetAnyButtonUp() => enabled && m_Source.AnyButtonUp();
-
-        // ---------------------------------------------------------------- vibration
-
-        public void SetVibration(int motorIndex, float motorLevel) => SetVibration(motorIndex, motorLevel, 0f, false);
-        public void SetVibration(int motorIndex, float motorLevel, bool stopOtherMotors) => SetVibration(motorIndex, motorLevel, 0f, stopOtherMotors);
-        public void SetVibration(int motorIndex, float motorLevel, float duration) => SetVibration(motorIndex, motorLevel, duration, false);
-
-        /// <summary>Sets a motor's level; a duration above zero lets it stop by itself after that many seconds.</summary>
-        public void SetVibration(int motorIndex, float motorLevel, float duration, bool stopOtherMotors)
-        {
-            if (!supportsVibration || motorIndex < 0 || motorIndex >= m_MotorLevel.Length) return;
-            if (stopOtherMotors)
-                for (int i = 0; i < m_MotorLevel.Length; i++) m_MotorLevel[i] = 0f;
-            motorLevel = Mathf.Clamp01(motorLevel);
-            m_MotorLevel[motorIndex] = motorLevel;
-            m_MotorEnd[motorIndex] = duration > 0f ? Time.unscaledTime + duration : float.PositiveInfinity;
-            m_VibrationCalls.Add(new VibrationCall { motorIndex = motorIndex, motorLevel = motorLevel, duration = duration, time = Time.unscaledTime });
-        }
-
-        public void SetVibration(float leftMotorLevel, float rightMotorLevel)
-        {
-            SetVibration(0, leftMotorLevel);
-            SetVibration(1, rightMotorLevel);
-        }
-
-        public float GetVibration(int motorIndex)
-        {
-            if (motorIndex < 0 || motorIndex >= m_MotorLevel.Length) return 0f;
-            return Time.unscaledTime < m_MotorEnd[motorIndex] ? m_MotorLevel[motorIndex] : 0f;
-        }
-
-        public void StopVibration()
-        {
-            for (int i = 0; i < m_MotorLevel.Length; i++) m_MotorLevel[i] = 0f;
-            if (supportsVibration)
-                m_VibrationCalls.Add(new VibrationCall { motorIndex = -1, motorLevel = 0f, duration = 0f, time = Time.unscaledTime });
-        }
-
-        /// <summary>Every vibration call made on this joystick, oldest first (for tests).</summary>
-        public IReadOnlyList<VibrationCall> VibrationCalls => m_VibrationCalls;
-
-        // ---------------------------------------------------------------- the host's side
-
-        /// <summary>Holds a button action down or lets it go (host and tests).</summary>
-        public void SetButton(string actionName, bool down)
-        {
-            m_Source.Set(ReInput.ActionIdForHost(actionName), down ? 1f : 0f);
-            if (down) ReInput.NoteActive(this);
-        }
-
-        /// <summary>Moves an axis action, -1..1 (host and tests).</summary>
-        public void SetAxis(string actionName, float value)
-        {
-            m_Source.Set(ReInput.ActionIdForHost(actionName), value);
-            if (value != 0f) ReInput.NoteActive(this);
-        }
-
-        /// <summary>Holds a button action for the next `frames` frames, then lets it go.</summary>
-        public void TapButton(string actionName, int frames = 1)
-        {
-            m_Source.Tap(ReInput.ActionIdForHost(actionName), frames);
-            ReInput.NoteActive(this);
-        }
-
-        /// <summary>Lets every button and axis go.</summary>
-        public void ReleaseAll() => m_Source.Clear();
-
-        internal override void EndFrame() => m_Source.EndFrame();
     }
 
     /// <summary>Button and axis values by action id, as a device sets them, with last frame's values.</summary>
@@ -400,33 +235,6 @@ namespace Rewired
         {
             m_Values.Clear();
             m_Taps.Clear();
-        }
-
-        static bool IsButton(int actionId)
-        {
-            var a = ReInput.mapping.GetAction(actionId);
-            return a != null && a.type == InputActionType.Button;
-        }
-
-        internal bool AnyButton()
-        {
-            foreach (var kv in m_Values)
-                if (kv.Value > 0f && IsButton(kv.Key)) return true;
-            return false;
-        }
-
-        internal bool AnyButtonDown()
-        {
-            foreach (var kv in m_Values)
-                if (kv.Value > 0f && IsButton(kv.Key) && !(m_Prev.TryGetValue(kv.Key, out var p) && p > 0f)) return true;
-            return false;
-        }
-
-        internal bool AnyButtonUp()
-        {
-            foreach (var kv in m_Prev)
-                if (kv.Value > 0f && IsButton(kv.Key) && !(Get(kv.Key) > 0f)) return true;
-            return false;
         }
 
         internal void EndFrame()

@@ -12,13 +12,6 @@ namespace Rewired
         Negative = 1
     }
 
-    public enum AxisRange
-    {
-        Full = 0,
-        Positive = 1,
-        Negative = 2
-    }
-
     public enum InputActionType
     {
         Axis = 0,
@@ -46,30 +39,6 @@ namespace Rewired
         public override string ToString() => name;
     }
 
-    /// <summary>What to bind in a map: a key, the action, and the pole it drives.</summary>
-    public struct ElementAssignment
-    {
-        public int elementMapId;
-        public int actionId;
-        public Pole axisContribution;
-        public KeyboardKeyCode keyboardKey;
-        public ModifierKeyFlags modifierKeyFlags;
-
-        public ElementAssignment(KeyboardKeyCode keyboardKey, ModifierKeyFlags modifierKeyFlags, int actionId, Pole axisContribution)
-            : this(keyboardKey, modifierKeyFlags, actionId, axisContribution, -1)
-        {
-        }
-
-        public ElementAssignment(KeyboardKeyCode keyboardKey, ModifierKeyFlags modifierKeyFlags, int actionId, Pole axisContribution, int elementMapId)
-        {
-            this.keyboardKey = keyboardKey;
-            this.modifierKeyFlags = modifierKeyFlags;
-            this.actionId = actionId;
-            this.axisContribution = axisContribution;
-            this.elementMapId = elementMapId;
-        }
-    }
-
     /// <summary>One binding in a map: a keyboard key drives an action, toward one pole.</summary>
     public sealed class ActionElementMap
     {
@@ -78,17 +47,11 @@ namespace Rewired
         public int id { get; }
         public int actionId { get; internal set; }
         public Pole axisContribution { get; internal set; }
-        public AxisRange axisRange => AxisRange.Full;
-        public ControllerElementType elementType => ControllerElementType.Button;
         /// <summary>The key; changing it rebinds the action at once.</summary>
         public KeyboardKeyCode keyCode { get; set; }
-        public KeyboardKeyCode keyboardKeyCode => keyCode;
         public ModifierKeyFlags modifierKeyFlags { get; set; }
         public bool enabled { get; set; } = true;
         public ControllerMap controllerMap { get; internal set; }
-        public int elementIdentifierId => (int)keyCode;
-        public string elementIdentifierName => Keyboard.GetKeyName(keyCode);
-        public string actionDescriptiveName => ReInput.mapping.GetAction(actionId)?.descriptiveName;
 
         internal ActionElementMap(int actionId, Pole axisContribution, KeyboardKeyCode keyCode)
         {
@@ -131,18 +94,9 @@ namespace Rewired
         internal static void ResetIds() => s_NextId = 0;
 
         public IEnumerable<ActionElementMap> AllMaps => m_Elements.ToArray();
-        public IList<ActionElementMap> ButtonMaps => m_Elements.FindAll(e => e.elementType == ControllerElementType.Button);
-        public IList<ActionElementMap> AxisMaps => m_Elements.FindAll(e => e.elementType == ControllerElementType.Axis);
-        public int elementMapCount => m_Elements.Count;
 
-        public bool ContainsAction(int actionId) => m_Elements.Exists(e => e.actionId == actionId);
-        public bool ContainsAction(string actionName) => ContainsAction(ReInput.mapping.GetActionId(actionName));
-
-        public ActionElementMap[] GetElementMapsWithAction(int actionId) => m_Elements.FindAll(e => e.actionId == actionId).ToArray();
-        public ActionElementMap[] GetElementMapsWithAction(string actionName) => GetElementMapsWithAction(ReInput.mapping.GetActionId(actionName));
         public ActionElementMap GetFirstElementMapWithAction(int actionId) => m_Elements.Find(e => e.actionId == actionId);
         public ActionElementMap GetFirstElementMapWithAction(string actionName) => GetFirstElementMapWithAction(ReInput.mapping.GetActionId(actionName));
-        public ActionElementMap GetElementMap(int elementMapId) => m_Elements.Find(e => e.id == elementMapId);
 
         public bool CreateElementMap(int actionId, Pole axisContribution, KeyboardKeyCode keyCode, ModifierKeyFlags modifierKeyFlags)
         {
@@ -151,25 +105,6 @@ namespace Rewired
             m_Elements.Add(e);
             return true;
         }
-
-        /// <summary>Rebinds the element map the assignment names, or adds a new one when it names none.</summary>
-        public bool ReplaceOrCreateElementMap(ElementAssignment assignment)
-        {
-            var existing = assignment.elementMapId >= 0 ? GetElementMap(assignment.elementMapId) : null;
-            if (existing == null)
-                return CreateElementMap(assignment.actionId, assignment.axisContribution, assignment.keyboardKey, assignment.modifierKeyFlags);
-            if (ReInput.mapping.GetAction(assignment.actionId) == null) return false;
-            existing.actionId = assignment.actionId;
-            existing.axisContribution = assignment.axisContribution;
-            existing.keyCode = assignment.keyboardKey;
-            existing.modifierKeyFlags = assignment.modifierKeyFlags;
-            return true;
-        }
-
-        public bool DeleteElementMap(int elementMapId) => m_Elements.RemoveAll(e => e.id == elementMapId) > 0;
-        public bool DeleteElementMapsWithAction(int actionId) => m_Elements.RemoveAll(e => e.actionId == actionId) > 0;
-        public bool DeleteElementMapsWithAction(string actionName) => DeleteElementMapsWithAction(ReInput.mapping.GetActionId(actionName));
-        public void ClearElementMaps() => m_Elements.Clear();
 
         internal bool Drives(int actionId, Keyboard keyboard, out bool positive, out bool negative)
         {

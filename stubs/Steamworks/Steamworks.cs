@@ -20,22 +20,12 @@ namespace Steamworks
 
     public struct AppId_t : IEquatable<AppId_t>
     {
-        public static readonly AppId_t Invalid = new AppId_t(0);
-
         public uint m_AppId;
 
         public AppId_t(uint value)
         {
             m_AppId = value;
         }
-
-        public static explicit operator AppId_t(uint value) => new AppId_t(value);
-
-        public static explicit operator uint(AppId_t that) => that.m_AppId;
-
-        public static bool operator ==(AppId_t x, AppId_t y) => x.m_AppId == y.m_AppId;
-
-        public static bool operator !=(AppId_t x, AppId_t y) => x.m_AppId != y.m_AppId;
 
         public bool Equals(AppId_t other) => m_AppId == other.m_AppId;
 
@@ -51,27 +41,12 @@ namespace Steamworks
     {
         public ulong m_GameID;
 
-        public CGameID(ulong GameID)
-        {
-            m_GameID = GameID;
-        }
-
         public CGameID(AppId_t nAppID)
         {
             m_GameID = nAppID.m_AppId;
         }
 
-        public AppId_t AppID() => new AppId_t((uint)(m_GameID & 0xFFFFFF));
-
-        public bool IsValid() => m_GameID != 0;
-
-        public static explicit operator CGameID(ulong value) => new CGameID(value);
-
         public static explicit operator ulong(CGameID that) => that.m_GameID;
-
-        public static bool operator ==(CGameID x, CGameID y) => x.m_GameID == y.m_GameID;
-
-        public static bool operator !=(CGameID x, CGameID y) => x.m_GameID != y.m_GameID;
 
         public bool Equals(CGameID other) => m_GameID == other.m_GameID;
 
@@ -99,7 +74,6 @@ namespace Steamworks
     public struct UserAchievementStored_t
     {
         public ulong m_nGameID;
-        public bool m_bGroupAchievement;
         public string m_rgchAchievementName;
         public uint m_nCurProgress;
         public uint m_nMaxProgress;
@@ -196,38 +170,6 @@ namespace Steamworks
             return true;
         }
 
-        public static bool ClearAchievement(string pchName)
-        {
-            if (!SteamState.s_StatsReceived || string.IsNullOrEmpty(pchName)) return false;
-            SteamState.s_Achieved.Remove(pchName);
-            return true;
-        }
-
-        public static bool GetStat(string pchName, out int pData)
-        {
-            pData = 0;
-            if (!SteamState.s_StatsReceived || string.IsNullOrEmpty(pchName)) return false;
-            if (SteamState.s_Stats.TryGetValue(pchName, out float v)) pData = (int)v;
-            return true;
-        }
-
-        public static bool GetStat(string pchName, out float pData)
-        {
-            pData = 0f;
-            if (!SteamState.s_StatsReceived || string.IsNullOrEmpty(pchName)) return false;
-            SteamState.s_Stats.TryGetValue(pchName, out pData);
-            return true;
-        }
-
-        public static bool SetStat(string pchName, int nData) => SetStat(pchName, (float)nData);
-
-        public static bool SetStat(string pchName, float fData)
-        {
-            if (!SteamState.s_StatsReceived || string.IsNullOrEmpty(pchName)) return false;
-            SteamState.s_Stats[pchName] = fData;
-            return true;
-        }
-
         /// <summary>
         /// Sends the stats and achievements: false until the stats have been received. On the next
         /// frame it raises UserAchievementStored_t for each achievement newly stored, then
@@ -254,9 +196,6 @@ namespace Steamworks
 
         /// <summary>The achievements as the server has them (set, then sent by StoreStats).</summary>
         public static IReadOnlyCollection<string> StoredAchievements => SteamState.s_Stored;
-
-        /// <summary>How many times StoreStats has sent the stats.</summary>
-        public static int StoreCount => SteamState.s_StoreCount;
     }
 
     public static class SteamFriends
@@ -282,8 +221,6 @@ namespace Steamworks
     public static class SteamApps
     {
         public static bool BIsDlcInstalled(AppId_t appID) => SteamState.s_OwnedDlc.Contains(appID.m_AppId);
-
-        public static bool BIsSubscribedApp(AppId_t appID) => appID.m_AppId == SteamState.AppId || SteamState.s_OwnedDlc.Contains(appID.m_AppId);
 
         /// <summary>
         /// Not Steam API: only a test changes DLC ownership (nothing is owned otherwise). Gaining a

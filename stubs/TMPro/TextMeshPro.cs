@@ -1,5 +1,5 @@
-// Stands in for TextMesh Pro (TMPro): TMP_Text, TextMeshProUGUI and TextMeshPro keep their text,
-// color and font size; nothing is drawn. Written for this project.
+// Stands in for TextMesh Pro (TMPro): TMP_Text and TextMeshProUGUI keep their text and, as UI
+// graphics, their color; nothing is drawn. Written for this project.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -8,7 +8,6 @@ namespace TMPro
     public abstract class TMP_Text : MaskableGraphic
     {
         [SerializeField] protected string m_text = string.Empty;
-        [SerializeField] protected float m_fontSize = 36f;
 
         public virtual string text
         {
@@ -20,36 +19,10 @@ namespace TMPro
                 SetVerticesDirty();
             }
         }
-
-        public float fontSize
-        {
-            get { return m_fontSize; }
-            set { m_fontSize = value; }
-        }
-
-        public float alpha
-        {
-            get { return color.a; }
-            set
-            {
-                var c = color;
-                c.a = value;
-                color = c;
-            }
-        }
-
-        public void SetText(string sourceText) => text = sourceText;
-
-        public void SetText(string sourceText, bool syncTextInputBox) => text = sourceText;
     }
 
     public class TextMeshProUGUI : TMP_Text
     {
         protected TextMeshProUGUI() { }
-    }
-
-    public class TextMeshPro : TMP_Text
-    {
-        protected TextMeshPro() { }
     }
 }

@@ -1,6 +1,5 @@
 // Stands in for the Unity engine's UnityEngine.EventSystems event data: AbstractEventData,
 // BaseEventData, AxisEventData, PointerEventData and MoveDirection. Written for this project.
-using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
 {
@@ -17,10 +16,6 @@ namespace UnityEngine.EventSystems
     {
         protected bool m_Used;
 
-        public virtual bool used => m_Used;
-
-        public virtual void Use() => m_Used = true;
-
         public virtual void Reset() => m_Used = false;
     }
 
@@ -32,11 +27,6 @@ namespace UnityEngine.EventSystems
         {
             m_EventSystem = eventSystem;
         }
-
-        /// <summary>Not an engine member: the event system this event belongs to.</summary>
-        internal EventSystem eventSystem => m_EventSystem;
-
-        public BaseInputModule currentInputModule => m_EventSystem != null ? m_EventSystem.currentInputModule : null;
 
         public GameObject selectedObject
         {
@@ -71,14 +61,6 @@ namespace UnityEngine.EventSystems
             Middle = 2,
         }
 
-        public enum FramePressState
-        {
-            Pressed,
-            Released,
-            PressedAndReleased,
-            NotChanged,
-        }
-
         public PointerEventData(EventSystem eventSystem) : base(eventSystem)
         {
             eligibleForClick = false;
@@ -94,12 +76,8 @@ namespace UnityEngine.EventSystems
             button = InputButton.Left;
         }
 
-        public List<GameObject> hovered = new List<GameObject>();
-
         public GameObject pointerEnter { get; set; }
         public GameObject lastPress { get; private set; }
-        public GameObject rawPointerPress { get; set; }
-        public GameObject pointerDrag { get; set; }
         public bool eligibleForClick { get; set; }
         public int pointerId { get; set; }
         public Vector2 position { get; set; }
@@ -116,9 +94,6 @@ namespace UnityEngine.EventSystems
         /// Settable here, as there is no raycaster to fill it in.</summary>
         public Camera enterEventCamera { get; set; }
 
-        /// <summary>The camera of the canvas the press happened on. Settable here, as above.</summary>
-        public Camera pressEventCamera { get; set; }
-
         GameObject m_PointerPress;
 
         public GameObject pointerPress
@@ -131,10 +106,6 @@ namespace UnityEngine.EventSystems
                 m_PointerPress = value;
             }
         }
-
-        public bool IsPointerMoving() => delta.sqrMagnitude > 0f;
-
-        public bool IsScrolling() => scrollDelta.sqrMagnitude > 0f;
 
         public override string ToString() => $"<b>Position</b>: {position}\n<b>button</b>: {button}\n<b>pointerEnter</b>: {pointerEnter}\n<b>pointerPress</b>: {pointerPress}";
     }

@@ -13,7 +13,6 @@ namespace UnityEngine.EventSystems
 
         [SerializeField] GameObject m_FirstSelected;
         [SerializeField] bool m_sendNavigationEvents = true;
-        [SerializeField] int m_DragThreshold = 10;
 
         [NonSerialized] GameObject m_CurrentSelected;
         [NonSerialized] bool m_SelectionGuard;
@@ -49,14 +48,6 @@ namespace UnityEngine.EventSystems
             set { m_sendNavigationEvents = value; }
         }
 
-        public int pixelDragThreshold
-        {
-            get { return m_DragThreshold; }
-            set { m_DragThreshold = value; }
-        }
-
-        public BaseInputModule currentInputModule => m_CurrentInputModule;
-
         public GameObject firstSelectedGameObject
         {
             get { return m_FirstSelected; }
@@ -64,10 +55,6 @@ namespace UnityEngine.EventSystems
         }
 
         public GameObject currentSelectedGameObject => m_CurrentSelected;
-
-        public bool alreadySelecting => m_SelectionGuard;
-
-        public bool isFocused => true;
 
         BaseEventData baseEventDataCache => m_DummyData ?? (m_DummyData = new BaseEventData(this));
 
@@ -160,7 +147,6 @@ namespace UnityEngine.EventSystems
     {
         [NonSerialized] EventSystem m_EventSystem;
         [NonSerialized] BaseEventData m_BaseEventData;
-        [NonSerialized] AxisEventData m_AxisEventData;
 
         protected EventSystem eventSystem => m_EventSystem;
 
@@ -189,32 +175,11 @@ namespace UnityEngine.EventSystems
 
         public virtual void UpdateModule() { }
 
-        public virtual bool IsPointerOverGameObject(int pointerId) => false;
-
         protected virtual BaseEventData GetBaseEventData()
         {
             if (m_BaseEventData == null) m_BaseEventData = new BaseEventData(eventSystem);
             m_BaseEventData.Reset();
             return m_BaseEventData;
-        }
-
-        protected virtual AxisEventData GetAxisEventData(float x, float y, float moveDeadZone)
-        {
-            if (m_AxisEventData == null) m_AxisEventData = new AxisEventData(eventSystem);
-            m_AxisEventData.Reset();
-            m_AxisEventData.moveVector = new Vector2(x, y);
-            m_AxisEventData.moveDir = DetermineMoveDirection(x, y, moveDeadZone);
-            return m_AxisEventData;
-        }
-
-        protected static MoveDirection DetermineMoveDirection(float x, float y) => DetermineMoveDirection(x, y, 0.6f);
-
-        /// <summary>The dominant axis of (x, y) gives the direction; inside the dead zone there is none.</summary>
-        protected static MoveDirection DetermineMoveDirection(float x, float y, float deadZone)
-        {
-            if (new Vector2(x, y).sqrMagnitude < deadZone * deadZone) return MoveDirection.None;
-            if (Mathf.Abs(x) > Mathf.Abs(y)) return x > 0 ? MoveDirection.Right : MoveDirection.Left;
-            return y > 0 ? MoveDirection.Up : MoveDirection.Down;
         }
     }
 
@@ -225,21 +190,7 @@ namespace UnityEngine.EventSystems
     /// </summary>
     public class StandaloneInputModule : BaseInputModule
     {
-        [SerializeField] string m_HorizontalAxis = "Horizontal";
-        [SerializeField] string m_VerticalAxis = "Vertical";
-        [SerializeField] string m_SubmitButton = "Submit";
-        [SerializeField] string m_CancelButton = "Cancel";
-        [SerializeField] float m_InputActionsPerSecond = 10f;
-        [SerializeField] float m_RepeatDelay = 0.5f;
-
         protected StandaloneInputModule() { }
-
-        public string horizontalAxis { get { return m_HorizontalAxis; } set { m_HorizontalAxis = value; } }
-        public string verticalAxis { get { return m_VerticalAxis; } set { m_VerticalAxis = value; } }
-        public string submitButton { get { return m_SubmitButton; } set { m_SubmitButton = value; } }
-        public string cancelButton { get { return m_CancelButton; } set { m_CancelButton = value; } }
-        public float inputActionsPerSecond { get { return m_InputActionsPerSecond; } set { m_InputActionsPerSecond = value; } }
-        public float repeatDelay { get { return m_RepeatDelay; } set { m_RepeatDelay = value; } }
 
         public override void ActivateModule()
         {

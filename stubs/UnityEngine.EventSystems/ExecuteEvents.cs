@@ -7,18 +7,11 @@ namespace UnityEngine.EventSystems
 {
     public interface IEventSystemHandler { }
 
-    public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
-    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
-    public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
-    public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
-    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-    public interface IScrollHandler : IEventSystemHandler { void OnScroll(PointerEventData eventData); }
     public interface IUpdateSelectedHandler : IEventSystemHandler { void OnUpdateSelected(BaseEventData eventData); }
     public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
     public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
     public interface IMoveHandler : IEventSystemHandler { void OnMove(AxisEventData eventData); }
     public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
-    public interface ICancelHandler : IEventSystemHandler { void OnCancel(BaseEventData eventData); }
 
     public static class ExecuteEvents
     {
@@ -29,24 +22,6 @@ namespace UnityEngine.EventSystems
             if (data is T t) return t;
             throw new System.ArgumentException($"Invalid type: {data?.GetType()} passed to event expecting {typeof(T)}");
         }
-
-        public static EventFunction<IPointerEnterHandler> pointerEnterHandler { get; } =
-            (h, e) => h.OnPointerEnter(ValidateEventData<PointerEventData>(e));
-
-        public static EventFunction<IPointerExitHandler> pointerExitHandler { get; } =
-            (h, e) => h.OnPointerExit(ValidateEventData<PointerEventData>(e));
-
-        public static EventFunction<IPointerDownHandler> pointerDownHandler { get; } =
-            (h, e) => h.OnPointerDown(ValidateEventData<PointerEventData>(e));
-
-        public static EventFunction<IPointerUpHandler> pointerUpHandler { get; } =
-            (h, e) => h.OnPointerUp(ValidateEventData<PointerEventData>(e));
-
-        public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } =
-            (h, e) => h.OnPointerClick(ValidateEventData<PointerEventData>(e));
-
-        public static EventFunction<IScrollHandler> scrollHandler { get; } =
-            (h, e) => h.OnScroll(ValidateEventData<PointerEventData>(e));
 
         public static EventFunction<IUpdateSelectedHandler> updateSelectedHandler { get; } =
             (h, e) => h.OnUpdateSelected(e);
@@ -59,8 +34,6 @@ namespace UnityEngine.EventSystems
             (h, e) => h.OnMove(ValidateEventData<AxisEventData>(e));
 
         public static EventFunction<ISubmitHandler> submitHandler { get; } = (h, e) => h.OnSubmit(e);
-
-        public static EventFunction<ICancelHandler> cancelHandler { get; } = (h, e) => h.OnCancel(e);
 
         // A component hears events only while it is active and enabled (plain components always).
         static bool ShouldSendTo<T>(Component c) where T : IEventSystemHandler
@@ -97,36 +70,6 @@ namespace UnityEngine.EventSystems
                 }
             }
             return handlers.Count > 0;
-        }
-
-        /// <summary>Sends the event to the first object, from root up through its parents, that handles it.</summary>
-        public static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, EventFunction<T> callbackFunction) where T : IEventSystemHandler
-        {
-            var t = root != null ? root.transform : null;
-            while (t != null)
-            {
-                if (Execute(t.gameObject, eventData, callbackFunction)) return t.gameObject;
-                t = t.parent;
-            }
-            return null;
-        }
-
-        public static bool CanHandleEvent<T>(GameObject go) where T : IEventSystemHandler
-        {
-            var handlers = new List<T>();
-            GetEventList(go, handlers);
-            return handlers.Count > 0;
-        }
-
-        public static GameObject GetEventHandler<T>(GameObject root) where T : IEventSystemHandler
-        {
-            var t = root != null ? root.transform : null;
-            while (t != null)
-            {
-                if (CanHandleEvent<T>(t.gameObject)) return t.gameObject;
-                t = t.parent;
-            }
-            return null;
         }
     }
 }

@@ -8,7 +8,6 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
     [Serializable]
     public abstract class UnityEventBase
@@ -16,17 +15,12 @@ namespace UnityEngine.Events
         [NonSerialized] internal List<Delegate> m_Calls = new List<Delegate>();
 
         internal List<Delegate> Calls => m_Calls ?? (m_Calls = new List<Delegate>());
-
-        public void RemoveAllListeners() => Calls.Clear();
-
-        public int GetPersistentEventCount() => 0;
     }
 
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => Calls.Add(call);
-        public void RemoveListener(UnityAction call) => Calls.Remove(call);
         public void Invoke()
         {
             foreach (var d in Calls.ToArray()) ((UnityAction)d)();
@@ -41,17 +35,6 @@ namespace UnityEngine.Events
         public void Invoke(T0 arg0)
         {
             foreach (var d in Calls.ToArray()) ((UnityAction<T0>)d)(arg0);
-        }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1> call) => Calls.Add(call);
-        public void RemoveListener(UnityAction<T0, T1> call) => Calls.Remove(call);
-        public void Invoke(T0 arg0, T1 arg1)
-        {
-            foreach (var d in Calls.ToArray()) ((UnityAction<T0, T1>)d)(arg0, arg1);
         }
     }
 }

@@ -12,7 +12,6 @@ namespace UnityEngine.UI
     public abstract class Graphic : UIBehaviour
     {
         [SerializeField] Color m_Color = Color.white;
-        [SerializeField] bool m_RaycastTarget = true;
 
         [NonSerialized] CanvasRenderer m_CanvasRenderer;
 
@@ -27,14 +26,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public virtual bool raycastTarget
-        {
-            get { return m_RaycastTarget; }
-            set { m_RaycastTarget = value; }
-        }
-
-        public RectTransform rectTransform => transform as RectTransform;
-
         /// <summary>Holds the tint that CrossFadeColor and CrossFadeAlpha set.</summary>
         public CanvasRenderer canvasRenderer
         {
@@ -45,20 +36,7 @@ namespace UnityEngine.UI
             }
         }
 
-        public virtual void SetAllDirty()
-        {
-            SetLayoutDirty();
-            SetVerticesDirty();
-            SetMaterialDirty();
-        }
-
-        public virtual void SetLayoutDirty() { }
-
         public virtual void SetVerticesDirty() { }
-
-        public virtual void SetMaterialDirty() { }
-
-        public virtual void SetNativeSize() { }
 
         public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) =>
             CrossFadeColor(targetColor, duration, ignoreTimeScale, useAlpha, true);
@@ -89,13 +67,6 @@ namespace UnityEngine.UI
 
     public abstract class MaskableGraphic : Graphic
     {
-        [SerializeField] bool m_Maskable = true;
-
-        public bool maskable
-        {
-            get { return m_Maskable; }
-            set { m_Maskable = value; }
-        }
     }
 
     public class Image : MaskableGraphic
@@ -108,24 +79,10 @@ namespace UnityEngine.UI
             Filled,
         }
 
-        public enum FillMethod
-        {
-            Horizontal,
-            Vertical,
-            Radial90,
-            Radial180,
-            Radial360,
-        }
-
         [SerializeField] Sprite m_Sprite;
         [NonSerialized] Sprite m_OverrideSprite;
         [SerializeField] Type m_Type = Type.Simple;
-        [SerializeField] bool m_PreserveAspect;
-        [SerializeField] bool m_FillCenter = true;
-        [SerializeField] FillMethod m_FillMethod = FillMethod.Radial360;
         [SerializeField] float m_FillAmount = 1f;
-        [SerializeField] bool m_FillClockwise = true;
-        [SerializeField] int m_FillOrigin;
 
         protected Image() { }
 
@@ -148,58 +105,17 @@ namespace UnityEngine.UI
             set { m_Type = value; }
         }
 
-        public bool preserveAspect
-        {
-            get { return m_PreserveAspect; }
-            set { m_PreserveAspect = value; }
-        }
-
-        public bool fillCenter
-        {
-            get { return m_FillCenter; }
-            set { m_FillCenter = value; }
-        }
-
-        public FillMethod fillMethod
-        {
-            get { return m_FillMethod; }
-            set { m_FillMethod = value; }
-        }
-
         /// <summary>Clamped to 0..1.</summary>
         public float fillAmount
         {
             get { return m_FillAmount; }
             set { m_FillAmount = Mathf.Clamp01(value); }
         }
-
-        public bool fillClockwise
-        {
-            get { return m_FillClockwise; }
-            set { m_FillClockwise = value; }
-        }
-
-        public int fillOrigin
-        {
-            get { return m_FillOrigin; }
-            set { m_FillOrigin = value; }
-        }
-
-        /// <summary>Sizes the rect to the sprite's rect.</summary>
-        public override void SetNativeSize()
-        {
-            var s = overrideSprite;
-            var rt = rectTransform;
-            if (s == null || rt == null) return;
-            rt.anchorMax = rt.anchorMin;
-            rt.sizeDelta = new Vector2(s.rect.width, s.rect.height);
-        }
     }
 
     public class RawImage : MaskableGraphic
     {
         [SerializeField] Texture m_Texture;
-        [SerializeField] Rect m_UVRect = new Rect(0f, 0f, 1f, 1f);
 
         protected RawImage() { }
 
@@ -207,21 +123,6 @@ namespace UnityEngine.UI
         {
             get { return m_Texture; }
             set { m_Texture = value; }
-        }
-
-        public Rect uvRect
-        {
-            get { return m_UVRect; }
-            set { m_UVRect = value; }
-        }
-
-        /// <summary>Sizes the rect to the texture scaled by the uv rect.</summary>
-        public override void SetNativeSize()
-        {
-            var rt = rectTransform;
-            if (m_Texture == null || rt == null) return;
-            rt.anchorMax = rt.anchorMin;
-            rt.sizeDelta = new Vector2(m_Texture.width * m_UVRect.width, m_Texture.height * m_UVRect.height);
         }
     }
 }

@@ -15,21 +15,13 @@ namespace UnityEngine.UI
         [SerializeField] RectTransform m_Content;
         [SerializeField] RectTransform m_Viewport;
         [SerializeField] bool m_Horizontal = true;
-        [SerializeField] bool m_Vertical = true;
         [SerializeField] ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
-
-        [NonSerialized] Vector2 m_Velocity;
 
         protected ScrollRect() { }
 
         public RectTransform content { get { return m_Content; } set { m_Content = value; } }
         public RectTransform viewport { get { return m_Viewport; } set { m_Viewport = value; } }
         public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
-        public bool vertical { get { return m_Vertical; } set { m_Vertical = value; } }
-        public ScrollRectEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-        public Vector2 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
-
-        public void StopMovement() => m_Velocity = Vector2.zero;
 
         RectTransform viewRect => m_Viewport != null ? m_Viewport : transform as RectTransform;
 

@@ -100,8 +100,7 @@ namespace UnityEngine.UI
     }
 
     [DisallowMultipleComponent]
-    public class Selectable : UIBehaviour, IMoveHandler, IPointerDownHandler, IPointerUpHandler,
-        IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
+    public class Selectable : UIBehaviour, IMoveHandler, ISelectHandler, IDeselectHandler
     {
         // The enabled selectables, in the order they were enabled.
         internal static readonly List<Selectable> s_Selectables = new List<Selectable>();
@@ -139,15 +138,6 @@ namespace UnityEngine.UI
         /// <summary>A new array of the enabled selectables.</summary>
         public static Selectable[] allSelectablesArray => s_Selectables.ToArray();
 
-        public static int allSelectableCount => s_Selectables.Count;
-
-        public static int AllSelectablesNoAlloc(Selectable[] selectables)
-        {
-            int n = Math.Min(selectables.Length, s_Selectables.Count);
-            s_Selectables.CopyTo(0, selectables, 0, n);
-            return n;
-        }
-
         public Navigation navigation
         {
             get { return m_Navigation; }
@@ -177,16 +167,6 @@ namespace UnityEngine.UI
             {
                 if (m_Colors.Equals(value)) return;
                 m_Colors = value;
-                OnSetProperty();
-            }
-        }
-
-        public SpriteState spriteState
-        {
-            get { return m_SpriteState; }
-            set
-            {
-                m_SpriteState = value;
                 OnSetProperty();
             }
         }
@@ -222,10 +202,6 @@ namespace UnityEngine.UI
                 OnSetProperty();
             }
         }
-
-        protected bool isPointerInside { get { return m_PointerInside; } set { m_PointerInside = value; } }
-        protected bool isPointerDown { get { return m_PointerDown; } set { m_PointerDown = value; } }
-        protected bool hasSelection { get { return m_HasSelection; } set { m_HasSelection = value; } }
 
         protected SelectionState currentSelectionState
         {
@@ -424,13 +400,6 @@ namespace UnityEngine.UI
 
         // ---- selection and pointer ----
 
-        public virtual void Select()
-        {
-            var es = EventSystem.current;
-            if (es == null || es.alreadySelecting) return;
-            es.SetSelectedGameObject(gameObject);
-        }
-
         public virtual void OnSelect(BaseEventData eventData)
         {
             m_HasSelection = true;
@@ -443,33 +412,10 @@ namespace UnityEngine.UI
             EvaluateAndTransitionToSelectionState();
         }
 
-        /// <summary>A left press selects this object (when it can be navigated to) and shows it pressed.</summary>
-        public virtual void OnPointerDown(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left) return;
-            var es = EventSystem.current;
-            if (IsInteractable() && m_Navigation.mode != Navigation.Mode.None && es != null)
-                es.SetSelectedGameObject(gameObject, eventData);
-            m_PointerDown = true;
-            EvaluateAndTransitionToSelectionState();
-        }
-
         public virtual void OnPointerUp(PointerEventData eventData)
         {
             if (eventData.button != PointerEventData.InputButton.Left) return;
             m_PointerDown = false;
-            EvaluateAndTransitionToSelectionState();
-        }
-
-        public virtual void OnPointerEnter(PointerEventData eventData)
-        {
-            m_PointerInside = true;
-            EvaluateAndTransitionToSelectionState();
-        }
-
-        public virtual void OnPointerExit(PointerEventData eventData)
-        {
-            m_PointerInside = false;
             EvaluateAndTransitionToSelectionState();
         }
     }

@@ -18,32 +18,6 @@ namespace UnityEngine
         public static void ForceUpdateCanvases() => willRenderCanvases?.Invoke();
 
         public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
-        public Camera worldCamera { get; set; }
-        public float planeDistance { get; set; } = 100f;
-        public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public int sortingLayerID { get; set; }
-        public bool overrideSorting { get; set; }
-        public bool pixelPerfect { get; set; }
-        public float scaleFactor { get; set; } = 1f;
-        public float referencePixelsPerUnit { get; set; } = 100f;
-
-        /// <summary>No canvas above this one in the hierarchy.</summary>
-        public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>(true) == null;
-
-        public Canvas rootCanvas
-        {
-            get
-            {
-                Canvas root = this;
-                for (var t = transform.parent; t != null; t = t.parent)
-                {
-                    var c = t.GetComponent<Canvas>();
-                    if (c != null) root = c;
-                }
-                return root;
-            }
-        }
     }
 
     public sealed class CanvasGroup : Behaviour
@@ -58,7 +32,6 @@ namespace UnityEngine
         }
 
         public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
         public bool ignoreParentGroups { get; set; }
     }
 
@@ -66,15 +39,8 @@ namespace UnityEngine
     {
         Color m_Color = Color.white;
 
-        public bool cull { get; set; }
-        public bool cullTransparentMesh { get; set; }
-
         public void SetColor(Color color) => m_Color = color;
         public Color GetColor() => m_Color;
         public void SetAlpha(float alpha) => m_Color.a = alpha;
-        public float GetAlpha() => m_Color.a;
-
-        /// <summary>Drops what was to be drawn (nothing is drawn here).</summary>
-        public void Clear() { }
     }
 }

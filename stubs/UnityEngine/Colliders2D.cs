@@ -1,8 +1,8 @@
 // Stands in for the Unity engine's 2D colliders and 2D rigidbody (Collider2D, BoxCollider2D,
-// CircleCollider2D, PolygonCollider2D, EdgeCollider2D, Rigidbody2D): each collider keeps its
-// shape settings and gives its world shape from its transform (position, rotation about z,
-// lossy scale) for the queries in Physics2D.cs; a Rigidbody2D moves by its velocity each fixed
-// step. There is no solver. Written for this project.
+// CircleCollider2D, Rigidbody2D): each collider keeps its shape settings and gives its world shape
+// from its transform (position, rotation about z, lossy scale) for the queries in Physics2D.cs; a
+// Rigidbody2D owns the colliders on its object and children. There is no solver. Written for this
+// project.
 using System;
 
 namespace UnityEngine
@@ -274,78 +274,6 @@ namespace UnityEngine
         }
     }
 
-    public class PolygonCollider2D : Collider2D
-    {
-        internal Vector2[][] m_Paths = new Vector2[0][];
-
-        /// <summary>The points of the first path (local space).</summary>
-        public Vector2[] points
-        {
-            get { return m_Paths.Length > 0 ? (Vector2[])m_Paths[0].Clone() : new Vector2[0]; }
-            set { SetPath(0, value); }
-        }
-
-        public int pathCount
-        {
-            get { return m_Paths.Length; }
-            set
-            {
-                int n = Math.Max(0, value);
-                var paths = new Vector2[n][];
-                for (int i = 0; i < n; i++) paths[i] = i < m_Paths.Length ? m_Paths[i] : new Vector2[0];
-                m_Paths = paths;
-                ShapeChanged();
-            }
-        }
-
-        public Vector2[] GetPath(int index) => (Vector2[])m_Paths[index].Clone();
-
-        public void SetPath(int index, Vector2[] points)
-        {
-            if (index >= m_Paths.Length) pathCount = index + 1;
-            m_Paths[index] = points == null ? new Vector2[0] : (Vector2[])points.Clone();
-            ShapeChanged();
-        }
-
-        internal override void BuildShape(Shape2D s, in Pose2D pose)
-        {
-            s.BeginPoly(true);
-            foreach (var path in m_Paths)
-            {
-                foreach (var p in path) s.AddPoint(pose.Apply(p + m_Offset));
-                s.EndLoop();
-            }
-            s.Finish();
-        }
-    }
-
-    public class EdgeCollider2D : Collider2D
-    {
-        internal Vector2[] m_Points = { new Vector2(-0.5f, 0f), new Vector2(0.5f, 0f) };
-
-        /// <summary>The chain's points (local space).</summary>
-        public Vector2[] points
-        {
-            get { return (Vector2[])m_Points.Clone(); }
-            set { m_Points = value == null ? new Vector2[0] : (Vector2[])value.Clone(); ShapeChanged(); }
-        }
-
-        internal override void BuildShape(Shape2D s, in Pose2D pose)
-        {
-            s.BeginPoly(false);
-            foreach (var p in m_Points) s.AddPoint(pose.Apply(p + m_Offset));
-            s.EndLoop();
-            s.Finish();
-        }
-    }
-
-    public enum RigidbodyType2D
-    {
-        Dynamic = 0,
-        Kinematic = 1,
-        Static = 2,
-    }
-
     public enum ForceMode2D
     {
         Force = 0,
@@ -353,158 +281,13 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// Moves its object by its velocity and angular velocity each fixed step (no gravity, no
-    /// solver); MovePosition / MoveRotation place it on the next step. Colliders on this object
-    /// and its children belong to it: they never touch each other, and their messages also go to
-    /// this object.
+    /// Colliders on this object and its children belong to it: they never touch each other, and
+    /// their messages also go to this object. It does not move by itself (there is no solver).
     /// </summary>
     public sealed class Rigidbody2D : Component
     {
-        internal RigidbodyType2D m_BodyType = RigidbodyType2D.Dynamic;
-        internal bool m_Simulated = true;
-        internal float m_Mass = 1f;
-        internal float m_Drag;
-        internal float m_AngularDrag = 0.05f;
+        internal override void OnRegistered() => PhysicsWorld2D.BodiesChanged();
 
-        [NonSerialized] internal Vector2 m_Velocity;
-        [NonSerialized] internal float m_AngularVelocity;
-        [NonSerialized] internal Vector2 m_Force;
-        [NonSerialized] internal bool m_HasMovePosition;
-        [NonSerialized] internal Vector2 m_MovePosition;
-        [NonSerialized] internal bool m_HasMoveRotation;
-        [NonSerialized] internal float m_MoveRotation;
-        [NonSerialized] internal int m_RegistryIndex = -1;
-
-        public RigidbodyType2D bodyType
-        {
-            get { return m_BodyType; }
-            set { m_BodyType = value; if (value == RigidbodyType2D.Static) { m_Velocity = Vector2.zero; m_AngularVelocity = 0f; } }
-        }
-
-        public bool isKinematic
-        {
-            get { return m_BodyType == RigidbodyType2D.Kinematic; }
-            set { bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
-        }
-
-        /// <summary>When false the body and its colliders take no part in physics (queries included).</summary>
-        public bool simulated
-        {
-            get { return m_Simulated; }
-            set { m_Simulated = value; }
-        }
-
-        public Vector2 velocity
-        {
-            get { return m_Velocity; }
-            set { if (m_BodyType != RigidbodyType2D.Static) m_Velocity = value; }
-        }
-
-        /// <summary>Degrees per second about z.</summary>
-        public float angularVelocity
-        {
-            get { return m_AngularVelocity; }
-            set { if (m_BodyType != RigidbodyType2D.Static) m_AngularVelocity = value; }
-        }
-
-        public float mass
-        {
-            get { return m_Mass; }
-            set { m_Mass = Math.Max(1e-4f, value); }
-        }
-
-        public float drag
-        {
-            get { return m_Drag; }
-            set { m_Drag = Math.Max(0f, value); }
-        }
-
-        public float angularDrag
-        {
-            get { return m_AngularDrag; }
-            set { m_AngularDrag = Math.Max(0f, value); }
-        }
-
-        public Vector2 position
-        {
-            get { return transform.position; }
-            set
-            {
-                var t = transform;
-                t.position = new Vector3(value.x, value.y, t.position.z);
-                PhysicsWorld2D.MarkBodyMoved(this);
-            }
-        }
-
-        /// <summary>Degrees about z.</summary>
-        public float rotation
-        {
-            get { return transform.rotation.eulerAngles.z; }
-            set
-            {
-                var e = transform.eulerAngles;
-                transform.eulerAngles = new Vector3(e.x, e.y, value);
-                PhysicsWorld2D.MarkBodyMoved(this);
-            }
-        }
-
-        public void MovePosition(Vector2 position)
-        {
-            m_HasMovePosition = true;
-            m_MovePosition = position;
-        }
-
-        public void MoveRotation(float angle)
-        {
-            m_HasMoveRotation = true;
-            m_MoveRotation = angle;
-        }
-
-        public void AddForce(Vector2 force) => AddForce(force, ForceMode2D.Force);
-
-        /// <summary>Force: velocity += force / mass * dt on the next step. Impulse: velocity += force / mass now.</summary>
-        public void AddForce(Vector2 force, ForceMode2D mode)
-        {
-            if (m_BodyType != RigidbodyType2D.Dynamic) return;
-            if (mode == ForceMode2D.Impulse) m_Velocity += force / m_Mass;
-            else m_Force += force;
-        }
-
-        /// <summary>One fixed step of motion.</summary>
-        internal void Integrate(float dt)
-        {
-            if (m_BodyType == RigidbodyType2D.Static) { m_Force = Vector2.zero; return; }
-            if (m_BodyType == RigidbodyType2D.Dynamic)
-            {
-                m_Velocity += m_Force / m_Mass * dt;
-                if (m_Drag > 0f) m_Velocity *= 1f / (1f + dt * m_Drag);
-                if (m_AngularDrag > 0f) m_AngularVelocity *= 1f / (1f + dt * m_AngularDrag);
-            }
-            m_Force = Vector2.zero;
-            if (m_HasMovePosition)
-            {
-                m_HasMovePosition = false;
-                position = m_MovePosition;
-            }
-            else if (m_Velocity.x != 0f || m_Velocity.y != 0f)
-            {
-                var t = transform;
-                var p = t.position;
-                t.position = new Vector3(p.x + m_Velocity.x * dt, p.y + m_Velocity.y * dt, p.z);
-            }
-            if (m_HasMoveRotation)
-            {
-                m_HasMoveRotation = false;
-                rotation = m_MoveRotation;
-            }
-            else if (m_AngularVelocity != 0f)
-            {
-                rotation = rotation + m_AngularVelocity * dt;
-            }
-        }
-
-        internal override void OnRegistered() => PhysicsWorld2D.RegisterBody(this);
-
-        internal override void OnDestroyedByEngine() => PhysicsWorld2D.UnregisterBody(this);
+        internal override void OnDestroyedByEngine() => PhysicsWorld2D.BodiesChanged();
     }
 }

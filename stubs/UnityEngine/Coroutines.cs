@@ -1,7 +1,6 @@
-// Stands in for the Unity engine's coroutines, yield instructions and Invoke: the same names
-// (Coroutine, WaitForSeconds, WaitForSecondsRealtime, WaitForEndOfFrame, WaitForFixedUpdate,
-// WaitUntil, WaitWhile, CustomYieldInstruction) resumed by EngineHost's frame loop. Written for
-// this project.
+// Stands in for the Unity engine's coroutines and yield instructions: the same names (Coroutine,
+// WaitForSeconds, WaitForSecondsRealtime, WaitForEndOfFrame, WaitForFixedUpdate,
+// CustomYieldInstruction) resumed by EngineHost's frame loop. Written for this project.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -49,25 +48,10 @@ namespace UnityEngine
         public override void Reset() { m_WaitUntil = -1f; }
     }
 
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => !m_Predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => m_Predicate();
-    }
-
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour m_Owner;
         internal IEnumerator m_Routine;
-        internal string m_MethodName;
         internal readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
         internal object m_Wait;
         internal float m_ResumeTime;
@@ -84,7 +68,7 @@ namespace UnityEngine
 
         internal static void Clear() => s_Active.Clear();
 
-        internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
         {
             if (routine == null) return null;
             if (owner == null || !owner.gameObject.activeInHierarchy)
@@ -92,7 +76,7 @@ namespace UnityEngine
                 Debug.LogError($"Coroutine couldn't be started because the the game object '{(owner != null ? owner.name : "null")}' is inactive!");
                 return null;
             }
-            var co = new Coroutine { m_Owner = owner, m_Routine = routine, m_MethodName = methodName };
+            var co = new Coroutine { m_Owner = owner, m_Routine = routine };
             co.m_Stack.Push(routine);
             s_Active.Add(co);
             Step(co);
@@ -227,56 +211,10 @@ namespace UnityEngine
             if (routine != null && ReferenceEquals(routine.m_Owner, owner)) Finish(routine, false);
         }
 
-        internal static void Stop(MonoBehaviour owner, string methodName)
-        {
-            foreach (var co in s_Active.ToArray())
-                if (ReferenceEquals(co.m_Owner, owner) && co.m_MethodName == methodName) Finish(co, false);
-        }
-
         internal static void StopAll(MonoBehaviour owner)
         {
             foreach (var co in s_Active.ToArray())
                 if (ReferenceEquals(co.m_Owner, owner)) Finish(co, false);
-        }
-    }
-
-    internal static class Invoker
-    {
-        sealed class Entry
-        {
-            public MonoBehaviour owner;
-            public string method;
-            public float due;
-            public float repeat;
-        }
-
-        static readonly List<Entry> s_Entries = new List<Entry>();
-
-        internal static void Clear() => s_Entries.Clear();
-
-        internal static void Add(MonoBehaviour owner, string method, float time, float repeat)
-        {
-            s_Entries.Add(new Entry { owner = owner, method = method, due = Time.time + Math.Max(0f, time), repeat = repeat });
-        }
-
-        internal static void Cancel(MonoBehaviour owner, string method) =>
-            s_Entries.RemoveAll(e => ReferenceEquals(e.owner, owner) && (method == null || e.method == method));
-
-        internal static bool IsInvoking(MonoBehaviour owner, string method) =>
-            s_Entries.Exists(e => ReferenceEquals(e.owner, owner) && (method == null || e.method == method));
-
-        internal static void Run()
-        {
-            foreach (var e in s_Entries.ToArray())
-            {
-                if (!s_Entries.Contains(e)) continue;
-                if (Object.IsNull(e.owner)) { s_Entries.Remove(e); continue; }
-                if (Time.time < e.due - 1e-5f) continue;
-                if (e.repeat > 0f) e.due += e.repeat;
-                else s_Entries.Remove(e);
-                if (!EngineHost.SendMessage(e.owner, e.method, null, false))
-                    Debug.LogError($"Trying to Invoke method: {e.owner.GetType().Name}.{e.method} couldn't be called.");
-            }
         }
     }
 }

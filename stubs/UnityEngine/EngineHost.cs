@@ -1,8 +1,8 @@
 // Stands in for the Unity engine's player loop. It keeps every live component, sends the script
-// messages (Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnDisable, OnDestroy),
-// runs coroutines and Invoke, destroys objects at the end of the frame, and advances the
-// simulated clock. EngineHost is not an engine API: it is the small entry that the host (start/)
-// and the tests call to run frames. Written for this project.
+// messages (Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnDisable, OnDestroy), runs
+// coroutines, destroys objects at the end of the frame, and advances the simulated clock.
+// EngineHost is not an engine API: it is the small entry that the host (start/) and the tests call
+// to run frames. Written for this project.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -74,7 +74,6 @@ namespace UnityEngine
 
             CallPendingStarts();
             ForEachLive(c => c.m_Update);
-            Invoker.Run();
             Coroutines.ResumeUpdate();
             foreach (var hook in s_UpdateHooks.ToArray()) Guard(hook);
             ForEachLive(c => c.m_LateUpdate);
@@ -121,7 +120,6 @@ namespace UnityEngine
             s_DeferDepth = 0;
             s_CreatingPrefab = false;
             Coroutines.Clear();
-            Invoker.Clear();
             Time.ResetClock();
             Random.InitState(12345);
             QuitRequested = false;
@@ -268,12 +266,6 @@ namespace UnityEngine
             }
             catch (Exception e) { ReportException(e); }
             return true;
-        }
-
-        internal static void SendMessage(GameObject go, string methodName, object value, bool hasValue)
-        {
-            foreach (var c in go.m_Components.ToArray())
-                if (!c.m_Destroyed && c is MonoBehaviour) SendMessage(c, methodName, value, hasValue);
         }
 
         /// <summary>Sends a physics message to every script on the object, enabled or not, as the engine does.</summary>
@@ -479,11 +471,7 @@ namespace UnityEngine
         {
             if (c.m_Destroyed) return;
             if (sendDisable && c is Behaviour b) SendDisable(b);
-            if (c is MonoBehaviour mb)
-            {
-                Coroutines.StopAll(mb);
-                Invoker.Cancel(mb, null);
-            }
+            if (c is MonoBehaviour mb) Coroutines.StopAll(mb);
             if (c.m_Awake && c is MonoBehaviour) SendMessage(c, "OnDestroy", null, false);
             c.m_Destroyed = true;
             c.OnDestroyedByEngine();

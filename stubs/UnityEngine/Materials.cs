@@ -1,18 +1,17 @@
 // Stands in for the Unity engine's materials and shaders (Material, MaterialPropertyBlock, Shader,
-// RenderSettings): they keep the colours, values, textures and keywords set on them, and the
-// shader globals in one static table; nothing is drawn. Written for this project.
+// RenderSettings): they keep the colours, values and keywords set on them, and the shader globals
+// in one static table; nothing is drawn. Written for this project.
 using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    /// <summary>Named shader values (floats, vectors and colours, textures) as a material keeps them.</summary>
+    /// <summary>Named shader values (floats, vectors and colours) as a material keeps them.</summary>
     [Serializable]
     internal sealed class ShaderProperties
     {
         internal const int KindFloat = 0;
         internal const int KindVector = 1;
-        internal const int KindTexture = 2;
 
         [Serializable]
         internal struct Entry
@@ -20,7 +19,6 @@ namespace UnityEngine
             public int id;
             public int kind;
             public Vector4 vector;
-            public Texture texture;
         }
 
         // A list rather than a dictionary, so that cloning a material or renderer copies it.
@@ -33,13 +31,6 @@ namespace UnityEngine
             return -1;
         }
 
-        internal bool Has(int id)
-        {
-            foreach (var e in entries)
-                if (e.id == id) return true;
-            return false;
-        }
-
         internal bool TryGet(int id, int kind, out Entry entry)
         {
             int i = IndexOf(id, kind);
@@ -47,20 +38,17 @@ namespace UnityEngine
             return i >= 0;
         }
 
-        internal void Set(int id, int kind, Vector4 vector, Texture texture)
+        internal void Set(int id, int kind, Vector4 vector)
         {
-            var e = new Entry { id = id, kind = kind, vector = vector, texture = texture };
+            var e = new Entry { id = id, kind = kind, vector = vector };
             int i = IndexOf(id, kind);
             if (i >= 0) entries[i] = e;
             else entries.Add(e);
         }
 
-        internal float GetFloat(int id) => TryGet(id, KindFloat, out var e) ? e.vector.x : 0f;
-        internal void SetFloat(int id, float value) => Set(id, KindFloat, new Vector4(value, 0f, 0f, 0f), null);
+        internal void SetFloat(int id, float value) => Set(id, KindFloat, new Vector4(value, 0f, 0f, 0f));
         internal Vector4 GetVector(int id) => TryGet(id, KindVector, out var e) ? e.vector : default;
-        internal void SetVector(int id, Vector4 value) => Set(id, KindVector, value, null);
-        internal Texture GetTexture(int id) => TryGet(id, KindTexture, out var e) ? e.texture : null;
-        internal void SetTexture(int id, Texture value) => Set(id, KindTexture, default, value);
+        internal void SetVector(int id, Vector4 value) => Set(id, KindVector, value);
 
         internal void CopyFrom(ShaderProperties other)
         {
@@ -88,10 +76,6 @@ namespace UnityEngine
         }
 
         Shader() { }
-
-        public int renderQueue => 2000;
-        public bool isSupported => true;
-        public int maximumLOD { get; set; } = -1;
 
         /// <summary>The shader of that name (one object per name; any name is found).</summary>
         public static Shader Find(string name)
@@ -140,24 +124,6 @@ namespace UnityEngine
         public static void SetGlobalColor(int nameID, Color value) => s_Globals.SetVector(nameID, value);
         public static Color GetGlobalColor(string name) => GetGlobalColor(PropertyToID(name));
         public static Color GetGlobalColor(int nameID) => s_Globals.GetVector(nameID);
-
-        public static void SetGlobalVector(string name, Vector4 value) => s_Globals.SetVector(PropertyToID(name), value);
-        public static void SetGlobalVector(int nameID, Vector4 value) => s_Globals.SetVector(nameID, value);
-        public static Vector4 GetGlobalVector(string name) => s_Globals.GetVector(PropertyToID(name));
-        public static Vector4 GetGlobalVector(int nameID) => s_Globals.GetVector(nameID);
-
-        public static void SetGlobalFloat(string name, float value) => s_Globals.SetFloat(PropertyToID(name), value);
-        public static void SetGlobalFloat(int nameID, float value) => s_Globals.SetFloat(nameID, value);
-        public static float GetGlobalFloat(string name) => s_Globals.GetFloat(PropertyToID(name));
-        public static float GetGlobalFloat(int nameID) => s_Globals.GetFloat(nameID);
-
-        public static void SetGlobalInt(string name, int value) => SetGlobalFloat(name, value);
-        public static int GetGlobalInt(string name) => (int)GetGlobalFloat(name);
-
-        public static void SetGlobalTexture(string name, Texture value) => s_Globals.SetTexture(PropertyToID(name), value);
-        public static void SetGlobalTexture(int nameID, Texture value) => s_Globals.SetTexture(nameID, value);
-        public static Texture GetGlobalTexture(string name) => s_Globals.GetTexture(PropertyToID(name));
-        public static Texture GetGlobalTexture(int nameID) => s_Globals.GetTexture(nameID);
     }
 
     public class Material : Object
@@ -196,86 +162,19 @@ namespace UnityEngine
             m_RenderQueue = source.m_RenderQueue;
         }
 
-        public Shader shader
-        {
-            get { return m_Shader; }
-            set { m_Shader = value; }
-        }
-
         public Color color
         {
             get { return GetColor(s_ColorID); }
             set { SetColor(s_ColorID, value); }
         }
 
-        public Texture mainTexture
-        {
-            get { return GetTexture(s_MainTexID); }
-            set { SetTexture(s_MainTexID, value); }
-        }
-
-        public Vector2 mainTextureOffset
-        {
-            get { return GetTextureOffset(s_MainTexID); }
-            set { SetTextureOffset(s_MainTexID, value); }
-        }
-
-        public Vector2 mainTextureScale
-        {
-            get { return GetTextureScale(s_MainTexID); }
-            set { SetTextureScale(s_MainTexID, value); }
-        }
-
-        public int renderQueue
-        {
-            get { return m_RenderQueue >= 0 ? m_RenderQueue : m_Shader != null ? m_Shader.renderQueue : 2000; }
-            set { m_RenderQueue = value; }
-        }
-
-        public bool enableInstancing { get; set; }
-
-        public string[] shaderKeywords
-        {
-            get { return m_Keywords.ToArray(); }
-            set { m_Keywords = new List<string>(value ?? new string[0]); }
-        }
-
-        public void EnableKeyword(string keyword)
-        {
-            if (!m_Keywords.Contains(keyword)) m_Keywords.Add(keyword);
-        }
-
-        public void DisableKeyword(string keyword) => m_Keywords.Remove(keyword);
-
-        public bool IsKeywordEnabled(string keyword) => m_Keywords.Contains(keyword);
-
-        public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
-        public bool HasProperty(int nameID) => m_Properties.Has(nameID);
-
         public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
         public void SetColor(int nameID, Color value) => m_Properties.SetVector(nameID, value);
         public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
         public Color GetColor(int nameID) => m_Properties.GetVector(nameID);
 
-        public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
-        public void SetVector(int nameID, Vector4 value) => m_Properties.SetVector(nameID, value);
-        public Vector4 GetVector(string name) => GetVector(Shader.PropertyToID(name));
-        public Vector4 GetVector(int nameID) => m_Properties.GetVector(nameID);
-
         public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
         public void SetFloat(int nameID, float value) => m_Properties.SetFloat(nameID, value);
-        public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
-        public float GetFloat(int nameID) => m_Properties.GetFloat(nameID);
-
-        public void SetInt(string name, int value) => SetFloat(name, value);
-        public void SetInt(int nameID, int value) => SetFloat(nameID, value);
-        public int GetInt(string name) => (int)GetFloat(name);
-        public int GetInt(int nameID) => (int)GetFloat(nameID);
-
-        public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
-        public void SetTexture(int nameID, Texture value) => m_Properties.SetTexture(nameID, value);
-        public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
-        public Texture GetTexture(int nameID) => m_Properties.GetTexture(nameID);
 
         // A texture's scale and offset live in the "<name>_ST" vector (scale in xy, offset in zw).
         int STid(int nameID) => nameID == s_MainTexID ? s_MainTexSTID : Shader.PropertyToID(Shader.PropertyName(nameID) + "_ST");
@@ -292,37 +191,6 @@ namespace UnityEngine
             var st = GetST(nameID);
             m_Properties.SetVector(STid(nameID), new Vector4(st.x, st.y, value.x, value.y));
         }
-
-        public Vector2 GetTextureOffset(string name) => GetTextureOffset(Shader.PropertyToID(name));
-
-        public Vector2 GetTextureOffset(int nameID)
-        {
-            var st = GetST(nameID);
-            return new Vector2(st.z, st.w);
-        }
-
-        public void SetTextureScale(string name, Vector2 value) => SetTextureScale(Shader.PropertyToID(name), value);
-
-        public void SetTextureScale(int nameID, Vector2 value)
-        {
-            var st = GetST(nameID);
-            m_Properties.SetVector(STid(nameID), new Vector4(value.x, value.y, st.z, st.w));
-        }
-
-        public Vector2 GetTextureScale(string name) => GetTextureScale(Shader.PropertyToID(name));
-
-        public Vector2 GetTextureScale(int nameID)
-        {
-            var st = GetST(nameID);
-            return new Vector2(st.x, st.y);
-        }
-
-        public void CopyPropertiesFromMaterial(Material mat)
-        {
-            if (IsNull(mat)) return;
-            m_Properties.CopyFrom(mat.m_Properties);
-            m_Keywords = new List<string>(mat.m_Keywords);
-        }
     }
 
     /// <summary>Per-renderer values that override the material's (as SetPropertyBlock hands them over).</summary>
@@ -330,34 +198,9 @@ namespace UnityEngine
     {
         internal readonly ShaderProperties m_Properties = new ShaderProperties();
 
-        public bool isEmpty => m_Properties.entries.Count == 0;
-
-        public void Clear() => m_Properties.entries.Clear();
-
-        public bool HasProperty(string name) => m_Properties.Has(Shader.PropertyToID(name));
-
         public void SetColor(string name, Color value) => m_Properties.SetVector(Shader.PropertyToID(name), value);
-        public void SetColor(int nameID, Color value) => m_Properties.SetVector(nameID, value);
-        public Color GetColor(string name) => m_Properties.GetVector(Shader.PropertyToID(name));
-        public Color GetColor(int nameID) => m_Properties.GetVector(nameID);
 
         public void SetVector(string name, Vector4 value) => m_Properties.SetVector(Shader.PropertyToID(name), value);
-        public void SetVector(int nameID, Vector4 value) => m_Properties.SetVector(nameID, value);
-        public Vector4 GetVector(string name) => m_Properties.GetVector(Shader.PropertyToID(name));
-        public Vector4 GetVector(int nameID) => m_Properties.GetVector(nameID);
-
-        public void SetFloat(string name, float value) => m_Properties.SetFloat(Shader.PropertyToID(name), value);
-        public void SetFloat(int nameID, float value) => m_Properties.SetFloat(nameID, value);
-        public float GetFloat(string name) => m_Properties.GetFloat(Shader.PropertyToID(name));
-        public float GetFloat(int nameID) => m_Properties.GetFloat(nameID);
-
-        public void SetInt(string name, int value) => SetFloat(name, value);
-        public int GetInt(string name) => (int)GetFloat(name);
-
-        public void SetTexture(string name, Texture value) => m_Properties.SetTexture(Shader.PropertyToID(name), value);
-        public void SetTexture(int nameID, Texture value) => m_Properties.SetTexture(nameID, value);
-        public Texture GetTexture(string name) => m_Properties.GetTexture(Shader.PropertyToID(name));
-        public Texture GetTexture(int nameID) => m_Properties.GetTexture(nameID);
     }
 
     public enum FogMode { Linear = 1, Exponential = 2, ExponentialSquared = 3 }
@@ -388,12 +231,6 @@ namespace UnityEngine
         }
 
         public static Color ambientLight { get; set; }
-
-        public static Color ambientSkyColor
-        {
-            get { return ambientLight; }
-            set { ambientLight = value; }
-        }
 
         public static float ambientIntensity { get; set; }
         public static bool fog { get; set; }

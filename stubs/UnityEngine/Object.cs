@@ -8,19 +8,6 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum HideFlags
-    {
-        None = 0,
-        HideInHierarchy = 1,
-        HideInInspector = 2,
-        DontSaveInEditor = 4,
-        NotEditable = 8,
-        DontSaveInBuild = 16,
-        DontUnloadUnusedAsset = 32,
-        DontSave = 52,
-        HideAndDontSave = 61,
-    }
-
     public class Object
     {
         static int s_NextInstanceID;
@@ -29,8 +16,6 @@ namespace UnityEngine
         internal bool m_DestroyQueued;
         readonly int m_InstanceID = ++s_NextInstanceID;
         string m_Name = string.Empty;
-
-        public HideFlags hideFlags { get; set; }
 
         public virtual string name
         {
@@ -75,14 +60,6 @@ namespace UnityEngine
             EngineHost.QueueDestroy(obj, t);
         }
 
-        public static void DestroyImmediate(Object obj) => DestroyImmediate(obj, false);
-
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
-        {
-            if (IsNull(obj)) return;
-            EngineHost.DestroyNow(obj);
-        }
-
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
@@ -96,32 +73,15 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Transform parent) where T : Object =>
             (T)Cloner.Instantiate(original, parent, false, null, null);
 
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>
-            (T)Cloner.Instantiate(original, parent, worldPositionStays, null, null);
-
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
             (T)Cloner.Instantiate(original, null, true, position, rotation);
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
             (T)Cloner.Instantiate(original, parent, true, position, rotation);
 
-        public static Object Instantiate(Object original) => Cloner.Instantiate(original, null, false, null, null);
-
-        public static Object Instantiate(Object original, Transform parent) => Cloner.Instantiate(original, parent, false, null, null);
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) =>
-            Cloner.Instantiate(original, null, true, position, rotation);
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) =>
-            Cloner.Instantiate(original, parent, true, position, rotation);
-
         // ---- finding ----
 
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T), false);
-
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object => (T)FindObjectOfType(typeof(T), includeInactive);
-
-        public static Object FindObjectOfType(Type type) => FindObjectOfType(type, false);
 
         public static Object FindObjectOfType(Type type, bool includeInactive)
         {
@@ -139,18 +99,6 @@ namespace UnityEngine
                 list.Add((T)o);
             return list.ToArray();
         }
-
-        public static Object[] FindObjectsOfType(Type type)
-        {
-            var list = new List<Object>();
-            foreach (var o in EngineHost.EnumerateSceneObjects(type, false))
-                list.Add(o);
-            return list.ToArray();
-        }
-
-        public static T FindFirstObjectByType<T>() where T : Object => FindObjectOfType<T>();
-
-        public static T FindAnyObjectByType<T>() where T : Object => FindObjectOfType<T>();
 
         internal virtual void OnDestroyedByEngine() { }
     }
@@ -223,15 +171,6 @@ namespace UnityEngine
 
         public bool isStatic { get; set; }
 
-        public SceneManagement.Scene scene
-        {
-            get
-            {
-                var root = m_Transform.root.m_GameObject;
-                return new SceneManagement.Scene(root.m_Scene);
-            }
-        }
-
         internal void MoveToScene(SceneManagement.SceneData data)
         {
             m_Scene?.roots.Remove(this);
@@ -262,7 +201,7 @@ namespace UnityEngine
             }
             foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                foreach (var t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+                foreach (var t in new[] { req.m_Type0, req.m_Type1 })
                     if (t != null && GetComponent(t) == null) AddComponent(t);
             }
             var c = (Component)Activator.CreateInstance(componentType, true);
@@ -283,19 +222,6 @@ namespace UnityEngine
             return null;
         }
 
-        public Component GetComponent(string type)
-        {
-            foreach (var c in m_Components)
-                if (!c.m_Destroyed && c.GetType().Name == type) return c;
-            return null;
-        }
-
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null && !(component is Object o && IsNull(o));
-        }
-
         public T[] GetComponents<T>()
         {
             var list = new List<T>();
@@ -310,19 +236,9 @@ namespace UnityEngine
                 if (!c.m_Destroyed && c is T t) results.Add(t);
         }
 
-        public Component[] GetComponents(Type type)
-        {
-            var list = new List<Component>();
-            foreach (var c in m_Components)
-                if (!c.m_Destroyed && type.IsInstanceOfType(c)) list.Add(c);
-            return list.ToArray();
-        }
-
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
 
         public T GetComponentInChildren<T>(bool includeInactive) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
-
-        public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
 
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
@@ -360,8 +276,6 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public void GetComponentsInChildren<T>(List<T> results) => GetComponentsInChildren(false, results);
-
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
         {
             results.Clear();
@@ -394,69 +308,6 @@ namespace UnityEngine
             }
             return default;
         }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var list = new List<T>();
-            var t = m_Transform;
-            while (t != null)
-            {
-                if (includeInactive || t.m_GameObject.activeInHierarchy)
-                    foreach (var c in t.m_GameObject.m_Components)
-                        if (!c.m_Destroyed && c is T tc) list.Add(tc);
-                t = t.m_Parent;
-            }
-            return list.ToArray();
-        }
-
-        public void SendMessage(string methodName) => EngineHost.SendMessage(this, methodName, null, false);
-
-        public void SendMessage(string methodName, object value) => EngineHost.SendMessage(this, methodName, value, true);
-
-        public void BroadcastMessage(string methodName)
-        {
-            foreach (var t in m_Transform.m_Children.ToArray())
-                t.m_GameObject.BroadcastMessage(methodName);
-            SendMessage(methodName);
-        }
-
-        public static GameObject Find(string name)
-        {
-            foreach (var go in EngineHost.EnumerateGameObjects(false))
-            {
-                if (name.Contains("/"))
-                {
-                    if (go.m_Transform.m_Parent == null)
-                    {
-                        string[] parts = name.TrimStart('/').Split(new[] { '/' }, 2);
-                        if (go.name == parts[0])
-                        {
-                            var t = parts.Length > 1 ? go.m_Transform.Find(parts[1]) : go.m_Transform;
-                            if (t != null && t.m_GameObject.activeInHierarchy) return t.m_GameObject;
-                        }
-                    }
-                }
-                else if (go.name == name) return go;
-            }
-            return null;
-        }
-
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            foreach (var go in EngineHost.EnumerateGameObjects(false))
-                if (go.m_Tag == tag) return go;
-            return null;
-        }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            var list = new List<GameObject>();
-            foreach (var go in EngineHost.EnumerateGameObjects(false))
-                if (go.m_Tag == tag) list.Add(go);
-            return list.ToArray();
-        }
     }
 
     public class Component : Object
@@ -484,34 +335,15 @@ namespace UnityEngine
             set { if (m_GameObject != null) m_GameObject.name = value; else base.name = value; }
         }
 
-        public string tag
-        {
-            get { return m_GameObject.tag; }
-            set { m_GameObject.tag = value; }
-        }
-
         public bool CompareTag(string tag) => m_GameObject.CompareTag(tag);
 
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
-        public Component GetComponent(string type) => m_GameObject.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => m_GameObject.TryGetComponent(out component);
         public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
         public void GetComponents<T>(List<T> results) => m_GameObject.GetComponents(results);
-        public Component[] GetComponents(Type type) => m_GameObject.GetComponents(type);
         public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>();
-        public T GetComponentInChildren<T>(bool includeInactive) => m_GameObject.GetComponentInChildren<T>(includeInactive);
-        public Component GetComponentInChildren(Type type) => m_GameObject.GetComponentInChildren(type);
         public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
-        public void GetComponentsInChildren<T>(List<T> results) => m_GameObject.GetComponentsInChildren(results);
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => m_GameObject.GetComponentsInChildren(includeInactive, results);
         public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>();
-        public T GetComponentInParent<T>(bool includeInactive) => m_GameObject.GetComponentInParent<T>(includeInactive);
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => m_GameObject.GetComponentsInParent<T>(includeInactive);
-        public void SendMessage(string methodName) => m_GameObject.SendMessage(methodName);
-        public void SendMessage(string methodName, object value) => m_GameObject.SendMessage(methodName, value);
-        public void BroadcastMessage(string methodName) => m_GameObject.BroadcastMessage(methodName);
 
         /// <summary>Engine components copy their own state here when cloned; scripts go through the field copier.</summary>
         internal virtual void CopyEngineStateFrom(Component source, Func<Object, Object> remap) { }
@@ -545,33 +377,11 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        public bool useGUILayout { get; set; } = true;
-
-        public Coroutine StartCoroutine(IEnumerator routine) => Coroutines.Start(this, routine, null);
-
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
-
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            var m = EngineHost.FindMethod(GetType(), methodName, value == null ? 0 : 1);
-            if (m == null) { Debug.LogError($"Coroutine '{methodName}' couldn't be started!"); return null; }
-            var routine = (IEnumerator)m.Invoke(this, value == null ? null : new[] { value });
-            return Coroutines.Start(this, routine, methodName);
-        }
+        public Coroutine StartCoroutine(IEnumerator routine) => Coroutines.Start(this, routine);
 
         public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, routine);
         public void StopCoroutine(Coroutine routine) => Coroutines.Stop(this, routine);
-        public void StopCoroutine(string methodName) => Coroutines.Stop(this, methodName);
         public void StopAllCoroutines() => Coroutines.StopAll(this);
-
-        public void Invoke(string methodName, float time) => Invoker.Add(this, methodName, time, -1f);
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => Invoker.Add(this, methodName, time, repeatRate);
-        public void CancelInvoke() => Invoker.Cancel(this, null);
-        public void CancelInvoke(string methodName) => Invoker.Cancel(this, methodName);
-        public bool IsInvoking() => Invoker.IsInvoking(this, null);
-        public bool IsInvoking(string methodName) => Invoker.IsInvoking(this, methodName);
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class ScriptableObject : Object

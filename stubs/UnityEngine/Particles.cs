@@ -11,17 +11,6 @@ namespace UnityEngine
     public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
     public enum ParticleSystemCurveMode { Constant = 0, Curve = 1, TwoCurves = 2, TwoConstants = 3 }
     public enum ParticleSystemGradientMode { Color = 0, Gradient = 1, TwoColors = 2, TwoGradients = 3, RandomColor = 4 }
-    public enum ParticleSystemSimulationSpace { Local = 0, World = 1, Custom = 2 }
-    public enum ParticleSystemScalingMode { Hierarchy = 0, Local = 1, Shape = 2 }
-    public enum ParticleSystemStopAction { None = 0, Disable = 1, Destroy = 2, Callback = 3 }
-    public enum ParticleSystemRenderMode { Billboard = 0, Stretch = 1, HorizontalBillboard = 2, VerticalBillboard = 3, Mesh = 4, None = 5 }
-
-    public enum ParticleSystemShapeType
-    {
-        Sphere = 0, Hemisphere = 2, Cone = 4, Box = 5, Mesh = 6, ConeVolume = 8, Circle = 10, SingleSidedEdge = 12,
-        MeshRenderer = 13, SkinnedMeshRenderer = 14, BoxShell = 15, BoxEdge = 16, Donut = 17, Rectangle = 18, Sprite = 19,
-        SpriteRenderer = 20,
-    }
 
     public enum GradientMode { Blend = 0, Fixed = 1 }
 
@@ -49,38 +38,6 @@ namespace UnityEngine
         GradientAlphaKey[] m_AlphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
 
         public GradientMode mode { get; set; }
-
-        public GradientColorKey[] colorKeys
-        {
-            get { return (GradientColorKey[])m_ColorKeys.Clone(); }
-            set { m_ColorKeys = Sorted(value); }
-        }
-
-        public GradientAlphaKey[] alphaKeys
-        {
-            get { return (GradientAlphaKey[])m_AlphaKeys.Clone(); }
-            set { m_AlphaKeys = Sorted(value); }
-        }
-
-        static GradientColorKey[] Sorted(GradientColorKey[] keys)
-        {
-            var k = keys != null ? (GradientColorKey[])keys.Clone() : new GradientColorKey[0];
-            Array.Sort(k, (a, b) => a.time.CompareTo(b.time));
-            return k;
-        }
-
-        static GradientAlphaKey[] Sorted(GradientAlphaKey[] keys)
-        {
-            var k = keys != null ? (GradientAlphaKey[])keys.Clone() : new GradientAlphaKey[0];
-            Array.Sort(k, (a, b) => a.time.CompareTo(b.time));
-            return k;
-        }
-
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
-        {
-            this.colorKeys = colorKeys;
-            this.alphaKeys = alphaKeys;
-        }
 
         public Color Evaluate(float time)
         {
@@ -129,13 +86,6 @@ namespace UnityEngine
 
     public sealed class ParticleSystemRenderer : Renderer
     {
-        public ParticleSystemRenderMode renderMode { get; set; } = ParticleSystemRenderMode.Billboard;
-        public Mesh mesh { get; set; }
-        public Material trailMaterial { get; set; }
-        public float sortingFudge { get; set; }
-        public float minParticleSize { get; set; }
-        public float maxParticleSize { get; set; } = 0.5f;
-
         // Particle renderers come with the engine's default particle material.
         internal override void OnRegistered()
         {
@@ -168,39 +118,10 @@ namespace UnityEngine
                 m_ConstantMax = constant;
             }
 
-            public MinMaxCurve(float min, float max) : this(max)
-            {
-                m_Mode = ParticleSystemCurveMode.TwoConstants;
-                m_ConstantMin = min;
-            }
-
-            public MinMaxCurve(float multiplier, AnimationCurve curve) : this(0f)
-            {
-                m_Mode = ParticleSystemCurveMode.Curve;
-                m_CurveMultiplier = multiplier;
-                m_CurveMax = curve;
-            }
-
-            public MinMaxCurve(float multiplier, AnimationCurve min, AnimationCurve max) : this(0f)
-            {
-                m_Mode = ParticleSystemCurveMode.TwoCurves;
-                m_CurveMultiplier = multiplier;
-                m_CurveMin = min;
-                m_CurveMax = max;
-            }
-
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
 
-            public ParticleSystemCurveMode mode { get { return m_Mode; } set { m_Mode = value; } }
-            public float curveMultiplier { get { return m_CurveMultiplier; } set { m_CurveMultiplier = value; } }
-            public AnimationCurve curveMax { get { return m_CurveMax; } set { m_CurveMax = value; } }
-            public AnimationCurve curveMin { get { return m_CurveMin; } set { m_CurveMin = value; } }
             public float constantMax { get { return m_ConstantMax; } set { m_ConstantMax = value; } }
-            public float constantMin { get { return m_ConstantMin; } set { m_ConstantMin = value; } }
             public float constant { get { return m_ConstantMax; } set { m_ConstantMax = value; } }
-            public AnimationCurve curve { get { return m_CurveMax; } set { m_CurveMax = value; } }
-
-            public float Evaluate(float time) => Evaluate(time, 1f);
 
             public float Evaluate(float time, float lerpFactor)
             {
@@ -260,37 +181,7 @@ namespace UnityEngine
                 m_ColorMax = color;
             }
 
-            public MinMaxGradient(Color min, Color max) : this(max)
-            {
-                m_Mode = ParticleSystemGradientMode.TwoColors;
-                m_ColorMin = min;
-            }
-
-            public MinMaxGradient(Gradient gradient) : this(Color.white)
-            {
-                m_Mode = ParticleSystemGradientMode.Gradient;
-                m_GradientMax = gradient;
-            }
-
-            public MinMaxGradient(Gradient min, Gradient max) : this(Color.white)
-            {
-                m_Mode = ParticleSystemGradientMode.TwoGradients;
-                m_GradientMin = min;
-                m_GradientMax = max;
-            }
-
             public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
-            public static implicit operator MinMaxGradient(Gradient gradient) => new MinMaxGradient(gradient);
-
-            public ParticleSystemGradientMode mode { get { return m_Mode; } set { m_Mode = value; } }
-            public Gradient gradientMax { get { return m_GradientMax; } set { m_GradientMax = value; } }
-            public Gradient gradientMin { get { return m_GradientMin; } set { m_GradientMin = value; } }
-            public Color colorMax { get { return m_ColorMax; } set { m_ColorMax = value; } }
-            public Color colorMin { get { return m_ColorMin; } set { m_ColorMin = value; } }
-            public Color color { get { return m_ColorMax; } set { m_ColorMax = value; } }
-            public Gradient gradient { get { return m_GradientMax; } set { m_GradientMax = value; } }
-
-            public Color Evaluate(float time) => Evaluate(time, 1f);
 
             public Color Evaluate(float time, float lerpFactor)
             {
@@ -321,40 +212,19 @@ namespace UnityEngine
 
             public float duration { get { return ps.m_Duration; } set { ps.m_Duration = Math.Max(0.05f, value); } }
             public bool loop { get { return ps.m_Loop; } set { ps.m_Loop = value; } }
-            public bool prewarm { get { return ps.m_Prewarm; } set { ps.m_Prewarm = value; } }
             public MinMaxCurve startDelay { get { return ps.m_StartDelay; } set { ps.m_StartDelay = value; } }
-            public float startDelayMultiplier { get { return ps.m_StartDelay.multiplier; } set { ps.m_StartDelay.multiplier = value; } }
             public MinMaxCurve startLifetime { get { return ps.m_StartLifetime; } set { ps.m_StartLifetime = value; } }
-            public float startLifetimeMultiplier { get { return ps.m_StartLifetime.multiplier; } set { ps.m_StartLifetime.multiplier = value; } }
             public MinMaxCurve startSpeed { get { return ps.m_StartSpeed; } set { ps.m_StartSpeed = value; } }
             public float startSpeedMultiplier { get { return ps.m_StartSpeed.multiplier; } set { ps.m_StartSpeed.multiplier = value; } }
             public MinMaxCurve startSize { get { return ps.m_StartSize; } set { ps.m_StartSize = value; } }
             public float startSizeMultiplier { get { return ps.m_StartSize.multiplier; } set { ps.m_StartSize.multiplier = value; } }
             public MinMaxCurve startRotation { get { return ps.m_StartRotation; } set { ps.m_StartRotation = value; } }
-            public float startRotationMultiplier { get { return ps.m_StartRotation.multiplier; } set { ps.m_StartRotation.multiplier = value; } }
             public MinMaxGradient startColor { get { return ps.m_StartColor; } set { ps.m_StartColor = value; } }
-            public MinMaxCurve gravityModifier { get { return ps.m_GravityModifier; } set { ps.m_GravityModifier = value; } }
-            public float gravityModifierMultiplier { get { return ps.m_GravityModifier.multiplier; } set { ps.m_GravityModifier.multiplier = value; } }
-            public ParticleSystemSimulationSpace simulationSpace { get { return ps.m_SimulationSpace; } set { ps.m_SimulationSpace = value; } }
-            public float simulationSpeed { get { return ps.m_SimulationSpeed; } set { ps.m_SimulationSpeed = value; } }
-            public bool useUnscaledTime { get { return ps.m_UseUnscaledTime; } set { ps.m_UseUnscaledTime = value; } }
-            public ParticleSystemScalingMode scalingMode { get { return ps.m_ScalingMode; } set { ps.m_ScalingMode = value; } }
             public bool playOnAwake { get { return ps.m_PlayOnAwake; } set { ps.m_PlayOnAwake = value; } }
-            public int maxParticles { get { return ps.m_MaxParticles; } set { ps.m_MaxParticles = Math.Max(0, value); } }
-            public ParticleSystemStopAction stopAction { get { return ps.m_StopAction; } set { ps.m_StopAction = value; } }
         }
 
         public struct EmissionModule
         {
-            internal readonly ParticleSystem m_ParticleSystem;
-            internal EmissionModule(ParticleSystem ps) { m_ParticleSystem = ps; }
-            ParticleSystem ps => m_ParticleSystem;
-
-            public bool enabled { get { return ps.m_EmissionEnabled; } set { ps.m_EmissionEnabled = value; } }
-            public MinMaxCurve rateOverTime { get { return ps.m_RateOverTime; } set { ps.m_RateOverTime = value; } }
-            public float rateOverTimeMultiplier { get { return ps.m_RateOverTime.multiplier; } set { ps.m_RateOverTime.multiplier = value; } }
-            public MinMaxCurve rateOverDistance { get { return ps.m_RateOverDistance; } set { ps.m_RateOverDistance = value; } }
-            public float rateOverDistanceMultiplier { get { return ps.m_RateOverDistance.multiplier; } set { ps.m_RateOverDistance.multiplier = value; } }
         }
 
         public struct ShapeModule
@@ -363,72 +233,27 @@ namespace UnityEngine
             internal ShapeModule(ParticleSystem ps) { m_ParticleSystem = ps; }
             ParticleSystem ps => m_ParticleSystem;
 
-            public bool enabled { get { return ps.m_ShapeEnabled; } set { ps.m_ShapeEnabled = value; } }
-            public ParticleSystemShapeType shapeType { get { return ps.m_ShapeType; } set { ps.m_ShapeType = value; } }
-            public float radius { get { return ps.m_ShapeRadius; } set { ps.m_ShapeRadius = value; } }
-            public float radiusThickness { get { return ps.m_ShapeRadiusThickness; } set { ps.m_ShapeRadiusThickness = value; } }
             public float angle { get { return ps.m_ShapeAngle; } set { ps.m_ShapeAngle = value; } }
-            public float arc { get { return ps.m_ShapeArc; } set { ps.m_ShapeArc = value; } }
-            public float length { get { return ps.m_ShapeLength; } set { ps.m_ShapeLength = value; } }
-            public Vector3 position { get { return ps.m_ShapePosition; } set { ps.m_ShapePosition = value; } }
-            public Vector3 rotation { get { return ps.m_ShapeRotation; } set { ps.m_ShapeRotation = value; } }
-            public Vector3 scale { get { return ps.m_ShapeScale; } set { ps.m_ShapeScale = value; } }
-        }
-
-        public struct EmitParams
-        {
-            internal bool m_HasPosition, m_HasVelocity, m_HasColor, m_HasSize, m_HasLifetime;
-            internal Vector3 m_Position, m_Velocity;
-            internal Color32 m_Color;
-            internal float m_Size, m_Lifetime;
-
-            public Vector3 position { get { return m_Position; } set { m_Position = value; m_HasPosition = true; } }
-            public Vector3 velocity { get { return m_Velocity; } set { m_Velocity = value; m_HasVelocity = true; } }
-            public Color32 startColor { get { return m_Color; } set { m_Color = value; m_HasColor = true; } }
-            public float startSize { get { return m_Size; } set { m_Size = value; m_HasSize = true; } }
-            public float startLifetime { get { return m_Lifetime; } set { m_Lifetime = value; m_HasLifetime = true; } }
-            public bool applyShapeToPosition { get; set; }
-            public void ResetPosition() => m_HasPosition = false;
-            public void ResetVelocity() => m_HasVelocity = false;
-            public void ResetStartColor() => m_HasColor = false;
-            public void ResetStartSize() => m_HasSize = false;
-            public void ResetStartLifetime() => m_HasLifetime = false;
         }
 
         // ---------------------------------------------------------------- settings (copied with the object)
 
         float m_Duration = 5f;
         bool m_Loop = true;
-        bool m_Prewarm;
         MinMaxCurve m_StartDelay = 0f;
         MinMaxCurve m_StartLifetime = 5f;
         MinMaxCurve m_StartSpeed = 5f;
         MinMaxCurve m_StartSize = 1f;
         MinMaxCurve m_StartRotation = 0f;
         MinMaxGradient m_StartColor = Color.white;
-        MinMaxCurve m_GravityModifier = 0f;
-        ParticleSystemSimulationSpace m_SimulationSpace;
         float m_SimulationSpeed = 1f;
-        bool m_UseUnscaledTime;
-        ParticleSystemScalingMode m_ScalingMode = ParticleSystemScalingMode.Local;
         bool m_PlayOnAwake = true;
         int m_MaxParticles = 1000;
-        ParticleSystemStopAction m_StopAction;
 
         bool m_EmissionEnabled = true;
         MinMaxCurve m_RateOverTime = 10f;
-        MinMaxCurve m_RateOverDistance = 0f;
 
-        bool m_ShapeEnabled = true;
-        ParticleSystemShapeType m_ShapeType = ParticleSystemShapeType.Cone;
-        float m_ShapeRadius = 1f;
-        float m_ShapeRadiusThickness = 1f;
         float m_ShapeAngle = 25f;
-        float m_ShapeArc = 360f;
-        float m_ShapeLength = 5f;
-        Vector3 m_ShapePosition;
-        Vector3 m_ShapeRotation;
-        Vector3 m_ShapeScale = Vector3.one;
 
         // ---------------------------------------------------------------- run-time state (not copied)
 
@@ -439,8 +264,6 @@ namespace UnityEngine
             public float startLifetime;
             public Color startColor;
             public float startSize;
-            public Vector3 position;
-            public Vector3 velocity;
         }
 
         [NonSerialized] bool m_Playing;
@@ -499,8 +322,7 @@ namespace UnityEngine
                     ps.m_WasActive = true;
                     if (EngineHost.IsAwake(ps) && ps.m_PlayOnAwake) ps.Play(false);
                 }
-                float dt = ps.m_UseUnscaledTime ? Time.unscaledDeltaTime : Time.deltaTime;
-                ps.Advance(dt * ps.m_SimulationSpeed);
+                ps.Advance(Time.deltaTime * ps.m_SimulationSpeed);
             }
         }
 
@@ -511,7 +333,6 @@ namespace UnityEngine
             {
                 var p = m_Particles[i];
                 p.remainingLifetime -= dt;
-                p.position += p.velocity * dt;
                 if (p.remainingLifetime <= 0f) m_Particles.RemoveAt(i);
                 else m_Particles[i] = p;
             }
@@ -532,7 +353,7 @@ namespace UnityEngine
                     if (n > 0)
                     {
                         m_EmitCarry -= n;
-                        EmitParticles(n, null);
+                        EmitParticles(n);
                     }
                 }
                 if (!m_Loop && m_Elapsed >= m_Delay + m_Duration) m_Emitting = false;
@@ -554,21 +375,9 @@ namespace UnityEngine
             m_Playing = false;
             m_Emitting = false;
             m_Elapsed = 0f;
-            switch (m_StopAction)
-            {
-                case ParticleSystemStopAction.Disable:
-                    gameObject.SetActive(false);
-                    break;
-                case ParticleSystemStopAction.Destroy:
-                    Destroy(gameObject);
-                    break;
-                case ParticleSystemStopAction.Callback:
-                    gameObject.SendMessage("OnParticleSystemStopped");
-                    break;
-            }
         }
 
-        void EmitParticles(int count, EmitParams? with)
+        void EmitParticles(int count)
         {
             float normalized = NormalizedTime(m_Elapsed);
             for (int i = 0; i < count && m_Particles.Count < m_MaxParticles; i++)
@@ -579,17 +388,7 @@ namespace UnityEngine
                     startLifetime = m_StartLifetime.Evaluate(normalized, r),
                     startColor = m_StartColor.Evaluate(normalized, r),
                     startSize = m_StartSize.Evaluate(normalized, r),
-                    position = m_SimulationSpace == ParticleSystemSimulationSpace.World && transform != null ? transform.position : Vector3.zero,
                 };
-                if (with.HasValue)
-                {
-                    var e = with.Value;
-                    if (e.m_HasLifetime) p.startLifetime = e.m_Lifetime;
-                    if (e.m_HasColor) p.startColor = e.m_Color;
-                    if (e.m_HasSize) p.startSize = e.m_Size;
-                    if (e.m_HasPosition) p.position = e.m_Position;
-                    if (e.m_HasVelocity) p.velocity = e.m_Velocity;
-                }
                 p.remainingLifetime = p.startLifetime;
                 if (p.remainingLifetime > 0f) m_Particles.Add(p);
             }
@@ -609,14 +408,10 @@ namespace UnityEngine
         // ---------------------------------------------------------------- API
 
         public MainModule main => new MainModule(this);
-        public EmissionModule emission => new EmissionModule(this);
+        public EmissionModule emission => default;
         public ShapeModule shape => new ShapeModule(this);
 
         public bool isPlaying => m_Playing && !m_Paused;
-        public bool isEmitting => m_Playing && m_Emitting && !m_Paused;
-        public bool isStopped => !m_Playing && !m_Paused;
-        public bool isPaused => m_Paused;
-        public int particleCount => m_Particles.Count;
 
         /// <summary>Playback position in seconds (within the current loop).</summary>
         public float time
@@ -652,8 +447,6 @@ namespace UnityEngine
 
         public void Stop() => Stop(true, ParticleSystemStopBehavior.StopEmitting);
 
-        public void Stop(bool withChildren) => Stop(withChildren, ParticleSystemStopBehavior.StopEmitting);
-
         public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
         {
             foreach (var ps in WithChildren(withChildren))
@@ -667,17 +460,6 @@ namespace UnityEngine
                     ps.m_Playing = false;
                     ps.m_Elapsed = 0f;
                 }
-            }
-        }
-
-        public void Pause() => Pause(true);
-
-        public void Pause(bool withChildren)
-        {
-            foreach (var ps in WithChildren(withChildren))
-            {
-                ps.m_Commanded = true;
-                ps.m_Paused = true;
             }
         }
 
@@ -698,15 +480,9 @@ namespace UnityEngine
         }
 
         /// <summary>Emits particles now with the start settings (playing or not).</summary>
-        public void Emit(int count) => EmitParticles(count, null);
-
-        public void Emit(EmitParams emitParams, int count) => EmitParticles(count, emitParams);
+        public void Emit(int count) => EmitParticles(count);
 
         public void Simulate(float t) => Simulate(t, true, true, true);
-
-        public void Simulate(float t, bool withChildren) => Simulate(t, withChildren, true, true);
-
-        public void Simulate(float t, bool withChildren, bool restart) => Simulate(t, withChildren, restart, true);
 
         /// <summary>Fast-forwards by t seconds (from the start when restarting) and leaves the system paused.</summary>
         public void Simulate(float t, bool withChildren, bool restart, bool fixedTimeStep)

@@ -1,11 +1,9 @@
 // Stands in for the Unity engine's 2D physics queries and contact messages (Physics2D,
-// RaycastHit2D, ContactFilter2D, ColliderDistance2D, Collision2D, ContactPoint2D). No solver:
-// queries are answered from the enabled colliders on active objects, with their transforms,
-// offsets and layers, as synced at each fixed step and at SyncTransforms (a grid finds the
-// nearby ones); each fixed step moves the Rigidbody2Ds by their velocity and sends
-// OnTriggerEnter2D/Stay2D/Exit2D and OnCollisionEnter2D/Stay2D/Exit2D for the overlapping pairs
-// that have a Rigidbody2D on at least one side.
-// Written for this project.
+// RaycastHit2D, ContactFilter2D, ColliderDistance2D, Collision2D). No solver: queries are answered
+// from the enabled colliders on active objects, with their transforms, offsets and layers, as
+// synced at each fixed step and at SyncTransforms (a grid finds the nearby ones); each fixed step
+// sends OnTriggerEnter2D/Stay2D/Exit2D and OnCollisionEnter2D/Stay2D/Exit2D for the overlapping
+// pairs that have a Rigidbody2D on at least one side. Written for this project.
 using System;
 using System.Collections.Generic;
 
@@ -17,27 +15,13 @@ namespace UnityEngine
         internal Vector2 m_Point;
         internal Vector2 m_Normal;
         internal float m_Distance;
-        internal float m_Fraction;
         internal Collider2D m_Collider;
 
         /// <summary>Where the cast shape's centre was at the hit (the point itself for a ray).</summary>
         public Vector2 centroid { get { return m_Centroid; } set { m_Centroid = value; } }
         public Vector2 point { get { return m_Point; } set { m_Point = value; } }
         public Vector2 normal { get { return m_Normal; } set { m_Normal = value; } }
-        public float distance { get { return m_Distance; } set { m_Distance = value; } }
-        public float fraction { get { return m_Fraction; } set { m_Fraction = value; } }
         public Collider2D collider => m_Collider;
-        public Rigidbody2D rigidbody => m_Collider != null ? m_Collider.attachedRigidbody : null;
-
-        public Transform transform
-        {
-            get
-            {
-                var body = rigidbody;
-                if (body != null) return body.transform;
-                return m_Collider != null ? m_Collider.transform : null;
-            }
-        }
 
         public static implicit operator bool(RaycastHit2D hit) => hit.m_Collider != null;
     }
@@ -51,32 +35,11 @@ namespace UnityEngine
         public float minDepth;
         public float maxDepth;
 
-        public ContactFilter2D NoFilter()
-        {
-            useTriggers = true;
-            useLayerMask = false;
-            layerMask = Physics2D.AllLayers;
-            useDepth = false;
-            minDepth = float.NegativeInfinity;
-            maxDepth = float.PositiveInfinity;
-            return this;
-        }
-
         public void SetLayerMask(LayerMask layerMask)
         {
             this.layerMask = layerMask;
             useLayerMask = true;
         }
-
-        public void ClearLayerMask() => useLayerMask = false;
-
-        public void SetDepth(float minDepth, float maxDepth)
-        {
-            this.minDepth = minDepth;
-            this.maxDepth = maxDepth;
-            useDepth = true;
-        }
-
     }
 
     public struct ColliderDistance2D
@@ -91,39 +54,12 @@ namespace UnityEngine
         public bool isOverlapped => isValid && distance < 0f;
     }
 
-    public struct ContactPoint2D
-    {
-        internal Vector2 m_Point;
-        internal Vector2 m_Normal;
-        internal Vector2 m_RelativeVelocity;
-        internal float m_Separation;
-        internal Collider2D m_Collider;
-        internal Collider2D m_OtherCollider;
-
-        public Vector2 point => m_Point;
-        /// <summary>Points from the other collider towards this one.</summary>
-        public Vector2 normal => m_Normal;
-        public float separation => m_Separation;
-        public Vector2 relativeVelocity => m_RelativeVelocity;
-        public Collider2D collider => m_Collider;
-        public Collider2D otherCollider => m_OtherCollider;
-        public Rigidbody2D rigidbody => m_Collider != null ? m_Collider.attachedRigidbody : null;
-        public Rigidbody2D otherRigidbody => m_OtherCollider != null ? m_OtherCollider.attachedRigidbody : null;
-    }
-
-    /// <summary>What a collision message receives: "collider" is the other one, "otherCollider" this one.</summary>
+    /// <summary>What a collision message receives: m_Collider is the other collider.</summary>
     public class Collision2D
     {
         internal Collider2D m_Collider;
-        internal Collider2D m_OtherCollider;
-        internal Vector2 m_RelativeVelocity;
-        internal ContactPoint2D[] m_Contacts = new ContactPoint2D[1];
-        internal int m_ContactCount;
 
-        public Collider2D collider => m_Collider;
-        public Collider2D otherCollider => m_OtherCollider;
         public Rigidbody2D rigidbody => m_Collider != null ? m_Collider.attachedRigidbody : null;
-        public Rigidbody2D otherRigidbody => m_OtherCollider != null ? m_OtherCollider.attachedRigidbody : null;
 
         public Transform transform
         {
@@ -144,33 +80,6 @@ namespace UnityEngine
                 return m_Collider != null ? m_Collider.gameObject : null;
             }
         }
-
-        public Vector2 relativeVelocity => m_RelativeVelocity;
-        public bool enabled => true;
-        public int contactCount => m_ContactCount;
-
-        public ContactPoint2D[] contacts
-        {
-            get
-            {
-                var copy = new ContactPoint2D[m_ContactCount];
-                Array.Copy(m_Contacts, copy, m_ContactCount);
-                return copy;
-            }
-        }
-
-        public ContactPoint2D GetContact(int index)
-        {
-            if (index < 0 || index >= m_ContactCount) throw new ArgumentOutOfRangeException(nameof(index));
-            return m_Contacts[index];
-        }
-
-        public int GetContacts(ContactPoint2D[] contacts)
-        {
-            int n = Math.Min(m_ContactCount, contacts.Length);
-            Array.Copy(m_Contacts, contacts, n);
-            return n;
-        }
     }
 
     public static class Physics2D
@@ -178,38 +87,6 @@ namespace UnityEngine
         public const int IgnoreRaycastLayer = 1 << 2;
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
         public const int AllLayers = ~0;
-
-        // The game's physics settings, as its scripts show them (EngineHost.Reset restores these).
-
-        /// <summary>Whether queries (not contact filters) report trigger colliders. Default true.</summary>
-        public static bool queriesHitTriggers
-        {
-            get { PhysicsWorld2D.Ensure(); return PhysicsWorld2D.s_QueriesHitTriggers; }
-            set { PhysicsWorld2D.Ensure(); PhysicsWorld2D.s_QueriesHitTriggers = value; }
-        }
-
-        /// <summary>
-        /// Whether a ray or circle cast that starts inside (overlapping) a collider reports it, at
-        /// distance 0 with the normal opposite to the direction. When false such colliders are
-        /// skipped. Default false: the game casts from inside its own colliders (an actor casts
-        /// against the player layer it is on; the squish and separation casts start overlapped).
-        /// </summary>
-        public static bool queriesStartInColliders
-        {
-            get { PhysicsWorld2D.Ensure(); return PhysicsWorld2D.s_QueriesStartInColliders; }
-            set { PhysicsWorld2D.Ensure(); PhysicsWorld2D.s_QueriesStartInColliders = value; }
-        }
-
-        /// <summary>
-        /// When true every query reads the current transforms. When false (the default, as the
-        /// game's own SyncTransforms calls show) colliders take their transforms' poses at each
-        /// fixed step and at SyncTransforms; enabling a collider or changing its shape applies at once.
-        /// </summary>
-        public static bool autoSyncTransforms
-        {
-            get { PhysicsWorld2D.Ensure(); return PhysicsWorld2D.s_AutoSync; }
-            set { PhysicsWorld2D.Ensure(); PhysicsWorld2D.s_AutoSync = value; }
-        }
 
         /// <summary>Brings every collider to its transform's current pose.</summary>
         public static void SyncTransforms()
@@ -297,8 +174,6 @@ namespace UnityEngine
             PhysicsWorld2D.BeginQuery();
             if (collider == null || !collider.IsLiveForPhysics) return 0;
             var shape = collider.SyncedShape();
-            var body = collider.CachedBody;
-            if (body != null && !body.m_Simulated) return 0;
             var q = PhysicsWorld2D.Query.Of(shape);
             var f = new PhysicsWorld2D.QueryFilter
             {
@@ -324,13 +199,6 @@ namespace UnityEngine
             else PhysicsWorld2D.s_Ignored.Remove(key);
         }
 
-        public static bool GetIgnoreCollision(Collider2D collider1, Collider2D collider2)
-        {
-            PhysicsWorld2D.Ensure();
-            if (collider1 is null || collider2 is null) return false;
-            return PhysicsWorld2D.s_Ignored.Contains(PhysicsWorld2D.PairKey(collider1, collider2));
-        }
-
         /// <summary>The layer collision matrix: contacts between these layers are not reported.</summary>
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
         {
@@ -347,12 +215,6 @@ namespace UnityEngine
                 PhysicsWorld2D.s_LayerMatrix[layer2] |= 1 << layer1;
             }
         }
-
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2)
-        {
-            PhysicsWorld2D.Ensure();
-            return (PhysicsWorld2D.s_LayerMatrix[layer1] & (1 << layer2)) == 0;
-        }
     }
 
     /// <summary>
@@ -364,12 +226,8 @@ namespace UnityEngine
         static bool s_Hooked;
 
         internal static readonly List<Collider2D> s_Colliders = new List<Collider2D>();
-        internal static readonly List<Rigidbody2D> s_Bodies = new List<Rigidbody2D>();
         internal static int s_BodyStamp;
 
-        internal static bool s_QueriesHitTriggers = true;
-        internal static bool s_QueriesStartInColliders;
-        internal static bool s_AutoSync;
         internal static readonly HashSet<long> s_Ignored = new HashSet<long>();
         internal static readonly int[] s_LayerMatrix = NewLayerMatrix();
 
@@ -377,7 +235,6 @@ namespace UnityEngine
         internal static readonly List<Collider2D> s_Found = new List<Collider2D>();
 
         static readonly List<Collider2D> s_Pending = new List<Collider2D>();
-        static bool s_BodiesMoved;
 
         static int[] NewLayerMatrix()
         {
@@ -403,19 +260,13 @@ namespace UnityEngine
                 c.m_InBigList = false;
                 c.m_Pending = false;
             }
-            foreach (var b in s_Bodies) b.m_RegistryIndex = -1;
             s_Colliders.Clear();
-            s_Bodies.Clear();
             s_BodyStamp++;
-            s_QueriesHitTriggers = true;
-            s_QueriesStartInColliders = false;
-            s_AutoSync = false;
             s_Ignored.Clear();
             for (int i = 0; i < 32; i++) s_LayerMatrix[i] = ~0;
             s_Pairs.Clear();
             s_Found.Clear();
             s_Pending.Clear();
-            s_BodiesMoved = false;
             s_Cells.Clear();
             s_Big.Clear();
             s_Candidates.Clear();
@@ -446,26 +297,11 @@ namespace UnityEngine
             c.m_RegistryIndex = -1;
         }
 
-        internal static void RegisterBody(Rigidbody2D b)
+        /// <summary>A body came or went: each collider looks for its body again.</summary>
+        internal static void BodiesChanged()
         {
             Ensure();
             s_BodyStamp++;
-            if (b.m_RegistryIndex >= 0) return;
-            b.m_RegistryIndex = s_Bodies.Count;
-            s_Bodies.Add(b);
-        }
-
-        internal static void UnregisterBody(Rigidbody2D b)
-        {
-            s_BodyStamp++;
-            int i = b.m_RegistryIndex;
-            if (i < 0 || i >= s_Bodies.Count || !ReferenceEquals(s_Bodies[i], b)) return;
-            int last = s_Bodies.Count - 1;
-            var moved = s_Bodies[last];
-            s_Bodies[i] = moved;
-            moved.m_RegistryIndex = i;
-            s_Bodies.RemoveAt(last);
-            b.m_RegistryIndex = -1;
         }
 
         /// <summary>The collider was enabled or its shape settings changed: it syncs before the next query.</summary>
@@ -476,24 +312,10 @@ namespace UnityEngine
             s_Pending.Add(c);
         }
 
-        /// <summary>A body was placed through its own position or rotation: its colliders follow at once.</summary>
-        internal static void MarkBodyMoved(Rigidbody2D b) => s_BodiesMoved = true;
-
         /// <summary>Called by every query: brings the changes that apply at once (or everything) into the world.</summary>
         internal static void BeginQuery()
         {
             Ensure();
-            if (s_AutoSync)
-            {
-                SyncAll();
-                return;
-            }
-            if (s_BodiesMoved)
-            {
-                s_BodiesMoved = false;
-                foreach (var c in s_Colliders)
-                    if (!(c.CachedBody is null) && c.IsLiveForPhysics) SyncOne(c);
-            }
             if (s_Pending.Count == 0) return;
             for (int i = 0; i < s_Pending.Count; i++)
             {
@@ -510,7 +332,6 @@ namespace UnityEngine
         {
             foreach (var c in s_Pending) c.m_Pending = false;
             s_Pending.Clear();
-            s_BodiesMoved = false;
             for (int i = 0; i < s_Colliders.Count; i++)
             {
                 var c = s_Colliders[i];
@@ -649,7 +470,7 @@ namespace UnityEngine
         internal static QueryFilter Filter(int mask, float minDepth, float maxDepth) => new QueryFilter
         {
             mask = mask,
-            triggers = s_QueriesHitTriggers,
+            triggers = true,
             minDepth = minDepth,
             maxDepth = maxDepth,
         };
@@ -690,8 +511,6 @@ namespace UnityEngine
             if (!c.IsLiveForPhysics) return null;
             var s = c.m_Shape;
             if (s == null || s.IsEmpty || s.z < f.minDepth || s.z > f.maxDepth) return null;
-            var body = c.CachedBody;
-            if (!(body is null) && !body.m_Simulated) return null;
             return s;
         }
 
@@ -755,34 +574,16 @@ namespace UnityEngine
             {
                 var s = Candidate(c, f);
                 if (s == null || !s.AabbOverlaps(x0, y0, x1, y1)) continue;
-                RaycastHit2D hit;
-                if (Geo2D.StartOverlap(s, origin, radius))
+                if (Geo2D.StartOverlap(s, origin, radius)) continue;
+                if (!Geo2D.Cast(s, origin, d, radius, reach, out float t, out Vector2 point, out Vector2 normal)) continue;
+                var hit = new RaycastHit2D
                 {
-                    if (!s_QueriesStartInColliders) continue;
-                    Vector2 p = origin;
-                    if (!Geo2D.InsideStrict(s, origin)) Geo2D.BoundaryClosest(s, origin, out p, out _);
-                    Vector2 nrm = -d;
-                    if (dl <= 1e-9f)
-                    {
-                        var away = origin - p;
-                        float al = away.magnitude;
-                        nrm = al > 1e-9f ? away / al : Vector2.zero;
-                    }
-                    hit = new RaycastHit2D { m_Centroid = origin, m_Point = p, m_Normal = nrm, m_Distance = 0f, m_Fraction = 0f, m_Collider = c };
-                }
-                else
-                {
-                    if (!Geo2D.Cast(s, origin, d, radius, reach, out float t, out Vector2 point, out Vector2 normal)) continue;
-                    hit = new RaycastHit2D
-                    {
-                        m_Centroid = origin + d * t,
-                        m_Point = point,
-                        m_Normal = normal,
-                        m_Distance = t,
-                        m_Fraction = reach > 0f ? t / reach : 0f,
-                        m_Collider = c,
-                    };
-                }
+                    m_Centroid = origin + d * t,
+                    m_Point = point,
+                    m_Normal = normal,
+                    m_Distance = t,
+                    m_Collider = c,
+                };
                 if (nearestOnly)
                 {
                     if (n == 0 || hit.m_Distance < s_Hits[0].m_Distance) s_Hits[0] = hit;
@@ -846,13 +647,7 @@ namespace UnityEngine
 
         static void Step()
         {
-            float dt = Time.fixedDeltaTime;
-            foreach (var b in s_Bodies.ToArray())
-            {
-                if (b.m_Destroyed || !b.m_Simulated || b.m_GameObject == null || !b.m_GameObject.activeInHierarchy) continue;
-                b.Integrate(dt);
-            }
-            Rigidbody.StepAll(dt);
+            Rigidbody.StepAll(Time.fixedDeltaTime);
             // The step syncs every collider with its transform, then looks for contacts.
             SyncAll();
             FindPairs();
@@ -868,7 +663,7 @@ namespace UnityEngine
                 if (!c.IsLiveForPhysics) continue;
                 var s = c.m_Shape;
                 var body = c.CachedBody;
-                if (s == null || s.IsEmpty || (!(body is null) && !body.m_Simulated)) continue;
+                if (s == null || s.IsEmpty) continue;
                 if (n == s_Live.Length) Array.Resize(ref s_Live, n * 2);
                 s_Live[n++] = new LiveEntry { c = c, s = s, body = body };
             }
@@ -960,42 +755,14 @@ namespace UnityEngine
                     bool first = p.forA == null;
                     if (first)
                     {
-                        p.forA = new Collision2D();
-                        p.forB = new Collision2D();
+                        p.forA = new Collision2D { m_Collider = p.b };
+                        p.forB = new Collision2D { m_Collider = p.a };
                     }
-                    FillCollision(p.forA, p.a, p.b);
-                    FillCollision(p.forB, p.b, p.a);
                     string msg = first ? "OnCollisionEnter2D" : "OnCollisionStay2D";
                     SendTo(p.a, msg, p.forA);
                     SendTo(p.b, msg, p.forB);
                 }
             }
-        }
-
-        /// <summary>Fills what "self" receives about its contact with "other".</summary>
-        static void FillCollision(Collision2D col, Collider2D self, Collider2D other)
-        {
-            col.m_Collider = other;
-            col.m_OtherCollider = self;
-            var selfBody = self.CachedBody;
-            var otherBody = other.CachedBody;
-            Vector2 vSelf = selfBody != null ? selfBody.m_Velocity : Vector2.zero;
-            Vector2 vOther = otherBody != null ? otherBody.m_Velocity : Vector2.zero;
-            col.m_RelativeVelocity = vOther - vSelf;
-            col.m_ContactCount = 0;
-            if (self.m_Destroyed || other.m_Destroyed) return;
-            var d = Geo2D.Distance(other.SyncedShape(), self.SyncedShape());
-            if (!d.isValid) return;
-            col.m_Contacts[0] = new ContactPoint2D
-            {
-                m_Point = (d.pointA + d.pointB) * 0.5f,
-                m_Normal = d.distance < 0f ? d.normal : -d.normal,
-                m_Separation = d.distance,
-                m_RelativeVelocity = col.m_RelativeVelocity,
-                m_Collider = other,
-                m_OtherCollider = self,
-            };
-            col.m_ContactCount = 1;
         }
 
         /// <summary>Sends to the collider's object and, when it differs, to its Rigidbody2D's object.</summary>

@@ -1,8 +1,8 @@
 // Stands in for the Unity engine's renderers and meshes (Renderer, MeshRenderer, SpriteRenderer,
-// LineRenderer, TrailRenderer, SkinnedMeshRenderer, MeshFilter, Mesh): plain components that keep
-// what is set on them. A renderer hands out its own copy of a shared material on first access of
-// .material, as the engine does, and its bounds are the world box of its mesh or sprite (or of a
-// unit box). Nothing is drawn. Written for this project.
+// LineRenderer, MeshFilter, Mesh): plain components that keep what is set on them. A renderer hands
+// out its own copy of a shared material on first access of .material, as the engine does, and its
+// bounds are the world box of its mesh or sprite (or of a unit box). Nothing is drawn. Written for
+// this project.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Rendering;
@@ -25,14 +25,7 @@ namespace UnityEngine
             set { m_Enabled = value; }
         }
 
-        /// <summary>Nothing is drawn: visible means enabled on an active object.</summary>
-        public bool isVisible => m_Enabled && !IsNull(this) && gameObject != null && gameObject.activeInHierarchy;
-
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
-        public bool receiveShadows { get; set; } = true;
-        public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public int sortingLayerID { get; set; }
 
         // ---- materials ----
 
@@ -89,27 +82,17 @@ namespace UnityEngine
             }
         }
 
-        public Material[] sharedMaterials
-        {
-            get { return (Material[])m_Materials.Clone(); }
-            set { m_Materials = value != null ? (Material[])value.Clone() : new Material[0]; }
-        }
-
         internal bool HasMaterials => m_Materials.Length > 0;
 
         // ---- property blocks ----
 
         public void SetPropertyBlock(MaterialPropertyBlock properties) => m_PropertyBlock.CopyFrom(properties?.m_Properties);
 
-        public void SetPropertyBlock(MaterialPropertyBlock properties, int materialIndex) => SetPropertyBlock(properties);
-
         public void GetPropertyBlock(MaterialPropertyBlock dest)
         {
             if (dest == null) throw new ArgumentNullException(nameof(dest));
             dest.m_Properties.CopyFrom(m_PropertyBlock);
         }
-
-        public bool HasPropertyBlock() => m_PropertyBlock.entries.Count > 0;
 
         // ---- bounds ----
 
@@ -148,26 +131,9 @@ namespace UnityEngine
         public override Bounds localBounds => MeshBounds(GetComponent<MeshFilter>()?.sharedMesh);
     }
 
-    public class SkinnedMeshRenderer : Renderer
-    {
-        public Mesh sharedMesh { get; set; }
-        public Transform[] bones { get; set; } = new Transform[0];
-        public Transform rootBone { get; set; }
-        public bool updateWhenOffscreen { get; set; }
-
-        public override Bounds localBounds => MeshBounds(sharedMesh);
-    }
-
-    public enum SpriteDrawMode { Simple = 0, Sliced = 1, Tiled = 2 }
-
     public sealed class SpriteRenderer : Renderer
     {
         public Sprite sprite { get; set; }
-        public Color color { get; set; } = Color.white;
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
-        public SpriteDrawMode drawMode { get; set; }
-        public Vector2 size { get; set; } = Vector2.one;
 
         // Sprites are drawn with the engine's default sprite material unless another is given.
         internal override void OnRegistered()
@@ -185,8 +151,6 @@ namespace UnityEngine
         }
     }
 
-    public enum LineAlignment { View = 0, TransformZ = 1 }
-
     public sealed class LineRenderer : Renderer
     {
         Vector3[] m_Positions = new Vector3[2] { Vector3.zero, new Vector3(0f, 0f, 1f) };
@@ -195,14 +159,8 @@ namespace UnityEngine
         public bool loop { get; set; }
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
-        public float widthMultiplier { get; set; } = 1f;
-        public AnimationCurve widthCurve { get; set; } = AnimationCurve.Constant(0f, 1f, 1f);
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
-        public Gradient colorGradient { get; set; } = new Gradient();
-        public LineAlignment alignment { get; set; }
-        public int numCapVertices { get; set; }
-        public int numCornerVertices { get; set; }
 
         public int positionCount
         {
@@ -211,21 +169,6 @@ namespace UnityEngine
         }
 
         public void SetPosition(int index, Vector3 position) => m_Positions[index] = position;
-
-        public Vector3 GetPosition(int index) => m_Positions[index];
-
-        public void SetPositions(Vector3[] positions)
-        {
-            int n = Math.Min(positions.Length, m_Positions.Length);
-            Array.Copy(positions, m_Positions, n);
-        }
-
-        public int GetPositions(Vector3[] positions)
-        {
-            int n = Math.Min(positions.Length, m_Positions.Length);
-            Array.Copy(m_Positions, positions, n);
-            return n;
-        }
 
         Bounds PointsBounds()
         {
@@ -238,23 +181,6 @@ namespace UnityEngine
         public override Bounds localBounds => PointsBounds();
 
         public override Bounds bounds => useWorldSpace ? PointsBounds() : ToWorld(PointsBounds(), transform);
-    }
-
-    public sealed class TrailRenderer : Renderer
-    {
-        public float time { get; set; } = 5f;
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-        public float widthMultiplier { get; set; } = 1f;
-        public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
-        public Gradient colorGradient { get; set; } = new Gradient();
-        public bool emitting { get; set; } = true;
-        public bool autodestruct { get; set; }
-        public float minVertexDistance { get; set; } = 0.1f;
-
-        /// <summary>Drops the trail drawn so far (nothing is drawn here).</summary>
-        public void Clear() { }
     }
 
     public sealed class MeshFilter : Component
@@ -327,18 +253,7 @@ namespace UnityEngine
             return m;
         }
 
-        public bool isReadable => true;
         public int vertexCount => m_Vertices.Length;
-
-        public int subMeshCount
-        {
-            get { return m_SubMeshes.Length; }
-            set
-            {
-                Array.Resize(ref m_SubMeshes, Math.Max(1, value));
-                for (int i = 0; i < m_SubMeshes.Length; i++) m_SubMeshes[i] = m_SubMeshes[i] ?? new int[0];
-            }
-        }
 
         public Bounds bounds
         {
@@ -353,34 +268,10 @@ namespace UnityEngine
             set { m_Vertices = value != null ? (Vector3[])value.Clone() : new Vector3[0]; }
         }
 
-        public Vector3[] normals
-        {
-            get { return (Vector3[])m_Normals.Clone(); }
-            set { m_Normals = value != null ? (Vector3[])value.Clone() : new Vector3[0]; }
-        }
-
-        public Vector4[] tangents
-        {
-            get { return (Vector4[])m_Tangents.Clone(); }
-            set { m_Tangents = value != null ? (Vector4[])value.Clone() : new Vector4[0]; }
-        }
-
         public Vector2[] uv
         {
             get { return (Vector2[])m_UV.Clone(); }
             set { m_UV = value != null ? (Vector2[])value.Clone() : new Vector2[0]; }
-        }
-
-        public Vector2[] uv2
-        {
-            get { return (Vector2[])m_UV2.Clone(); }
-            set { m_UV2 = value != null ? (Vector2[])value.Clone() : new Vector2[0]; }
-        }
-
-        public Color[] colors
-        {
-            get { return (Color[])m_Colors.Clone(); }
-            set { m_Colors = value != null ? (Color[])value.Clone() : new Color[0]; }
         }
 
         public Color32[] colors32
@@ -416,8 +307,6 @@ namespace UnityEngine
             }
         }
 
-        public void SetTriangles(int[] triangles, int submesh) => SetTriangles(triangles, submesh, true);
-
         public void SetTriangles(int[] triangles, int submesh, bool calculateBounds)
         {
             if (submesh < 0 || submesh >= m_SubMeshes.Length)
@@ -429,52 +318,6 @@ namespace UnityEngine
             if (calculateBounds) RecalculateBounds();
         }
 
-        public void SetTriangles(List<int> triangles, int submesh) => SetTriangles(triangles.ToArray(), submesh, true);
-
-        public void SetTriangles(List<int> triangles, int submesh, bool calculateBounds) => SetTriangles(triangles.ToArray(), submesh, calculateBounds);
-
-        public int[] GetTriangles(int submesh) => (int[])m_SubMeshes[submesh].Clone();
-
-        public void SetVertices(List<Vector3> inVertices) => m_Vertices = inVertices.ToArray();
-
-        public void GetVertices(List<Vector3> vertices)
-        {
-            vertices.Clear();
-            vertices.AddRange(m_Vertices);
-        }
-
-        public void SetNormals(List<Vector3> inNormals) => m_Normals = inNormals.ToArray();
-
-        public void SetUVs(int channel, List<Vector2> uvs)
-        {
-            if (channel == 0) m_UV = uvs.ToArray();
-            else if (channel == 1) m_UV2 = uvs.ToArray();
-        }
-
-        public void GetUVs(int channel, List<Vector2> uvs)
-        {
-            uvs.Clear();
-            uvs.AddRange(channel == 0 ? m_UV : channel == 1 ? m_UV2 : new Vector2[0]);
-        }
-
-        public void SetColors(List<Color> inColors) => m_Colors = inColors.ToArray();
-
-        public void SetColors(List<Color32> inColors) => colors32 = inColors.ToArray();
-
-        public void Clear() => Clear(true);
-
-        public void Clear(bool keepVertexLayout)
-        {
-            m_Vertices = new Vector3[0];
-            m_Normals = new Vector3[0];
-            m_Tangents = new Vector4[0];
-            m_UV = new Vector2[0];
-            m_UV2 = new Vector2[0];
-            m_Colors = new Color[0];
-            m_SubMeshes = new int[][] { new int[0] };
-            m_Bounds = default;
-        }
-
         public void RecalculateBounds()
         {
             if (m_Vertices.Length == 0) { m_Bounds = default; return; }
@@ -482,30 +325,5 @@ namespace UnityEngine
             foreach (var v in m_Vertices) b.Encapsulate(v);
             m_Bounds = b;
         }
-
-        /// <summary>Each vertex's normal is the average of the normals of the triangles that use it.</summary>
-        public void RecalculateNormals()
-        {
-            var n = new Vector3[m_Vertices.Length];
-            foreach (var tris in m_SubMeshes)
-            {
-                for (int i = 0; i + 2 < tris.Length; i += 3)
-                {
-                    Vector3 a = m_Vertices[tris[i]], b = m_Vertices[tris[i + 1]], c = m_Vertices[tris[i + 2]];
-                    var face = Vector3.Cross(b - a, c - a);
-                    n[tris[i]] += face;
-                    n[tris[i + 1]] += face;
-                    n[tris[i + 2]] += face;
-                }
-            }
-            for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-            m_Normals = n;
-        }
-
-        public void RecalculateTangents() { }
-
-        public void MarkDynamic() { }
-
-        public void UploadMeshData(bool markNoLongerReadable) { }
     }
 }

@@ -22,7 +22,6 @@ namespace UnityEngine
         static readonly List<Rigidbody> s_Bodies = new List<Rigidbody>();
 
         internal float m_Mass = 1f;
-        internal bool m_IsKinematic;
         internal float m_SleepThreshold = 0.005f;
 
         [NonSerialized] Vector3 m_Velocity;
@@ -32,24 +31,6 @@ namespace UnityEngine
         [NonSerialized] bool m_Sleeping;
         [NonSerialized] float m_WakeCounter = WakeTime;
         [NonSerialized] bool m_Registered;
-
-        public float mass
-        {
-            get { return m_Mass; }
-            set { m_Mass = Math.Max(1e-7f, value); }
-        }
-
-        public bool isKinematic
-        {
-            get { return m_IsKinematic; }
-            set { m_IsKinematic = value; }
-        }
-
-        public float sleepThreshold
-        {
-            get { return m_SleepThreshold; }
-            set { m_SleepThreshold = Math.Max(0f, value); }
-        }
 
         public Vector3 velocity
         {
@@ -69,11 +50,8 @@ namespace UnityEngine
             set { transform.rotation = value; }
         }
 
-        public void AddForce(Vector3 force) => AddForce(force, ForceMode.Force);
-
         public void AddForce(Vector3 force, ForceMode mode)
         {
-            if (m_IsKinematic) return;
             switch (mode)
             {
                 case ForceMode.Force: m_Accel += force / m_Mass; break;
@@ -85,8 +63,6 @@ namespace UnityEngine
         }
 
         public void AddRelativeForce(Vector3 force) => AddForce(transform.rotation * force, ForceMode.Force);
-
-        public void AddRelativeForce(Vector3 force, ForceMode mode) => AddForce(transform.rotation * force, mode);
 
         /// <summary>Places the body there on the next fixed step.</summary>
         public void MovePosition(Vector3 position)
@@ -119,7 +95,7 @@ namespace UnityEngine
                 m_HasMovePosition = false;
                 transform.position = m_MovePosition;
             }
-            if (m_IsKinematic || m_Sleeping)
+            if (m_Sleeping)
             {
                 m_Accel = Vector3.zero;
                 return;

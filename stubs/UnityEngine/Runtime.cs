@@ -3,7 +3,6 @@
 // Screen (a small fixed list of resolutions), LayerMask (one table of layer names), the inspector
 // attributes, AnimationCurve, and plain asset types. Written for this project.
 using System;
-using System.Collections.Generic;
 using System.IO;
 
 namespace UnityEngine
@@ -24,15 +23,12 @@ namespace UnityEngine
 
         public static float time => s_InFixedStep ? s_FixedTime : s_Time;
         public static float deltaTime => s_InFixedStep ? s_FixedDeltaTime : s_DeltaTime;
-        public static float smoothDeltaTime => deltaTime;
         public static float unscaledTime => s_UnscaledTime;
         public static float unscaledDeltaTime => s_UnscaledDeltaTime;
         public static float fixedTime => s_FixedTime;
         public static float fixedUnscaledDeltaTime => s_FixedDeltaTime;
         public static float realtimeSinceStartup => s_RealtimeSinceStartup;
-        public static float timeSinceLevelLoad => s_TimeSinceLevelLoad;
         public static int frameCount => s_FrameCount;
-        public static bool inFixedTimeStep => s_InFixedStep;
         public static float maximumDeltaTime { get; set; } = 1f / 3f;
 
         public static float fixedDeltaTime
@@ -77,7 +73,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static ILogger unityLogger { get; } = new ConsoleLogger();
-        public static bool isDebugBuild => true;
 
         static void Write(LogType type, object message)
         {
@@ -91,26 +86,11 @@ namespace UnityEngine
         }
 
         public static void Log(object message) => Write(LogType.Log, message);
-        public static void Log(object message, Object context) => Write(LogType.Log, message);
-        public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
         public static void LogWarning(object message) => Write(LogType.Warning, message);
-        public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
-        public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, string.Format(format, args));
         public static void LogError(object message) => Write(LogType.Error, message);
-        public static void LogError(object message, Object context) => Write(LogType.Error, message);
-        public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
         public static void LogException(Exception exception) => Write(LogType.Exception, exception);
-        public static void LogException(Exception exception, Object context) => Write(LogType.Exception, exception);
-        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
-        public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message); }
-        public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
-        public static void Break() { }
     }
 
     public enum SystemLanguage
@@ -120,12 +100,6 @@ namespace UnityEngine
         Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian,
         Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown,
         Hungarian = 18,
-    }
-
-    public enum RuntimePlatform
-    {
-        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11,
-        LinuxPlayer = 13, LinuxEditor = 16, PS4 = 25, XboxOne = 27, Switch = 32,
     }
 
     public static class Application
@@ -138,17 +112,8 @@ namespace UnityEngine
             logMessageReceived?.Invoke(condition, stackTrace, type);
 
         public static bool isPlaying => true;
-        public static bool isEditor => false;
-        public static bool isFocused => true;
-        public static bool isMobilePlatform => false;
-        public static bool isConsolePlatform => false;
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
         public static string productName => "Game";
         public static string companyName => "Studio";
-        public static string version => "1.0";
-        public static string unityVersion => "stand-in";
-        public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; } = true;
 
         /// <summary>English here; the host may set another.</summary>
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
@@ -168,18 +133,6 @@ namespace UnityEngine
                 return path;
             }
         }
-
-        public static string dataPath => AppContext.BaseDirectory;
-        public static string streamingAssetsPath => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
-        public static string temporaryCachePath => Path.GetTempPath();
-
-        public static readonly List<string> openedUrls = new List<string>();
-
-        public static void OpenURL(string url) => openedUrls.Add(url);
-
-        public static void Quit() => EngineHost.QuitRequested = true;
-
-        public static void Quit(int exitCode) => Quit();
     }
 
     public static class Random
@@ -216,10 +169,6 @@ namespace UnityEngine
         }
 
         public static Vector3 insideUnitSphere => onUnitSphere * (float)Math.Pow(s_Rng.NextDouble(), 1.0 / 3.0);
-
-        public static Quaternion rotation => Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f));
-
-        public static Color ColorHSV() => Color.HSVToRGB(value, value, value);
     }
 
     public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
@@ -240,17 +189,7 @@ namespace UnityEngine
         public static Resolution currentResolution => s_Current;
         public static int width => s_Current.width;
         public static int height => s_Current.height;
-        public static float dpi => 96f;
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
-
-        public static bool fullScreen
-        {
-            get { return fullScreenMode != FullScreenMode.Windowed; }
-            set { fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; }
-        }
-
-        public static void SetResolution(int width, int height, bool fullscreen) =>
-            SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
 
         public static void SetResolution(int width, int height, FullScreenMode mode) => SetResolution(width, height, mode, 60);
 
@@ -282,8 +221,6 @@ namespace UnityEngine
 
         public static int NameToLayer(string layerName) => Array.IndexOf(s_Layers, layerName);
 
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? s_Layers[layer] : "";
-
         public static int GetMask(params string[] layerNames)
         {
             int mask = 0;
@@ -307,7 +244,6 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
     public abstract class PropertyAttribute : Attribute
     {
-        public int order { get; set; }
     }
 
     public sealed class HeaderAttribute : PropertyAttribute
@@ -336,44 +272,13 @@ namespace UnityEngine
         public RangeAttribute(float min, float max) { this.min = min; this.max = max; }
     }
 
-    public sealed class MinAttribute : PropertyAttribute
-    {
-        public readonly float min;
-        public MinAttribute(float min) { this.min = min; }
-    }
-
-    public sealed class TextAreaAttribute : PropertyAttribute
-    {
-        public TextAreaAttribute() { }
-        public TextAreaAttribute(int minLines, int maxLines) { }
-    }
-
-    public sealed class MultilineAttribute : PropertyAttribute
-    {
-        public MultilineAttribute() { }
-        public MultilineAttribute(int lines) { }
-    }
-
-    public sealed class ColorUsageAttribute : PropertyAttribute
-    {
-        public ColorUsageAttribute(bool showAlpha) { }
-        public ColorUsageAttribute(bool showAlpha, bool hdr) { }
-    }
-
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
     public sealed class RequireComponent : Attribute
     {
         internal readonly Type m_Type0;
         internal readonly Type m_Type1;
-        internal readonly Type m_Type2;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
         public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3)
-        {
-            m_Type0 = requiredComponent;
-            m_Type1 = requiredComponent2;
-            m_Type2 = requiredComponent3;
-        }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -381,43 +286,10 @@ namespace UnityEngine
     {
         public string menuName { get; set; }
         public string fileName { get; set; }
-        public int order { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class DisallowMultipleComponent : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class ExecuteInEditMode : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class ExecuteAlways : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class AddComponentMenu : Attribute
-    {
-        public AddComponentMenu(string menuName) { }
-        public AddComponentMenu(string menuName, int order) { }
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class DefaultExecutionOrder : Attribute
-    {
-        public int order { get; }
-        public DefaultExecutionOrder(int order) { this.order = order; }
-    }
-
-    [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
-    public sealed class ContextMenu : Attribute
-    {
-        public ContextMenu(string itemName) { }
-    }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class ContextMenuItemAttribute : PropertyAttribute
-    {
-        public ContextMenuItemAttribute(string name, string function) { }
-    }
 
     // ---- curves and plain assets ----
 
@@ -440,14 +312,10 @@ namespace UnityEngine
         }
     }
 
-    public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
-
     [Serializable]
     public class AnimationCurve
     {
         public Keyframe[] keys = new Keyframe[0];
-        public WrapMode preWrapMode = WrapMode.ClampForever;
-        public WrapMode postWrapMode = WrapMode.ClampForever;
 
         public AnimationCurve() { }
 
@@ -461,16 +329,6 @@ namespace UnityEngine
 
         public Keyframe this[int index] => keys[index];
 
-        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-
-        public int AddKey(Keyframe key)
-        {
-            var list = new List<Keyframe>(keys) { key };
-            list.Sort((a, b) => a.time.CompareTo(b.time));
-            keys = list.ToArray();
-            return list.IndexOf(key);
-        }
-
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {
             float tangent = timeEnd != timeStart ? (valueEnd - valueStart) / (timeEnd - timeStart) : 0f;
@@ -479,9 +337,6 @@ namespace UnityEngine
 
         public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) =>
             new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
-
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) =>
-            new AnimationCurve(new Keyframe(timeStart, value), new Keyframe(timeEnd, value));
 
         /// <summary>Cubic Hermite interpolation between the keys, clamped outside them.</summary>
         public float Evaluate(float time)
@@ -519,26 +374,17 @@ namespace UnityEngine
         public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
         public void ReadPixels(Rect source, int destX, int destY) { }
         public void Apply() { }
-        public byte[] EncodeToPNG() => new byte[0];
-        public static Texture2D whiteTexture => new Texture2D(4, 4);
     }
 
     public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
 
     public class RenderTexture : Texture
     {
-        public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
-        public static RenderTexture active { get; set; }
     }
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; set; }
-        public Rect rect { get; set; }
         public Bounds bounds { get; set; }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) =>
-            new Sprite { texture = texture, rect = rect };
     }
 
     public class TextAsset : Object
@@ -546,8 +392,6 @@ namespace UnityEngine
         readonly byte[] m_Bytes;
         public TextAsset() : this(string.Empty) { }
         public TextAsset(string text) { m_Bytes = System.Text.Encoding.UTF8.GetBytes(text ?? string.Empty); }
-        public TextAsset(byte[] bytes) { m_Bytes = bytes ?? new byte[0]; }
-        public string text => System.Text.Encoding.UTF8.GetString(m_Bytes);
         public byte[] bytes => m_Bytes;
     }
 }

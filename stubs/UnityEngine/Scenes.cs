@@ -18,7 +18,6 @@ namespace UnityEngine
         public bool isDone => m_Done;
         public float progress => m_Progress;
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
 
         public event Action<AsyncOperation> completed;
 
@@ -49,14 +48,11 @@ namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single = 0, Additive = 1 }
 
-    public enum UnloadSceneOptions { None = 0, UnloadAllEmbeddedSceneObjects = 1 }
-
     internal sealed class SceneData
     {
         internal int handle;
         internal string name;
         internal string path;
-        internal int buildIndex = -1;
         internal bool isLoaded;
         internal readonly List<GameObject> roots = new List<GameObject>();
     }
@@ -67,15 +63,8 @@ namespace UnityEngine.SceneManagement
 
         internal Scene(SceneData data) { m_Data = data; }
 
-        public string name => m_Data?.name;
-        public string path => m_Data?.path;
         public int handle => m_Data?.handle ?? 0;
-        public int buildIndex => m_Data?.buildIndex ?? -1;
         public bool isLoaded => m_Data != null && m_Data.isLoaded;
-        public int rootCount => m_Data?.roots.Count ?? 0;
-        public bool IsValid() => m_Data != null;
-
-        public GameObject[] GetRootGameObjects() => m_Data == null ? new GameObject[0] : m_Data.roots.ToArray();
 
         public static bool operator ==(Scene a, Scene b) => ReferenceEquals(a.m_Data, b.m_Data);
         public static bool operator !=(Scene a, Scene b) => !(a == b);
@@ -87,7 +76,6 @@ namespace UnityEngine.SceneManagement
     public static class SceneManager
     {
         static readonly Dictionary<string, Action> s_Builders = new Dictionary<string, Action>();
-        static readonly List<string> s_BuildOrder = new List<string>();
         static readonly List<SceneData> s_Loaded = new List<SceneData>();
         static SceneData s_Active;
         static SceneData s_Building;
@@ -101,7 +89,6 @@ namespace UnityEngine.SceneManagement
         /// <summary>The host's part: what loading the named scene builds.</summary>
         public static void RegisterScene(string name, Action build)
         {
-            if (!s_Builders.ContainsKey(name)) s_BuildOrder.Add(name);
             s_Builders[name] = build;
         }
 
@@ -136,7 +123,6 @@ namespace UnityEngine.SceneManagement
             s_Building = null;
             s_DontDestroy = null;
             s_Builders.Clear();
-            s_BuildOrder.Clear();
             sceneLoaded = null;
             sceneUnloaded = null;
             activeSceneChanged = null;
@@ -149,7 +135,6 @@ namespace UnityEngine.SceneManagement
                 handle = ++s_NextHandle,
                 name = name,
                 path = path ?? "Assets/Scenes/" + name + ".unity",
-                buildIndex = s_BuildOrder.IndexOf(name),
                 isLoaded = true,
             };
             s_Loaded.Add(data);
@@ -157,11 +142,6 @@ namespace UnityEngine.SceneManagement
         }
 
         static string NameOf(string sceneNameOrPath) => Path.GetFileNameWithoutExtension(sceneNameOrPath ?? string.Empty);
-
-        public static int sceneCount => s_Loaded.Count;
-        public static int sceneCountInBuildSettings => s_BuildOrder.Count;
-
-        public static Scene GetActiveScene() => new Scene(s_Active);
 
         public static bool SetActiveScene(Scene scene)
         {
@@ -172,8 +152,6 @@ namespace UnityEngine.SceneManagement
             return true;
         }
 
-        public static Scene GetSceneAt(int index) => new Scene(s_Loaded[index]);
-
         public static Scene GetSceneByName(string name)
         {
             foreach (var s in s_Loaded)
@@ -181,21 +159,10 @@ namespace UnityEngine.SceneManagement
             return default;
         }
 
-        public static Scene GetSceneByPath(string path) => GetSceneByName(NameOf(path));
-
-        public static Scene GetSceneByBuildIndex(int index)
-        {
-            foreach (var s in s_Loaded)
-                if (s.buildIndex == index) return new Scene(s);
-            return default;
-        }
-
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
 
         /// <summary>Loads at once (the engine finishes on the next frame; the difference does not matter here).</summary>
         public static void LoadScene(string sceneName, LoadSceneMode mode) => Build(NameOf(sceneName), sceneName, mode);
-
-        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
 
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
@@ -243,8 +210,6 @@ namespace UnityEngine.SceneManagement
             return new AsyncOperation(() => Unload(data));
         }
 
-        public static AsyncOperation UnloadSceneAsync(Scene scene, UnloadSceneOptions options) => UnloadSceneAsync(scene);
-
         static void Unload(SceneData data)
         {
             if (!data.isLoaded) return;
@@ -253,12 +218,6 @@ namespace UnityEngine.SceneManagement
             s_Loaded.Remove(data);
             if (ReferenceEquals(s_Active, data)) s_Active = s_Loaded.Count > 0 ? s_Loaded[0] : null;
             sceneUnloaded?.Invoke(new Scene(data));
-        }
-
-        public static void MoveGameObjectToScene(GameObject go, Scene scene)
-        {
-            if (go.transform.parent != null || !scene.isLoaded) return;
-            go.MoveToScene(scene.m_Data);
         }
     }
 }
