@@ -120,11 +120,10 @@ namespace Start
         {
             var ui = B.UI(name, parent);
             ui.transform.localPosition = position;
-            ui.AddComponent<Canvas>().renderMode = RenderMode.WorldSpace;
+            ui.AddComponent<Canvas>();
             ui.AddComponent<Animator>();
             var clock = B.AddUI<Image>("Time", ui.transform);
             clock.sprite = B.Sprite("timer_fill");
-            clock.type = Image.Type.Filled;
             return clock;
         }
 
@@ -166,13 +165,12 @@ namespace Start
             actor.obstacleLayer = B.Mask("Obstacle");
             actor.playerLayer = B.Mask("Player");
             actor.floorLayers = B.Mask("Floor", "MovingFloor", "WetFloor");
-            actor.hazardLayers = B.Mask("Hazard", "Water");
             actor.destructablesLayer = B.Mask("Props");
             actor.triggerLayers = B.Mask("Plant", "Particle3D");
 
             actor.appearance = B.Obj("Appearance", t).transform;
             var aim = B.Obj("AimAssistant", actor.appearance, new Vector3(0f, 2f, -0.1f));
-            B.Renderer<SpriteRenderer>(aim, "m_aimassistant").sprite = B.Sprite("aim_assistant");
+            B.Renderer<SpriteRenderer>(aim, "m_aimassistant");
             B.Obj("ActorPFX", actor.appearance);
             actor.shadow = Mesh("Shadow", t, "m_shadow", new Vector3(0f, 0f, 0.2f));
             actor.dashTrail = PS("DashTrail", t, true);
@@ -229,7 +227,6 @@ namespace Start
             player.meleeTrailRight = PS("MeleeTrailRight", app, false, 0.25f);
             player.meleeTrailLeft = PS("MeleeTrailLeft", app, false, 0.25f);
             player.seekerPFX = PS("SeekerPFX", t, true, 1f, false);
-            player.hiderPFX = PS("HiderPFX", t, true, 1f, false);
             player.goldenDiscPFX = PS("GoldenDiscPFX", t, true, 1f, false).transform;
             player.goldenPlayerPFX = PS("GoldenPlayerPFX", t, true, 1f, false).gameObject;
             player.goldenWinPFX = PS("GoldenWinPFX", t, false, 1f, false).gameObject;
@@ -241,7 +238,6 @@ namespace Start
             player.alertBar = MakeAlertBar(t);
             player.outOfBoundsArrow = Arrow(t);
             player.discPrefab = disc.gameObject;
-            player.grenadePrefab = disc.grenadeInstance;
             Disguises(player);
 
             go.AddComponent<InterpolatedTransformUpdater>();
@@ -252,7 +248,7 @@ namespace Start
         {
             var ui = B.UI("AlertBar", parent);
             ui.transform.localPosition = new Vector3(0f, 2.5f, -2f);
-            ui.AddComponent<Canvas>().renderMode = RenderMode.WorldSpace;
+            ui.AddComponent<Canvas>();
             var bar = ui.AddComponent<AlertBar>();
             bar.anim = ui.AddComponent<Animator>();
             bar.image = B.AddUI<Image>("Alert", ui.transform);
@@ -430,7 +426,6 @@ namespace Start
                 case CharacterBubbleTea tea:
                     tea.extraSlices = Slices(model, 3);
                     tea.hair = new[] { Mesh("Straw", c.headJoint, "m_char") };
-                    tea.teaLiquidColor = new Color(0.75f, 0.55f, 0.4f);
                     Milk(tea, model, go.transform);
                     break;
                 case CharacterMilk milk:
@@ -520,7 +515,6 @@ namespace Start
             disc.drillingPFX = PS("DrillingPFX", t, true);
             disc.goldenDiscPFX = PS("GoldenDiscPFX", t, true, 1f, false).gameObject;
             disc.goldenDiscSpawnPFX = PS("GoldenDiscSpawnPFX", t, false, 1f, false).gameObject;
-            disc.shardSprite = B.Sprite("disc_shard");
 
             var grenade = Mesh("Grenade", t, "m_grenade", default, false).Tag("Grenade");
             disc.grenadeInstance = grenade.AddComponent<Grenade>();
@@ -628,7 +622,6 @@ namespace Start
             var go = B.Obj("LevelBoundaryLine", root);
             var line = B.Renderer<LineRenderer>(go, "m_boundaryline");
             line.startColor = line.endColor = new Color(1f, 1f, 1f, 0.6f);
-            line.startWidth = line.endWidth = 0.15f;
             var boundary = go.AddComponent<LevelBoundaryLine>();
             boundary.line = line;
             boundary.glow = Mesh("Glow", go.transform, "m_boundaryglow", default, false).GetComponent<Renderer>();

@@ -42,7 +42,6 @@ namespace Start
             var asset = ScriptableObject.CreateInstance<LevelAsset>();
             asset.name = path;
             asset.path = path;
-            asset.levelName = new LocalizedString { mTerm = path };
             asset.mapSprite = Build.Sprite(path);
             asset.complexity = complexity;
             asset.requiredDLC = dlc;
@@ -311,7 +310,7 @@ namespace Start
             {
                 var go = Build.Obj("Manhole", parent, position).Tag("Teleportal").Layer("Teleportal");
                 var manhole = go.AddComponent<Manhole>();
-                manhole.collider = Build.Circle(go, 0.8f, true);
+                Build.Circle(go, 0.8f, true);
                 manhole.lid = Build.Obj("Lid", go.transform).transform;
                 manhole.lidHeightCurve = AnimationCurve.EaseInOut(0f, 0f, 1f, 0f);
                 manhole.lidRotationCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);

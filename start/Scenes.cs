@@ -22,9 +22,7 @@ namespace Start
             public ParticleManager particleManager;
             public CellManager cellManager;
             public DecalManager decalManager;
-            public ColorManager colorManager;
             public Camera3D camera3D;
-            public UIManager uiManager;
         }
 
         public static void BuildBoot()
@@ -53,8 +51,6 @@ namespace Start
                 logo.AddComponent<Image>().sprite = Build.Sprite("logo" + i);
                 startup.logos[i] = (RectTransform)logo.transform;
             }
-            startup.showCurve = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);
-            startup.hideCurve = AnimationCurve.EaseInOut(0f, 1f, 1f, 0f);
             // Startup's own DontDestroyOnLoad keeps it (and the boot camera) across loads.
             Object.DontDestroyOnLoad(startupCamera);
         }
@@ -77,7 +73,7 @@ namespace Start
             managers.AddComponent<TimeKeeper>();
             refs.particleManager = managers.AddComponent<ParticleManager>();
             refs.cellManager = managers.AddComponent<CellManager>();
-            refs.colorManager = managers.AddComponent<ColorManager>();
+            managers.AddComponent<ColorManager>();
             refs.decalManager = managers.AddComponent<DecalManager>();
             managers.AddComponent<SteamUpdater>();
             managers.AddComponent<SteamAchievementManager>();

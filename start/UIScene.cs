@@ -33,14 +33,13 @@ namespace Start
             eventSystem.gameObject.AddComponent<StandaloneInputModule>();
 
             var canvas = Rect("Canvas", refs.root, 0f, 0f, 1920f, 1080f);
-            canvas.gameObject.AddComponent<Canvas>().renderMode = RenderMode.ScreenSpaceOverlay;
+            canvas.gameObject.AddComponent<Canvas>();
             var hud = Rect("HUD", canvas, 0f, 0f, 1920f, 1080f);
             refs.gameManager.barsRoot = Rect("Bars", hud, 0f, 0f, 1920f, 1080f);
 
             var ui = B.Add<UIManager>("UIManager", refs.root);
             ui.eventSystem = eventSystem;
             ui.submitPFX = B.Particles("SubmitPFX", canvas);
-            refs.uiManager = ui;
 
             var menus = Rect("Menus", canvas, 0f, 0f, 1920f, 1080f);
             ui.menus = new UIMenuBase[]
@@ -181,7 +180,6 @@ namespace Start
             var rt = (RectTransform)button.transform;
             var style = button.GetComponent<UIButtonAnnouncementStyle>();
             style.style = UIButtonStyle.Style.Dark;
-            style.wrapper = rt;
             style.outlineImage = Img("Outline", rt, 0f, 0f, 330f, 56f);
             style.buttonImage = Img("Button", rt, 0f, 0f, 320f, 48f);
             style.hideAnnouncementsPrompt = Prompt("HidePrompt", rt, "UIRestore", 200f, 0f).gameObject;
@@ -204,13 +202,11 @@ namespace Start
 
         // ---------------------------------------------------------------- settings panels
 
-        static T Module<T>(string name, Transform parent, UIMatchSettingModule.MatchSetting setting) where T : UIMatchSettingModule
+        static T Module<T>(string name, Transform parent) where T : UIMatchSettingModule
         {
             var rt = Rect(name, parent, PanelX, 0f, 800f, 1000f);
             rt.gameObject.AddComponent<CanvasGroup>();
             var module = rt.gameObject.AddComponent<T>();
-            module.matchSetting = setting;
-            module.canvas = rt.gameObject.AddComponent<Canvas>();
             module.lockedButtonsInDemo = new CanvasGroup[0];
             rt.gameObject.SetActive(false);
             return module;
@@ -218,19 +214,18 @@ namespace Start
 
         static UIMatchSettingRulesModule RulesModule(Transform parent, UIMenuLobby lobby)
         {
-            var m = Module<UIMatchSettingRulesModule>("RulesModule", parent, UIMatchSettingModule.MatchSetting.Rules);
+            var m = Module<UIMatchSettingRulesModule>("RulesModule", parent);
             lobby.modifiersButton = Button<UIButton>("ModifiersButton", m.transform, "Modifiers", new Vector2(0f, 600f));
             lobby.mapsButton = Button<UIButton>("MapsButton", m.transform, "Maps", new Vector2(0f, -600f));
             m.modifiedMatchSettingsBadge = Img("ModifiedBadge", lobby.modifiersButton.transform, 180f, 0f, 24f, 24f).gameObject;
             m.modifiedMapsBadge = Img("ModifiedBadge", lobby.mapsButton.transform, 180f, 0f, 24f, 24f).gameObject;
-            m.chooseMapsChoice = lobby.mapsButton.gameObject;
             m.initialSelection = lobby.modifiersButton.gameObject;
             return m;
         }
 
         static UIMatchSettingModifiersModule ModifiersModule(Transform parent, GameObject selectPrompt)
         {
-            var m = Module<UIMatchSettingModifiersModule>("ModifiersModule", parent, UIMatchSettingModule.MatchSetting.Modifiers);
+            var m = Module<UIMatchSettingModifiersModule>("ModifiersModule", parent);
             var t = m.transform;
             var rows = new List<UIVariableRow>();
             var col = new Column(0f, 600f, 80f);
@@ -312,7 +307,7 @@ namespace Start
 
         static UIMatchSettingMapsModule MapsModule(Transform parent, GameObject selectPrompt)
         {
-            var m = Module<UIMatchSettingMapsModule>("MapsModule", parent, UIMatchSettingModule.MatchSetting.Maps);
+            var m = Module<UIMatchSettingMapsModule>("MapsModule", parent);
             var t = m.transform;
             // Slots as the panel reads them: custom, all, none, original, DLC two, DLC three.
             m.selectedMaps = Slider<UISliderButton>("SelectedMaps", t, "Maps", new Vector2(0f, 600f), 5,
@@ -322,7 +317,6 @@ namespace Start
             var scrollRect = scroll.gameObject.AddComponent<ScrollRect>();
             scrollRect.viewport = scroll;
             scrollRect.content = Rect("Content", scroll, 0f, 0f, 800f, 1000f);
-            scrollRect.horizontal = false;
             // Below the lobby's column (stepping down from the last map finds nothing), with room
             // for a pack's toggles stacked by a layout group. The content keeps the view's size, so
             // the scroller never moves it.
@@ -380,7 +374,6 @@ namespace Start
             var fill = rt.gameObject.AddComponent<UIFillButton>();
             fill.buttonPrompt = Prompt("Prompt", rt, "UIRestore", -120f, 0f);
             fill.fill = Img("Fill", rt, -120f, 0f, 50f, 50f);
-            fill.fill.type = Image.Type.Filled;
             fill.fill.fillAmount = 0f;
             Text("Label", rt, "Hold to restore defaults", 40f, 0f);
             rt.gameObject.SetActive(false);
@@ -568,7 +561,6 @@ namespace Start
             spinner.gameObject.SetActive(false);
 
             var style = button.GetComponent<UIButtonReplayStyle>();
-            style.wrapper = rt;
             style.outlineImage = outline;
             style.floppyDisk = Img("FloppyDisk", rt, 160f, -130f, 30f, 30f);
             style.upArrow = Img("UpArrow", rt, 160f, -100f, 30f, 30f);
@@ -715,7 +707,6 @@ namespace Start
             slider.maxValue = max;
             slider.value = 0;
             slider.text = valueText;
-            slider.label = labelText;
             slider.leftArrow = left;
             slider.rightArrow = right;
             slider.stringMap = new LocalizedString[terms != null ? terms.Length : 0];

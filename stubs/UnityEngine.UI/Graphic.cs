@@ -71,17 +71,8 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        public enum Type
-        {
-            Simple,
-            Sliced,
-            Tiled,
-            Filled,
-        }
-
         [SerializeField] Sprite m_Sprite;
         [NonSerialized] Sprite m_OverrideSprite;
-        [SerializeField] Type m_Type = Type.Simple;
         [SerializeField] float m_FillAmount = 1f;
 
         protected Image() { }
@@ -97,12 +88,6 @@ namespace UnityEngine.UI
         {
             get { return m_OverrideSprite != null ? m_OverrideSprite : m_Sprite; }
             set { m_OverrideSprite = value; }
-        }
-
-        public Type type
-        {
-            get { return m_Type; }
-            set { m_Type = value; }
         }
 
         /// <summary>Clamped to 0..1.</summary>

@@ -2,44 +2,21 @@
 // reads and sets the normalized scroll position by moving the content; there is no dragging or
 // inertia. Written for this project.
 using System;
-using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
     public class ScrollRect : UIBehaviour
     {
-        [Serializable]
-        public class ScrollRectEvent : UnityEvent<Vector2> { }
-
         [SerializeField] RectTransform m_Content;
         [SerializeField] RectTransform m_Viewport;
-        [SerializeField] bool m_Horizontal = true;
-        [SerializeField] ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
 
         protected ScrollRect() { }
 
         public RectTransform content { get { return m_Content; } set { m_Content = value; } }
         public RectTransform viewport { get { return m_Viewport; } set { m_Viewport = value; } }
-        public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
 
         RectTransform viewRect => m_Viewport != null ? m_Viewport : transform as RectTransform;
-
-        public Vector2 normalizedPosition
-        {
-            get { return new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition); }
-            set
-            {
-                SetNormalizedPosition(value.x, 0);
-                SetNormalizedPosition(value.y, 1);
-            }
-        }
-
-        public float horizontalNormalizedPosition
-        {
-            get { return GetNormalizedPosition(0); }
-            set { SetNormalizedPosition(value, 0); }
-        }
 
         public float verticalNormalizedPosition
         {
@@ -89,7 +66,6 @@ namespace UnityEngine.UI
             var local = Vector3.zero;
             local[axis] = delta;
             m_Content.position += viewRect.TransformVector(local);
-            m_OnValueChanged.Invoke(normalizedPosition);
         }
     }
 }

@@ -6,8 +6,6 @@ using System;
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
-
     public sealed class Canvas : Behaviour
     {
         public delegate void WillRenderCanvases();
@@ -16,8 +14,6 @@ namespace UnityEngine
 
         /// <summary>Brings every canvas up to date now (raises willRenderCanvases).</summary>
         public static void ForceUpdateCanvases() => willRenderCanvases?.Invoke();
-
-        public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
     }
 
     public sealed class CanvasGroup : Behaviour
