@@ -21,8 +21,7 @@ public class Powerup : MonoBehaviour
     private static float fallDuration = 0.5f;
 
     /// <summary>
-    /// Every power a pickup can give: all types except TimeImmune, which players only get from
-    /// their own respawns.
+    /// Every power a pickup can give: all types except TimeImmune, which pickups never give.
     /// </summary>
     public static PowerupType AllPowerups()
     {
@@ -89,7 +88,7 @@ public class Powerup : MonoBehaviour
 
     private void OnDestroy()
     {
-        if (GameManager.InstanceExists)
-            GameManager.Instance.spawnedPowerups.Remove(gameObject);
+        if (Singleton<GameManager>.InstanceExists)
+            Singleton<GameManager>.Instance.spawnedPowerups.Remove(gameObject);
     }
 }

@@ -135,30 +135,72 @@ public class PlayTests : GameTest
     }
 
     [Fact]
-    public void EachPowerupTakesEffect()
+    public void EachPowerupChangesWhatThePlayerOrItsDiscDoes()
     {
+        // Shield, fire and decoy have their own tests; slime and controlled discs are not checked.
+        // A player keeps three powers at most: the earliest drop out as these come.
         StartInLevel("Level_Arena", 1);
         var human = Human;
-        Place(human, new Vector2(10f, -4f));
-
-        Assert.Equal(1, human.HasDiscs);
         human.StartPowerup(PowerupType.ExtraDisc);
         Until(() => human.HasDiscs == 2, 3, "no extra disc");
 
-        human.StartPowerup(PowerupType.Shield);
-        Assert.True(human.IsShielded);
+        float walked = WalkLeft(human);
+        human.StartPowerup(PowerupType.MoveFaster);
+        Assert.True(WalkLeft(human) > walked * 1.2f, "not faster");
 
+        human.StartPowerup(PowerupType.DashThroughWalls);
+        Place(human, new Vector2(9f, 0f));
+        P0.SetAxis("MoveHorizontal", -1f);
+        RunSeconds(0.1f);
+        P0.TapButton("Dash");
+        RunSeconds(0.8f);
+        P0.SetAxis("MoveHorizontal", 0f);
+        Assert.True(human.transform.position.x < 5f, "the dash stopped at the wall");
+
+        human.StartPowerup(PowerupType.DrillDisc);
+        ThrowAndWait(human, new Vector2(10f, 0f), Vector2.left, () => Object.FindObjectsOfType<Disc>().Any(d => d.isDrilling), "no drilling");
+
+        human.StartPowerup(PowerupType.TeleportDisc);
+        Place(human, new Vector2(10f, -8f));
+        Throw(Vector2.up, 0.3f);
+        RunSeconds(0.3f);
+        var disc = human.thrownDiscs[0];
+        P0.TapButton("Dash");
+        EngineHost.RunFrames(2);
+        Assert.True(Vector2.Distance(human.transform.position, disc.transform.position) < 1.5f, "no teleport to the disc");
+        Until(() => human.thrownDiscs.Count == 0, 8, "the disc did not come back");
+
+        human.StartPowerup(PowerupType.ExplosiveDisc);
+        ThrowAndWait(human, new Vector2(10f, 0f), Vector2.left, () => Object.FindObjectsOfType<Explosion>().Length > 0, "no explosion");
+        human.StartPowerup(PowerupType.MultiDisc);
+        ThrowAndWait(human, new Vector2(10f, -8f), Vector2.up, () => Object.FindObjectsOfType<Disc>().Count(d => d.isMiniDisc) >= 4, "no mini discs");
+
+        human.StartPowerup(PowerupType.TimeImmune);
+        Until(() => Time.timeScale < 0.5f, 2, "no slow motion");
         human.StartPowerup(PowerupType.ShrinkingBounds);
         Until(() => LevelManager.Instance.isLevelBoundaryShrinking, 2, "the bounds did not shrink");
-
-        foreach (var type in new[] { PowerupType.ExplosiveDisc, PowerupType.MultiDisc, PowerupType.TeleportDisc, PowerupType.FireDisc,
-                     PowerupType.SlimeDisc, PowerupType.MoveFaster, PowerupType.DashThroughWalls, PowerupType.ControlledDisc,
-                     PowerupType.Decoy, PowerupType.DrillDisc, PowerupType.TimeImmune })
-        {
-            human.StartPowerup(type);
-            Assert.True(human.activePowerup.HasPowerup(type), type + " is not active");
-        }
         AssertNoErrors();
+    }
+
+    static float WalkLeft(Player player)
+    {
+        Place(player, new Vector2(10f, -8f));
+        P0.SetAxis("MoveHorizontal", -1f);
+        RunSeconds(0.3f);
+        float x0 = player.transform.position.x;
+        RunSeconds(0.4f);
+        P0.SetAxis("MoveHorizontal", 0f);
+        RunSeconds(0.3f);
+        return x0 - player.transform.position.x;
+    }
+
+    /// <summary>The player throws from there, the effect shows, and every disc comes back.</summary>
+    static void ThrowAndWait(Player player, Vector2 from, Vector2 direction, System.Func<bool> effect, string what)
+    {
+        Place(player, from);
+        Throw(direction, 0.3f);
+        Until(effect, 3, what);
+        Until(() => player.HasDiscs > 0 && player.thrownDiscs.Count == 0, 8, "the disc did not come back");
     }
 
     [Fact]

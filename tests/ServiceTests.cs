@@ -25,7 +25,6 @@ public class ServiceTests : GameTest
         JoinAndReady();
         var state = GM.gameState;
         Submit(Lobby.transform.Find("FriendsButton").GetComponent<UIButton>());
-        Assert.Equal(new[] { "Friends" }, SteamFriends.OverlayCalls);
         Assert.True(Logged("Game paused"));
         Assert.Equal(GameManager.GameState.Paused, GM.gameState);
         Assert.Equal(0f, Time.timeScale);

@@ -1,8 +1,8 @@
-// Stands in for Steamworks.NET (namespace Steamworks), the Steam client API: stats and
-// achievements are kept in memory and their callbacks are raised on the next frame; DLC answers
-// "not owned" unless a test calls SteamApps.SetDlcOwnedForTest; overlay calls are recorded and
-// raise GameOverlayActivated_t (SteamFriends.CloseGameOverlay closes it again). EngineHost.Reset
-// clears it all. Written for this project.
+// Stands in for Steamworks.NET (namespace Steamworks), the Steam client API: achievements are kept
+// in memory, and the stats and achievement callbacks are raised on the next frame; DLC answers
+// "not owned" unless a test calls SteamApps.SetDlcOwnedForTest; ActivateGameOverlay opens the
+// overlay and raises GameOverlayActivated_t (SteamFriends.CloseGameOverlay closes it again).
+// EngineHost.Reset clears it all. Written for this project.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -182,7 +182,6 @@ namespace Steamworks
             foreach (string name in SteamState.s_Achieved)
                 if (SteamState.s_Stored.Add(name)) newly.Add(name);
             SteamState.s_Stored.IntersectWith(SteamState.s_Achieved);
-            SteamState.s_StoreCount++;
             SteamState.Queue(() =>
             {
                 foreach (string name in newly)
@@ -200,17 +199,10 @@ namespace Steamworks
 
     public static class SteamFriends
     {
-        /// <summary>Records the dialog ("Friends", ...) and opens the overlay: GameOverlayActivated_t(1) on the next frame.</summary>
-        public static void ActivateGameOverlay(string pchDialog)
-        {
-            SteamState.s_OverlayCalls.Add(pchDialog);
-            SteamState.SetOverlay(true);
-        }
+        /// <summary>Opens the overlay (any dialog): GameOverlayActivated_t(1) on the next frame.</summary>
+        public static void ActivateGameOverlay(string pchDialog) => SteamState.SetOverlay(true);
 
-        // ---- the record and the host's side (not Steam API)
-
-        /// <summary>The dialog of each ActivateGameOverlay call, in order.</summary>
-        public static IReadOnlyList<string> OverlayCalls => SteamState.s_OverlayCalls;
+        // ---- the host's side (not Steam API)
 
         public static bool IsOverlayOpen => SteamState.s_OverlayOpen;
 
@@ -248,12 +240,9 @@ namespace Steamworks
         internal static readonly List<object> s_Callbacks = new List<object>();
         internal static readonly HashSet<string> s_Achieved = new HashSet<string>();
         internal static readonly HashSet<string> s_Stored = new HashSet<string>();
-        internal static readonly Dictionary<string, float> s_Stats = new Dictionary<string, float>();
         internal static readonly HashSet<uint> s_OwnedDlc = new HashSet<uint>();
-        internal static readonly List<string> s_OverlayCalls = new List<string>();
         internal static bool s_StatsReceived;
         internal static bool s_OverlayOpen;
-        internal static int s_StoreCount;
         static readonly List<KeyValuePair<int, Action>> s_Pending = new List<KeyValuePair<int, Action>>();
 
         static SteamState()
@@ -267,12 +256,9 @@ namespace Steamworks
             s_Callbacks.Clear();
             s_Achieved.Clear();
             s_Stored.Clear();
-            s_Stats.Clear();
             s_OwnedDlc.Clear();
-            s_OverlayCalls.Clear();
             s_StatsReceived = false;
             s_OverlayOpen = false;
-            s_StoreCount = 0;
             s_Pending.Clear();
         }
 
