@@ -28,14 +28,20 @@ namespace Start
             SettingsManager.MatchType.DeathMatch, SettingsManager.MatchType.GoldenDisc, SettingsManager.MatchType.HideAndSeek,
         };
 
-        public static List<LevelAsset> Assets() => new List<LevelAsset>
+        public static List<LevelAsset> Assets()
         {
-            Asset("Level_Arena", LevelAsset.Complexity.Simple, DownloadableContentID.None),
-            Asset("Level_Workshop", LevelAsset.Complexity.Advanced, DownloadableContentID.None),
-            Asset("Level_Kitchen", LevelAsset.Complexity.Advanced, DownloadableContentID.None),
-            Asset("Level_Tutorial", LevelAsset.Complexity.Tutorial, DownloadableContentID.None),
-            Asset("Level_Dessert", LevelAsset.Complexity.Simple, DownloadableContentID.JustDessertsPack),
-        };
+            var kitchen = Asset("Level_Kitchen", LevelAsset.Complexity.Advanced, DownloadableContentID.None);
+            // Its charger is no hider or seeker (Actor.CollisionEnter2D takes every actor for a player then).
+            kitchen.supportedMatchTypes.Remove(SettingsManager.MatchType.HideAndSeek);
+            return new List<LevelAsset>
+            {
+                Asset("Level_Arena", LevelAsset.Complexity.Simple, DownloadableContentID.None),
+                Asset("Level_Workshop", LevelAsset.Complexity.Advanced, DownloadableContentID.None),
+                kitchen,
+                Asset("Level_Tutorial", LevelAsset.Complexity.Tutorial, DownloadableContentID.None),
+                Asset("Level_Dessert", LevelAsset.Complexity.Simple, DownloadableContentID.JustDessertsPack),
+            };
+        }
 
         static LevelAsset Asset(string path, LevelAsset.Complexity complexity, DownloadableContentID dlc)
         {
