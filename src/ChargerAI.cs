@@ -522,6 +522,6 @@ public class ChargerAI : EnemyAI
 			break;
 		}
 		EnemyAI.memoryDuration = 2.25f + (float)Singleton<SettingsManager>.Instance.botDifficulty * 0.5f;
-		visionDistance += (float)Singleton<SettingsManager>.Instance.botDifficulty * 5f;
+		visionDistance = 30f + (float)Singleton<SettingsManager>.Instance.botDifficulty * 5f;
 	}
 }

@@ -318,6 +318,29 @@ public class PlayTests : GameTest
     }
 
     [Fact]
+    public void AChargerEnabledAgainSeesNoFurtherThanItsDifficultyAllows()
+    {
+        BootToLobby();
+        Lobby.botDifficulty.SetValue(1);
+        StartInLevel("Level_Kitchen", 1);
+        var charger = Object.FindObjectOfType<Charger>();
+        var ai = charger.GetComponent<ChargerAI>();
+        ai.enabled = false;
+        ai.enabled = true;
+        // Held still, facing the player 37 units away: beyond the medium range of 35.
+        charger.canWalk = charger.canRotate = false;
+        Place(charger, new Vector2(-18.5f, -11.8f));
+        charger.RotateSnapTo(Vector2.right);
+        Place(Human, new Vector2(18.5f, -11.8f));
+        Place(Bot(0), new Vector2(-19f, 6f));
+        RunSeconds(2f);
+        Assert.False(ai.playersInMemory.ContainsKey(Human), "the charger saw too far");
+        Place(Human, new Vector2(14f, -11.8f));
+        Until(() => ai.playersInMemory.ContainsKey(Human), 2, "the charger missed the player in range");
+        AssertNoErrors();
+    }
+
+    [Fact]
     public void ASlicedCharacterFallsInPiecesAndLeavesSplats()
     {
         StartInLevel("Level_Arena", 1);
