@@ -197,7 +197,7 @@ public class CharacterBubbleTea : CharacterMilk
         // Spreads the throw directions across a fan that starts at -(n+2)*3/2 degrees. Each step
         // adds (i+1)*3 degrees, so the gaps between pieces keep growing.
         float angle = 3f;
-        Vector3 sliceVector = -this.actor.transform.up;
+        Vector3 sliceVector = -(this.actor != null ? this.actor.transform : base.transform).up;
         sliceVector = Quaternion.AngleAxis((float)(this.extraSlices.Length + 2) * angle * -0.5f, Vector3.forward) * sliceVector;
         for (int i = 0; i < this.extraSlices.Length; i++)
         {

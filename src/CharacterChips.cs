@@ -76,8 +76,9 @@ public class CharacterChips : CharacterPlayer
     {
         yield return new WaitForSeconds(delay);
         this.chipsNormal.SetActive(false);
-        // Every piece is thrown straight down relative to the actor, all in the same direction.
-        Vector3 v = -this.actor.transform.up;
+        // Every piece is thrown straight down relative to the actor (or the model itself when it
+        // has none), all in the same direction.
+        Vector3 v = -(this.actor != null ? this.actor.transform : base.transform).up;
         for (int i = 0; i < this.extraSlices.Length; i++)
         {
             this.extraSlices[i].Slice(v);

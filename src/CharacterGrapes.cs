@@ -16,7 +16,7 @@ public class CharacterGrapes : CharacterCarrot
         };
         for (int i = 0; i < this.extraSlices.Length; i++)
         {
-            sliceVector = Quaternion.AngleAxis(array[i], Vector3.forward) * -this.actor.transform.up;
+            sliceVector = Quaternion.AngleAxis(array[i], Vector3.forward) * -(this.actor != null ? this.actor.transform : base.transform).up;
             this.extraSlices[i].Slice(sliceVector);
         }
     }
