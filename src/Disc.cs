@@ -1547,9 +1547,11 @@ public class Disc : Projectile
         if (IsGoldenDisc)
         {
             yield return new WaitForSeconds(0.5f);
-            // DiscOwner is dereferenced here without a null check, so a golden disc that lost its
-            // owner during the wait would throw.
-            DiscOwner.thrownGoldenDisc = null;
+            // A golden disc that went freeform during the wait has already lost its owner.
+            if (DiscOwner != null)
+            {
+                DiscOwner.thrownGoldenDisc = null;
+            }
             DiscOwner = null;
         }
         else if (isMiniDisc)
