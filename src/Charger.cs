@@ -40,9 +40,9 @@ public class Charger : Enemy
 
 	public override bool Attack()
 	{
-		meleeTrail.Play();
 		if (base.Attack())
 		{
+			meleeTrail.Play();
 			return true;
 		}
 		return false;
