@@ -117,6 +117,18 @@ public class PlayTests : GameTest
     }
 
     [Fact]
+    public void ABotTakesASingleFireBesideItForAThreat()
+    {
+        StartInLevel("Level_Arena", 1, botsPlay: true);
+        var bot = Bot(0);
+        Place(Human, new Vector2(-14f, 8f));
+        Place(bot, new Vector2(10f, -4f));
+        CellManager.Instance.RegisterCell(CellManager.CellType.Fire, new Vector3(11.5f, -4f, 0f), 10f, null, false);
+        Until(() => bot.GetComponent<PlayerAI>().threatTarget == GM.activeFires[0], 2, "the bot ignored the fire");
+        AssertNoErrors();
+    }
+
+    [Fact]
     public void WalkingOntoAPowerupGivesItAndAFireDiscLeavesFire()
     {
         StartInLevel("Level_Arena", 1, powerups: PowerupType.FireDisc);
@@ -350,6 +362,17 @@ public class PlayTests : GameTest
         RunSeconds(1f);
         Assert.True(bot.character.IsSliced || bot.character.IsSquished || bot.character.IsBurnt);
         Assert.NotEmpty(Object.FindObjectsOfType<SplatDecal>());
+
+        // The body slides through the living and pushes no one.
+        Place(bot, new Vector2(-13f, -8f));
+        Place(Human, new Vector2(-10f, -8f));
+        for (int i = 0; i < 20; i++)
+        {
+            bot.velocity = Vector2.right * 20f;
+            EngineHost.RunFrames(1);
+        }
+        Assert.True(bot.transform.position.x > -9f, "the body stopped at the player");
+        Assert.Equal(-10f, Human.transform.position.x, 1);
         AssertNoErrors();
     }
 }
