@@ -1411,9 +1411,8 @@ public class Actor : CollisionBehaviour
     {
         hits = 0;
         int touches = 16;
-        // Integer division: 360 / 16 = 22, not 22.5, so the samples cover 330° and leave a gap of
-        // 38°.
-        float deltaTouches = 360 / touches;
+        // The samples are spread evenly around the whole circle.
+        float deltaTouches = 360f / touches;
         Vector2[] touchingPoints = new Vector2[touches];
         Vector2 touchingNormal = Vector2.zero;
 

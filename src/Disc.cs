@@ -188,6 +188,7 @@ public class Disc : Projectile
         if (slimeSoundInstance.isValid())
         {
             slimeSoundInstance.stop(FMOD.Studio.STOP_MODE.ALLOWFADEOUT);
+            slimeSoundInstance.release();
         }
         if (drillSoundInstance.isValid())
         {

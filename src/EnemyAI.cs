@@ -75,7 +75,7 @@ public class EnemyAI : AI
 			}
 			playersInMemory.Add(player, 0f);
 		}
-		else
+		else if (playersInMemory.ContainsKey(player))
 		{
 			// Seeing a remembered player again resets the forget timer to zero.
 			playersInMemory[player] = 0f;

@@ -1712,7 +1712,7 @@ public class Player : Actor
 
 				playerInput.StartVibration(outOfBoundsProgress * 0.5f, 0f);
 
-				metadata.TimeOutOfBounds += Time.fixedDeltaTime;
+				metadata.TimeOutOfBounds += Time.deltaTime;
 			}
 			else if (outOfBoundsTimer <= 0)
 			{
@@ -2473,7 +2473,8 @@ public class Player : Actor
 		}
 		else if (numRecentKills > 3)
 		{
-			metadata.TripleKills--;
+			if (numRecentKills == 4)
+				metadata.TripleKills--;
 			metadata.MultiKills++;
 			alertBar.ShowAlert(AlertBar.AlertType.MultiKill, timeImmuneDuration, 0.1f);
 			Singleton<TimeKeeper>.Instance.FreezeFrame(0.2f);
