@@ -16,6 +16,11 @@ public class UIButton : Button
   /// </summary>
   protected static float submitDelay = 0.2f;
   public bool delayOnClick = true;
+  /// <summary>
+  /// Set by a delayed submit that switched navigation off. Disabling the button stops the delay,
+  /// so OnDisable turns navigation back on if the delay has not ended.
+  /// </summary>
+  private bool clickDelayed;
 
   protected override void Start() => base.Start();
 
@@ -24,6 +29,7 @@ public class UIButton : Button
     {
         if (delayOnClick)
         {
+            clickDelayed = true;
             StartCoroutine(DelayedClickEvent(eventData));
             // Navigation stays off until DelayedClickEvent finishes, so the selection cannot move
             // away during the delay.
@@ -47,8 +53,19 @@ public class UIButton : Button
         }
         // Navigation is turned back on before the real submit runs, so a handler that changes
         // selection is not blocked.
+        clickDelayed = false;
         Singleton<UIManager>.Instance.eventSystem.sendNavigationEvents = true;
         base.OnSubmit(eventData);
+    }
+
+    protected override void OnDisable()
+    {
+        base.OnDisable();
+        if (clickDelayed)
+        {
+            clickDelayed = false;
+            Singleton<UIManager>.Instance.eventSystem.sendNavigationEvents = true;
+        }
     }
 
     // we override these functions so that we can have rotated up, down, left, right directions.

@@ -78,7 +78,7 @@ public class UIManager : Singleton<UIManager>
         }
         menuStack.Clear();
 
-        // A button hidden while waiting out its submit delay never turns navigation back on.
+        // Each menu shown alone starts with navigation on.
         eventSystem.sendNavigationEvents = true;
 
         if (menu != null) PushMenu(menu, false);

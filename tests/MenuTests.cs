@@ -132,8 +132,11 @@ public class MenuTests : GameTest
         Assert.True(announcement.gameObject.activeInHierarchy, "the boot scene announces the second pack");
         JoinAndReady();
         EventSystem.current.SetSelectedGameObject(announcement.gameObject);
+        // Hidden while a submit waits out its delay: the menus still navigate.
+        Submit(announcement, 2);
         Tap("UIRestore");
         Assert.False(announcement.gameObject.activeSelf);
+        Assert.True(EventSystem.current.sendNavigationEvents);
 
         BootToLobby();
         Assert.True(SettingsManager.Instance.GameOptions.hideDLCTwoAnnouncement);
