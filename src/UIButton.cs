@@ -29,11 +29,12 @@ public class UIButton : Button
     {
         if (delayOnClick)
         {
+            // Navigation stays off until DelayedClickEvent finishes, so the selection cannot move
+            // away during the delay. It is switched off first, as the routine's first step runs at
+            // once and may end it at once.
+            Singleton<UIManager>.Instance.eventSystem.sendNavigationEvents = false;
             clickDelayed = true;
             StartCoroutine(DelayedClickEvent(eventData));
-            // Navigation stays off until DelayedClickEvent finishes, so the selection cannot move
-            // away during the delay.
-            Singleton<UIManager>.Instance.eventSystem.sendNavigationEvents = false;
         }
         else
         {

@@ -56,8 +56,7 @@ public class UIButtonBinding : UIButton
   protected override IEnumerator DelayedClickEvent(BaseEventData eventData)
   {
     Singleton<UIManager>.Instance.eventSystem.sendNavigationEvents = false;
-    // Leaves navigation disabled on this early exit.
-    if (string.IsNullOrEmpty(action)) { Debug.LogError(action + " input is not defined!"); yield break; }
+    if (string.IsNullOrEmpty(action)) { Debug.LogError(action + " input is not defined!"); Singleton<UIManager>.Instance.eventSystem.sendNavigationEvents = true; yield break; }
     // change the text to waiting
     text.text = LocalizationManager.GetTranslation("ui_binding_pressanykey");
 

@@ -122,6 +122,13 @@ public class MenuTests : GameTest
         BootToLobby();
         AssertKeyDashes(KeyboardKeyCode.J);
         AssertNoErrors();
+
+        // A binding button with no action refuses, and the menu still answers.
+        var binding = OpenOptions().GetComponentInChildren<UIButtonBinding>();
+        binding.action = "";
+        Submit(binding, 5);
+        Tap("UICancel");
+        Assert.False(Showing(UIMenuBase.MenuType.Options));
     }
 
     [Fact]
