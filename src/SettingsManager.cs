@@ -378,7 +378,9 @@ public class SettingsManager : Singleton<SettingsManager>
         if( GameOptions.keyboardOneBindings.useCustomBindings == true )
         {
             // -- Update from older value (swipe -> restore)
-            if( GameOptions.keyboardOneBindings.UIRestore == 0 )
+            // A Throw left without a key (another action took it) leaves restore without one too:
+            // that is no older save.
+            if( GameOptions.keyboardOneBindings.UIRestore == 0 && GameOptions.keyboardOneBindings.Throw != 0 )
             {
                 GameOptions.keyboardOneBindings.UIRestore = GameOptions.keyboardOneBindings.Throw;
                 GameOptions.keyboardOneBindings.UITabRight = GameOptions.keyboardOneBindings.Swipe;
@@ -402,7 +404,7 @@ public class SettingsManager : Singleton<SettingsManager>
         if( GameOptions.keyboardTwoBindings.useCustomBindings == true )
         {
             // -- Update from older value (swipe -> restore)
-            if( GameOptions.keyboardTwoBindings.UIRestore == 0 )
+            if( GameOptions.keyboardTwoBindings.UIRestore == 0 && GameOptions.keyboardTwoBindings.Throw != 0 )
             {
                 GameOptions.keyboardTwoBindings.UIRestore = GameOptions.keyboardTwoBindings.Throw;
                 GameOptions.keyboardTwoBindings.UITabRight = GameOptions.keyboardTwoBindings.Swipe;

@@ -118,6 +118,7 @@ public class MenuTests : GameTest
         // The key Throw uses: Throw is left without one, and Dash keeps it.
         BindDash(KeyboardKeyCode.J);
         Assert.Equal(KeyboardKeyCode.None, SettingsManager.Instance.GameOptions.keyboardOneBindings.Throw);
+        Assert.Equal(KeyboardKeyCode.Q, SettingsManager.Instance.GameOptions.keyboardOneBindings.UITabLeft);
         AssertKeyDashes(KeyboardKeyCode.J);
         BootToLobby();
         AssertKeyDashes(KeyboardKeyCode.J);
