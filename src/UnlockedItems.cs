@@ -51,7 +51,7 @@ public class UnlockedItems
 			new UnlockedCharacterHats(CharacterType.HotSauce),
 			new UnlockedCharacterHats(CharacterType.Milk),
 			new UnlockedCharacterHats(CharacterType.PaddlePop),
-			new UnlockedCharacterHats(CharacterType.Burger),
+			new UnlockedCharacterHats(CharacterType.BubbleTea),
 			new UnlockedCharacterHats(CharacterType.Pineapple),
 			new UnlockedCharacterHats(CharacterType.Sushi),
 			new UnlockedCharacterHats(CharacterType.Watermelon),
