@@ -146,7 +146,10 @@ public class UIMatchSettingMapsModule : UIMatchSettingModule
         {
             restoreDefaultCharge = 0;
         }
-        restoreDefaultPrompt.SetFill(restoreDefaultCharge / restoreDefaultDuration);
+        if (restoreDefaultPrompt != null)
+        {
+            restoreDefaultPrompt.SetFill(restoreDefaultCharge / restoreDefaultDuration);
+        }
     }
 
     /// <summary>
