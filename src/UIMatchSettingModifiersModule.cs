@@ -492,8 +492,8 @@ public class UIMatchSettingModifiersModule : UIMatchSettingModule
         {
             this.powerupToggles[i].interactable = true;
         }
-        // The powerup label is hidden while the toggles are visible; HidePowerupToggleRow does not
-        // bring it back.
+        // The powerup label is hidden while the toggles are visible; HidePowerupToggleRow brings
+        // it back.
         this.powerupLabel.gameObject.SetActive(false);
     }
 
@@ -508,6 +508,7 @@ public class UIMatchSettingModifiersModule : UIMatchSettingModule
         {
             this.powerupToggles[i].interactable = false;
         }
+        this.powerupLabel.gameObject.SetActive(true);
     }
 
     // Token: 0x0600054A RID: 1354 RVA: 0x00024480 File Offset: 0x00022680
