@@ -118,10 +118,18 @@ public class MenuTests : GameTest
         // The key Throw uses: Throw is left without one, and Dash keeps it.
         BindDash(KeyboardKeyCode.J);
         Assert.Equal(KeyboardKeyCode.None, SettingsManager.Instance.GameOptions.keyboardOneBindings.Throw);
+        Assert.Equal(KeyboardKeyCode.Q, SettingsManager.Instance.GameOptions.keyboardOneBindings.UITabLeft);
         AssertKeyDashes(KeyboardKeyCode.J);
         BootToLobby();
         AssertKeyDashes(KeyboardKeyCode.J);
         AssertNoErrors();
+
+        // A binding button with no action refuses, and the menu still answers.
+        var binding = OpenOptions().GetComponentInChildren<UIButtonBinding>();
+        binding.action = "";
+        Submit(binding, 5);
+        Tap("UICancel");
+        Assert.False(Showing(UIMenuBase.MenuType.Options));
     }
 
     [Fact]
@@ -132,8 +140,11 @@ public class MenuTests : GameTest
         Assert.True(announcement.gameObject.activeInHierarchy, "the boot scene announces the second pack");
         JoinAndReady();
         EventSystem.current.SetSelectedGameObject(announcement.gameObject);
+        // Hidden while a submit waits out its delay: the menus still navigate.
+        Submit(announcement, 2);
         Tap("UIRestore");
         Assert.False(announcement.gameObject.activeSelf);
+        Assert.True(EventSystem.current.sendNavigationEvents);
 
         BootToLobby();
         Assert.True(SettingsManager.Instance.GameOptions.hideDLCTwoAnnouncement);
