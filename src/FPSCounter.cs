@@ -22,8 +22,8 @@ public class FPSCounter : MonoBehaviour
 		_windowDeltaSum += delta;
 
 		// Trims the oldest samples until the window covers at most averageTimePeriod seconds, so
-		// the average tracks only recent frames.
-		while (_windowDeltaSum > averageTimePeriod)
+		// the average tracks only recent frames; the newest sample always stays.
+		while (_windowDeltaSum > averageTimePeriod && _deltaSamples.Count > 1)
 		{
 			_windowDeltaSum -= _deltaSamples.Dequeue();
 		}

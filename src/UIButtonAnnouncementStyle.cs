@@ -90,7 +90,7 @@ public class UIButtonAnnouncementStyle : UIButtonStyle
   public override void UpdateButtonColors()
   {
     // Nothing is changed outside play mode or before ColorManager exists.
-    if (selectable == null || text == null) return;
+    if (selectable == null) return;
     if (!Application.isPlaying) return;
     if (!Singleton<ColorManager>.InstanceExists) return;
 

@@ -192,8 +192,6 @@ public class UISliderButton : Selectable, ICanvasElement, ISubmitHandler
     {
         if (allowOnSubmit)
         {
-            PlayValueChangedSound(this.value);
-
             // Submit cycles forward and wraps from maxValue to minValue.
             int newValue = this.value + 1;
             if (newValue > this.maxValue) { newValue = minValue; }
@@ -206,6 +204,7 @@ public class UISliderButton : Selectable, ICanvasElement, ISubmitHandler
                 if (newValue > maxValue) { newValue = minValue; }
             }
 
+            PlayValueChangedSound(newValue);
             SetValue(newValue);
         }
 
@@ -225,14 +224,14 @@ public class UISliderButton : Selectable, ICanvasElement, ISubmitHandler
     {
 		if (this.text != null)
         {
-			// An out-of-range value only logs; the lookup below still indexes stringMap with it.
+			// An out-of-range value only logs and leaves the text as it is.
 			if (this.value > (this.stringMap.Length - 1) || this.value < 0)
 			{
 				Debug.LogError("Slider toggle is missing string for value " + this.value.ToString());
 			}
 
             // An untranslated term shows the term name plus " missing" instead of empty text.
-            if (string.IsNullOrEmpty(I2.Loc.LocalizationManager.GetTranslation(this.stringMap[this.value].mTerm)))
+            else if (string.IsNullOrEmpty(I2.Loc.LocalizationManager.GetTranslation(this.stringMap[this.value].mTerm)))
             {
 				this.text.text = this.stringMap[this.value].mTerm + " missing";
             }
