@@ -39,10 +39,10 @@ public class DestructableObstacle : InteractiveObstacle {
 			if (derisParent != null) {
 				for (int i = 0; i < debris.Length; i++) {
 					debris[i].gameObject.SetActive(true);
-					// Debris sitting exactly on the obstacle's position normalizes to zero, so the
-					// magnitude test swaps in a random direction instead.
-					Vector2 eruptVector = (debris[i].transform.position - transform.position).normalized;
-					if (eruptVector.magnitude < 1) {
+					// Debris sitting exactly on the obstacle's position (whatever its depth) normalizes
+					// to zero, so the zero test swaps in a random direction instead.
+					Vector2 eruptVector = ((Vector2)(debris[i].transform.position - transform.position)).normalized;
+					if (eruptVector == Vector2.zero) {
 						eruptVector = Random.insideUnitCircle;
 					}
 					// Adding the unit hit direction biases the scatter away from the hitter; with

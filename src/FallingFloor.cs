@@ -95,7 +95,7 @@ public class FallingFloor : MonoBehaviour {
 					fallState = FallState.Fallen;
 					floorRenderer.enabled = false;
 					// The list includes the floor's own transform, so the floor object itself is
-					// deactivated too.
+					// deactivated too; a detached projectile and its children are not.
 					var children = floor.transform.GetComponentsInChildren<Transform>();
 					for (int i = 0; i < children.Length; i++) {
 						var projectile = children[i].GetComponent<Projectile>();
@@ -106,7 +106,8 @@ public class FallingFloor : MonoBehaviour {
 							projectile.transform.SetParent(null, true); // fix parenting windup
 							projectile.interpolatedTransform.ReparentPreviousTransforms(previousParent, null);
 						}
-						children[i].gameObject.SetActive(false);
+						if (children[i].IsChildOf(floor.transform))
+							children[i].gameObject.SetActive(false);
 					}
 					Singleton<LevelManager>.Instance.level.MarkObstaclesDirty();
 				}

@@ -353,8 +353,9 @@ public class LevelManager : Singleton<LevelManager>
             }
         }
 
-        //Levels flagged to appear first should be higher up in the playlist
-        for (int i = matchPlaylist.Count - 1; i >= 0; i--)
+        //Levels flagged to appear first should be higher up in the playlist; going forward, a move
+        //never shifts an entry that is still to be checked
+        for (int i = 0; i < matchPlaylist.Count; i++)
         {
             if (matchPlaylist[i].forceFirstInPlaylist)
             { 
@@ -1087,7 +1088,8 @@ public class LevelManager : Singleton<LevelManager>
                 levelBoundaryLine.SetGlowSize(levelBoundary.transform.position, levelBoundary.size);
             }
         }
-        levelBoundaryLine.Flash();
+        if (levelBoundaryLine != null)
+            levelBoundaryLine.Flash();
         // Clamping by half the shrunk size keeps the whole target square inside the level box.
         targetPos = ClampPositionInBounds(targetPos, levelBoundaryShrunkSize / 2f);
         // Target corners use the boundary's rotation, so the shrink keeps the box's orientation.
@@ -1096,7 +1098,7 @@ public class LevelManager : Singleton<LevelManager>
         if (showMarker)
         {
             // The marker is offset in z by the line's offset so that it draws at the line's depth.
-            shrinkingBoundsMarker.transform.position = targetPos + levelBoundaryLine.zOffset;
+            shrinkingBoundsMarker.transform.position = targetPos + (levelBoundaryLine != null ? levelBoundaryLine.zOffset : Vector3.zero);
             shrinkingBoundsMarker.transform.rotation = levelBoundary.transform.rotation;
             shrinkingBoundsMarker.Play();
         }

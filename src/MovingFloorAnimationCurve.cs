@@ -79,7 +79,7 @@ public class MovingFloorAnimationCurve : MovingFloor {
 							}
 						}
 					}
-					if(scrollingUV != null && rotationHasStarted)
+					if(scrollingUV != null && rotationHasStarted && !rotationHasFinished)
 					{
 						//Adjust the speed of the scroller based on the current rotation
 						float diff = k - rotationCurve.Evaluate(movePercent - 0.05f);

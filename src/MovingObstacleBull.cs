@@ -218,7 +218,7 @@ public class MovingObstacleBull : MovingObstacle
 
 		while (t < duration)
 		{
-			t += Time.fixedDeltaTime;
+			t += Time.deltaTime;
 
 			model.transform.localScale = new Vector3(jiggleCurveX.Evaluate(t/duration), jiggleCurveY.Evaluate(t / duration), jiggleCurveZ.Evaluate(t / duration));
 			yield return null;

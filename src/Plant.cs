@@ -266,7 +266,7 @@ public class Plant : CollisionBehaviour
             {
                 newDisturberType = DisturberType.dash;
             }
-            else
+            else if (disturberActor != null)
             {
                 newDisturberType = DisturberType.player;
             }
@@ -383,8 +383,9 @@ public class Plant : CollisionBehaviour
     {
         if (Singleton<GameManager>.Instance.gameState == GameManager.GameState.Playing)
         {
-            // obtain the scorch owner
-            Singleton<CellManager>.Instance.IsPositionTouchingCellType(transform.position, CellManager.CellType.Fire, out fireOwner, false);
+            // obtain the scorch owner; a plant set alight by Burn keeps the owner it was given
+            if (Singleton<CellManager>.Instance.IsPositionTouchingCellType(transform.position, CellManager.CellType.Fire, out Actor cellOwner, false))
+                fireOwner = cellOwner;
 
             // register the new scorch at this point
             Vector3 spawnPos = transform.position + new Vector3(Random.Range(-0.25f, 0.25f), Random.Range(-0.25f, 0.25f), 0f);
