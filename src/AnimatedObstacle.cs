@@ -21,6 +21,7 @@ public class AnimatedObstacle : InteractiveObstacle
 		{
 			return;
 		}
+		lastAnimationTime = Singleton<TimeKeeper>.Instance.CurrentTime;
 		if (anim != null)
 		{
 			// A force more than 90 degrees away from the object's local down plays "Hit",

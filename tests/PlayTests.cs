@@ -271,7 +271,7 @@ public class PlayTests : GameTest
     }
 
     [Fact]
-    public void ASwipeBreaksACrateIntoDebris()
+    public void ASwipeBreaksACrateIntoDebrisAndASignpostWaitsOutItsCooldown()
     {
         StartInLevel("Level_Arena", 1);
         var crate = Object.FindObjectOfType<DestructableObstacle>();
@@ -283,6 +283,13 @@ public class PlayTests : GameTest
         var debris = Object.FindObjectsOfType<Debris3D>();
         Assert.Equal(3, debris.Length);
         Assert.All(debris, d => Assert.True(Vector2.Distance(d.transform.position, crate.transform.position) > 0.5f, "a piece was not flung"));
+
+        var post = Object.FindObjectOfType<AnimatedObstacle>();
+        post.animationCooldown = 1f;
+        post.Interact(Vector2.up);
+        post.anim.ResetTrigger("Hit");
+        post.Interact(Vector2.up);
+        Assert.False(post.anim.GetBool("Hit"), "a hit within the cooldown played");
         AssertNoErrors();
     }
 
