@@ -127,11 +127,11 @@ public class TrapFloor : MonoBehaviour
 						component2.transform.SetParent(null, true);
 						component2.interpolatedTransform.ReparentPreviousTransforms(parent, null);
 					}
-					DestructableObstacle[] componentsInChildren2 = this.floor.GetComponentsInChildren<DestructableObstacle>();
-					for (int j = 0; j < componentsInChildren2.Length; j++)
-					{
-						componentsInChildren2[j].TakeSinkDamage();
-					}
+				}
+				DestructableObstacle[] componentsInChildren2 = this.floor.GetComponentsInChildren<DestructableObstacle>();
+				for (int j = 0; j < componentsInChildren2.Length; j++)
+				{
+					componentsInChildren2[j].TakeSinkDamage();
 				}
 				return;
 			}
@@ -177,9 +177,13 @@ public class TrapFloor : MonoBehaviour
 	// Token: 0x0600155F RID: 5471 RVA: 0x000876F0 File Offset: 0x000858F0
 	public void ForceIdle()
 	{
-		// Puts the tile at rest immediately, from any state.
+		// Puts the tile at rest immediately, from any state, solid and with a fresh cycle.
 		this.warningTimer = 0f;
+		this.fallTimer = 0f;
+		this.respawnTimer = 0f;
+		this.risingTimer = 0f;
 		this.fallState = TrapFloor.FallState.Idle;
+		base.gameObject.layer = LayerMask.NameToLayer("Floor");
 		this.floor.transform.position = this.floorStartPos;
 		this.floorRenderer.material.SetColor("_FlashColor", this.floorStartColor);
 		if (this.floorCrackingLoop.isValid())

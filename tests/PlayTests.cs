@@ -257,6 +257,29 @@ public class PlayTests : GameTest
     }
 
     [Fact]
+    public void ATrapFloorSinksItsCrateOnceAndForcedIdleIsGroundWithAFreshCycle()
+    {
+        StartInLevel("Level_Workshop", 1);
+        var crate = Object.FindObjectsOfType<DestructableObstacle>().First(d => d.GetComponentInParent<TrapFloor>() != null);
+        var trap = crate.GetComponentInParent<TrapFloor>();
+        // A crate good for two hits loses one to a sink; forced to rest mid-respawn, the tile is
+        // ground again and its next respawn takes the whole four seconds.
+        crate.hitsLeft = 2;
+        trap.StartFalling();
+        Until(() => trap.fallState == TrapFloor.FallState.Respawning, 5, "the tile did not sink");
+        Assert.Equal(1, crate.hitsLeft);
+
+        RunSeconds(2f);
+        trap.ForceIdle();
+        Assert.Equal(LayerMask.NameToLayer("Floor"), trap.gameObject.layer);
+        trap.StartFalling();
+        Until(() => trap.fallState == TrapFloor.FallState.Respawning, 5, "the tile did not sink again");
+        RunSeconds(3f);
+        Assert.Equal(TrapFloor.FallState.Respawning, trap.fallState);
+        AssertNoErrors();
+    }
+
+    [Fact]
     public void TheKitchenSwitchMovesItsObstaclesAndTheButterSquishesABot()
     {
         StartInLevel("Level_Kitchen", 1);
