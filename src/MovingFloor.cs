@@ -261,13 +261,13 @@ public class MovingFloor : MonoBehaviour {
                     targetRot = 360f;
                 }
             }
-			// Resumes from the current angle instead of restarting at 0; only the startRot is
-			// wrapped by % 360, not the difference.
-			movePercent = (transform.localRotation.eulerAngles.z - startRot % 360f) / (startRot - targetRot);
+			// Resumes from the current angle instead of restarting at 0: the signed turn made from
+			// the start over the leg's turn. A leg between two equal angles starts at 0.
+			movePercent = startRot == targetRot ? 0f : Mathf.DeltaAngle(startRot, transform.localRotation.eulerAngles.z) / (targetRot - startRot);
 		}else{
-			// Progress from how far the floor already sits along the leg; two identical
-			// consecutive points divide by zero.
-			movePercent = ((Vector2)tr.localPosition - startPos).magnitude / (startPos - targetPos).magnitude;
+			// Progress from how far the floor already sits along the leg; a leg between two
+			// identical points starts at 0.
+			movePercent = startPos == targetPos ? 0f : ((Vector2)tr.localPosition - startPos).magnitude / (startPos - targetPos).magnitude;
 		}
 
 		//If there are only two target positions and we're currently at the first position with skipLastPos activated

@@ -317,6 +317,25 @@ public class PlayTests : GameTest
     }
 
     [Fact]
+    public void ARotatingFloorResumesMidTurnAndHoldsBetweenEqualAngles()
+    {
+        BootToLobby();
+        var floor = new GameObject("Spinner").AddComponent<MovingFloor>();
+        floor.useRotations = true;
+        floor.positionRotations = new[] { Vector3.zero, new Vector3(0f, 0f, 90f), new Vector3(0f, 0f, 90f) };
+        // Started halfway through its first turn it carries on from there; the leg between the two
+        // equal angles holds for its whole duration.
+        floor.transform.localRotation = Quaternion.Euler(0f, 0f, 45f);
+        EngineHost.RunFrames(1);
+        floor.StartMoving();
+        EngineHost.RunFrames(2);
+        Assert.InRange(floor.transform.localEulerAngles.z, 45f, 60f);
+        Until(() => floor.posIndex == 2, 1, "the turn did not end");
+        RunSeconds(0.3f);
+        Assert.Equal(90f, floor.transform.localEulerAngles.z, 1);
+    }
+
+    [Fact]
     public void APontoonSinksUnderAPlayerAndRisesWhenLeft()
     {
         StartInLevel("Level_Workshop", 1);
