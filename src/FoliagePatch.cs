@@ -164,6 +164,11 @@ public class FoliagePatch : MonoBehaviour
         {
             rootMoved = true;
             prevRootPos = rootPos;
+            // The bounds and every cell follow the patch, so influencers are found where it is now.
+            CalculateClusterBounds();
+            CalculateTotalBounds();
+            for (int c = 0; c < cells.Length; c++)
+                cells[c].worldPos = rootPos + cells[c].center;
         }
         else
         {
@@ -573,11 +578,12 @@ public class FoliagePatch : MonoBehaviour
                     continue;
                 }
 
-                // Cluster index from the x column only; y does not change it.
-                int numClusters = Mathf.FloorToInt(x / (float)xTileCount * clusterTotalX);
-                int numClustersXCoordRemainder = numClusters % clusterTotalX;
+                // Clusters are clusterSize cells a side, laid out row by row as in
+                // CalculateClusterBounds.
+                int clusterXCoord = x / clusterSize;
+                int clusterYCoord = y / clusterSize;
 
-                cells[index].cluster = numClusters + numClustersXCoordRemainder;
+                cells[index].cluster = clusterYCoord * clusterTotalX + clusterXCoord;
 
                 // setting cell center
                 cells[index].center = new Vector3(x * xSpacing, y * ySpacing, 0);
@@ -651,7 +657,6 @@ public class FoliagePatch : MonoBehaviour
         tempStaticMesh.colors32 = colors32;
         meshFilter.mesh = tempStaticMesh;
 
-        // Must follow the cell loop because it reads the last cell's worldPos.
         CalculateTotalBounds();
     }
 
@@ -706,9 +711,9 @@ public class FoliagePatch : MonoBehaviour
         Vector3 min = new Vector3(transform.position.x - (xSpacing * .5f) - totalBoundsPadding,
             transform.position.y - (ySpacing * .5f) - totalBoundsPadding, rootPos.z);
 
-        // The last cell is taken as the far corner; if that slot is disabled its worldPos is the
-        // default zero vector.
-        Vector3 finalCellPos = cells[cells.Length - 1].worldPos;
+        // The last grid slot's centre is taken as the far corner, whether or not it has a tile.
+        Vector3 finalCellPos = rootPos + new Vector3((xTileCount - 1) * xSpacing + ((yTileCount - 1) % 2 == 1 ? yOffset : 0f),
+            (yTileCount - 1) * ySpacing, 0f);
 
         Debug.Log("Finalcellpos " + finalCellPos);
 

@@ -336,6 +336,35 @@ public class PlayTests : GameTest
     }
 
     [Fact]
+    public void GrassInEveryClusterBendsUnderAMoverAfterThePatchMoves()
+    {
+        StartInLevel("Level_Arena", 1);
+        // Seven tiles a side make two clusters each way; the far corner slot has no tile.
+        var patch = Object.FindObjectOfType<FoliagePatch>();
+        patch.xTileCount = patch.yTileCount = 7;
+        var points = Enumerable.Repeat(true, 49).ToArray();
+        points[48] = false;
+        patch.GeneratePatch(points);
+        var mover = new GameObject("Mover").transform;
+        patch.SetInfluencers(new[] { mover });
+        patch.transform.position = new Vector3(-3f, -3f, 0f);
+        EngineHost.RunFrames(1);
+        // A mover comes up to a cell at each far end of the grid, from outside the first cluster.
+        foreach (var (cell, step) in new[] { (new Vector2(6f, 0f), Vector2.down), (new Vector2(0f, 6f), Vector2.left) })
+        {
+            for (int k = 2; k >= 0; k--)
+            {
+                mover.position = (Vector2)patch.transform.position + cell + new Vector2(0.3f, 0.3f) + step * k;
+                EngineHost.RunFrames(1);
+            }
+            var mesh = patch.GetComponent<MeshFilter>().mesh;
+            var vertices = mesh.vertices;
+            var colors = mesh.colors32;
+            Assert.Contains(Enumerable.Range(0, vertices.Length), i => ((Vector2)vertices[i] - cell).sqrMagnitude < 0.2f && colors[i].a > 0);
+        }
+    }
+
+    [Fact]
     public void APontoonSinksUnderAPlayerAndRisesWhenLeft()
     {
         StartInLevel("Level_Workshop", 1);
