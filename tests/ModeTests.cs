@@ -74,6 +74,20 @@ public class ModeTests : GameTest
     }
 
     [Fact]
+    public void TheWorkshopDropsAFloorEveryHalfSecondAtThirtyFramesASecond()
+    {
+        StartInLevel("Level_Workshop", 1);
+        Place(Human, new Vector2(-12f, -2f));
+        Place(Bot(0), new Vector2(-14f, 2f));
+        System.Func<int> dropped = () => Object.FindObjectsOfType<FallingFloor>().Count(f => f.fallState != FallingFloor.FallState.Idle);
+        int before = dropped();
+        EngineHost.FrameStep = 1f / 30f;
+        try { RunSeconds(3f); }
+        finally { EngineHost.FrameStep = 1f / 60f; }
+        Assert.InRange(dropped() - before, 5, 7);
+    }
+
+    [Fact]
     public void TheTutorialRespawnsPlayersUntilItsSwitchIsFlipped()
     {
         BootToLobby();
