@@ -531,6 +531,8 @@ public class FoliagePatch : MonoBehaviour
 
         rootPos = trans.position;
         rootPos.z = groundHeight;
+        // Bounds and cells are built here for this position; Update rebuilds them once it changes.
+        prevRootPos = rootPos;
 
         CalculateClusterBounds();
 
