@@ -269,6 +269,29 @@ public class PlayTests : GameTest
     }
 
     [Fact]
+    public void ATrapFloorSinksItsCrateOnceAndForcedIdleIsGroundWithAFreshCycle()
+    {
+        StartInLevel("Level_Workshop", 1);
+        var crate = Object.FindObjectsOfType<DestructableObstacle>().First(d => d.GetComponentInParent<TrapFloor>() != null);
+        var trap = crate.GetComponentInParent<TrapFloor>();
+        // A crate good for two hits loses one to a sink; forced to rest mid-respawn, the tile is
+        // ground again and its next respawn takes the whole four seconds.
+        crate.hitsLeft = 2;
+        trap.StartFalling();
+        Until(() => trap.fallState == TrapFloor.FallState.Respawning, 5, "the tile did not sink");
+        Assert.Equal(1, crate.hitsLeft);
+
+        RunSeconds(2f);
+        trap.ForceIdle();
+        Assert.Equal(LayerMask.NameToLayer("Floor"), trap.gameObject.layer);
+        trap.StartFalling();
+        Until(() => trap.fallState == TrapFloor.FallState.Respawning, 5, "the tile did not sink again");
+        RunSeconds(3f);
+        Assert.Equal(TrapFloor.FallState.Respawning, trap.fallState);
+        AssertNoErrors();
+    }
+
+    [Fact]
     public void TheKitchenSwitchMovesItsObstaclesAndTheButterSquishesABot()
     {
         StartInLevel("Level_Kitchen", 1);
@@ -283,7 +306,7 @@ public class PlayTests : GameTest
     }
 
     [Fact]
-    public void ASwipeBreaksACrateIntoDebris()
+    public void ASwipeBreaksACrateIntoDebrisAndASignpostWaitsOutItsCooldown()
     {
         StartInLevel("Level_Arena", 1);
         var crate = Object.FindObjectOfType<DestructableObstacle>();
@@ -295,7 +318,62 @@ public class PlayTests : GameTest
         var debris = Object.FindObjectsOfType<Debris3D>();
         Assert.Equal(3, debris.Length);
         Assert.All(debris, d => Assert.True(Vector2.Distance(d.transform.position, crate.transform.position) > 0.5f, "a piece was not flung"));
+
+        var post = Object.FindObjectOfType<AnimatedObstacle>();
+        post.animationCooldown = 1f;
+        post.Interact(Vector2.up);
+        post.anim.ResetTrigger("Hit");
+        post.Interact(Vector2.up);
+        Assert.False(post.anim.GetBool("Hit"), "a hit within the cooldown played");
         AssertNoErrors();
+    }
+
+    [Fact]
+    public void ARotatingFloorResumesMidTurnAndHoldsBetweenEqualAngles()
+    {
+        BootToLobby();
+        var floor = new GameObject("Spinner").AddComponent<MovingFloor>();
+        floor.useRotations = true;
+        floor.positionRotations = new[] { Vector3.zero, new Vector3(0f, 0f, 90f), new Vector3(0f, 0f, 90f) };
+        // Started halfway through its first turn it carries on from there; the leg between the two
+        // equal angles holds for its whole duration.
+        floor.transform.localRotation = Quaternion.Euler(0f, 0f, 45f);
+        EngineHost.RunFrames(1);
+        floor.StartMoving();
+        EngineHost.RunFrames(2);
+        Assert.InRange(floor.transform.localEulerAngles.z, 45f, 60f);
+        Until(() => floor.posIndex == 2, 1, "the turn did not end");
+        RunSeconds(0.3f);
+        Assert.Equal(90f, floor.transform.localEulerAngles.z, 1);
+    }
+
+    [Fact]
+    public void GrassInEveryClusterBendsUnderAMoverAfterThePatchMoves()
+    {
+        StartInLevel("Level_Arena", 1);
+        // Seven tiles a side make two clusters each way; the far corner slot has no tile.
+        var patch = Object.FindObjectOfType<FoliagePatch>();
+        patch.xTileCount = patch.yTileCount = 7;
+        var points = Enumerable.Repeat(true, 49).ToArray();
+        points[48] = false;
+        patch.GeneratePatch(points);
+        var mover = new GameObject("Mover").transform;
+        patch.SetInfluencers(new[] { mover });
+        patch.transform.position = new Vector3(-3f, -3f, 0f);
+        EngineHost.RunFrames(1);
+        // A mover comes up to a cell at each far end of the grid, from outside the first cluster.
+        foreach (var (cell, step) in new[] { (new Vector2(6f, 0f), Vector2.down), (new Vector2(0f, 6f), Vector2.left) })
+        {
+            for (int k = 2; k >= 0; k--)
+            {
+                mover.position = (Vector2)patch.transform.position + cell + new Vector2(0.3f, 0.3f) + step * k;
+                EngineHost.RunFrames(1);
+            }
+            var mesh = patch.GetComponent<MeshFilter>().mesh;
+            var vertices = mesh.vertices;
+            var colors = mesh.colors32;
+            Assert.Contains(Enumerable.Range(0, vertices.Length), i => ((Vector2)vertices[i] - cell).sqrMagnitude < 0.2f && colors[i].a > 0);
+        }
     }
 
     [Fact]
