@@ -215,12 +215,10 @@ public class FoliagePatch : MonoBehaviour
 
                 for (int j = 0; j < clusterBounds.Length; j++)
                 {
-                    // Stops at the first matching cluster, so an influencer in overlapping padded
-                    // bounds activates only one of them.
+                    // An influencer in overlapping padded bounds activates every one of them.
                     if (clusterBounds[j].Contains(influencers[i].position))
                     {
                         activatedClusters[j] = true;
-                        break;
                     }
                 }
 
@@ -304,7 +302,9 @@ public class FoliagePatch : MonoBehaviour
 
                 }
 
-                cells[c].pushDirection = newPushDir;
+                // Pushes from several influencers add up; the direction is kept within the colour
+                // range.
+                cells[c].pushDirection = Vector3.ClampMagnitude(newPushDir, 1f);
                 cells[c].pushStrength = Mathf.Clamp01(cells[c].pushStrength);
 
                 // Small threshold so faint pushes count as no push and let the cell decay.
