@@ -5,87 +5,60 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 
-// Token: 0x02000099 RID: 153
 public class UIMatchSettingModifiersModule : UIMatchSettingModule
 {
-    // Token: 0x04000370 RID: 880
     public UISliderButton matchLength;
 
-    // Token: 0x04000371 RID: 881
     public UISliderButton victoryCondition;
 
-    // Token: 0x04000372 RID: 882
     public UISliderButton warmupRound;
 
-    // Token: 0x04000373 RID: 883
     public UISliderButton autoBalance;
 
-    // Token: 0x04000374 RID: 884
     public UISliderButton hideAndSeekAttempts;
 
-    // Token: 0x04000375 RID: 885
     public UISliderButton hideAndSeekTimeLimit;
 
-    // Token: 0x04000376 RID: 886
     public UISliderButton hideAndSeekHideTime;
 
-    // Token: 0x04000377 RID: 887
     public UISliderButton playersHaveLives;
 
-    // Token: 0x04000378 RID: 888
     public UISliderButton friendlyFire;
 
-    // Token: 0x04000379 RID: 889
     public UISliderButton teamRevives;
 
-    // Token: 0x0400037A RID: 890
     public UISliderButton availablePowerups;
 
-    // Token: 0x0400037B RID: 891
     public UISliderButton edgeProtection;
 
-    // Token: 0x0400037C RID: 892
     public UISliderButton pullBack;
 
-    // Token: 0x0400037D RID: 893
     public UISliderButton homing;
 
-    // Token: 0x0400037E RID: 894
     public UISliderButton suddenDeath;
 
-    // Token: 0x0400037F RID: 895
     public UIVariableRow[] variableRows;
 
-    // Token: 0x04000380 RID: 896
     public GameObject powerupToggleRow;
 
-    // Token: 0x04000381 RID: 897
     public UIPowerupToggle[] powerupToggles;
 
-    // Token: 0x04000382 RID: 898
     public TextMeshProUGUI powerupLabel;
 
-    // Token: 0x04000383 RID: 899
     public UISliderButton powerupSpawnFreq;
 
-    // Token: 0x04000384 RID: 900
     public UIFillButton restoreDefaultPrompt;
 
-    // Token: 0x04000385 RID: 901
     [SerializeField]
     private float restoreDefaultCharge;
 
-    // Token: 0x04000386 RID: 902
     private static float restoreDefaultDuration = 1f;
 
-    // Token: 0x04000387 RID: 903
     [SerializeField]
     private bool restoreDefaultInputBlocked;
 
-    // Token: 0x04000388 RID: 904
     public GameObject selectPrompt;
 
-    // Token: 0x06000534 RID: 1332 RVA: 0x000237A8 File Offset: 0x000219A8
     public override void Enable()
     {
         // Each variable row refreshes its own on/off state before the stored values are pushed
@@ -129,7 +102,6 @@ public class UIMatchSettingModifiersModule : UIMatchSettingModule
         }
     }
 
-    // Token: 0x06000535 RID: 1333 RVA: 0x000238A4 File Offset: 0x00021AA4
     public override void Disable()
     {
         // Base Disable stores the selected object as lastSelection before the panel is
@@ -150,7 +122,6 @@ public class UIMatchSettingModifiersModule : UIMatchSettingModule
         }
     }
 
-    // Token: 0x06000536 RID: 1334 RVA: 0x0002390C File Offset: 0x00021B0C
     private void Update()
     {
         // The block holds from a completed restore until the button is released, so keeping it
@@ -194,7 +165,6 @@ public class UIMatchSettingModifiersModule : UIMatchSettingModule
         }
     }
 
-    // Token: 0x06000537 RID: 1335 RVA: 0x00023A04 File Offset: 0x00021C04
     private void OnEnable()
     {
         // Listeners are added here and removed in OnDisable using the same method groups, so
@@ -223,7 +193,6 @@ public class UIMatchSettingModifiersModule : UIMatchSettingModule
         }
     }
 
-    // Token: 0x06000538 RID: 1336 RVA: 0x00023C24 File Offset: 0x00021E24
     private void OnDisable()
     {
         this.matchLength.OnValueChanged.RemoveListener(new UnityAction<int>(this.OnChangeMatchLength));
@@ -248,7 +217,6 @@ public class UIMatchSettingModifiersModule : UIMatchSettingModule
         }
     }
 
-    // Token: 0x06000539 RID: 1337 RVA: 0x00023E64 File Offset: 0x00022064
     public void LoadValuesFromDisk()
     {
         // Each SetValue passes true; the calls below that invoke OnChangeAvailablePowerups by hand
@@ -328,7 +296,6 @@ public class UIMatchSettingModifiersModule : UIMatchSettingModule
         this.suddenDeath.SetValue(0, true);
     }
 
-    // Token: 0x0600053A RID: 1338 RVA: 0x0002417E File Offset: 0x0002237E
     public void UIResponse_RestoreDefault()
     {
         // Restoring is done by SettingsManager, and the sliders are refreshed only in the
@@ -337,7 +304,6 @@ public class UIMatchSettingModifiersModule : UIMatchSettingModule
         AudioManager.Instance.PlayOneShot("event:/ui/restore_defaults");
     }
 
-    // Token: 0x0600053B RID: 1339 RVA: 0x000241A3 File Offset: 0x000223A3
     private void OnMatchSettingsRestarted(bool areSettingsSaved)
     {
         if (!areSettingsSaved)
@@ -349,37 +315,31 @@ public class UIMatchSettingModifiersModule : UIMatchSettingModule
         this.LoadValuesFromDisk();
     }
 
-    // Token: 0x0600053C RID: 1340 RVA: 0x000241B8 File Offset: 0x000223B8
     private void OnChangeMatchLength(int value)
     {
         SettingsManager.Instance.MatchSettings.matchLength = (MatchLength)value;
     }
 
-    // Token: 0x0600053D RID: 1341 RVA: 0x000241CA File Offset: 0x000223CA
     private void OnChangeVictoryCondition(int value)
     {
         SettingsManager.Instance.MatchSettings.victoryConditionDeathMatch = (VictoryCondition)value;
     }
 
-    // Token: 0x0600053E RID: 1342 RVA: 0x000241DC File Offset: 0x000223DC
     private void OnChangeWarmupRound(int value)
     {
         SettingsManager.Instance.MatchSettings.includeTutorial = Convert.ToBoolean(value);
     }
 
-    // Token: 0x0600053F RID: 1343 RVA: 0x000241EE File Offset: 0x000223EE
     private void OnChangeAutoBalanace(int value)
     {
         SettingsManager.Instance.MatchSettings.autoBalance = Convert.ToBoolean(value);
     }
 
-    // Token: 0x06000540 RID: 1344 RVA: 0x00002A59 File Offset: 0x00000C59
     private void OnChangeEdgeProtection(int value)
     {
         SettingsManager.Instance.MatchSettings.edgeProtection = value;
     }
 
-    // Token: 0x06000541 RID: 1345 RVA: 0x00024200 File Offset: 0x00022400
     private void OnChangePlayersHaveLives(int value)
     {
         // Reverse of the mapping in LoadValuesFromDisk: 0 gives 1 life, 1 gives 3, 2 gives 5;
@@ -401,25 +361,21 @@ public class UIMatchSettingModifiersModule : UIMatchSettingModule
         SettingsManager.Instance.MatchSettings.playersHaveLives = 5;
     }
 
-    // Token: 0x06000542 RID: 1346 RVA: 0x00024241 File Offset: 0x00022441
     private void OnChangeFriendlyFire(int value)
     {
         SettingsManager.Instance.MatchSettings.friendlyFire = Convert.ToBoolean(value);
     }
 
-    // Token: 0x06000543 RID: 1347 RVA: 0x00024253 File Offset: 0x00022453
     private void OnChangeTeamRevives(int value)
     {
         SettingsManager.Instance.MatchSettings.teamRevives = Convert.ToBoolean(value);
     }
 
-    // Token: 0x06000544 RID: 1348 RVA: 0x00024265 File Offset: 0x00022465
     private void OnTogglePowerup(bool value)
     {
         this.ReadPowerupToggleValues();
     }
 
-    // Token: 0x06000545 RID: 1349 RVA: 0x00024270 File Offset: 0x00022470
     private void ReadPowerupToggleValues()
     {
         // Each toggle sets or clears only its own flag, so powerup bits that have no toggle keep
@@ -437,7 +393,6 @@ public class UIMatchSettingModifiersModule : UIMatchSettingModule
         }
     }
 
-    // Token: 0x06000546 RID: 1350 RVA: 0x00024314 File Offset: 0x00022514
     private void WritePowerupToggleValues()
     {
         for (int i = 0; i < this.powerupToggles.Length; i++)
@@ -448,7 +403,6 @@ public class UIMatchSettingModifiersModule : UIMatchSettingModule
         }
     }
 
-    // Token: 0x06000547 RID: 1351 RVA: 0x0002436C File Offset: 0x0002256C
     private void OnChangeAvailablePowerups(int value)
     {
         if (value == 0)
@@ -481,7 +435,6 @@ public class UIMatchSettingModifiersModule : UIMatchSettingModule
         this.ShowPowerupToggleRow();
     }
 
-    // Token: 0x06000548 RID: 1352 RVA: 0x000243DC File Offset: 0x000225DC
     private void ShowPowerupToggleRow()
     {
         if (this.powerupToggleRow != null)
@@ -497,7 +450,6 @@ public class UIMatchSettingModifiersModule : UIMatchSettingModule
         this.powerupLabel.gameObject.SetActive(false);
     }
 
-    // Token: 0x06000549 RID: 1353 RVA: 0x00024434 File Offset: 0x00022634
     private void HidePowerupToggleRow()
     {
         if (this.powerupToggleRow != null)
@@ -511,7 +463,6 @@ public class UIMatchSettingModifiersModule : UIMatchSettingModule
         this.powerupLabel.gameObject.SetActive(true);
     }
 
-    // Token: 0x0600054A RID: 1354 RVA: 0x00024480 File Offset: 0x00022680
     private bool IsPowerupLegalInThisMatchType(PowerupType powerup)
     {
         // Only Golden Disc bans powerups; these three are refused there, and every other match
@@ -527,43 +478,36 @@ public class UIMatchSettingModifiersModule : UIMatchSettingModule
         return true;
     }
 
-    // Token: 0x0600054B RID: 1355 RVA: 0x000244AF File Offset: 0x000226AF
     private void OnChangePowerupSpawnFreq(int value)
     {
         SettingsManager.Instance.MatchSettings.powerupSpawnFrequency = (PowerupSpawnFrequency)value;
     }
 
-    // Token: 0x0600054C RID: 1356 RVA: 0x000244C1 File Offset: 0x000226C1
     private void OnChangeHideAndSeekAttempts(int value)
     {
         SettingsManager.Instance.MatchSettings.hideAndSeekAttempts = (HideAndSeekAttempts)value;
     }
 
-    // Token: 0x0600054D RID: 1357 RVA: 0x000244D3 File Offset: 0x000226D3
     private void OnChangeHideAndSeekTimeLimit(int value)
     {
         SettingsManager.Instance.MatchSettings.hideAndSeekTimeLimit = (HideAndSeekTimeLimit)value;
     }
 
-    // Token: 0x0600054E RID: 1358 RVA: 0x000244E5 File Offset: 0x000226E5
     private void OnChangeHideAndSeekHideTime(int value)
     {
         SettingsManager.Instance.MatchSettings.hideAndSeekHideTime = (HideAndSeekHideTime)value;
     }
 
-    // Token: 0x0600054F RID: 1359 RVA: 0x000244F7 File Offset: 0x000226F7
     private void OnChangePullBack(int value)
     {
         SettingsManager.Instance.MatchSettings.canRetrieveDiscs = Convert.ToBoolean(value);
     }
 
-    // Token: 0x06000550 RID: 1360 RVA: 0x00024509 File Offset: 0x00022709
     private void OnChangeHoming(int value)
     {
         SettingsManager.Instance.MatchSettings.homingEnabled = Convert.ToBoolean(value);
     }
 
-    // Token: 0x06000551 RID: 1361 RVA: 0x0002451B File Offset: 0x0002271B
     private void OnChangeSuddenDeath(int value)
     {
         // Slider positions map to seconds: 1 gives 0, 2 gives 30, 3 gives 120, and 0 gives -999.
@@ -589,7 +533,6 @@ public class UIMatchSettingModifiersModule : UIMatchSettingModule
         }
     }
 
-    // Token: 0x06000552 RID: 1362 RVA: 0x000079BF File Offset: 0x00005BBF
     public UIMatchSettingModifiersModule()
     {
     }

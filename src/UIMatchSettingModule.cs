@@ -2,22 +2,16 @@ using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
 
-// Token: 0x02000090 RID: 144
 public class UIMatchSettingModule : MonoBehaviour
 {
-    // Token: 0x0400033A RID: 826
     public UIMatchSettingModule.MatchSetting matchSetting;
 
-    // Token: 0x0400033B RID: 827
     public Canvas canvas;
 
-    // Token: 0x0400033C RID: 828
     public GameObject initialSelection;
 
-    // Token: 0x0400033D RID: 829
     private GameObject lastSelection;
 
-    // Token: 0x0400033E RID: 830
     public CanvasGroup[] lockedButtonsInDemo;
 
     public virtual void Enable()
@@ -64,20 +58,13 @@ public class UIMatchSettingModule : MonoBehaviour
         }
     }
 
-    // Token: 0x02000091 RID: 145
     public enum MatchSetting
     {
-        // Token: 0x04000340 RID: 832
         GameMode,
-        // Token: 0x04000341 RID: 833
         Teams,
-        // Token: 0x04000342 RID: 834
         BotDifficulty,
-        // Token: 0x04000343 RID: 835
         Rules,
-        // Token: 0x04000344 RID: 836
         Modifiers,
-        // Token: 0x04000345 RID: 837
         Maps
     }
 }

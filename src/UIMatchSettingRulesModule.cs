@@ -1,18 +1,13 @@
 using UnityEngine;
 
-// Token: 0x020000A5 RID: 165
 public class UIMatchSettingRulesModule : UIMatchSettingModule
 {
-    // Token: 0x040003B3 RID: 947
     public GameObject modifiedMatchSettingsBadge;
 
-    // Token: 0x040003B4 RID: 948
     public GameObject modifiedMapsBadge;
 
-    // Token: 0x040003B5 RID: 949
     public GameObject chooseMapsChoice;
 
-    // Token: 0x060005A5 RID: 1445 RVA: 0x00026415 File Offset: 0x00024615
     public override void Enable()
     {
         base.Enable();
@@ -32,7 +27,6 @@ public class UIMatchSettingRulesModule : UIMatchSettingModule
         UIManager.Instance.SetSelectedGameObject(this.initialSelection);
     }
 
-    // Token: 0x060005A6 RID: 1446 RVA: 0x00026458 File Offset: 0x00024658
     private bool AreModifiersDefaultValues()
     {
         MatchSettings matchSettings = SettingsManager.Instance.MatchSettings;
