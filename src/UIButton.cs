@@ -143,7 +143,7 @@ public class UIButton : Button
     private Selectable FindSelectable(Vector3 dir)
     {
         Vector3 from = transform.TransformPoint((transform as RectTransform).rect.min);
-        float num = float.NegativeInfinity;
+        float maxScore = float.NegativeInfinity;
         Selectable result = null;
         for (int i = 0; i < Selectable.allSelectablesArray.Length; i++)
         {
@@ -154,18 +154,18 @@ public class UIButton : Button
                 Vector3 position = (rectTransform != null) ? (Vector3)rectTransform.rect.min : Vector3.zero;
                 // A selectable without a RectTransform is measured from its local origin.
                 Vector3 to = selectable.transform.TransformPoint(position) - from;
-                float num2 = Vector3.Dot(dir, to);
+                float dot = Vector3.Dot(dir, to);
                 // Only candidates strictly in front (positive dot) are kept; anything level with
                 // or behind this button is skipped.
-                if (num2 > 0f)
+                if (dot > 0f)
                 {
                     // The dot product over the squared distance favours near, well-aligned
                     // targets: dot 10 at distance 10 scores 0.1, dot 10 at distance 20 scores
                     // 0.025.
-                    float num3 = num2 / to.sqrMagnitude;
-                    if (num3 > num)
+                    float score = dot / to.sqrMagnitude;
+                    if (score > maxScore)
                     {
-                        num = num3;
+                        maxScore = score;
                         result = selectable;
                     }
                 }

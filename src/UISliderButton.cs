@@ -388,8 +388,8 @@ public class UISliderButton : Selectable, ICanvasElement, ISubmitHandler
 	private Selectable FindSelectable(Vector3 dir)
 	{
 		Vector3 from = transform.TransformPoint((transform as RectTransform).rect.min);
-		float max = float.NegativeInfinity;
-		Selectable score = null;
+		float maxScore = float.NegativeInfinity;
+		Selectable bestPick = null;
 		for (int i = 0; i < allSelectablesArray.Length; ++i)
 		{
 			Selectable sel = allSelectablesArray[i];
@@ -401,8 +401,8 @@ public class UISliderButton : Selectable, ICanvasElement, ISubmitHandler
 				continue;
 
 			RectTransform selRect = sel.transform as RectTransform;
-			Vector3 selCenter = selRect != null ? (Vector3)selRect.rect.min : Vector3.zero;
-			Vector3 myVector = sel.transform.TransformPoint(selCenter) - from;
+			Vector3 selCorner = selRect != null ? (Vector3)selRect.rect.min : Vector3.zero;
+			Vector3 myVector = sel.transform.TransformPoint(selCorner) - from;
 
 			float dot = Vector3.Dot(dir, myVector);
 
@@ -410,15 +410,15 @@ public class UISliderButton : Selectable, ICanvasElement, ISubmitHandler
 			if(dot <= 0)
 				continue;
 
-			float score2 = dot / myVector.sqrMagnitude;
+			float score = dot / myVector.sqrMagnitude;
 
-			if(score2 <= max)
+			if(score <= maxScore)
 				continue;
 
-			max = score2;
-			score = sel;
+			maxScore = score;
+			bestPick = sel;
 		}
-		return score;
+		return bestPick;
 	}
 	#endregion
 
