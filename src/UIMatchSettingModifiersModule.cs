@@ -74,20 +74,20 @@ public class UIMatchSettingModifiersModule : UIMatchSettingModule
         // Selects initialSelection again after the base Enable, which may have restored
         // lastSelection; this panel always opens on its first control.
         UIManager.Instance.SetSelectedGameObject(this.initialSelection);
-        RectTransform component = base.GetComponent<RectTransform>();
-        if (component != null)
+        RectTransform rectTransform = base.GetComponent<RectTransform>();
+        if (rectTransform != null)
         {
             // Scale is reset to one before the tween so a panel closed mid-animation still grows
             // from 0.9 to 1 and does not stay shrunk.
-            component.localScale = Vector3.one;
-            component.DOScale(0.9f, 0.1f).From(false);
+            rectTransform.localScale = Vector3.one;
+            rectTransform.DOScale(0.9f, 0.1f).From(false);
         }
-        UIMenuLobby uimenuLobby = UIManager.Instance.GetMenu(UIMenuBase.MenuType.Lobby) as UIMenuLobby;
-        if (uimenuLobby != null && uimenuLobby.uiPlayersCanvas != null)
+        UIMenuLobby lobbyMenu = UIManager.Instance.GetMenu(UIMenuBase.MenuType.Lobby) as UIMenuLobby;
+        if (lobbyMenu != null && lobbyMenu.uiPlayersCanvas != null)
         {
             // The lobby players canvas is hidden while this panel is open and shown again in
             // Disable; both methods must stay paired.
-            uimenuLobby.uiPlayersCanvas.gameObject.SetActive(false);
+            lobbyMenu.uiPlayersCanvas.gameObject.SetActive(false);
         }
         if (this.restoreDefaultPrompt != null)
         {
@@ -107,10 +107,10 @@ public class UIMatchSettingModifiersModule : UIMatchSettingModule
         // Base Disable stores the selected object as lastSelection before the panel is
         // deactivated.
         base.Disable();
-        UIMenuLobby uimenuLobby = UIManager.Instance.GetMenu(UIMenuBase.MenuType.Lobby) as UIMenuLobby;
-        if (uimenuLobby != null && uimenuLobby.uiPlayersCanvas != null)
+        UIMenuLobby lobbyMenu = UIManager.Instance.GetMenu(UIMenuBase.MenuType.Lobby) as UIMenuLobby;
+        if (lobbyMenu != null && lobbyMenu.uiPlayersCanvas != null)
         {
-            uimenuLobby.uiPlayersCanvas.gameObject.SetActive(true);
+            lobbyMenu.uiPlayersCanvas.gameObject.SetActive(true);
         }
         if (this.restoreDefaultPrompt != null)
         {
@@ -172,7 +172,7 @@ public class UIMatchSettingModifiersModule : UIMatchSettingModule
         this.matchLength.OnValueChanged.AddListener(new UnityAction<int>(this.OnChangeMatchLength));
         this.victoryCondition.OnValueChanged.AddListener(new UnityAction<int>(this.OnChangeVictoryCondition));
         this.warmupRound.OnValueChanged.AddListener(new UnityAction<int>(this.OnChangeWarmupRound));
-        this.autoBalance.OnValueChanged.AddListener(new UnityAction<int>(this.OnChangeAutoBalanace));
+        this.autoBalance.OnValueChanged.AddListener(new UnityAction<int>(this.OnChangeAutoBalance));
         this.playersHaveLives.OnValueChanged.AddListener(new UnityAction<int>(this.OnChangePlayersHaveLives));
         this.friendlyFire.OnValueChanged.AddListener(new UnityAction<int>(this.OnChangeFriendlyFire));
         this.teamRevives.OnValueChanged.AddListener(new UnityAction<int>(this.OnChangeTeamRevives));
@@ -198,7 +198,7 @@ public class UIMatchSettingModifiersModule : UIMatchSettingModule
         this.matchLength.OnValueChanged.RemoveListener(new UnityAction<int>(this.OnChangeMatchLength));
         this.victoryCondition.OnValueChanged.RemoveListener(new UnityAction<int>(this.OnChangeVictoryCondition));
         this.warmupRound.OnValueChanged.RemoveListener(new UnityAction<int>(this.OnChangeWarmupRound));
-        this.autoBalance.OnValueChanged.RemoveListener(new UnityAction<int>(this.OnChangeAutoBalanace));
+        this.autoBalance.OnValueChanged.RemoveListener(new UnityAction<int>(this.OnChangeAutoBalance));
         this.playersHaveLives.OnValueChanged.RemoveListener(new UnityAction<int>(this.OnChangePlayersHaveLives));
         this.friendlyFire.OnValueChanged.RemoveListener(new UnityAction<int>(this.OnChangeFriendlyFire));
         this.teamRevives.OnValueChanged.RemoveListener(new UnityAction<int>(this.OnChangeTeamRevives));
@@ -330,7 +330,7 @@ public class UIMatchSettingModifiersModule : UIMatchSettingModule
         SettingsManager.Instance.MatchSettings.includeTutorial = Convert.ToBoolean(value);
     }
 
-    private void OnChangeAutoBalanace(int value)
+    private void OnChangeAutoBalance(int value)
     {
         SettingsManager.Instance.MatchSettings.autoBalance = Convert.ToBoolean(value);
     }
@@ -469,8 +469,7 @@ public class UIMatchSettingModifiersModule : UIMatchSettingModule
         // type accepts all powerups.
         if (SettingsManager.Instance.matchType == SettingsManager.MatchType.GoldenDisc)
         {
-            PowerupType powerupType = powerup;
-            if (powerupType == PowerupType.TeleportDisc || powerupType == PowerupType.ControlledDisc || powerupType == PowerupType.ShrinkingBounds)
+            if (powerup == PowerupType.TeleportDisc || powerup == PowerupType.ControlledDisc || powerup == PowerupType.ShrinkingBounds)
             {
                 return false;
             }
@@ -531,9 +530,5 @@ public class UIMatchSettingModifiersModule : UIMatchSettingModule
         {
             SettingsManager.Instance.MatchSettings.suddenDeathTime = -999f;
         }
-    }
-
-    public UIMatchSettingModifiersModule()
-    {
     }
 }

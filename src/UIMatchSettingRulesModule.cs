@@ -30,16 +30,16 @@ public class UIMatchSettingRulesModule : UIMatchSettingModule
     private bool AreModifiersDefaultValues()
     {
         MatchSettings matchSettings = SettingsManager.Instance.MatchSettings;
-        MatchSettings matchSettings2 = new MatchSettings();
+        MatchSettings defaultSettings = new MatchSettings();
         if (SettingsManager.Instance.matchType == SettingsManager.MatchType.HideAndSeek)
         {
             // Hide and Seek compares only its own fields plus match length, pullback, homing and
             // edge protection; its result skips the team and golden disc checks below.
-            return matchSettings.matchLength == matchSettings2.matchLength && matchSettings.hideAndSeekAttempts == matchSettings2.hideAndSeekAttempts && matchSettings.hideAndSeekTimeLimit == matchSettings2.hideAndSeekTimeLimit && matchSettings.hideAndSeekHideTime == matchSettings2.hideAndSeekHideTime && matchSettings.canRetrieveDiscs == matchSettings2.canRetrieveDiscs && matchSettings.homingEnabled == matchSettings2.homingEnabled && matchSettings.edgeProtection == matchSettings2.edgeProtection;
+            return matchSettings.matchLength == defaultSettings.matchLength && matchSettings.hideAndSeekAttempts == defaultSettings.hideAndSeekAttempts && matchSettings.hideAndSeekTimeLimit == defaultSettings.hideAndSeekTimeLimit && matchSettings.hideAndSeekHideTime == defaultSettings.hideAndSeekHideTime && matchSettings.canRetrieveDiscs == defaultSettings.canRetrieveDiscs && matchSettings.homingEnabled == defaultSettings.homingEnabled && matchSettings.edgeProtection == defaultSettings.edgeProtection;
         }
         // These fields count for every match type other than Hide and Seek; any one difference
         // marks the settings as modified.
-        if (!(matchSettings.autoBalance == matchSettings2.autoBalance && matchSettings.availablePowerups == matchSettings2.availablePowerups && matchSettings.powerupSpawnFrequency == matchSettings2.powerupSpawnFrequency && matchSettings.canCatchTeammatesDiscs == matchSettings2.canCatchTeammatesDiscs && matchSettings.canRetrieveDiscs == matchSettings2.canRetrieveDiscs && matchSettings.canStealOpponentDiscs == matchSettings2.canStealOpponentDiscs && matchSettings.canSwapDiscs == matchSettings2.canSwapDiscs && matchSettings.canThrowDiscs == matchSettings2.canThrowDiscs && matchSettings.dashDisarmsOpponents == matchSettings2.dashDisarmsOpponents && matchSettings.deadDiscsArePublic == matchSettings2.deadDiscsArePublic && matchSettings.discsHaveKnockback == matchSettings2.discsHaveKnockback && matchSettings.homingEnabled == matchSettings2.homingEnabled && matchSettings.edgeProtection == matchSettings2.edgeProtection && matchSettings.matchLength == matchSettings2.matchLength))
+        if (!(matchSettings.autoBalance == defaultSettings.autoBalance && matchSettings.availablePowerups == defaultSettings.availablePowerups && matchSettings.powerupSpawnFrequency == defaultSettings.powerupSpawnFrequency && matchSettings.canCatchTeammatesDiscs == defaultSettings.canCatchTeammatesDiscs && matchSettings.canRetrieveDiscs == defaultSettings.canRetrieveDiscs && matchSettings.canStealOpponentDiscs == defaultSettings.canStealOpponentDiscs && matchSettings.canSwapDiscs == defaultSettings.canSwapDiscs && matchSettings.canThrowDiscs == defaultSettings.canThrowDiscs && matchSettings.dashDisarmsOpponents == defaultSettings.dashDisarmsOpponents && matchSettings.deadDiscsArePublic == defaultSettings.deadDiscsArePublic && matchSettings.discsHaveKnockback == defaultSettings.discsHaveKnockback && matchSettings.homingEnabled == defaultSettings.homingEnabled && matchSettings.edgeProtection == defaultSettings.edgeProtection && matchSettings.matchLength == defaultSettings.matchLength))
         {
             return false;
         }
@@ -47,7 +47,7 @@ public class UIMatchSettingRulesModule : UIMatchSettingModule
         // condition and lives.
         if (!SettingsManager.Instance.teamMatch && SettingsManager.Instance.matchType == SettingsManager.MatchType.DeathMatch)
         {
-            if (!(matchSettings.includeTutorial == matchSettings2.includeTutorial && matchSettings.suddenDeathTime == matchSettings2.suddenDeathTime && matchSettings.victoryConditionDeathMatch == matchSettings2.victoryConditionDeathMatch && matchSettings.playersHaveLives == matchSettings2.playersHaveLives))
+            if (!(matchSettings.includeTutorial == defaultSettings.includeTutorial && matchSettings.suddenDeathTime == defaultSettings.suddenDeathTime && matchSettings.victoryConditionDeathMatch == defaultSettings.victoryConditionDeathMatch && matchSettings.playersHaveLives == defaultSettings.playersHaveLives))
             {
                 return false;
             }
@@ -56,12 +56,12 @@ public class UIMatchSettingRulesModule : UIMatchSettingModule
         {
             // Team matches are checked before Golden Disc, so a team Golden Disc match uses the
             // team-up victory condition and never the golden boomerang one.
-            if (!(matchSettings.includeTutorial == matchSettings2.includeTutorial && matchSettings.friendlyFire == matchSettings2.friendlyFire && matchSettings.teamRevives == matchSettings2.teamRevives && matchSettings.suddenDeathTime == matchSettings2.suddenDeathTime && matchSettings.victoryConditionTeamUp == matchSettings2.victoryConditionTeamUp && matchSettings.edgeProtection == matchSettings2.edgeProtection))
+            if (!(matchSettings.includeTutorial == defaultSettings.includeTutorial && matchSettings.friendlyFire == defaultSettings.friendlyFire && matchSettings.teamRevives == defaultSettings.teamRevives && matchSettings.suddenDeathTime == defaultSettings.suddenDeathTime && matchSettings.victoryConditionTeamUp == defaultSettings.victoryConditionTeamUp && matchSettings.edgeProtection == defaultSettings.edgeProtection))
             {
                 return false;
             }
         }
-        else if (SettingsManager.Instance.matchType == SettingsManager.MatchType.GoldenDisc && matchSettings.victoryConditionGoldenBoomerang != matchSettings2.victoryConditionGoldenBoomerang)
+        else if (SettingsManager.Instance.matchType == SettingsManager.MatchType.GoldenDisc && matchSettings.victoryConditionGoldenBoomerang != defaultSettings.victoryConditionGoldenBoomerang)
         {
             return false;
         }
