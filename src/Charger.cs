@@ -63,15 +63,15 @@ public class Charger : Enemy
 		{
 			// Lunge speed eases from full at the start to zero as lungeTimer runs down; at half
 			// the duration CubicOut(0.5) = 0.875, giving 525 of the 600 speed.
-			float num = Mathf.Lerp(0f, lungeSpeed, Easing.CubicOut(lungeTimer / lungeDuration));
+			float speed = Mathf.Lerp(0f, lungeSpeed, Easing.CubicOut(lungeTimer / lungeDuration));
 			if (IsSlimed)
 			{
-				num *= slimedFactor;
+				speed *= slimedFactor;
 			}
 			// Counts down on the fixed step, so this is meant to be called from the physics
 			// update.
 			lungeTimer -= Time.fixedDeltaTime * timeScaler;
-			return lungeDirection * num;
+			return lungeDirection * speed;
 		}
 		return Vector2.zero;
 	}

@@ -261,10 +261,10 @@ public class ChargerAI : EnemyAI
 			actor.Dash();
 		}
 
-		GameObject gameObject = BestObjectToAttack();
-		if (gameObject != null && Chance.PercentageTrue(90f) && IsAimingReasonable(gameObject))
+		GameObject attackTarget = BestObjectToAttack();
+		if (attackTarget != null && Chance.PercentageTrue(90f) && IsAimingReasonable(attackTarget))
 		{
-			moveDir = (gameObject.transform.position - base.transform.position).normalized;
+			moveDir = (attackTarget.transform.position - base.transform.position).normalized;
 			StartAiming();
 		}
 	}
@@ -342,26 +342,26 @@ public class ChargerAI : EnemyAI
 			{
 				return 0f;
 			}
-			Player component = threat.GetComponent<Player>();
-			if (!CanISeeTarget(component))
+			Player threatPlayer = threat.GetComponent<Player>();
+			if (!CanISeeTarget(threatPlayer))
 			{
 				return 0f;
 			}
-			if (component.IsDisarmed || component.IsFrozen)
+			if (threatPlayer.IsDisarmed || threatPlayer.IsFrozen)
 			{
 				return 0f;
 			}
 			// Players ahead count slightly less and players behind slightly more; interest falls
 			// to zero at half the level diagonal and doubles when that player aims toward this
 			// enemy (dot > 0.25).
-			float num = (0f - Vector2.Dot((threat.transform.position - base.transform.position).normalized, base.transform.up) * 0.05f + 0.45f) * Mathf.Max(1f - Vector2.Distance(base.transform.position, threat.transform.position) / Singleton<LevelManager>.Instance.level.box.size.magnitude * 2f, 0f) * nervousMod * (component.IsAiming && Vector2.Dot(threat.transform.up, (base.transform.position - threat.transform.position).normalized) > 0.25f ? 2f : 1f);
+			float interest = (0f - Vector2.Dot((threat.transform.position - base.transform.position).normalized, base.transform.up) * 0.05f + 0.45f) * Mathf.Max(1f - Vector2.Distance(base.transform.position, threat.transform.position) / Singleton<LevelManager>.Instance.level.box.size.magnitude * 2f, 0f) * nervousMod * (threatPlayer.IsAiming && Vector2.Dot(threat.transform.up, (base.transform.position - threat.transform.position).normalized) > 0.25f ? 2f : 1f);
 			// Within four collider radii a player counts as a strong threat no matter how the sum
 			// above came out.
-			if ((component.transform.position - base.transform.position).magnitude <= actor.physicsColliderRadius * 4f)
+			if ((threatPlayer.transform.position - base.transform.position).magnitude <= actor.physicsColliderRadius * 4f)
 			{
 				return 4f * nervousMod;
 			}
-			return num;
+			return interest;
 		}
 		if (threatType == ThreatType.Explosive)
 		{
@@ -375,26 +375,26 @@ public class ChargerAI : EnemyAI
 		}
 		if (threatType == ThreatType.Fire)
 		{
-			float num2 = Mathf.Max(1f - Vector2.Distance(base.transform.position, threat.transform.position) / Singleton<LevelManager>.Instance.level.box.size.magnitude * 2f, 0f);
+			float distanceFactor = Mathf.Max(1f - Vector2.Distance(base.transform.position, threat.transform.position) / Singleton<LevelManager>.Instance.level.box.size.magnitude * 2f, 0f);
 			// Fire only matters within a quarter of the level diagonal, where the distance factor
 			// is at least 0.5.
-			if (num2 < 0.5f)
+			if (distanceFactor < 0.5f)
 			{
 				return 0f;
 			}
-			return (0f - Vector2.Dot((threat.transform.position - base.transform.position).normalized, base.transform.up) * 0.5f + 0.5f) * num2 * nervousMod;
+			return (0f - Vector2.Dot((threat.transform.position - base.transform.position).normalized, base.transform.up) * 0.5f + 0.5f) * distanceFactor * nervousMod;
 		}
 		return 0f;
 	}
 
 	protected override float GetInterestOfVictim(Player otherPlayer)
 	{
-		float num = Mathf.Min(Vector2.Dot((otherPlayer.transform.position - base.transform.position).normalized, base.transform.up) * 0.2f + 1f, 1f);
-		float num2 = (actor.IsInLineOfSight(otherPlayer.transform.position) ? 1.5f : 1f);
-		float num3 = (CanISeeTarget(otherPlayer) ? 1f : 0.25f);
+		float facing = Mathf.Min(Vector2.Dot((otherPlayer.transform.position - base.transform.position).normalized, base.transform.up) * 0.2f + 1f, 1f);
+		float inSight = (actor.IsInLineOfSight(otherPlayer.transform.position) ? 1.5f : 1f);
+		float visible = (CanISeeTarget(otherPlayer) ? 1f : 0.25f);
 		// Distance factor runs from 1.5 at zero range down to zero at 1.5 level diagonals.
-		float max = Mathf.Min(Mathf.Max(1.5f - Vector2.Distance(base.transform.position, otherPlayer.transform.position) / Singleton<LevelManager>.Instance.level.box.size.magnitude, 0f), 2f);
-		return num * num2 * max * aggressionMod * num3;
+		float distanceFactor = Mathf.Min(Mathf.Max(1.5f - Vector2.Distance(base.transform.position, otherPlayer.transform.position) / Singleton<LevelManager>.Instance.level.box.size.magnitude, 0f), 2f);
+		return facing * inSight * distanceFactor * aggressionMod * visible;
 	}
 
 	protected override void ConsiderChangingState()
@@ -457,10 +457,10 @@ public class ChargerAI : EnemyAI
 	{
 		if (fsm.State == AIState.Attacking && !actor.IsStunned && !actor.IsAiming && !actor.IsAttacking)
 		{
-			Enemy obj = actor as Enemy;
-			if (!(obj == null))
+			Enemy enemy = actor as Enemy;
+			if (!(enemy == null))
 			{
-				obj.questionPFX.Emit(1);
+				enemy.questionPFX.Emit(1);
 			}
 		}
 		if (Chance.PercentageTrue(33f))

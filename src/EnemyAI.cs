@@ -62,10 +62,10 @@ public class EnemyAI : AI
 			// unless it is already attacking.
 			if (playersInMemory.Count == 0)
 			{
-				Enemy obj = actor as Enemy;
-				if (!actor.IsStunned && obj != null)
+				Enemy enemy = actor as Enemy;
+				if (!actor.IsStunned && enemy != null)
 				{
-					obj.exclamPFX.Emit(1);
+					enemy.exclamPFX.Emit(1);
 				}
 				if (fsm.State != AIState.Attacking)
 				{
@@ -103,10 +103,10 @@ public class EnemyAI : AI
 			playersInMemory.Remove(player);
 			if (fsm.State != AIState.Attacking && playersInMemory.Count == 0)
 			{
-				Enemy obj = actor as Enemy;
-				if (!actor.IsStunned && obj != null)
+				Enemy enemy = actor as Enemy;
+				if (!actor.IsStunned && enemy != null)
 				{
-					obj.questionPFX.Emit(1);
+					enemy.questionPFX.Emit(1);
 				}
 			}
 		}
@@ -151,16 +151,16 @@ public class EnemyAI : AI
 	protected virtual GameObject BestObjectToAttack()
 	{
 		GameObject result = null;
-		float num = attackRadius;
+		float nearestDistance = attackRadius;
 		foreach (KeyValuePair<Player, float> item in playersInMemory)
 		{
 			// Picks the nearest remembered player within attackRadius who is alive, visible, and
 			// in front within about 75 degrees (dot > 0.25).
-			if (!((item.Key.transform.position - base.transform.position).magnitude <= num) || !(Vector2.Dot((item.Key.transform.position - base.transform.position).normalized, base.transform.up) > 0.25f) || item.Key.actorState != Actor.ActorState.Alive || !CanISeeTarget(item.Key) || !actor.IsInLineOfSight(item.Key.transform.position))
+			if (!((item.Key.transform.position - base.transform.position).magnitude <= nearestDistance) || !(Vector2.Dot((item.Key.transform.position - base.transform.position).normalized, base.transform.up) > 0.25f) || item.Key.actorState != Actor.ActorState.Alive || !CanISeeTarget(item.Key) || !actor.IsInLineOfSight(item.Key.transform.position))
 			{
 				continue;
 			}
-			num = (item.Key.transform.position - base.transform.position).magnitude;
+			nearestDistance = (item.Key.transform.position - base.transform.position).magnitude;
 			result = item.Key.gameObject;
 		}
 		return result;
