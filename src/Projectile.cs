@@ -154,9 +154,9 @@ public class Projectile : CollisionBehaviour
         this.MoveProjectile();
         if (!this.canCollideWithOwner && this.owner != null)
         {
-            float magnitude = (base.transform.position - owner.transform.position).magnitude;
+            float distanceFromOwner = (base.transform.position - owner.transform.position).magnitude;
             // Explosives never become able to hit their owner by distance alone.
-            if (magnitude > minDistanceFromOwner && !IsAnExplosive())
+            if (distanceFromOwner > minDistanceFromOwner && !IsAnExplosive())
             {
                 this.canCollideWithOwner = true;
             }
@@ -215,7 +215,7 @@ public class Projectile : CollisionBehaviour
                 // Stops the disc at the cast centroid and backs it off by 0.001 along the travel
                 // direction, so the next cast does not start already touching the obstacle and
                 // report a zero-distance hit.
-                this.moveAmount = (Vector2)obstacleHit.centroid - ((Vector2)transform.position) - vel.normalized * 0.001f;
+                this.moveAmount = obstacleHit.centroid - ((Vector2)transform.position) - vel.normalized * 0.001f;
             }
         }
         else
@@ -235,10 +235,10 @@ public class Projectile : CollisionBehaviour
 
         // The trigger cast uses moveAmount rather than vel, so after an obstacle hit it only
         // sweeps the shortened path up to the wall.
-        int num = Physics2D.CircleCastNonAlloc(transform.position, projectileColliderRadius, moveAmount.normalized, touchingTriggers, moveAmount.magnitude * Time.fixedDeltaTime, collisionLayers);
-        if (num > 0)
+        int numTriggers = Physics2D.CircleCastNonAlloc(transform.position, projectileColliderRadius, moveAmount.normalized, touchingTriggers, moveAmount.magnitude * Time.fixedDeltaTime, collisionLayers);
+        if (numTriggers > 0)
         {
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < numTriggers; i++)
             {
                 if (touchingTriggers[i].collider.isTrigger)
                 {
@@ -302,10 +302,10 @@ public class Projectile : CollisionBehaviour
         }
         // Shrinks the probe radius by 0.01 so a disc resting exactly against a wall is not counted
         // as overlapping.
-        float seperation = -0.01f;
-        int num = Physics2D.OverlapCircleNonAlloc(transform.position, projectileColliderRadius + seperation, touchingObstacles, this.obstacleLayer);
+        float separation = -0.01f;
+        int numColliders = Physics2D.OverlapCircleNonAlloc(transform.position, projectileColliderRadius + separation, touchingObstacles, this.obstacleLayer);
         MovingObstacle squishedBy = null;
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < numColliders; i++)
         {
             ColliderDistance2D colliderDistance2D = touchingObstacles[i].Distance(this.projectileCollider);
             if (touchingObstacles[i].CompareTag("MovingObstacle"))
@@ -350,11 +350,11 @@ public class Projectile : CollisionBehaviour
             {
                 // ColliderDistance2D reports a negative distance when overlapping, so negating the
                 // normal times distance gives a push out of the obstacle.
-                Vector2 seperationAmount = -colliderDistance2D.normal * colliderDistance2D.distance;
-                RaycastHit2D obstacleHit = Physics2D.CircleCast(transform.position, projectileColliderRadius + seperation, seperationAmount.normalized, seperationAmount.magnitude, this.obstacleLayer);
+                Vector2 separationAmount = -colliderDistance2D.normal * colliderDistance2D.distance;
+                RaycastHit2D obstacleHit = Physics2D.CircleCast(transform.position, projectileColliderRadius + separation, separationAmount.normalized, separationAmount.magnitude, this.obstacleLayer);
                 // Removes the part of the push that runs into a second obstacle found along the
                 // push direction, so escaping one wall cannot drive the disc into another.
-                Vector2 moveAmount = seperationAmount - (Vector2)obstacleHit.normal * Vector3.Dot(seperationAmount, obstacleHit.normal);
+                Vector2 moveAmount = separationAmount - obstacleHit.normal * Vector3.Dot(separationAmount, obstacleHit.normal);
                 transform.position += (Vector3)moveAmount;
                 this.velocity += moveAmount * Time.fixedDeltaTime;
                 // Syncs physics with the moved transform before recursing, otherwise the next
@@ -484,18 +484,17 @@ public class Projectile : CollisionBehaviour
             return;
         }
         this.collisionsThisFrame.Add(collider);
-        Vector2 normal2 = normal;
         Vector2 velocity = this.velocity;
 
-        Singleton<GameManager>.Instance.newVFXRico = Singleton<GameManager>.Instance.VFXRico.Spawn(this.transform.position, Quaternion.LookRotation(Vector3.forward, normal2));
+        Singleton<GameManager>.Instance.newVFXRico = Singleton<GameManager>.Instance.VFXRico.Spawn(this.transform.position, Quaternion.LookRotation(Vector3.forward, normal));
         if (collider.gameObject.layer == LayerMask.NameToLayer("Projectile"))
         {
-            Projectile projer = collider.gameObject.GetComponent<Projectile>();
-            if (projer != null)
+            Projectile otherProjectile = collider.gameObject.GetComponent<Projectile>();
+            if (otherProjectile != null)
             {
                 // Disc-on-disc impacts use relative velocity so the bounce and sound reflect the
                 // closing speed.
-                velocity -= projer.velocityStored;
+                velocity -= otherProjectile.velocityStored;
                 this.wasJustDeflectedTimer = this.wasJustDeflectedDuration;
                 this.wasJustDeflected = true;
 
@@ -503,7 +502,7 @@ public class Projectile : CollisionBehaviour
                 Singleton<GameManager>.Instance.newVFXRico.Emit(this.projectileColor, 90f);
                 Singleton<AudioManager>.Instance.PlayOneShotAndSetParameter("event:/environment/disc_rico_disc", "velocity", velocity.magnitude / this.speedLimit, base.transform);
 
-                if (projer.owner != this.owner)
+                if (otherProjectile.owner != this.owner)
                 {
                     if (!Singleton<TimeKeeper>.Instance.slowMo)
                     {
@@ -514,15 +513,15 @@ public class Projectile : CollisionBehaviour
                         float distanceFromOwner = (base.transform.position - owner.transform.position).magnitude;
                         // If this disc is nearer its owner than the other disc is, the owner
                         // deflects the other disc straight away, up to twice minDistanceFromOwner.
-                        if (distanceFromOwner < minDistanceFromOwner * 2f && distanceFromOwner < (projer.transform.position - owner.transform.position).magnitude)
+                        if (distanceFromOwner < minDistanceFromOwner * 2f && distanceFromOwner < (otherProjectile.transform.position - owner.transform.position).magnitude)
                         {
                             owner.DeflectColliderImmediately(collider, 10);
                         }
                     }
                 }
 
-                float impactLineAngle = Mathf.Atan2(normal2.y, normal2.x) * Mathf.Rad2Deg - 90;
-                var impactLineMini = Singleton<GameManager>.Instance.impactLineMini.Spawn((Vector3)((Vector2)base.transform.position + normal2 * 0.25f), Quaternion.AngleAxis(impactLineAngle, Vector3.forward));
+                float impactLineAngle = Mathf.Atan2(normal.y, normal.x) * Mathf.Rad2Deg - 90;
+                var impactLineMini = Singleton<GameManager>.Instance.impactLineMini.Spawn((Vector3)((Vector2)base.transform.position + normal * 0.25f), Quaternion.AngleAxis(impactLineAngle, Vector3.forward));
                 impactLineMini.GetComponent<ImpactLine>().Play(projectileColor);
             }
         }
@@ -593,17 +592,17 @@ public class Projectile : CollisionBehaviour
             }
         }
 
-        bool canColliderWithObstacle = collider.gameObject.layer == LayerMask.NameToLayer("Obstacle");
+        bool collidedWithObstacle = collider.gameObject.layer == LayerMask.NameToLayer("Obstacle");
         // The first wall bounce lets the disc hit its owner, except for explosives, discs inside a
         // portal, discs that started dropped, and drilling discs hitting an obstacle.
         if (!this.canCollideWithOwner && !IsAnExplosive() && !Physics2D.OverlapCircle(
             transform.position, projectileColliderRadius, 1 << LayerMask.NameToLayer("Teleportal")
-            ) && !projectileStartedDropped && !(this.CanDrill && canColliderWithObstacle))
+            ) && !projectileStartedDropped && !(this.CanDrill && collidedWithObstacle))
         {
             this.canCollideWithOwner = true;
         }
 
-        this.Bounce(velocity, normal2, canColliderWithObstacle);
+        this.Bounce(velocity, normal, collidedWithObstacle);
     }
 
     public override void OnTriggerEnter2D(Collider2D collider)
