@@ -820,8 +820,8 @@ public class Disc : Projectile
                     // A drilling disc never drops below minDrillSpeed in free or dropped movement,
                     // or it would stall inside an obstacle. When it has no velocity,
                     // throwDirection sets the way forward.
-                    Vector2 premptiveMovementDirection = velocity.sqrMagnitude > 0.0001f ? velocity.normalized : throwDirection.normalized;
-                    velocity = premptiveMovementDirection * minDrillSpeed;
+                    Vector2 preemptiveMovementDirection = velocity.sqrMagnitude > 0.0001f ? velocity.normalized : throwDirection.normalized;
+                    velocity = preemptiveMovementDirection * minDrillSpeed;
                 }
             }
         }
@@ -849,11 +849,11 @@ public class Disc : Projectile
             float traversedDistance = (moveAmount * Time.fixedDeltaTime).magnitude;
             if (traversedDistance > distanceBetweenFireCells * 2f)
             {
-                float negativerTraversal = 0f;
-                while (negativerTraversal < traversedDistance)
+                float negativeTraversal = 0f;
+                while (negativeTraversal < traversedDistance)
                 {
-                    negativerTraversal += distanceBetweenFireCells;
-                    Singleton<CellManager>.Instance.RegisterCell(CellManager.CellType.Fire, ((Vector2)transform.position) - moveAmount.normalized * negativerTraversal, 1.25f, owner, true);
+                    negativeTraversal += distanceBetweenFireCells;
+                    Singleton<CellManager>.Instance.RegisterCell(CellManager.CellType.Fire, ((Vector2)transform.position) - moveAmount.normalized * negativeTraversal, 1.25f, owner, true);
                 }
             }
         }
