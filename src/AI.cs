@@ -600,7 +600,7 @@ public class AI : MonoBehaviour
     protected bool DoesPathEndAt(Vector2 position)
     {
         if (path != null && path.vectorPath != null && path.vectorPath.Count > 0) {
-            return ((Vector2)GetFinalWaypointPosition() - (Vector2)position).sqrMagnitude < (nextWaypointDistance * nextWaypointDistance);
+            return ((Vector2)GetFinalWaypointPosition() - position).sqrMagnitude < (nextWaypointDistance * nextWaypointDistance);
         } else {
             return false;
         }

@@ -166,7 +166,7 @@ public class DecoyAI : AI {
                 }
                 Debug.DrawLine(transform.position, transform.position + (Vector3)direction, Color.magenta, 0.5f);
                 // Passing false for tracking means failures here cannot trigger another search.
-                if (Dash((Vector2)direction, false, true, true, false)) {
+                if (Dash(direction, false, true, true, false)) {
                     reasonForLastDash = "Dashed to escape island I feel trapped on";
                     ScanPointsOfInterest();
                     ConsiderChangingState();
