@@ -1,8 +1,16 @@
-// Stands in for the Unity engine's UnityEngine.Serialization namespace, which the scripts import;
-// they use nothing in it. Written for this project.
+// Stands in for the Unity engine's UnityEngine.Serialization attribute (FormerlySerializedAs), which
+// names a field's old serialized name; no effect here. Written for this project.
+using System;
+
 namespace UnityEngine.Serialization
 {
-    public class FormerlySerializedAsAttribute : System.Attribute
+    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true, Inherited = false)]
+    public class FormerlySerializedAsAttribute : Attribute
     {
+        readonly string m_oldName;
+
+        public FormerlySerializedAsAttribute(string oldName) { m_oldName = oldName; }
+
+        public string oldName => m_oldName;
     }
 }
