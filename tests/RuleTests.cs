@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The rules the jobs rest on: saved data and its defaults, the settings migration, restoring
+/// The rules the game rests on: saved data and its defaults, the settings migration, restoring
 /// defaults, and scoring.
 /// </summary>
 public class RuleTests : GameTest
