@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using FMODUnity;
 using UnityEngine;
 
-// Token: 0x02000461 RID: 1121
 public class Switch : MonoBehaviour
 {
-	// Token: 0x06001483 RID: 5251 RVA: 0x00084908 File Offset: 0x00082B08
 	private void Start()
 	{
 		// The animator and lever renderer can be set in the Inspector. When flashRenderer is left
@@ -43,7 +41,6 @@ public class Switch : MonoBehaviour
 		}
 	}
 
-	// Token: 0x06001484 RID: 5252 RVA: 0x00084A2C File Offset: 0x00082C2C
 	private void Update()
 	{
 		if (this.cooldownTimer > 0f)
@@ -83,7 +80,6 @@ public class Switch : MonoBehaviour
 		}
 	}
 
-	// Token: 0x06001485 RID: 5253 RVA: 0x00084B74 File Offset: 0x00082D74
 	private void Activate(Actor activator = null)
 	{
 		// A one-shot switch disables itself first, so later triggers and pending delayed
@@ -140,13 +136,11 @@ public class Switch : MonoBehaviour
 		Singleton<Camera3D>.Instance.Shake(0.2f, 0.1f);
 	}
 
-	// Token: 0x06001486 RID: 5254 RVA: 0x00084D21 File Offset: 0x00082F21
 	public void ActivateAfterDelay(float delay)
 	{
 		base.StartCoroutine(this.ActivateAfterDelayRoutine(delay));
 	}
 
-	// Token: 0x06001487 RID: 5255 RVA: 0x00084D31 File Offset: 0x00082F31
 	private IEnumerator ActivateAfterDelayRoutine(float delay)
 	{
 		yield return new WaitForSeconds(delay);
@@ -159,7 +153,6 @@ public class Switch : MonoBehaviour
 		yield break;
 	}
 
-	// Token: 0x06001488 RID: 5256 RVA: 0x00084D40 File Offset: 0x00082F40
 	private void OnTriggerEnter2D(Collider2D col)
 	{
 		if (this.cooldownTimer > 0f || !this.isActive)
@@ -201,7 +194,6 @@ public class Switch : MonoBehaviour
 		}
 	}
 
-	// Token: 0x06001489 RID: 5257 RVA: 0x00084F73 File Offset: 0x00083173
 	private IEnumerator FlashColor()
 	{
 		// For one-shot switches the resting colour is re-read here, so the flash ends on the glow
@@ -223,51 +215,35 @@ public class Switch : MonoBehaviour
 		yield break;
 	}
 
-	// Token: 0x04001730 RID: 5936
 	public Animator anim;
 
-	// Token: 0x04001731 RID: 5937
 	public Renderer flashRenderer;
 
-	// Token: 0x04001732 RID: 5938
 	public MovingObstacle[] movingObstacles;
 
-	// Token: 0x04001733 RID: 5939
 	public MovingDoor[] movingDoors;
 
-	// Token: 0x04001734 RID: 5940
 	public MovingFloorReactive[] movingFloors;
 
-	// Token: 0x04001735 RID: 5941
 	private List<ExpressiveObstacle> expressiveObstacles;
 
-	// Token: 0x04001736 RID: 5942
 	public float tutorialPromptTime = 8f;
 
-	// Token: 0x04001737 RID: 5943
 	public float cooldownTimer;
 
-	// Token: 0x04001738 RID: 5944
 	public float cooldownDur = 0.5f;
 
-	// Token: 0x04001739 RID: 5945
 	private Color initColor;
 
-	// Token: 0x0400173A RID: 5946
 	private Color activatorColor;
 
-	// Token: 0x0400173B RID: 5947
 	private IEnumerator flashRoutine;
 
-	// Token: 0x0400173C RID: 5948
 	private float flashDuration = 0.75f;
 
-	// Token: 0x0400173D RID: 5949
 	public bool isActive = true;
 
-	// Token: 0x0400173E RID: 5950
 	public bool oneShotOnly;
 
-	// Token: 0x0400173F RID: 5951
 	public bool willCompleteTutorial;
 }

@@ -3,10 +3,8 @@ using FMOD;
 using FMOD.Studio;
 using UnityEngine;
 
-// Token: 0x0200046E RID: 1134
 public class TrapFloor : MonoBehaviour
 {
-	// Token: 0x0600155D RID: 5469 RVA: 0x0008710C File Offset: 0x0008530C
 	private void Start()
 	{
 		// The start position and flash colour are captured once, and every cycle returns to them.
@@ -23,7 +21,6 @@ public class TrapFloor : MonoBehaviour
 		this.floorCollider = base.GetComponent<Collider2D>();
 	}
 
-	// Token: 0x0600155E RID: 5470 RVA: 0x00087194 File Offset: 0x00085394
 	private void Update()
 	{
 		// The cycle runs Warning (2.5 s), Falling (1 s), Respawning (4 s), Rising (0.5 s), then
@@ -174,7 +171,6 @@ public class TrapFloor : MonoBehaviour
 		}
 	}
 
-	// Token: 0x0600155F RID: 5471 RVA: 0x000876F0 File Offset: 0x000858F0
 	public void ForceIdle()
 	{
 		// Puts the tile at rest immediately, from any state, solid and with a fresh cycle.
@@ -193,7 +189,6 @@ public class TrapFloor : MonoBehaviour
 		Singleton<LevelManager>.Instance.RescanGraphArea(this.floorCollider.bounds, true, false);
 	}
 
-	// Token: 0x06001560 RID: 5472 RVA: 0x00087784 File Offset: 0x00085984
 	public void ForceRising()
 	{
 		// Enters Rising from any state and makes the tile solid at once. The rise lerp sets the
@@ -212,7 +207,6 @@ public class TrapFloor : MonoBehaviour
 		this.fallState = TrapFloor.FallState.Rising;
 	}
 
-	// Token: 0x06001561 RID: 5473 RVA: 0x00087828 File Offset: 0x00085A28
 	public void StartFalling()
 	{
 		// Ignored unless the tile is idle and the game is playing, so repeated triggers during a
@@ -226,7 +220,6 @@ public class TrapFloor : MonoBehaviour
 		}
 	}
 
-	// Token: 0x06001562 RID: 5474 RVA: 0x000878C0 File Offset: 0x00085AC0
 	private void OnDisable()
 	{
 		// The audio manager may already be gone when this object is disabled, so its existence is
@@ -237,101 +230,67 @@ public class TrapFloor : MonoBehaviour
 		}
 	}
 
-	// Token: 0x040017A7 RID: 6055
 	private float shakeDuration = 0.01f;
 
-	// Token: 0x040017A8 RID: 6056
 	public TrapFloor.FallState fallState;
 
-	// Token: 0x040017A9 RID: 6057
 	private static float fallDuration = 1f;
 
-	// Token: 0x040017AA RID: 6058
 	private static float fallDistance = 5f;
 
-	// Token: 0x040017AB RID: 6059
 	private float fallTimer;
 
-	// Token: 0x040017AC RID: 6060
 	private static float respawnDuration = 4f;
 
-	// Token: 0x040017AD RID: 6061
 	private float respawnTimer;
 
-	// Token: 0x040017AE RID: 6062
 	private static float risingDuration = 0.5f;
 
-	// Token: 0x040017AF RID: 6063
 	private static float risingSolidThreshold = 0.2f;
 
-	// Token: 0x040017B0 RID: 6064
 	private float risingTimer;
 
-	// Token: 0x040017B1 RID: 6065
 	private bool risingSolidThresholdReached;
 
-	// Token: 0x040017B2 RID: 6066
 	private static float warningDuration = 2.5f;
 
-	// Token: 0x040017B3 RID: 6067
 	private float warningTimer;
 
-	// Token: 0x040017B4 RID: 6068
 	private float flashOpacity = 0.5f;
 
-	// Token: 0x040017B5 RID: 6069
 	private float shakeTimer;
 
-	// Token: 0x040017B6 RID: 6070
 	public GameObject floor;
 
-	// Token: 0x040017B7 RID: 6071
 	public MeshRenderer floorRenderer;
 
-	// Token: 0x040017B8 RID: 6072
 	public TrapFloor.TileSize tileSize;
 
-	// Token: 0x040017B9 RID: 6073
 	private Vector3 floorStartPos;
 
-	// Token: 0x040017BA RID: 6074
 	private Vector3 floorTargetPos;
 
-	// Token: 0x040017BB RID: 6075
 	private Color floorStartColor;
 
-	// Token: 0x040017BC RID: 6076
 	private Color floorEndColor;
 
-	// Token: 0x040017BD RID: 6077
 	private EventInstance floorCrackingLoop;
 
-	// Token: 0x040017BE RID: 6078
 	private Collider2D floorCollider;
 
-	// Token: 0x0200046F RID: 1135
 	public enum FallState
 	{
-		// Token: 0x040017C0 RID: 6080
 		Idle,
-		// Token: 0x040017C1 RID: 6081
 		Warning,
-		// Token: 0x040017C2 RID: 6082
 		Falling,
-		// Token: 0x040017C3 RID: 6083
 		Respawning,
-		// Token: 0x040017C4 RID: 6084
 		Rising
 	}
 
-	// Token: 0x02000470 RID: 1136
 	public enum TileSize
 	{
-		// Token: 0x040017C6 RID: 6086
 		Small,
-		// Token: 0x040017C7 RID: 6087
 		Medium,
-		// Token: 0x040017C8 RID: 6088
 		Large
 	}
 }

@@ -1,10 +1,8 @@
 using System;
 using UnityEngine;
 
-// Token: 0x02000473 RID: 1139
 public class WobbleGround : MonoBehaviour
 {
-	// Token: 0x06001573 RID: 5491 RVA: 0x00087D24 File Offset: 0x00085F24
 	private void Awake()
 	{
 		this.initialRotation = base.transform.localRotation;
@@ -14,7 +12,6 @@ public class WobbleGround : MonoBehaviour
 		this.phaseOffset = new Vector3(num, num + 0.3f, num + 0.6f) * 3.1415927f * 2f;
 	}
 
-	// Token: 0x06001574 RID: 5492 RVA: 0x00087D8C File Offset: 0x00085F8C
 	private void Update()
 	{
 		float num = Time.time * this.wobbleSpeed;
@@ -25,7 +22,6 @@ public class WobbleGround : MonoBehaviour
 		base.transform.localRotation = this.initialRotation * Quaternion.Euler(d, d2, d3);
 	}
 
-	// Token: 0x06001575 RID: 5493 RVA: 0x00087E24 File Offset: 0x00086024
 	private static float WobbleAxis(float t, float phase)
 	{
 		// Two sines summed reach at most 1.5, so dividing by 1.5 keeps the result within -1..1.
@@ -33,17 +29,13 @@ public class WobbleGround : MonoBehaviour
 		return (Mathf.Sin(t + phase) + 0.5f * Mathf.Sin(t * 2.3f + phase)) / 1.5f;
 	}
 
-	// Token: 0x040017C9 RID: 6089
 	[Tooltip("Max rotation in degrees for each axis")]
 	public Vector3 wobbleAmplitude = new Vector3(3f, 2f, 4f);
 
-	// Token: 0x040017CA RID: 6090
 	[Tooltip("How fast the wobble drifts")]
 	public float wobbleSpeed = 0.3f;
 
-	// Token: 0x040017CB RID: 6091
 	private Quaternion initialRotation;
 
-	// Token: 0x040017CC RID: 6092
 	private Vector3 phaseOffset;
 }

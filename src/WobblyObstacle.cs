@@ -1,10 +1,8 @@
 using FMODUnity;
 using UnityEngine;
 
-// Token: 0x02000474 RID: 1140
 public class WobblyObstacle : InteractiveObstacle
 {
-	// Token: 0x06001577 RID: 5495 RVA: 0x00087EC4 File Offset: 0x000860C4
 	protected override void Start()
 	{
 		base.Start();
@@ -18,7 +16,6 @@ public class WobblyObstacle : InteractiveObstacle
 		this.springTarget.SetParent(base.transform);
 	}
 
-	// Token: 0x06001578 RID: 5496 RVA: 0x00087F28 File Offset: 0x00086128
 	private void OnTriggerEnter2D(Collider2D other)
 	{
 		if (this.scanForCollisions)
@@ -33,7 +30,6 @@ public class WobblyObstacle : InteractiveObstacle
 		}
 	}
 
-	// Token: 0x06001579 RID: 5497 RVA: 0x00087F94 File Offset: 0x00086194
 	public override void Interact(Vector2 force)
 	{
 		base.Interact(force);
@@ -63,7 +59,6 @@ public class WobblyObstacle : InteractiveObstacle
 		}
 	}
 
-	// Token: 0x0600157A RID: 5498 RVA: 0x0008808C File Offset: 0x0008628C
 	private void FixedUpdate()
 	{
 		// The simulation stays off once the rigidbody has slept, until a strong enough Interact
@@ -107,60 +102,43 @@ public class WobblyObstacle : InteractiveObstacle
 		}
 	}
 
-	// Token: 0x040017CD RID: 6093
 	public Transform root;
 
-	// Token: 0x040017CE RID: 6094
 	public Rigidbody spring;
 
-	// Token: 0x040017CF RID: 6095
 	private Transform springTarget;
 
-	// Token: 0x040017D0 RID: 6096
 	public bool scanForCollisions;
 
-	// Token: 0x040017D1 RID: 6097
 	[Space(12f)]
 	public float drag = 2.5f;
 
-	// Token: 0x040017D2 RID: 6098
 	public float springForce = 80f;
 
-	// Token: 0x040017D3 RID: 6099
 	public float maxSpringDistance = 10f;
 
-	// Token: 0x040017D4 RID: 6100
 	public float inputForceModifier = 1f;
 
-	// Token: 0x040017D5 RID: 6101
 	[SerializeField]
 	private bool isAtRest = true;
 
-	// Token: 0x040017D6 RID: 6102
 	[Tooltip("When enabled, the spring only wobbles along its local Y axis and ignores any local X movement.")]
 	public bool restrictSpringToYAxis;
 
-	// Token: 0x040017D7 RID: 6103
 	private Vector3 localDistance;
 
-	// Token: 0x040017D8 RID: 6104
 	private Vector3 localVelocity;
 
-	// Token: 0x040017D9 RID: 6105
 	[EventRef]
 	public string soundEvent;
 
-	// Token: 0x040017DA RID: 6106
 	[Space(12f)]
 	[Header("Particle FX")]
 	public PFXType pfxType;
 
-	// Token: 0x040017DB RID: 6107
 	public Color pfxColor;
 
-	// Token: 0x040017DC RID: 6108
 	public Vector3 pfxPositionOffset = Vector3.zero;
 
-	// Token: 0x040017DD RID: 6109
 	public float pfxForceThreshold = 45f;
 }
