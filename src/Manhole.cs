@@ -36,13 +36,13 @@ public class Manhole : MonoBehaviour {
         Vector2 dirFromActorToHole = (transform.position - actor.transform.position).normalized;
         // The lid spins around an axis perpendicular to the approach direction on the ground
         // plane, so it flips away from the actor.
-        Vector3 spinAxisDirection2 = (Quaternion.AngleAxis(90, Vector3.forward) * dirFromActorToHole);
+        Vector3 spinAxisDirection = (Quaternion.AngleAxis(90, Vector3.forward) * dirFromActorToHole);
 
         // Stops any running flip before starting a new one so two coroutines never drive the lid
         // at once.
         if (spinCoroutine != null)
             StopCoroutine(spinCoroutine);
-        spinCoroutine = StartCoroutine(SpinCoroutine(spinAxisDirection2));
+        spinCoroutine = StartCoroutine(SpinCoroutine(spinAxisDirection));
         DestroyTouchingParticlesAndSplats();
     }
 
@@ -75,10 +75,10 @@ public class Manhole : MonoBehaviour {
     {
         exitTimestamp = Singleton<TimeKeeper>.Instance.CurrentTime;
 
-        Vector3 spinAxisDirection2 = (Quaternion.AngleAxis(90, Vector3.forward) * exitDirection);
+        Vector3 spinAxisDirection = (Quaternion.AngleAxis(90, Vector3.forward) * exitDirection);
         if (spinCoroutine != null)
             StopCoroutine(spinCoroutine);
-        spinCoroutine = StartCoroutine(SpinCoroutine(spinAxisDirection2));
+        spinCoroutine = StartCoroutine(SpinCoroutine(spinAxisDirection));
         DestroyTouchingParticlesAndSplats();
     }
 

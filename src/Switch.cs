@@ -25,18 +25,18 @@ public class Switch : MonoBehaviour
 		this.expressiveObstacles = new List<ExpressiveObstacle>(this.movingObstacles.Length);
 		for (int i = 0; i < this.movingObstacles.Length; i++)
 		{
-			ExpressiveObstacle component = this.movingObstacles[i].GetComponent<ExpressiveObstacle>();
-			if (component != null)
+			ExpressiveObstacle expressive = this.movingObstacles[i].GetComponent<ExpressiveObstacle>();
+			if (expressive != null)
 			{
-				this.expressiveObstacles.Add(component);
+				this.expressiveObstacles.Add(expressive);
 			}
 		}
 		for (int j = 0; j < this.movingFloors.Length; j++)
 		{
-			ExpressiveObstacle component2 = this.movingFloors[j].GetComponent<ExpressiveObstacle>();
-			if (component2 != null)
+			ExpressiveObstacle expressive = this.movingFloors[j].GetComponent<ExpressiveObstacle>();
+			if (expressive != null)
 			{
-				this.expressiveObstacles.Add(component2);
+				this.expressiveObstacles.Add(expressive);
 			}
 		}
 	}
@@ -167,14 +167,14 @@ public class Switch : MonoBehaviour
 		}
 		if (col.gameObject.layer == LayerMask.NameToLayer("Projectile"))
 		{
-			Projectile component = col.GetComponent<Projectile>();
+			Projectile projectile = col.GetComponent<Projectile>();
 			// A projectile counts if its stored direction has a dot product below 0.1 with the
 			// switch's up axis. An air projectile also counts while it is within three collider
 			// radii of its owner.
-			if (Vector2.Dot(component.velocityStored.normalized, base.transform.up) < 0.1f || (component.movement == Projectile.Movement.Throwing && component.owner != null && (component.transform.position - component.owner.transform.position).magnitude < Projectile.projectileColliderRadius * 3f))
+			if (Vector2.Dot(projectile.velocityStored.normalized, base.transform.up) < 0.1f || (projectile.movement == Projectile.Movement.Throwing && projectile.owner != null && (projectile.transform.position - projectile.owner.transform.position).magnitude < Projectile.projectileColliderRadius * 3f))
 			{
-				this.Activate(component.owner);
-				Color projectileColor = component.projectileColor;
+				this.Activate(projectile.owner);
+				Color projectileColor = projectile.projectileColor;
 				Singleton<GameManager>.Instance.newVFXRico = Singleton<GameManager>.Instance.VFXRico.Spawn(base.transform.position, Quaternion.LookRotation(Vector3.forward, (col.transform.position - base.transform.position).normalized));
 				Singleton<GameManager>.Instance.newVFXRico.Emit(projectileColor, 100f);
 			}
@@ -183,11 +183,11 @@ public class Switch : MonoBehaviour
 		{
 			// Non-projectile colliders must sit under a parent transform, which is checked for an
 			// Actor.
-			Actor component2 = col.transform.parent.GetComponent<Actor>();
-			if (component2 != null)
+			Actor actor = col.transform.parent.GetComponent<Actor>();
+			if (actor != null)
 			{
-				this.Activate(component2);
-				Color color = component2.character.Color;
+				this.Activate(actor);
+				Color color = actor.character.Color;
 				Singleton<GameManager>.Instance.newVFXRico = Singleton<GameManager>.Instance.VFXRico.Spawn(base.transform.position, Quaternion.LookRotation(Vector3.forward, (col.transform.position - base.transform.position).normalized));
 				Singleton<GameManager>.Instance.newVFXRico.Emit(color, 100f);
 			}

@@ -4,10 +4,10 @@ public class Teleportal : MonoBehaviour
 {
 	private void Start()
 	{
-		BoxCollider2D component = base.GetComponent<BoxCollider2D>();
+		BoxCollider2D box = base.GetComponent<BoxCollider2D>();
 		// Distance from the pivot to the collider's top edge. For example, size.y 2 and offset.y
 		// 0.5 give 1 + 0.5 = 1.5.
-		this.thickness = component.size.y * 0.5f + component.offset.y;
+		this.thickness = box.size.y * 0.5f + box.offset.y;
 		this.rend = base.transform.Find("Teleport_Wall_Exit").GetComponent<Renderer>();
 		this.glowRend = this.rend.transform.Find("GroundGlow").GetComponent<Renderer>();
 		this.initColor = this.rend.material.GetColor("_Color");

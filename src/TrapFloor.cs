@@ -38,8 +38,8 @@ public class TrapFloor : MonoBehaviour
 				// warning, rising to 1.0 at its end. Halfway through, for example, the scale is
 				// 0.25 + 0.75 × 0.5 = 0.625.
 				this.shakeTimer = 0f;
-				float d = 0.25f + 0.75f * (this.warningTimer / TrapFloor.warningDuration);
-				this.floorTargetPos = this.floorStartPos + new Vector3(UnityEngine.Random.Range(-0.25f, 0.25f), UnityEngine.Random.Range(-0.25f, 0.25f), 0f) * d;
+				float shakeScale = 0.25f + 0.75f * (this.warningTimer / TrapFloor.warningDuration);
+				this.floorTargetPos = this.floorStartPos + new Vector3(UnityEngine.Random.Range(-0.25f, 0.25f), UnityEngine.Random.Range(-0.25f, 0.25f), 0f) * shakeScale;
 			}
 			// Lerp clamps its weight to 1, so at normal frame rates the tile snaps almost straight
 			// to the shake target.
@@ -60,20 +60,20 @@ public class TrapFloor : MonoBehaviour
 				}
 				// Powerups and 3D debris inside the tile's rotated box are told to fall into the
 				// hazard.
-				Collider2D[] array = Physics2D.OverlapBoxAll(base.transform.position, base.GetComponent<BoxCollider2D>().size, base.transform.rotation.eulerAngles.z, 1 << LayerMask.NameToLayer("Collectables"));
-				for (int i = 0; i < array.Length; i++)
+				Collider2D[] collectables = Physics2D.OverlapBoxAll(base.transform.position, base.GetComponent<BoxCollider2D>().size, base.transform.rotation.eulerAngles.z, 1 << LayerMask.NameToLayer("Collectables"));
+				for (int i = 0; i < collectables.Length; i++)
 				{
-					if (array[i].CompareTag("Powerup"))
+					if (collectables[i].CompareTag("Powerup"))
 					{
-						array[i].GetComponent<Powerup>().FallInHazard();
+						collectables[i].GetComponent<Powerup>().FallInHazard();
 					}
 				}
 				foreach (Collider2D collider2D in Physics2D.OverlapBoxAll(base.transform.position, base.GetComponent<BoxCollider2D>().size, base.transform.rotation.eulerAngles.z, 1 << LayerMask.NameToLayer("Particle3D")))
 				{
-					Debris3D component = collider2D.GetComponent<Debris3D>();
-					if (component != null)
+					Debris3D debris = collider2D.GetComponent<Debris3D>();
+					if (debris != null)
 					{
-						component.CheckForHazards();
+						debris.CheckForHazards();
 					}
 				}
 				Singleton<CellManager>.Instance.ExtinguishCellsTouchingCollider2D(this.floorCollider, false);
@@ -87,11 +87,11 @@ public class TrapFloor : MonoBehaviour
 			// The previous depth is kept so the single frame where the tile crosses z = 1 plays
 			// one splash, sized by tileSize.
 			float z = this.floor.transform.position.z;
-			float num = 1f;
+			float splashDepth = 1f;
 			// x and y are pinned to the start position, which discards any leftover shake offset.
 			// Depth eases over fallDistance (5).
 			this.floor.transform.position = new Vector3(this.floorStartPos.x, this.floorStartPos.y, Mathf.Lerp(this.floorStartPos.z, this.floorStartPos.z + TrapFloor.fallDistance, Easing.EaseOut(this.fallTimer / TrapFloor.fallDuration)));
-			if (this.floor.transform.position.z > num && z < num)
+			if (this.floor.transform.position.z > splashDepth && z < splashDepth)
 			{
 				switch (this.tileSize)
 				{
@@ -114,21 +114,21 @@ public class TrapFloor : MonoBehaviour
 				this.fallState = TrapFloor.FallState.Respawning;
 				// Projectiles resting on the tile are detached in world space so they are not
 				// carried down. Their interpolation history is reparented with them.
-				Transform[] componentsInChildren = this.floor.transform.GetComponentsInChildren<Transform>();
-				for (int i = 0; i < componentsInChildren.Length; i++)
+				Transform[] children = this.floor.transform.GetComponentsInChildren<Transform>();
+				for (int i = 0; i < children.Length; i++)
 				{
-					Projectile component2 = componentsInChildren[i].GetComponent<Projectile>();
-					if (component2 != null)
+					Projectile projectile = children[i].GetComponent<Projectile>();
+					if (projectile != null)
 					{
-						Transform parent = component2.transform.parent;
-						component2.transform.SetParent(null, true);
-						component2.interpolatedTransform.ReparentPreviousTransforms(parent, null);
+						Transform parent = projectile.transform.parent;
+						projectile.transform.SetParent(null, true);
+						projectile.interpolatedTransform.ReparentPreviousTransforms(parent, null);
 					}
 				}
-				DestructableObstacle[] componentsInChildren2 = this.floor.GetComponentsInChildren<DestructableObstacle>();
-				for (int j = 0; j < componentsInChildren2.Length; j++)
+				DestructableObstacle[] destructables = this.floor.GetComponentsInChildren<DestructableObstacle>();
+				for (int j = 0; j < destructables.Length; j++)
 				{
-					componentsInChildren2[j].TakeSinkDamage();
+					destructables[j].TakeSinkDamage();
 				}
 				return;
 			}

@@ -6,20 +6,20 @@ public class WobbleGround : MonoBehaviour
 	private void Awake()
 	{
 		this.initialRotation = base.transform.localRotation;
-		float num = UnityEngine.Random.value;
+		float randomPhase = UnityEngine.Random.value;
 		// One random value, stepped by 0.3 turn per axis, keeps the axes out of step and separate
 		// tiles out of sync. For example, 0.1 gives phases of 0.2π, 0.8π and 1.4π.
-		this.phaseOffset = new Vector3(num, num + 0.3f, num + 0.6f) * 3.1415927f * 2f;
+		this.phaseOffset = new Vector3(randomPhase, randomPhase + 0.3f, randomPhase + 0.6f) * Mathf.PI * 2f;
 	}
 
 	private void Update()
 	{
-		float num = Time.time * this.wobbleSpeed;
-		float d = WobbleGround.WobbleAxis(num, this.phaseOffset.x) * this.wobbleAmplitude.x;
-		float d2 = WobbleGround.WobbleAxis(num, this.phaseOffset.y) * this.wobbleAmplitude.y;
-		float d3 = WobbleGround.WobbleAxis(num, this.phaseOffset.z) * this.wobbleAmplitude.z;
+		float t = Time.time * this.wobbleSpeed;
+		float angleX = WobbleGround.WobbleAxis(t, this.phaseOffset.x) * this.wobbleAmplitude.x;
+		float angleY = WobbleGround.WobbleAxis(t, this.phaseOffset.y) * this.wobbleAmplitude.y;
+		float angleZ = WobbleGround.WobbleAxis(t, this.phaseOffset.z) * this.wobbleAmplitude.z;
 		// Applied on top of the starting rotation, so the wobble never accumulates drift.
-		base.transform.localRotation = this.initialRotation * Quaternion.Euler(d, d2, d3);
+		base.transform.localRotation = this.initialRotation * Quaternion.Euler(angleX, angleY, angleZ);
 	}
 
 	private static float WobbleAxis(float t, float phase)

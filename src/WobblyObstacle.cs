@@ -20,12 +20,12 @@ public class WobblyObstacle : InteractiveObstacle
 	{
 		if (this.scanForCollisions)
 		{
-			Projectile component = other.GetComponent<Projectile>();
-			if (component != null)
+			Projectile projectile = other.GetComponent<Projectile>();
+			if (projectile != null)
 			{
 				// The impulse points away from the projectile and scales with the projectile's
 				// speed.
-				this.Interact((base.transform.position - other.transform.position).normalized * component.velocity.magnitude);
+				this.Interact((base.transform.position - other.transform.position).normalized * projectile.velocity.magnitude);
 			}
 		}
 	}
@@ -42,9 +42,9 @@ public class WobblyObstacle : InteractiveObstacle
 		force *= this.inputForceModifier;
 		if (this.restrictSpringToYAxis)
 		{
-			Vector3 vector = base.transform.InverseTransformDirection(force);
-			vector.x = 0f;
-			force = base.transform.TransformDirection(vector);
+			Vector3 localForce = base.transform.InverseTransformDirection(force);
+			localForce.x = 0f;
+			force = base.transform.TransformDirection(localForce);
 		}
 		this.spring.AddForce(force, ForceMode.Impulse);
 		if (!string.IsNullOrEmpty(this.soundEvent))
