@@ -244,7 +244,7 @@ public class Plant : CollisionBehaviour
             if ((explosion != null) && (explosion.owner != null))
             {
                 // Fire explosions add burn time and return at once, without tilting the plant.
-                Burn(2.66f, (Actor)explosion.owner);
+                Burn(2.66f, explosion.owner);
             }
 
             return;

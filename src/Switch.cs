@@ -132,7 +132,7 @@ public class Switch : MonoBehaviour
 		// Blocks triggers for cooldownDur (0.5 s by default). Update plays the fade-out when this
 		// runs out.
 		this.cooldownTimer = this.cooldownDur;
-		Singleton<AudioManager>.Instance.PlayOneShotAt("event:/environment/switch", base.transform.position, default(Transform));
+		Singleton<AudioManager>.Instance.PlayOneShotAt("event:/environment/switch", base.transform.position);
 		Singleton<Camera3D>.Instance.Shake(0.2f, 0.1f);
 	}
 

@@ -53,7 +53,7 @@ public class TrapFloor : MonoBehaviour
 				// begins, so it stops counting as ground before it visibly sinks.
 				base.gameObject.layer = LayerMask.NameToLayer("Default");
 				Singleton<LevelManager>.Instance.RescanGraphArea(this.floorCollider.bounds, true, false);
-				Singleton<AudioManager>.Instance.PlayOneShotAt("event:/environment/floor_sink", base.transform.position, default(Transform));
+				Singleton<AudioManager>.Instance.PlayOneShotAt("event:/environment/floor_sink", base.transform.position);
 				if (this.floorCrackingLoop.isValid())
 				{
 					Singleton<AudioManager>.Instance.StopLooping(this.floorCrackingLoop, true);
@@ -144,7 +144,7 @@ public class TrapFloor : MonoBehaviour
 				this.respawnTimer = 0f;
 				this.fallState = TrapFloor.FallState.Rising;
 				this.risingSolidThresholdReached = false;
-				Singleton<AudioManager>.Instance.PlayOneShotAt("event:/environment/floor_rise", base.transform.position, default(Transform));
+				Singleton<AudioManager>.Instance.PlayOneShotAt("event:/environment/floor_rise", base.transform.position);
 				return;
 			}
 		}
@@ -203,7 +203,7 @@ public class TrapFloor : MonoBehaviour
 		{
 			Singleton<AudioManager>.Instance.StopLooping(this.floorCrackingLoop, true);
 		}
-		Singleton<AudioManager>.Instance.PlayOneShotAt("event:/environment/floor_rise", base.transform.position, default(Transform));
+		Singleton<AudioManager>.Instance.PlayOneShotAt("event:/environment/floor_rise", base.transform.position);
 		this.fallState = TrapFloor.FallState.Rising;
 	}
 
