@@ -337,7 +337,7 @@ public class MovingObstacle : MonoBehaviour
 			lastPos = obstacleTransform.position;
 
 			// Check against obstacles
-			if (obstacleLayer != 0)
+			if (obstacleLayer != LayerMaskName.None)
             {
 				// The results buffer holds 16, so any overlaps beyond 16 are not reported in that
 				// step.

@@ -102,7 +102,7 @@ public class MovingObstacleBezier : MovingObstacle
         obstacleTransform.localPosition += new Vector3(0, 0, zPos);
         velocity = ((Vector2)obstacleTransform.position - lastPos) / Time.fixedDeltaTime;
         lastPos = obstacleTransform.position;
-        if (obstacleLayer != 0)
+        if (obstacleLayer != LayerMaskName.None)
         {
             int overlappingColliderCount = Physics2D.OverlapCollider(collider, contactFilter2D, overlappingColliders);
             for (int j = 0; j < overlappingColliderCount; j++)
