@@ -730,48 +730,48 @@ public class FoliagePatch : MonoBehaviour
     public Bounds[] CalculateClusterBounds()
     {
 
-        float totalClusters = GetClusterSize();
+        float clusterSide = GetClusterSize();
 
         // Rounds up so partial edge clusters get bounds: 7 tiles with size 6 gives 2 clusters.
-        clusterTotalX = Mathf.CeilToInt(xTileCount / totalClusters);
-        clusterTotalY = Mathf.CeilToInt(yTileCount / totalClusters);
+        clusterTotalX = Mathf.CeilToInt(xTileCount / clusterSide);
+        clusterTotalY = Mathf.CeilToInt(yTileCount / clusterSide);
 
         clusterBounds = new Bounds[clusterTotalX * clusterTotalY];
 
         Vector3 boundsPos = Vector3.zero;
         Vector3 boundsSize = new Vector3
              (
-                totalClusters * xSpacing + clusterBoundsPadding,
-                totalClusters * ySpacing + clusterBoundsPadding,
+                clusterSide * xSpacing + clusterBoundsPadding,
+                clusterSide * ySpacing + clusterBoundsPadding,
                 0
              );
 
-        int cellIndex;
+        int clusterIndex;
         int clusterXCoord;
         int clusterYCoord;
 
         for (int i = 0; i < clusterBounds.Length; i++)
         {
-            cellIndex = i;
+            clusterIndex = i;
 
-            clusterXCoord = cellIndex % clusterTotalX;
+            clusterXCoord = clusterIndex % clusterTotalX;
 
             // Clusters are laid out row by row, clusterTotalX per row.
-            clusterYCoord = Mathf.FloorToInt(cellIndex / (float)clusterTotalX);
+            clusterYCoord = Mathf.FloorToInt(clusterIndex / (float)clusterTotalX);
 
             boundsPos.x = rootPos.x +
-                clusterXCoord * xSpacing * totalClusters
-                + totalClusters * .5f
+                clusterXCoord * xSpacing * clusterSide
+                + clusterSide * .5f
                 - .5f;
 
             boundsPos.y = rootPos.y +
-                clusterYCoord * ySpacing * totalClusters
-                + totalClusters * .5f
+                clusterYCoord * ySpacing * clusterSide
+                + clusterSide * .5f
                 - .5f;
 
             boundsPos.z = rootPos.z;
 
-            clusterBounds[cellIndex] = new Bounds(boundsPos, boundsSize);
+            clusterBounds[clusterIndex] = new Bounds(boundsPos, boundsSize);
 
         }
 

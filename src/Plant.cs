@@ -151,7 +151,7 @@ public class Plant : CollisionBehaviour
             return;
         }
 
-        float rand = 20f;
+        float tiltSpeed = 20f;
 
         // A stronger new disturbance restarts the tilt; otherwise the tilt eases back from the
         // peak strength toward zero.
@@ -163,19 +163,19 @@ public class Plant : CollisionBehaviour
             switch (disturberType)
             {
                 case DisturberType.death:
-                    rand = 50f;
+                    tiltSpeed = 50f;
                     tiltDuration = disturbAmt;
                     break;
                 case DisturberType.player:
                     tiltDuration = disturbAmt * 0.25f;
                     break;
                 case DisturberType.melee:
-                    rand = 35f;
+                    tiltSpeed = 35f;
                     tiltDuration = disturbAmt * 0.2f;
                     break;
                 case DisturberType.projectile:
                 case DisturberType.dash:
-                    rand = 50f;
+                    tiltSpeed = 50f;
                     tiltDuration = disturbAmt * 0.4f;
                     break;
             }
@@ -208,7 +208,7 @@ public class Plant : CollisionBehaviour
 
         // applies neg(x) and y modifications via 2d vector swap
         targetRotation = new Vector2(-lastDisturbDirection.y, lastDisturbDirection.x) * tiltFactor * maxTilt;
-        trunkTransform.localRotation = Quaternion.Lerp(trunkTransform.localRotation, Quaternion.Euler(targetRotation), Time.deltaTime * rand);
+        trunkTransform.localRotation = Quaternion.Lerp(trunkTransform.localRotation, Quaternion.Euler(targetRotation), Time.deltaTime * tiltSpeed);
 
         // dead things do not live forever
         disturberType = DisturberType.none;
