@@ -243,13 +243,13 @@ public class LevelManager : Singleton<LevelManager>
         List<LevelAsset> matchableLevels = new List<LevelAsset>();        
 
         //If any level is flagged to be played alone in the playlist, only flagged levels are included
-        bool includeSimpleLevelsOnly = false;
+        bool includeSoloLevelsOnly = false;
         // One solo-flagged level anywhere switches the whole playlist to solo-flagged levels only.
         for (int i = 0; i < levelAssets.Count; i++)
         {
             if (levelAssets[i].soloInPlaylist)
             {
-                includeSimpleLevelsOnly = true;
+                includeSoloLevelsOnly = true;
                 break;
             }
         }        
@@ -270,7 +270,7 @@ public class LevelManager : Singleton<LevelManager>
             }
 
             // In solo mode every unflagged level is dropped before any other check.
-            if (includeSimpleLevelsOnly && !candidateLevel.soloInPlaylist)
+            if (includeSoloLevelsOnly && !candidateLevel.soloInPlaylist)
             {
                 continue;
             }
@@ -286,7 +286,7 @@ public class LevelManager : Singleton<LevelManager>
             }
 
             //Add the level to the playlist if it is both supported in this match format and available to play
-            if (includeSimpleLevelsOnly && candidateLevel.soloInPlaylist && candidateLevel.supportedMatchTypes.Contains(SettingsManager.Instance.matchType))
+            if (includeSoloLevelsOnly && candidateLevel.soloInPlaylist && candidateLevel.supportedMatchTypes.Contains(SettingsManager.Instance.matchType))
             {
                 matchableLevels.Add(candidateLevel);
             }
@@ -303,18 +303,18 @@ public class LevelManager : Singleton<LevelManager>
         int baseLevelsInARow = 0;
         int dlcLevelsInARow = 0;
         int maxLevelsInMatchPriorToLevelingOut = 2;
-        int tutorialLevelsSpawned = 0;
-        // Despite the name, this caps how many Simple-complexity levels are drawn before the pool
+        int simpleLevelsDrawn = 0;
+        // This caps how many Simple-complexity levels are drawn before the pool
         // opens to all levels. It is 0 for rematches, multi-life matches, trailer mode and debug
         // mode.
-        int maxTutorialLevelsPerMatch = rematch
+        int maxSimpleLevelsFirst = rematch
             || SettingsManager.Instance.PlayersHaveLives
             || SettingsManager.Instance.trailerMode
             || SettingsManager.Instance.debugMode
             ? 0 : 3;
         // Counts tutorials already placed, so only the first tutorial met is added. Because the
         // list is shuffled, that is a random one.
-        int preTutorialLevelFlag = 0;
+        int tutorialLevelsPlaced = 0;
         // Walks backwards so that RemoveAt does not shift unvisited items. Every tutorial leaves
         // the pool whether or not it is placed.
         for (int i = matchableLevels.Count - 1; i >= 0; i--)
@@ -322,13 +322,13 @@ public class LevelManager : Singleton<LevelManager>
             LevelAsset candidateLevel = matchableLevels[i];
             if (candidateLevel.complexity == LevelAsset.Complexity.Tutorial)
             {
-                if (!rematch && preTutorialLevelFlag == 0 && SettingsManager.Instance.MatchSettings.includeTutorial && SettingsManager.Instance.matchType != SettingsManager.MatchType.HideAndSeek)
+                if (!rematch && tutorialLevelsPlaced == 0 && SettingsManager.Instance.MatchSettings.includeTutorial && SettingsManager.Instance.matchType != SettingsManager.MatchType.HideAndSeek)
                 {
                     matchPlaylist.Add(candidateLevel);
                     // A placed tutorial counts toward the base-level run used by the balancing
                     // below.
                     baseLevelsInARow++;
-                    preTutorialLevelFlag++;
+                    tutorialLevelsPlaced++;
                 }
                 matchableLevels.RemoveAt(i);
             }
@@ -342,10 +342,10 @@ public class LevelManager : Singleton<LevelManager>
             List<LevelAsset> simpleLevels = matchableLevels.Where(level => level.complexity == LevelAsset.Complexity.Simple).ToList();
             // Simple levels are drawn first until the cap is reached or none are left. After that,
             // draws come from the whole pool.
-            if (tutorialLevelsSpawned < maxTutorialLevelsPerMatch && simpleLevels.Count > 0)
+            if (simpleLevelsDrawn < maxSimpleLevelsFirst && simpleLevels.Count > 0)
             {
                 FilterLevelsAndAddLevelToPlaylist(matchableLevels, simpleLevels, ref baseLevelsInARow, ref dlcLevelsInARow, maxLevelsInMatchPriorToLevelingOut);
-                tutorialLevelsSpawned++;
+                simpleLevelsDrawn++;
             }
             else
             {
@@ -1629,7 +1629,7 @@ public class LevelManager : Singleton<LevelManager>
         point = Vector2.zero;
 
         //Try to spawn a disc on the opposite side of the level to the players overall
-        Vector2 yRange = new Vector2(Random.Range(-1f, 1f), Random.Range(-1f,1f));
+        Vector2 oppositeSide = new Vector2(Random.Range(-1f, 1f), Random.Range(-1f,1f));
         Vector2 averagePlayerPosition = Vector3.zero;
         int averagePlayerCount = 0;
         for (int i = 0; i < GameManager.Instance.players.Count; i++)
@@ -1643,12 +1643,12 @@ public class LevelManager : Singleton<LevelManager>
         averagePlayerPosition /= averagePlayerCount;
         if (averagePlayerPosition.magnitude > 0.01f)
         {
-            yRange = VectorExt.RotatePointAroundPivot(-averagePlayerPosition.normalized, Vector2.zero, -level.transform.eulerAngles);
+            oppositeSide = VectorExt.RotatePointAroundPivot(-averagePlayerPosition.normalized, Vector2.zero, -level.transform.eulerAngles);
         }           
 
         for (int i = 0; i < spawnAttempts; i++)
         {
-            Vector2 possibleSpawnPoint = new Vector2(Random.Range(1f, levelBoundary.size.x * 0.5f - 3f) * yRange.x, Random.Range(1f, levelBoundary.size.y * 0.5f - 3f) * yRange.y);
+            Vector2 possibleSpawnPoint = new Vector2(Random.Range(1f, levelBoundary.size.x * 0.5f - 3f) * oppositeSide.x, Random.Range(1f, levelBoundary.size.y * 0.5f - 3f) * oppositeSide.y);
             // The point is rotated into the level's orientation about the origin, not about the
             // boundary centre.
             possibleSpawnPoint = VectorExt.RotatePointAroundPivot(possibleSpawnPoint, Vector3.zero, level.transform.eulerAngles);
@@ -1922,14 +1922,14 @@ public class LevelManager : Singleton<LevelManager>
             }
 
             // Stays at MaxValue when no player is alive, so the first unblocked point wins.
-            float maxPlayerDistanceSqrTest = float.MaxValue;
+            float nearestPlayerDistanceSqr = float.MaxValue;
 
             for (int j = 0; j < playerPositions.Count; j++)
             {
                 float distanceSqr = (level.playerSpawnPoints[i].position - playerPositions[j]).sqrMagnitude;
-                if (distanceSqr < maxPlayerDistanceSqrTest)
+                if (distanceSqr < nearestPlayerDistanceSqr)
                 {       
-                    maxPlayerDistanceSqrTest = distanceSqr;
+                    nearestPlayerDistanceSqr = distanceSqr;
                 }
             }
 
@@ -1944,10 +1944,10 @@ public class LevelManager : Singleton<LevelManager>
 
             // Maximising the nearest-player distance keeps respawns away from everyone, not only
             // from the average player.
-            if (maxPlayerDistanceSqrTest > maxDistanceSqr)
+            if (nearestPlayerDistanceSqr > maxDistanceSqr)
             {
                 respawnPosition = level.playerSpawnPoints[i].position;
-                maxDistanceSqr = maxPlayerDistanceSqrTest;
+                maxDistanceSqr = nearestPlayerDistanceSqr;
             }
         }
         Debug.DrawLine(respawnPosition, respawnPosition + (Vector3)Vector2.one, Color.magenta, 1f); // Debug
@@ -1957,20 +1957,19 @@ public class LevelManager : Singleton<LevelManager>
     }
 
     /// <summary>
-    /// Returns the closest spawn point to pos, or pos itself when the level has none. The
-    /// minDistSqr name aside, plain distance is compared on both sides.
+    /// Returns the closest spawn point to pos, or pos itself when the level has none.
     /// </summary>
     public Vector3 FindNearestRespawnPoint(Vector3 pos)
     {
-        float minDistSqr = float.MaxValue;
+        float minDist = float.MaxValue;
         Vector3 respawnPosition = pos;
 
         for (int i = 0; i < level.playerSpawnPoints.Count; i++)
         {
-            if ((level.playerSpawnPoints[i].position - pos).magnitude < minDistSqr)
+            if ((level.playerSpawnPoints[i].position - pos).magnitude < minDist)
             {
                 respawnPosition = level.playerSpawnPoints[i].position;
-                minDistSqr = (level.playerSpawnPoints[i].position - pos).magnitude;
+                minDist = (level.playerSpawnPoints[i].position - pos).magnitude;
             }
         }
         Debug.DrawLine(respawnPosition, respawnPosition + (Vector3)Vector2.one, Color.magenta, 1f); //Debug
