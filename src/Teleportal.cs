@@ -13,9 +13,9 @@ public class Teleportal : MonoBehaviour
 		this.initColor = this.rend.material.GetColor("_Color");
 		// The ground glow is the wall colour at brightness 0.25. Flash applies the same rule to
 		// the flash colour.
-		HSBColor hsbcolor = HSBColor.FromColor(this.initColor);
-		hsbcolor.b = 0.25f;
-		this.initGlowColor = HSBColor.ToColor(hsbcolor);
+		HSBColor glowHsb = HSBColor.FromColor(this.initColor);
+		glowHsb.b = 0.25f;
+		this.initGlowColor = HSBColor.ToColor(glowHsb);
 		this.glowRend.material.SetColor("_Color", this.initGlowColor);
 		this.scrollingUV = base.transform.GetComponentInChildren<ScrollingUV>();
 		this.initScrollSpeed = this.scrollingUV.scrollSpeed;
@@ -39,9 +39,9 @@ public class Teleportal : MonoBehaviour
 		// Calling this during a flash restarts the full half second with the new colour.
 		this.flashTime = Teleportal.flashDuration;
 		this.flashColor = inputColor;
-		HSBColor hsbcolor = HSBColor.FromColor(inputColor);
-		hsbcolor.b = 0.25f;
-		this.glowColor = HSBColor.ToColor(hsbcolor);
+		HSBColor glowHsb = HSBColor.FromColor(inputColor);
+		glowHsb.b = 0.25f;
+		this.glowColor = HSBColor.ToColor(glowHsb);
 	}
 
 	public Teleportal exit;

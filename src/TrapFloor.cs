@@ -68,9 +68,9 @@ public class TrapFloor : MonoBehaviour
 						collectables[i].GetComponent<Powerup>().FallInHazard();
 					}
 				}
-				foreach (Collider2D collider2D in Physics2D.OverlapBoxAll(base.transform.position, base.GetComponent<BoxCollider2D>().size, base.transform.rotation.eulerAngles.z, 1 << LayerMask.NameToLayer("Particle3D")))
+				foreach (Collider2D particleCollider in Physics2D.OverlapBoxAll(base.transform.position, base.GetComponent<BoxCollider2D>().size, base.transform.rotation.eulerAngles.z, 1 << LayerMask.NameToLayer("Particle3D")))
 				{
-					Debris3D debris = collider2D.GetComponent<Debris3D>();
+					Debris3D debris = particleCollider.GetComponent<Debris3D>();
 					if (debris != null)
 					{
 						debris.CheckForHazards();
