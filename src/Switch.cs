@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using FMODUnity;
 using UnityEngine;
 
-// Token: 0x02000461 RID: 1121
 public class Switch : MonoBehaviour
 {
-	// Token: 0x06001483 RID: 5251 RVA: 0x00084908 File Offset: 0x00082B08
 	private void Start()
 	{
 		// The animator and lever renderer can be set in the Inspector. When flashRenderer is left
@@ -27,23 +25,22 @@ public class Switch : MonoBehaviour
 		this.expressiveObstacles = new List<ExpressiveObstacle>(this.movingObstacles.Length);
 		for (int i = 0; i < this.movingObstacles.Length; i++)
 		{
-			ExpressiveObstacle component = this.movingObstacles[i].GetComponent<ExpressiveObstacle>();
-			if (component != null)
+			ExpressiveObstacle expressive = this.movingObstacles[i].GetComponent<ExpressiveObstacle>();
+			if (expressive != null)
 			{
-				this.expressiveObstacles.Add(component);
+				this.expressiveObstacles.Add(expressive);
 			}
 		}
 		for (int j = 0; j < this.movingFloors.Length; j++)
 		{
-			ExpressiveObstacle component2 = this.movingFloors[j].GetComponent<ExpressiveObstacle>();
-			if (component2 != null)
+			ExpressiveObstacle expressive = this.movingFloors[j].GetComponent<ExpressiveObstacle>();
+			if (expressive != null)
 			{
-				this.expressiveObstacles.Add(component2);
+				this.expressiveObstacles.Add(expressive);
 			}
 		}
 	}
 
-	// Token: 0x06001484 RID: 5252 RVA: 0x00084A2C File Offset: 0x00082C2C
 	private void Update()
 	{
 		if (this.cooldownTimer > 0f)
@@ -83,7 +80,6 @@ public class Switch : MonoBehaviour
 		}
 	}
 
-	// Token: 0x06001485 RID: 5253 RVA: 0x00084B74 File Offset: 0x00082D74
 	private void Activate(Actor activator = null)
 	{
 		// A one-shot switch disables itself first, so later triggers and pending delayed
@@ -136,17 +132,15 @@ public class Switch : MonoBehaviour
 		// Blocks triggers for cooldownDur (0.5 s by default). Update plays the fade-out when this
 		// runs out.
 		this.cooldownTimer = this.cooldownDur;
-		Singleton<AudioManager>.Instance.PlayOneShotAt("event:/environment/switch", base.transform.position, default(Transform));
+		Singleton<AudioManager>.Instance.PlayOneShotAt("event:/environment/switch", base.transform.position);
 		Singleton<Camera3D>.Instance.Shake(0.2f, 0.1f);
 	}
 
-	// Token: 0x06001486 RID: 5254 RVA: 0x00084D21 File Offset: 0x00082F21
 	public void ActivateAfterDelay(float delay)
 	{
 		base.StartCoroutine(this.ActivateAfterDelayRoutine(delay));
 	}
 
-	// Token: 0x06001487 RID: 5255 RVA: 0x00084D31 File Offset: 0x00082F31
 	private IEnumerator ActivateAfterDelayRoutine(float delay)
 	{
 		yield return new WaitForSeconds(delay);
@@ -159,7 +153,6 @@ public class Switch : MonoBehaviour
 		yield break;
 	}
 
-	// Token: 0x06001488 RID: 5256 RVA: 0x00084D40 File Offset: 0x00082F40
 	private void OnTriggerEnter2D(Collider2D col)
 	{
 		if (this.cooldownTimer > 0f || !this.isActive)
@@ -174,14 +167,14 @@ public class Switch : MonoBehaviour
 		}
 		if (col.gameObject.layer == LayerMask.NameToLayer("Projectile"))
 		{
-			Projectile component = col.GetComponent<Projectile>();
+			Projectile projectile = col.GetComponent<Projectile>();
 			// A projectile counts if its stored direction has a dot product below 0.1 with the
 			// switch's up axis. An air projectile also counts while it is within three collider
 			// radii of its owner.
-			if (Vector2.Dot(component.velocityStored.normalized, base.transform.up) < 0.1f || (component.movement == Projectile.Movement.Throwing && component.owner != null && (component.transform.position - component.owner.transform.position).magnitude < Projectile.projectileColliderRadius * 3f))
+			if (Vector2.Dot(projectile.velocityStored.normalized, base.transform.up) < 0.1f || (projectile.movement == Projectile.Movement.Throwing && projectile.owner != null && (projectile.transform.position - projectile.owner.transform.position).magnitude < Projectile.projectileColliderRadius * 3f))
 			{
-				this.Activate(component.owner);
-				Color projectileColor = component.projectileColor;
+				this.Activate(projectile.owner);
+				Color projectileColor = projectile.projectileColor;
 				Singleton<GameManager>.Instance.newVFXRico = Singleton<GameManager>.Instance.VFXRico.Spawn(base.transform.position, Quaternion.LookRotation(Vector3.forward, (col.transform.position - base.transform.position).normalized));
 				Singleton<GameManager>.Instance.newVFXRico.Emit(projectileColor, 100f);
 			}
@@ -190,18 +183,17 @@ public class Switch : MonoBehaviour
 		{
 			// Non-projectile colliders must sit under a parent transform, which is checked for an
 			// Actor.
-			Actor component2 = col.transform.parent.GetComponent<Actor>();
-			if (component2 != null)
+			Actor actor = col.transform.parent.GetComponent<Actor>();
+			if (actor != null)
 			{
-				this.Activate(component2);
-				Color color = component2.character.Color;
+				this.Activate(actor);
+				Color color = actor.character.Color;
 				Singleton<GameManager>.Instance.newVFXRico = Singleton<GameManager>.Instance.VFXRico.Spawn(base.transform.position, Quaternion.LookRotation(Vector3.forward, (col.transform.position - base.transform.position).normalized));
 				Singleton<GameManager>.Instance.newVFXRico.Emit(color, 100f);
 			}
 		}
 	}
 
-	// Token: 0x06001489 RID: 5257 RVA: 0x00084F73 File Offset: 0x00083173
 	private IEnumerator FlashColor()
 	{
 		// For one-shot switches the resting colour is re-read here, so the flash ends on the glow
@@ -223,51 +215,35 @@ public class Switch : MonoBehaviour
 		yield break;
 	}
 
-	// Token: 0x04001730 RID: 5936
 	public Animator anim;
 
-	// Token: 0x04001731 RID: 5937
 	public Renderer flashRenderer;
 
-	// Token: 0x04001732 RID: 5938
 	public MovingObstacle[] movingObstacles;
 
-	// Token: 0x04001733 RID: 5939
 	public MovingDoor[] movingDoors;
 
-	// Token: 0x04001734 RID: 5940
 	public MovingFloorReactive[] movingFloors;
 
-	// Token: 0x04001735 RID: 5941
 	private List<ExpressiveObstacle> expressiveObstacles;
 
-	// Token: 0x04001736 RID: 5942
 	public float tutorialPromptTime = 8f;
 
-	// Token: 0x04001737 RID: 5943
 	public float cooldownTimer;
 
-	// Token: 0x04001738 RID: 5944
 	public float cooldownDur = 0.5f;
 
-	// Token: 0x04001739 RID: 5945
 	private Color initColor;
 
-	// Token: 0x0400173A RID: 5946
 	private Color activatorColor;
 
-	// Token: 0x0400173B RID: 5947
 	private IEnumerator flashRoutine;
 
-	// Token: 0x0400173C RID: 5948
 	private float flashDuration = 0.75f;
 
-	// Token: 0x0400173D RID: 5949
 	public bool isActive = true;
 
-	// Token: 0x0400173E RID: 5950
 	public bool oneShotOnly;
 
-	// Token: 0x0400173F RID: 5951
 	public bool willCompleteTutorial;
 }

@@ -1,31 +1,27 @@
 using System;
 using UnityEngine;
 
-// Token: 0x02000473 RID: 1139
 public class WobbleGround : MonoBehaviour
 {
-	// Token: 0x06001573 RID: 5491 RVA: 0x00087D24 File Offset: 0x00085F24
 	private void Awake()
 	{
 		this.initialRotation = base.transform.localRotation;
-		float num = UnityEngine.Random.value;
+		float randomPhase = UnityEngine.Random.value;
 		// One random value, stepped by 0.3 turn per axis, keeps the axes out of step and separate
 		// tiles out of sync. For example, 0.1 gives phases of 0.2π, 0.8π and 1.4π.
-		this.phaseOffset = new Vector3(num, num + 0.3f, num + 0.6f) * 3.1415927f * 2f;
+		this.phaseOffset = new Vector3(randomPhase, randomPhase + 0.3f, randomPhase + 0.6f) * Mathf.PI * 2f;
 	}
 
-	// Token: 0x06001574 RID: 5492 RVA: 0x00087D8C File Offset: 0x00085F8C
 	private void Update()
 	{
-		float num = Time.time * this.wobbleSpeed;
-		float d = WobbleGround.WobbleAxis(num, this.phaseOffset.x) * this.wobbleAmplitude.x;
-		float d2 = WobbleGround.WobbleAxis(num, this.phaseOffset.y) * this.wobbleAmplitude.y;
-		float d3 = WobbleGround.WobbleAxis(num, this.phaseOffset.z) * this.wobbleAmplitude.z;
+		float t = Time.time * this.wobbleSpeed;
+		float angleX = WobbleGround.WobbleAxis(t, this.phaseOffset.x) * this.wobbleAmplitude.x;
+		float angleY = WobbleGround.WobbleAxis(t, this.phaseOffset.y) * this.wobbleAmplitude.y;
+		float angleZ = WobbleGround.WobbleAxis(t, this.phaseOffset.z) * this.wobbleAmplitude.z;
 		// Applied on top of the starting rotation, so the wobble never accumulates drift.
-		base.transform.localRotation = this.initialRotation * Quaternion.Euler(d, d2, d3);
+		base.transform.localRotation = this.initialRotation * Quaternion.Euler(angleX, angleY, angleZ);
 	}
 
-	// Token: 0x06001575 RID: 5493 RVA: 0x00087E24 File Offset: 0x00086024
 	private static float WobbleAxis(float t, float phase)
 	{
 		// Two sines summed reach at most 1.5, so dividing by 1.5 keeps the result within -1..1.
@@ -33,17 +29,13 @@ public class WobbleGround : MonoBehaviour
 		return (Mathf.Sin(t + phase) + 0.5f * Mathf.Sin(t * 2.3f + phase)) / 1.5f;
 	}
 
-	// Token: 0x040017C9 RID: 6089
 	[Tooltip("Max rotation in degrees for each axis")]
 	public Vector3 wobbleAmplitude = new Vector3(3f, 2f, 4f);
 
-	// Token: 0x040017CA RID: 6090
 	[Tooltip("How fast the wobble drifts")]
 	public float wobbleSpeed = 0.3f;
 
-	// Token: 0x040017CB RID: 6091
 	private Quaternion initialRotation;
 
-	// Token: 0x040017CC RID: 6092
 	private Vector3 phaseOffset;
 }
