@@ -50,7 +50,7 @@ public class CharacterBubbleTea : CharacterMilk
             return;
         }
         // When this flag is set, every decal printed here gets lifetime 0.
-        bool flag = (int)Singleton<SettingsManager>.Instance.matchType == 0 && (!Singleton<SettingsManager>.Instance.teamMatch || !Singleton<SettingsManager>.Instance.MatchSettings.teamRevives) && !Singleton<SettingsManager>.Instance.PlayersHaveLives;
+        bool keepDecals = (int)Singleton<SettingsManager>.Instance.matchType == 0 && (!Singleton<SettingsManager>.Instance.teamMatch || !Singleton<SettingsManager>.Instance.MatchSettings.teamRevives) && !Singleton<SettingsManager>.Instance.PlayersHaveLives;
         for (int i = 0; i < this.milkDecalPositions.Length; i++)
         {
             // The decal uses this character's own tint, so the splat matches the team colour.
@@ -59,7 +59,7 @@ public class CharacterBubbleTea : CharacterMilk
             {
                 splatDecal.SetLocalScale(this.milkDecalPositions[i].localScale);
                 splatDecal.SetScaleInDuration(0.85f);
-                if (flag)
+                if (keepDecals)
                 {
                     splatDecal.lifetime = 0f;
                 }
@@ -162,19 +162,18 @@ public class CharacterBubbleTea : CharacterMilk
         hscolor.b -= 0.36f;
         Color color = HSBColor.ToColor(hscolor);
         ParticleSystem.MainModule main;
-        ParticleSystem component = this.milkSplatPFX.GetComponent<ParticleSystem>();
-        if (component != null)
+        ParticleSystem splatParticles = this.milkSplatPFX.GetComponent<ParticleSystem>();
+        if (splatParticles != null)
         {
-            main = component.main;
+            main = splatParticles.main;
             main.startColor = color;
         }
-        ParticleSystem component2 = this.milkPourPFX.GetComponent<ParticleSystem>();
-        if (component2 != null)
+        ParticleSystem pourParticles = this.milkPourPFX.GetComponent<ParticleSystem>();
+        if (pourParticles != null)
         {
-            main = component2.main;
+            main = pourParticles.main;
             main.startColor = color;
-            ParticleSystem[] componentsInChildren = this.milkPourPFX.GetComponentsInChildren<ParticleSystem>();
-            foreach (ParticleSystem particleSystem in componentsInChildren)
+            foreach (ParticleSystem particleSystem in this.milkPourPFX.GetComponentsInChildren<ParticleSystem>())
             {
                 main = particleSystem.main;
                 main.startColor = color;

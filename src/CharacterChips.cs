@@ -60,8 +60,7 @@ public class CharacterChips : CharacterPlayer
         }
         this.IsSliced = true;
         this.LoseCurrentHat(sliceVector);
-        IEnumerator enumerator = this.DelayFaceplant();
-        base.StartCoroutine(enumerator);
+        base.StartCoroutine(this.DelayFaceplant());
         // Any earlier delayed slice is stopped so the pieces are not thrown twice.
         if (this.sliceCoroutine != null)
         {

@@ -106,10 +106,10 @@ public class CharacterCoffee : CharacterPlayer
         bool flag = Chance.PercentageTrue(50f);
         for (int i = 0; i < this.extraSlices.Length; i++)
         {
-            Vector3 sliceVector2 = this.sliceVectors[i + 1];
+            Vector3 extraSliceVector = this.sliceVectors[i + 1];
             // Each extra piece gets a random jitter of up to ±15 degrees about Z.
-            sliceVector2 = VectorExt.RotatePointAroundPivot(sliceVector2, Vector3.zero, new Vector3(0f, 0f, UnityEngine.Random.Range(-15f, 15f)));
-            this.extraSlices[i].Slice(base.transform.TransformDirection(sliceVector2));
+            extraSliceVector = VectorExt.RotatePointAroundPivot(extraSliceVector, Vector3.zero, new Vector3(0f, 0f, UnityEngine.Random.Range(-15f, 15f)));
+            this.extraSlices[i].Slice(base.transform.TransformDirection(extraSliceVector));
         }
         base.StartCoroutine(this.SpillCoffee());
         Singleton<AudioManager>.Instance.PlayOneShotAt("event:/death/sliced_coffee", base.transform.position);
@@ -152,7 +152,7 @@ public class CharacterCoffee : CharacterPlayer
             return;
         }
         // When set, every decal printed here gets lifetime 0.
-        bool flag = (int)Singleton<SettingsManager>.Instance.matchType == 0 && (!Singleton<SettingsManager>.Instance.teamMatch || !Singleton<SettingsManager>.Instance.MatchSettings.teamRevives) && !Singleton<SettingsManager>.Instance.PlayersHaveLives;
+        bool keepDecals = (int)Singleton<SettingsManager>.Instance.matchType == 0 && (!Singleton<SettingsManager>.Instance.teamMatch || !Singleton<SettingsManager>.Instance.MatchSettings.teamRevives) && !Singleton<SettingsManager>.Instance.PlayersHaveLives;
         for (int i = 0; i < this.milkDecalPositions.Length; i++)
         {
             SplatDecal splatDecal = Singleton<DecalManager>.Instance.SpawnSplatDecal(null, new Vector3(this.milkDecalPositions[i].position.x, this.milkDecalPositions[i].position.y, this.decalOffset), this.milkDecalPositions[i].localRotation, this.coffeeLiquidColor);
@@ -160,7 +160,7 @@ public class CharacterCoffee : CharacterPlayer
             {
                 splatDecal.SetLocalScale(this.milkDecalPositions[i].localScale);
                 splatDecal.SetScaleInDuration(0.85f);
-                if (flag)
+                if (keepDecals)
                 {
                     splatDecal.lifetime = 0f;
                 }

@@ -47,10 +47,8 @@ public class CharacterDefault : Character
         // Indexed by characterID and then by team, so both must be within range of
         // characterColors.
         Color color = Singleton<GameManager>.Instance.characterColors[this.actor.characterID][this.actor.team];
-        Renderer[] array = this.renderers;
-        for (int i = 0; i < array.Length; i++)
+        foreach (Renderer renderer in this.renderers)
         {
-            Renderer renderer = array[i];
             for (int j = 0; j < renderer.materials.Length; j++)
             {
                 // Materials are matched by their instanced names, so a renamed material gets no
@@ -81,10 +79,8 @@ public class CharacterDefault : Character
 
     private void UpdateHeadbandColor(bool isAI= false)
     {
-        Renderer[] array = this.renderers;
-        for (int i = 0; i < array.Length; i++)
+        foreach (Renderer renderer in this.renderers)
         {
-            Renderer renderer = array[i];
             for (int j = 0; j < renderer.materials.Length; j++)
             {
                 if (renderer.materials[j].name == "m_headband (Instance)")

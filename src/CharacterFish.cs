@@ -13,15 +13,15 @@ public class CharacterFish : CharacterEggplant
     public override void SetFaceSheetOffset(FacialExpression expression)
     {
         base.SetFaceSheetOffset(expression);
-        float num = 4f;
-        float num2 = (float)expression % num;
-        float num3 = Mathf.Floor((float)expression / num);
-        Vector2 value = new Vector2(num2 / num, (num - 1f) / num - num3 / num);
+        float gridSize = 4f;
+        float column = (float)expression % gridSize;
+        float row = Mathf.Floor((float)expression / gridSize);
+        Vector2 offset = new Vector2(column / gridSize, (gridSize - 1f) / gridSize - row / gridSize);
         if (this.mouthplatePropertyBlock == null)
         {
             this.mouthplatePropertyBlock = new MaterialPropertyBlock();
         }
-        this.mouthplatePropertyBlock.SetVector("_MainTex_ST", new Vector4(0.25f, 0.25f, value.x, value.y));
+        this.mouthplatePropertyBlock.SetVector("_MainTex_ST", new Vector4(0.25f, 0.25f, offset.x, offset.y));
         this.mouthPlate.SetPropertyBlock(this.mouthplatePropertyBlock);
     }
 
@@ -39,9 +39,9 @@ public class CharacterFish : CharacterEggplant
 
     private void HideLimbs()
     {
-        foreach (GameObject gameObject in this.limbs)
+        foreach (GameObject limb in this.limbs)
         {
-            gameObject.SetActive(false);
+            limb.SetActive(false);
         }
         // Discs are hidden along with the limbs.
         this.SetMeleeDiscs(0);
@@ -49,9 +49,9 @@ public class CharacterFish : CharacterEggplant
 
     private void ShowLimbs()
     {
-        foreach (GameObject gameObject in this.limbs)
+        foreach (GameObject limb in this.limbs)
         {
-            gameObject.SetActive(true);
+            limb.SetActive(true);
         }
         if (this.actor != null)
         {

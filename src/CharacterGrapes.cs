@@ -8,7 +8,7 @@ public class CharacterGrapes : CharacterCarrot
 {
     protected override void SliceExtraSlices(Vector3 sliceVector)
     {
-        float[] array = new float[]
+        float[] angles = new float[]
         {
             0f,
             120f,
@@ -16,7 +16,7 @@ public class CharacterGrapes : CharacterCarrot
         };
         for (int i = 0; i < this.extraSlices.Length; i++)
         {
-            sliceVector = Quaternion.AngleAxis(array[i], Vector3.forward) * -(this.actor != null ? this.actor.transform : base.transform).up;
+            sliceVector = Quaternion.AngleAxis(angles[i], Vector3.forward) * -(this.actor != null ? this.actor.transform : base.transform).up;
             this.extraSlices[i].Slice(sliceVector);
         }
     }

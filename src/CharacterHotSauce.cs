@@ -14,9 +14,9 @@ public class CharacterHotSauce : CharacterCoffee
         bool flag = Chance.PercentageTrue(50f);
         for (int i = 0; i < this.extraSlices.Length; i++)
         {
-            Vector3 sliceVector2 = this.sliceVectors[i + 1];
-            sliceVector2 = VectorExt.RotatePointAroundPivot(sliceVector2, Vector3.zero, new Vector3(0f, 0f, UnityEngine.Random.Range(-15f, 15f)));
-            this.extraSlices[i].Slice(base.transform.TransformDirection(sliceVector2));
+            Vector3 extraSliceVector = this.sliceVectors[i + 1];
+            extraSliceVector = VectorExt.RotatePointAroundPivot(extraSliceVector, Vector3.zero, new Vector3(0f, 0f, UnityEngine.Random.Range(-15f, 15f)));
+            this.extraSlices[i].Slice(base.transform.TransformDirection(extraSliceVector));
         }
         base.StartCoroutine(this.SpillCoffee());
         Singleton<AudioManager>.Instance.PlayOneShotAt("event:/death/sliced_hotsauce", base.transform.position);

@@ -93,7 +93,7 @@ public class CharacterMilk : CharacterPlayer
             return;
         }
         // When set, every decal printed here gets lifetime 0.
-        bool flag = (int)Singleton<SettingsManager>.Instance.matchType == 0 && (!Singleton<SettingsManager>.Instance.teamMatch || !Singleton<SettingsManager>.Instance.MatchSettings.teamRevives) && !Singleton<SettingsManager>.Instance.PlayersHaveLives;
+        bool keepDecals = (int)Singleton<SettingsManager>.Instance.matchType == 0 && (!Singleton<SettingsManager>.Instance.teamMatch || !Singleton<SettingsManager>.Instance.MatchSettings.teamRevives) && !Singleton<SettingsManager>.Instance.PlayersHaveLives;
         for (int i = 0; i < this.milkDecalPositions.Length; i++)
         {
             SplatDecal splatDecal = Singleton<DecalManager>.Instance.SpawnSplatDecal(null, new Vector3(this.milkDecalPositions[i].position.x, this.milkDecalPositions[i].position.y, -0.022f), this.milkDecalPositions[i].localRotation, Color.white);
@@ -101,7 +101,7 @@ public class CharacterMilk : CharacterPlayer
             {
                 splatDecal.SetLocalScale(this.milkDecalPositions[i].localScale);
                 splatDecal.SetScaleInDuration(1f);
-                if (flag)
+                if (keepDecals)
                 {
                     splatDecal.lifetime = 0f;
                 }
