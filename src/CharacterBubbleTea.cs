@@ -44,13 +44,13 @@ public class CharacterBubbleTea : CharacterMilk
 
     protected override void PrintSpillDecals()
     {
-        // Nothing is printed while actorState is 0.
-        if (this.actor != null && (int)this.actor.actorState == 0)
+        // Nothing is printed while the actor is alive.
+        if (this.actor != null && this.actor.actorState == Actor.ActorState.Alive)
         {
             return;
         }
         // When this flag is set, every decal printed here gets lifetime 0.
-        bool keepDecals = (int)Singleton<SettingsManager>.Instance.matchType == 0 && (!Singleton<SettingsManager>.Instance.teamMatch || !Singleton<SettingsManager>.Instance.MatchSettings.teamRevives) && !Singleton<SettingsManager>.Instance.PlayersHaveLives;
+        bool keepDecals = Singleton<SettingsManager>.Instance.matchType == SettingsManager.MatchType.DeathMatch && (!Singleton<SettingsManager>.Instance.teamMatch || !Singleton<SettingsManager>.Instance.MatchSettings.teamRevives) && !Singleton<SettingsManager>.Instance.PlayersHaveLives;
         for (int i = 0; i < this.milkDecalPositions.Length; i++)
         {
             // The decal uses this character's own tint, so the splat matches the team colour.
@@ -95,8 +95,8 @@ public class CharacterBubbleTea : CharacterMilk
     }
 
     /// <summary>
-    /// Hair is hidden only for a hat of nonzero type that is not a Crown, whose attachment value is
-    /// 0 and that has hideHair set.
+    /// Hair is hidden only for a hat that is neither None nor a Crown, sits on the head and has
+    /// hideHair set.
     /// </summary>
     private bool ShouldCurrentHatHideHair()
     {
@@ -104,11 +104,11 @@ public class CharacterBubbleTea : CharacterMilk
         {
             return false;
         }
-        if (this._currentHat.hatType == HatType.Crown || (int)this._currentHat.hatType == 0)
+        if (this._currentHat.hatType == HatType.Crown || this._currentHat.hatType == HatType.None)
         {
             return false;
         }
-        if ((int)this._currentHat.hatAttachment == 0 && this._currentHat.hideHair)
+        if (this._currentHat.hatAttachment == Hat.Attachment.Head && this._currentHat.hideHair)
         {
             return true;
         }

@@ -126,11 +126,11 @@ public class CharacterCarrot : CharacterPlayer
         {
             return false;
         }
-        if (this._currentHat.hatType == HatType.Crown || (int)this._currentHat.hatType == 0)
+        if (this._currentHat.hatType == HatType.Crown || this._currentHat.hatType == HatType.None)
         {
             return false;
         }
-        if ((int)this._currentHat.hatAttachment == 0 && this._currentHat.hideHair)
+        if (this._currentHat.hatAttachment == Hat.Attachment.Head && this._currentHat.hideHair)
         {
             return true;
         }

@@ -53,8 +53,8 @@ public class CharacterChips : CharacterPlayer
     /// </summary>
     public override void Slice(Vector3 sliceVector)
     {
-        // The animator flag is set only while actorState is 0.
-        if (this.actor != null && (int)this.actor.actorState == 0)
+        // The animator flag is set only while the actor is alive.
+        if (this.actor != null && this.actor.actorState == Actor.ActorState.Alive)
         {
             this.anim.SetBool("IsSliced", true);
         }

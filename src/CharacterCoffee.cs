@@ -31,7 +31,7 @@ public class CharacterCoffee : CharacterPlayer
         set
         {
             // Squishing prints the decals before the base state changes, because PrintSpillDecals
-            // skips them while actorState is 0.
+            // skips them while the actor is alive.
             if (value)
             {
                 this.PrintSpillDecals();
@@ -147,12 +147,12 @@ public class CharacterCoffee : CharacterPlayer
 
     protected virtual void PrintSpillDecals()
     {
-        if (this.actor != null && (int)this.actor.actorState == 0)
+        if (this.actor != null && this.actor.actorState == Actor.ActorState.Alive)
         {
             return;
         }
         // When set, every decal printed here gets lifetime 0.
-        bool keepDecals = (int)Singleton<SettingsManager>.Instance.matchType == 0 && (!Singleton<SettingsManager>.Instance.teamMatch || !Singleton<SettingsManager>.Instance.MatchSettings.teamRevives) && !Singleton<SettingsManager>.Instance.PlayersHaveLives;
+        bool keepDecals = Singleton<SettingsManager>.Instance.matchType == SettingsManager.MatchType.DeathMatch && (!Singleton<SettingsManager>.Instance.teamMatch || !Singleton<SettingsManager>.Instance.MatchSettings.teamRevives) && !Singleton<SettingsManager>.Instance.PlayersHaveLives;
         for (int i = 0; i < this.milkDecalPositions.Length; i++)
         {
             SplatDecal splatDecal = Singleton<DecalManager>.Instance.SpawnSplatDecal(null, new Vector3(this.milkDecalPositions[i].position.x, this.milkDecalPositions[i].position.y, this.decalOffset), this.milkDecalPositions[i].localRotation, this.coffeeLiquidColor);

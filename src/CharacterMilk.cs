@@ -87,13 +87,13 @@ public class CharacterMilk : CharacterPlayer
 
     protected virtual void PrintSpillDecals()
     {
-        // No decals are printed while actorState is 0.
-        if (this.actor != null && (int)this.actor.actorState == 0)
+        // No decals are printed while the actor is alive.
+        if (this.actor != null && this.actor.actorState == Actor.ActorState.Alive)
         {
             return;
         }
         // When set, every decal printed here gets lifetime 0.
-        bool keepDecals = (int)Singleton<SettingsManager>.Instance.matchType == 0 && (!Singleton<SettingsManager>.Instance.teamMatch || !Singleton<SettingsManager>.Instance.MatchSettings.teamRevives) && !Singleton<SettingsManager>.Instance.PlayersHaveLives;
+        bool keepDecals = Singleton<SettingsManager>.Instance.matchType == SettingsManager.MatchType.DeathMatch && (!Singleton<SettingsManager>.Instance.teamMatch || !Singleton<SettingsManager>.Instance.MatchSettings.teamRevives) && !Singleton<SettingsManager>.Instance.PlayersHaveLives;
         for (int i = 0; i < this.milkDecalPositions.Length; i++)
         {
             SplatDecal splatDecal = Singleton<DecalManager>.Instance.SpawnSplatDecal(null, new Vector3(this.milkDecalPositions[i].position.x, this.milkDecalPositions[i].position.y, -0.022f), this.milkDecalPositions[i].localRotation, Color.white);
