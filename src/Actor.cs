@@ -1655,8 +1655,8 @@ public class Actor : CollisionBehaviour
         // Residual drift is the current velocity after dashDuration of per-step drag, times 0.8.
         // With drag 11 at 50 Hz that is 0.78^10 × 0.8 ≈ 0.07 of the velocity.
         var velocityAfterDash = velocity * Mathf.Pow(Mathf.Clamp01(1-drag*Time.fixedDeltaTime), dashDuration/Time.fixedDeltaTime) * 0.8f;
-        Vector2 invulnerabilityDestination = (Vector2)startingPosition + (dashDirection * dashDistanceInvulnerable) + velocityAfterDash;
-        Vector2 dashDestination = (Vector2)startingPosition + (dashDirection * dashDistance) + velocityAfterDash;
+        Vector2 invulnerabilityDestination = startingPosition + (dashDirection * dashDistanceInvulnerable) + velocityAfterDash;
+        Vector2 dashDestination = startingPosition + (dashDirection * dashDistance) + velocityAfterDash;
 
         // Prevent overly conservative dash if destination is embedded in a moving floor
         MovingFloor movingFloor = null;
@@ -2336,7 +2336,7 @@ public class Actor : CollisionBehaviour
         StopAllSoundLoops();
     }
 
-    public void EmitFootstep(int quanitity = 1, float scale = 1, bool withSound = true)
+    public void EmitFootstep(int quantity = 1, float scale = 1, bool withSound = true)
     {
         if (IsDashing) {
             return;
@@ -2348,7 +2348,7 @@ public class Actor : CollisionBehaviour
         UpdateDustTrailColor();
         dustTrailMain.startSizeMultiplier = scale;
         dustTrailMain.startSpeedMultiplier = scale;
-        dustTrail.Emit(quanitity);
+        dustTrail.Emit(quantity);
         if (withSound) {
             Collider2D floor = Physics2D.OverlapPoint(transform.position, 1 << LayerMask.NameToLayer("Floor"));
             if (floor != null && floor.CompareTag("WoodFloor")) {
@@ -2731,9 +2731,9 @@ public class Actor : CollisionBehaviour
         float angle = Mathf.Atan2(relativePosition.y, relativePosition.x) * Mathf.Rad2Deg - 90;
 
         Vector2 partPosition = (Vector2)transform.position + relativePosition * 2.5f;
-        GameObject blue = ObjectPoolExtensions.Spawn(Singleton<GameManager>.Instance.impactLine, partPosition, Quaternion.AngleAxis(angle, Vector3.forward));
+        GameObject impactLineObject = ObjectPoolExtensions.Spawn(Singleton<GameManager>.Instance.impactLine, partPosition, Quaternion.AngleAxis(angle, Vector3.forward));
 
-        ImpactLine impactLine = blue.GetComponent<ImpactLine>();
+        ImpactLine impactLine = impactLineObject.GetComponent<ImpactLine>();
 
         impactLine.Play(character.Color);
     }
