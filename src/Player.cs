@@ -906,7 +906,7 @@ public class Player : Actor
 			checkerPosition += (moveAmount * Time.fixedDeltaTime * 0.5f);
 
 		int cells;
-		Vector2 hazardNormal = GetHazardNormal(checkerPosition, physicsColliderRadius * timeImmuneDuration, physicsColliderRadius * 0.4f, out cells);
+		Vector2 hazardNormal = GetHazardNormal(checkerPosition, physicsColliderRadius * 1.5f, physicsColliderRadius * 0.4f, out cells);
 
 		// A zero normal means no hazard nearby. A non-negative dot means the player is already
 		// moving away, so input passes through unchanged.
@@ -1000,7 +1000,7 @@ public class Player : Actor
 
 		if (temporaryInvulnerability)
 		{
-			StartCoroutine(TemporaryInvulnerability(timeImmuneDuration));
+			StartCoroutine(TemporaryInvulnerability(1.5f));
 		}
 
 		if (Singleton<SettingsManager>.Instance.PlayersHaveLives)
@@ -1219,7 +1219,7 @@ public class Player : Actor
 		}
 
 		// Hidden in plants while wading slowly
-		if ((isWading && (velocity.magnitude < illuminationRadius)) && !IsAttacking)
+		if ((isWading && (velocity.magnitude < 12f)) && !IsAttacking)
 		{
 			IsHidden = true;
 			metadata.TimeInPlants += Time.deltaTime;
@@ -1257,7 +1257,7 @@ public class Player : Actor
 		{
 			metadata.TimeOnFire += Time.deltaTime;
 			if (Singleton<GameManager>.Instance.gameState == GameManager.GameState.Playing)
-				playerInput.StartVibration(burnTimer / burnDuration * 0.5f + slideFactorMin, 0);
+				playerInput.StartVibration(burnTimer / burnDuration * 0.5f + 0.25f, 0);
 
 			if (extinguishAmount >= 1 || IsOnWetFloor)
 			{
@@ -1597,7 +1597,7 @@ public class Player : Actor
 				// If the killer is this player or the colliding player, the golden disc holder becomes the new killer.
 				if (killer == this || killer == colliderActor)
 				{
-					SetKiller(colliderActor, KillerType.GoldenDisc, IsFrozen ? 3f : timeImmuneDuration);
+					SetKiller(colliderActor, KillerType.GoldenDisc, IsFrozen ? 3f : 1.5f);
 				}
 			}
 
@@ -1613,7 +1613,7 @@ public class Player : Actor
 					Vector3 bumpDirection = -(collider.transform.position - transform.position).normalized;
 					if (Singleton<SettingsManager>.Instance.matchType != SettingsManager.MatchType.GoldenDisc || HasGoldenDisc == HoldingGoldenDisc.IsHolding)
 					{
-						Singleton<TimeKeeper>.Instance.SlowMoEffect(slideFactorMin, 0.1f, 0.2f);
+						Singleton<TimeKeeper>.Instance.SlowMoEffect(0.25f, 0.1f, 0.2f);
 					}
 					DropDisc(bumpDirection * 2, false);
 					metadata.DisarmedByPlayers++;
@@ -1957,7 +1957,7 @@ public class Player : Actor
 			if (spawnHit)
 			{
 				// The drop distance is shortened to stop short of a wall in the drop direction.
-				dropDistance = (spawnHit.centroid - (Vector2)transform.position).magnitude - slideFactorMin;
+				dropDistance = (spawnHit.centroid - (Vector2)transform.position).magnitude - 0.25f;
 			}
 
 			var newDisc = Singleton<GameManager>.Instance.discPrefab.Spawn(transform.position + new Vector3(0, 0, -0.75f) + dropDirection.normalized * dropDistance, Quaternion.Euler(dropDirection.normalized));
@@ -2198,12 +2198,12 @@ public class Player : Actor
 		}
 		else
 		{
-			teleportHere.Explode(slideFactorMin);
+			teleportHere.Explode(0.25f);
 			if (teleportHere.isMiniDisc && pendingDiscs > 0)
 			{
 				StopCoroutine(respawnDiscRoutine);
 				pendingDiscs--;
-				RespawnDisc(timeImmuneDuration, 1);
+				RespawnDisc(1.5f, 1);
 			}
 		}
 
@@ -2462,13 +2462,13 @@ public class Player : Actor
 		if (numRecentKills == 2)
 		{
 			metadata.DoubleKills++;
-			alertBar.ShowAlert(AlertBar.AlertType.DoubleKill, timeImmuneDuration, 0.1f);
+			alertBar.ShowAlert(AlertBar.AlertType.DoubleKill, 1.5f, 0.1f);
 		}
 		else if (numRecentKills == 3)
 		{
 			metadata.DoubleKills--;
 			metadata.TripleKills++;
-			alertBar.ShowAlert(AlertBar.AlertType.TripleKill, timeImmuneDuration, 0.1f);
+			alertBar.ShowAlert(AlertBar.AlertType.TripleKill, 1.5f, 0.1f);
 			Singleton<TimeKeeper>.Instance.FreezeFrame(0.2f);
 		}
 		else if (numRecentKills > 3)
@@ -2476,7 +2476,7 @@ public class Player : Actor
 			if (numRecentKills == 4)
 				metadata.TripleKills--;
 			metadata.MultiKills++;
-			alertBar.ShowAlert(AlertBar.AlertType.MultiKill, timeImmuneDuration, 0.1f);
+			alertBar.ShowAlert(AlertBar.AlertType.MultiKill, 1.5f, 0.1f);
 			Singleton<TimeKeeper>.Instance.FreezeFrame(0.2f);
 		}
 	}
@@ -2506,7 +2506,7 @@ public class Player : Actor
 			// disarmed.
 			if (Singleton<SettingsManager>.Instance.matchType != SettingsManager.MatchType.GoldenDisc || HasGoldenDisc == HoldingGoldenDisc.IsHolding)
 			{
-				Singleton<TimeKeeper>.Instance.SlowMoEffect(slideFactorMin, 0.1f, 0.2f);
+				Singleton<TimeKeeper>.Instance.SlowMoEffect(0.25f, 0.1f, 0.2f);
 			}
 		}
 
@@ -2514,7 +2514,7 @@ public class Player : Actor
 		if (HasWeapon() && !IsFrozen)
 		{
 			// Frozen players keep their disc when disarmed.
-			DropDisc(disarmDirection.normalized * timeImmuneDuration, false);
+			DropDisc(disarmDirection.normalized * 1.5f, false);
 			metadata.DisarmedByPlayers++;
         }
 	}
@@ -2702,7 +2702,7 @@ public class Player : Actor
 		StopLunge(true);
 		// The switch bounce reflects velocity, scaled by 1.5 and slideFactor, about the direction
 		// to the switch.
-		velocity += Vector2.Reflect(velocity * timeImmuneDuration, (collider.transform.position - transform.position).normalized) * slideFactor;
+		velocity += Vector2.Reflect(velocity * 1.5f, (collider.transform.position - transform.position).normalized) * slideFactor;
 	}
 
 	public void OnShieldColliderTriggered(Collider2D collider)
@@ -2733,7 +2733,7 @@ public class Player : Actor
 
 				if (discRef != null)
 				{
-					SetKiller(discRef.owner, discRef.IsGoldenDisc ? KillerType.GoldenDisc : KillerType.Disc, timeImmuneDuration);
+					SetKiller(discRef.owner, discRef.IsGoldenDisc ? KillerType.GoldenDisc : KillerType.Disc, 1.5f);
 				}
 
 				// Shield is lost
@@ -2757,7 +2757,7 @@ public class Player : Actor
 				if (discRef != null && discRef.aimPower >= 1f)
 				{
 					// Send out normal disc package					
-					Singleton<Camera3D>.Instance.Shake(slideFactorMin, slideFactorMin);
+					Singleton<Camera3D>.Instance.Shake(0.25f, 0.25f);
 					velocity = Vector2.Reflect(velocityStored, (collider.transform.position - transform.position).normalized) * bounciness;
 					Vector2 pushBack = -(velocityStored - projRef.velocityStored) * 1.2f * combinedTimeScale;
 					StartPushback(pushBack, 0.2f, 0.75f);
@@ -2766,7 +2766,7 @@ public class Player : Actor
 					playerInput.StartVibration(0.4f, 0.15f);
 					if (Singleton<SettingsManager>.Instance.matchType != SettingsManager.MatchType.GoldenDisc || HasGoldenDisc == HoldingGoldenDisc.IsHolding)
 					{
-						Singleton<TimeKeeper>.Instance.SlowMoEffect(slideFactorMin, 0.1f, 0.2f);
+						Singleton<TimeKeeper>.Instance.SlowMoEffect(0.25f, 0.1f, 0.2f);
 					}
 				}
 				else
@@ -2791,7 +2791,7 @@ public class Player : Actor
 			Player colliderPlayer = colliderActor as Player;
 			if (colliderPlayer != null)
 			{
-				SetKiller(colliderPlayer, KillerType.Melee, timeImmuneDuration);
+				SetKiller(colliderPlayer, KillerType.Melee, 1.5f);
 			}
 			ShieldTakesDamage();
 			// A melee hit on the shield always pushes at 60 units of strength, scaled by relative
@@ -2812,7 +2812,7 @@ public class Player : Actor
 				velocity = Vector2.zero;
 				StartPushback(((Vector2)((transform.position - collider.transform.position).normalized * 40f * timeScaler)), 0.5f, 0.6f);
 				ShieldTakesDamage();
-				SetKiller(collider.GetComponent<Explosion>().owner, KillerType.Explosion, timeImmuneDuration);
+				SetKiller(collider.GetComponent<Explosion>().owner, KillerType.Explosion, 1.5f);
 			}
 		}
 	}
@@ -3236,7 +3236,7 @@ public class Player : Actor
 						// The same falloff as above applies with a strength of 100. A player at
 						// distance 4 is pushed at 80 and stunned for 0.4 s.
 						Singleton<GameManager>.Instance.players[i].StartPushback(pullVector.normalized * Mathf.Clamp01((goldenDiscPushbackRadius - pullVector.magnitude * 0.5f) / goldenDiscPushbackRadius) * 100, 0.4f, 0.4f);
-						Singleton<GameManager>.Instance.players[i].SetKiller(this, HasGoldenDisc == HoldingGoldenDisc.IsHolding ? KillerType.GoldenDisc : KillerType.Explosion, timeImmuneDuration);
+						Singleton<GameManager>.Instance.players[i].SetKiller(this, HasGoldenDisc == HoldingGoldenDisc.IsHolding ? KillerType.GoldenDisc : KillerType.Explosion, 1.5f);
 					}
 				}
 			}
@@ -3370,7 +3370,7 @@ public class Player : Actor
 
 		StartPowerup(collectedPowerup);
 
-		playerInput.StartVibration(0.5f, slideFactorMin);
+		playerInput.StartVibration(0.5f, 0.25f);
 
 		metadata.PowerupsCollected++;
 	}
@@ -4011,7 +4011,7 @@ public class Player : Actor
             Singleton<GameManager>.Instance.RespawnPlayer(this, 0.5f);
 
 			// Prompt new respawn functionality
-			playerInput.StartCoroutine(playerInput.ShowDashHint(timeImmuneDuration, false));
+			playerInput.StartCoroutine(playerInput.ShowDashHint(1.5f, false));
 		}
 
 		// Or if player if dead during hiding phase or seeking phase
@@ -4277,7 +4277,7 @@ public class Player : Actor
 		if (!Singleton<LevelManager>.Instance.level.isTutorialLevel || hasCompletedTutorial)
 		{
 			if (Singleton<SettingsManager>.Instance.matchType == SettingsManager.MatchType.GoldenDisc || (Singleton<SettingsManager>.Instance.matchType == SettingsManager.MatchType.DeathMatch && Singleton<GameManager>.Instance.OpponentsLeftStandingNow() > 1))
-				Singleton<Camera3D>.Instance.RemoveCameraTarget(transform, timeImmuneDuration);
+				Singleton<Camera3D>.Instance.RemoveCameraTarget(transform, 1.5f);
 			else if (Singleton<GameManager>.Instance.OpponentsLeftStandingNow(true) == 1)
 				Singleton<Camera3D>.Instance.ZoomInOnKill(transform);
         }
@@ -4470,7 +4470,7 @@ public class Player : Actor
 			
 			PushBackNearbyPlayersAndDiscs();
 			Wave();
-			StartCoroutine(TemporaryInvulnerability(timeImmuneDuration));
+			StartCoroutine(TemporaryInvulnerability(1.5f));
 		}
 
 		// Controlled by a human again
@@ -4478,8 +4478,8 @@ public class Player : Actor
 
 		// Ground slam particle effect
 		Singleton<ParticleManager>.Instance.PlayPFX(PFXType.GroundSlam, transform.position, character.Color, transform);
-		playerInput.StartVibration(0.5f, slideFactorMin);
-		Singleton<TimeKeeper>.Instance.SlowMoEffect(slideFactorMin, 0.1f, 0.2f);
+		playerInput.StartVibration(0.5f, 0.25f);
+		Singleton<TimeKeeper>.Instance.SlowMoEffect(0.25f, 0.1f, 0.2f);
 		Singleton<CameraFX>.Instance.UpdateVignette(0.75f);
 
 		// Announce drop in
