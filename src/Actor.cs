@@ -164,14 +164,14 @@ public class Actor : CollisionBehaviour
             return _isAttacking;
         }
     }
-    protected bool _isInvlunerable;
+    protected bool _isInvulnerable;
     public bool IsInvulnerable {
         set {
-            if (value == _isInvlunerable) { return; }
-            _isInvlunerable = value;
+            if (value == _isInvulnerable) { return; }
+            _isInvulnerable = value;
         }
         get {
-            return _isInvlunerable;
+            return _isInvulnerable;
         }
     }
 
