@@ -164,8 +164,6 @@ public class Player : Actor
 	[SerializeField]
 	private bool _isDisguised = false;
 
-	const float illuminationRadius = 12f;
-
 
 	// Time Immune
 	private bool _isInTheShadows = false;
