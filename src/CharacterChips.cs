@@ -53,15 +53,14 @@ public class CharacterChips : CharacterPlayer
     /// </summary>
     public override void Slice(Vector3 sliceVector)
     {
-        // The animator flag is set only while actorState is 0.
-        if (this.actor != null && (int)this.actor.actorState == 0)
+        // The animator flag is set only while the actor is alive.
+        if (this.actor != null && this.actor.actorState == Actor.ActorState.Alive)
         {
             this.anim.SetBool("IsSliced", true);
         }
         this.IsSliced = true;
         this.LoseCurrentHat(sliceVector);
-        IEnumerator enumerator = this.DelayFaceplant();
-        base.StartCoroutine(enumerator);
+        base.StartCoroutine(this.DelayFaceplant());
         // Any earlier delayed slice is stopped so the pieces are not thrown twice.
         if (this.sliceCoroutine != null)
         {
