@@ -1,16 +1,8 @@
-// Stands in for the Unity engine's UnityEngine.Serialization attribute (FormerlySerializedAs), which
-// names a field's old serialized name; no effect here. Written for this project.
-using System;
-
+// Stands in for the Unity engine's UnityEngine.Serialization namespace, which the scripts import;
+// they use nothing in it. Written for this project.
 namespace UnityEngine.Serialization
 {
-    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true, Inherited = false)]
-    public class FormerlySerializedAsAttribute : Attribute
+    public class FormerlySerializedAsAttribute : System.Attribute
     {
-        readonly string m_oldName;
-
-        public FormerlySerializedAsAttribute(string oldName) { m_oldName = oldName; }
-
-        public string oldName => m_oldName;
     }
 }
